@@ -1,0 +1,14 @@
+using RalriVio.Services;
+using Plugin.CurrentActivity;
+namespace RalriVio.Droid.Services
+{
+    public class CloseApplicationService : ICloseApplicationService
+    {
+        public void CloseApplication()
+        {
+            // Finishes the current activity and removes its task from recents; it needs a current
+            // activity to exist.
+            CrossCurrentActivity.Current.Activity.FinishAndRemoveTask();
+        }
+    }
+}

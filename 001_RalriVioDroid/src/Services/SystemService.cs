@@ -1,0 +1,32 @@
+using Android.Content;
+using RalriVio.Droid.Helpers;
+using RalriVio.Services;
+using System;
+using System.Threading.Tasks;
+using Xamarin.Essentials;
+
+namespace RalriVio.Droid.Services
+{
+    public class SystemService : ISystemService
+    {
+        public void OpenBluetoothSetting()
+        {
+            Intent bluetoothSetting = new Intent();
+            bluetoothSetting.SetAction(Android.Provider.Settings.ActionBluetoothSettings);
+            Android.App.Application.Context.StartActivity(bluetoothSetting);
+        }
+
+        /// <summary>
+        /// Asks the user only when the permission is not already granted.
+        /// </summary>
+        public async Task<bool> RequestBluetoothPermission()
+        {
+            var status = await Xamarin.Essentials.Permissions.CheckStatusAsync<BluetoothConnectPermission>();
+            if (status == PermissionStatus.Granted)
+                return true;
+
+            status = await Xamarin.Essentials.Permissions.RequestAsync<BluetoothConnectPermission>();
+            return status == PermissionStatus.Granted;
+        }
+    }
+}

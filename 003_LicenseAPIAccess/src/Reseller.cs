@@ -1,0 +1,11 @@
+using LicenseAPIAccess.Shared.Variables;
+
+namespace LicenseAPIAccess
+{
+    /// <summary>
+    /// Holds no members.
+    /// </summary>
+    public class Reseller
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace RalriVio.Models
+{
+    /// <summary>
+    /// Local type for off days with no changes to the base.
+    /// </summary>
+    public class OffDay : Model.offday
+    {
+    }
+
+}

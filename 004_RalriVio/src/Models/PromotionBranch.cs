@@ -1,0 +1,9 @@
+namespace RalriVio.Models
+{
+    /// <summary>
+    /// Local type for promotion branches.
+    /// </summary>
+    public class PromotionBranch : Model.promotion_branch
+    {
+    }
+}

@@ -1,0 +1,14 @@
+using Model;
+using SQLite;
+
+namespace RalriVio.Models
+{
+    /// <summary>
+    /// User form record keyed by formid.
+    /// </summary>
+    public class UserForm : user_form
+    {
+        [PrimaryKey]
+        public override string formid { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace RalriVio.Services
+{
+    public interface IKeyboardService
+    {
+        void HideKeyboard();
+    }
+}
