@@ -20,7 +20,17 @@ namespace AzureBlobHelper
             Excel,
             Zip,
             Audio,
-            File
+            File,
+            // the names the app's callers use; each shares the folder letter of the kind it stores
+            image = Image,
+            IMAGE = Image,
+            photo = Image,
+            Photo = Image,
+            pdf = PDF,
+            Pdfs = PDF,
+            Documents = PDF,
+            SaleCashReceive = PDF,
+            Configuration = File
         }
         #region Azure Blob Storage
         /// <summary>
@@ -30,7 +40,7 @@ namespace AzureBlobHelper
         public static string ContainerName;
         public static string SASToken;
         private static readonly string[,] CustomDomain = {
-            { "https://storagedata01.blob.example", "https://cdn.files.example" }
+            { Environment.GetEnvironmentVariable("RALRIVIO_BLOB_STORAGE_HOST") ?? "https://storagedata01.blob.example", Environment.GetEnvironmentVariable("RALRIVIO_BLOB_CDN_HOST") ?? "https://cdn.files.example" }
         };
         #endregion
         //上傳
@@ -162,6 +172,8 @@ namespace AzureBlobHelper
             // A null delimiter lists every blob under the prefix, nested ones included, so each
             // item is a blob and not a virtual folder.
             List<BlobHierarchyItem> blobHierarchyItems = containerClient.GetBlobsByHierarchy(
+                traits: BlobTraits.None,
+                states: BlobStates.None,
                 prefix: blobPrefix,
                 delimiter: null
             ).ToList();

@@ -1,4 +1,4 @@
-using LicenseAPIAccess.Shared.Variables;
+using static LicenseAPIAccess.Shared.Variables;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

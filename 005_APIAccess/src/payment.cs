@@ -55,11 +55,11 @@ namespace APIAccess
         /// </summary>
         /// <param name = "pay_infos">unspecified</param>
         /// <returns></returns>
-        public static async Task<ResponseData> SaveCredentials(IEnumerable<pay_info> pay_infos)
+        public static async Task<Model.ResponseData> SaveCredentials(IEnumerable<pay_info> pay_infos)
         {
             // All given credentials are posted in one body. The service reports the outcome in a
             // ResponseData object rather than an int.
-            return (await HttpClientService.Post<ResponseData>("payment/SaveCredentials", pay_infos));
+            return (await HttpClientService.Post<Model.ResponseData>("payment/SaveCredentials", pay_infos));
         }
         /// <summary>
         /// Request Order Payment

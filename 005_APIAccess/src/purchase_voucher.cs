@@ -4,7 +4,7 @@ using System;
 using APIAccess.Shared;
 using System.Collections.Generic;
 using System.Text.Json.Serialization;
-using Model.report;
+using static Model.report;
 
 namespace APIAccess
 {

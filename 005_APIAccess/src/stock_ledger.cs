@@ -1,5 +1,5 @@
 using Model;
-using Model.report;
+using static Model.report;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

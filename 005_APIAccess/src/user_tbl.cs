@@ -119,9 +119,9 @@ namespace APIAccess
         /// <summary>
         /// The argument is a customer id, although it sits on the user client.
         /// </summary>
-        public static async Task<ResponseData> SyncChatUserGroupData(Guid customerid)
+        public static async Task<Shared.ResponseData> SyncChatUserGroupData(Guid customerid)
         {
-            return await HttpClientService.Get<ResponseData>(string.Format("user_tbl/SyncChatUserGroupData/{0}", customerid));
+            return await HttpClientService.Get<Shared.ResponseData>(string.Format("user_tbl/SyncChatUserGroupData/{0}", customerid));
         }
 
         public static async Task<Model.user_tbl> GetByNaturalID(string userid)

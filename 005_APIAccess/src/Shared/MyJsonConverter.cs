@@ -50,16 +50,16 @@ namespace APIAccess.Shared
                 if (reader.CurrentDepth == 0)
                 {
                 }
-                else if (reader.CurrentDepth == 1 && reader.TokenType == JsonTokenType.StartObject)
+                else if (reader.CurrentDepth == 1 && reader.TokenType == JsonTokenType.StartArray)
                 {
                     t = new T(); 
                 }
-                else if (reader.CurrentDepth == 1 && reader.TokenType == JsonTokenType.EndObject)
+                else if (reader.CurrentDepth == 1 && reader.TokenType == JsonTokenType.EndArray)
                 {
                     if (t != null)
                     {
                         result.Add(t);
-                        // Cleared so depth-2 values arriving before the next StartObject are
+                        // Cleared so depth-2 values arriving before the next row are
                         // skipped.
                         t = default;
                     }
