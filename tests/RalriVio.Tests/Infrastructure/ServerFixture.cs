@@ -1,0 +1,92 @@
+// Test helper: starts the server stand-ins (stubs/Servers) and Azurite on free loopback ports and
+// points the app's outside addresses (the RALRIVIO_* settings) at them. Meant as one fixture per test
+// run (xunit collection fixture), since the app reads its settings once; Start(seed) restarts the
+// servers on the same ports with a fresh store holding the seed's rows and replies (stubs/Servers/Store.cs).
+// In BusinessEntry the ERP server is "127.0.0.1:" + ErpPort.
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+
+namespace RalriVio.Tests.Infrastructure
+{
+    public sealed class ServerFixture : IDisposable
+    {
+        public readonly int ErpPort = FreePort(), MessagingPort = FreePort(), LicensePort = FreePort(), BlobPort = FreePort();
+        public string ErpUrl => "https://127.0.0.1:" + ErpPort;
+        readonly string root, work = Path.Combine(Path.GetTempPath(), "ralrivio-servers-" + Guid.NewGuid().ToString("N"));
+        Process servers;
+
+        public ServerFixture()
+        {
+            root = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "RalriVio.sln"))) root = Path.GetDirectoryName(root.TrimEnd('/'));
+            Run("stubs/Servers/certs.sh");
+            Run($"stubs/Servers/azurite.sh {BlobPort} {work}/azurite");
+            var blob = $"http://127.0.0.1:{BlobPort}/devstoreaccount1";
+            Environment.SetEnvironmentVariable("RALRIVIO_LICENSE_URL", $"https://127.0.0.1:{LicensePort}");
+            Environment.SetEnvironmentVariable("RALRIVIO_MESSAGING_URL", $"https://127.0.0.1:{MessagingPort}");
+            Environment.SetEnvironmentVariable("RALRIVIO_NEWSFEED_URL", $"https://127.0.0.1:{MessagingPort}/newsfeed");
+            Environment.SetEnvironmentVariable("RALRIVIO_BLOB_CONNECTION_STRING", "DefaultEndpointsProtocol=http;AccountName=devstoreaccount1;"
+                + $"AccountKey=Eby8vdM02xNOcqFlqUwJPLlmEtlCDXJ1OUzFT50uSRZ6IFsuFq2UVErCz4I6tq/K1SZFPTOtr/KBHBeksoGMGw==;BlobEndpoint={blob};");
+            Environment.SetEnvironmentVariable("RALRIVIO_BLOB_STORAGE_HOST", blob);
+            Environment.SetEnvironmentVariable("RALRIVIO_BLOB_CDN_HOST", blob);
+            Environment.SetEnvironmentVariable("RALRIVIO_DNS_PROBE_HOST", "localhost");
+            Start(null);
+        }
+
+        /// <summary>(Re)starts the servers with a fresh store and this seed (JSON text, or null).</summary>
+        public void Start(string seed)
+        {
+            Stop();
+            var data = Path.Combine(work, Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(data);
+            var dll = Path.Combine(root, "stubs/Servers/bin", new DirectoryInfo(AppContext.BaseDirectory).Parent.Name, "net10.0/Servers.dll");
+            var info = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
+            foreach (var arg in new[] { dll, "--ErpPort", $"{ErpPort}", "--MessagingPort", $"{MessagingPort}", "--LicensePort", $"{LicensePort}", "--Data", data })
+                info.ArgumentList.Add(arg);
+            if (seed != null)
+            {
+                File.WriteAllText(Path.Combine(data, "seed.json"), seed);
+                info.ArgumentList.Add("--Seed");
+                info.ArgumentList.Add(Path.Combine(data, "seed.json"));
+            }
+            var ready = new ManualResetEventSlim();
+            servers = Process.Start(info);
+            servers.OutputDataReceived += (s, e) => { if (e.Data?.StartsWith("Servers ready") == true) ready.Set(); };
+            servers.BeginOutputReadLine();
+            if (!ready.Wait(TimeSpan.FromSeconds(60))) throw new InvalidOperationException("the server stand-ins did not start: " + dll);
+        }
+
+        void Stop()
+        {
+            if (servers != null && !servers.HasExited) { servers.Kill(); servers.WaitForExit(); }
+        }
+
+        void Run(string script)
+        {
+            using var bash = Process.Start(new ProcessStartInfo("bash", script) { WorkingDirectory = root });
+            bash.WaitForExit();
+            if (bash.ExitCode != 0) throw new InvalidOperationException(script + " failed");
+        }
+
+        static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        public void Dispose()
+        {
+            Stop();
+            var pid = Path.Combine(work, "azurite/azurite.pid");
+            if (File.Exists(pid)) try { Process.GetProcessById(int.Parse(File.ReadAllText(pid).Trim())).Kill(); } catch (ArgumentException) { }
+            try { Directory.Delete(work, true); } catch (IOException) { }
+        }
+    }
+}
