@@ -1,0 +1,41 @@
+// Stand-in for Xamarin.Essentials' Connectivity (package Xamarin.Essentials): the network access of
+// this machine, read from its network interfaces.
+using System.Linq;
+using System.Net.NetworkInformation;
+
+namespace Xamarin.Essentials
+{
+    public enum NetworkAccess
+    {
+        Unknown,
+        None,
+        Local,
+        ConstrainedInternet,
+        Internet
+    }
+
+    public static class Connectivity
+    {
+        /// <summary>Internet when an interface that is up has a gateway, Local when one is up without, else None.</summary>
+        public static NetworkAccess NetworkAccess
+        {
+            get
+            {
+                try
+                {
+                    var up = NetworkInterface.GetAllNetworkInterfaces()
+                        .Where(n => n.OperationalStatus == OperationalStatus.Up
+                            && n.NetworkInterfaceType != NetworkInterfaceType.Loopback)
+                        .ToList();
+                    if (up.Any(n => n.GetIPProperties().GatewayAddresses.Count > 0))
+                        return NetworkAccess.Internet;
+                    return up.Count > 0 ? NetworkAccess.Local : NetworkAccess.None;
+                }
+                catch (NetworkInformationException)
+                {
+                    return NetworkAccess.Unknown;
+                }
+            }
+        }
+    }
+}
