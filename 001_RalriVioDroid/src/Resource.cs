@@ -811,6 +811,27 @@ namespace RalriVio.Droid {
 			// aapt resource value: 0x7f070110
 			public const int yes = 2131165456;
 			
+			// aapt resource value: 0x7f070111
+			public const int Entry = 2131165457;
+			
+			// aapt resource value: 0x7f070112
+			public const int Entry2 = 2131165458;
+			
+			// aapt resource value: 0x7f070113
+			public const int EntryReadOnly2 = 2131165459;
+			
+			// aapt resource value: 0x7f070114
+			public const int imgMsg = 2131165460;
+			
+			// aapt resource value: 0x7f070115
+			public const int isnotvalid = 2131165461;
+			
+			// aapt resource value: 0x7f070116
+			public const int isvalid = 2131165462;
+			
+			// aapt resource value: 0x7f070117
+			public const int valid_readonly = 2131165463;
+			
 			/// <summary>
 			/// This static constructor runs once per app domain, before the first access to a
 			/// static member that the runtime does not inline.

@@ -14,7 +14,7 @@ using Xamarin.Forms;
 using RalriVio.DataAccess;
 using RalriVio.Controls;
 using System.IO;
-using RalriVio.Globals.Values;
+using Variables = RalriVio.Globals.Variables;
 
 namespace RalriVio
 {
@@ -33,7 +33,7 @@ namespace RalriVio
                 ServerCertificateCustomValidationCallback = (sender, cert, chain, sslPolicyErrors) => sslPolicyErrors == SslPolicyErrors.None
             };
 
-            LicenseAPIAccess.Shared.Functions.Initialize("https://license.vendor.example", false, handler,false,false);
+            LicenseAPIAccess.Shared.Functions.Initialize(Environment.GetEnvironmentVariable("RALRIVIO_LICENSE_URL") ?? "https://license.vendor.example", false, handler,false,false);
 
             HttpClientService.Initialize(
                 new StandardHandler()

@@ -11,11 +11,6 @@ namespace RalriVio
 {
     public partial class AppShell : Shell
     {
-        public AppShell()
-        {
-            InitializeComponent();
-        }
-
         public async Task InitlaizeData()
         {
             await InitializeDataStoreAsync();
@@ -63,8 +58,6 @@ namespace RalriVio
         }
 
         #region Properties
-        public string UserName { get; set; }
-        public string ImgSource { get; set; }
 
         #endregion
         #region Callback Events

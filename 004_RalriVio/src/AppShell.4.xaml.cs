@@ -6,6 +6,8 @@ namespace RalriVio
 	{
 		private sealed partial class HeaderDataTemplate
 		{
+			internal AppShell root;
+
 			/// <summary>
 			/// Builds the side menu header in code. The 60-unit top row holds version, logo and
 			/// badges, and the star row below holds the user details and trial notice. Every value

@@ -6,6 +6,8 @@ namespace RalriVio
     {
         private sealed partial class FlyoutItemTemplate
         {
+            internal AppShell root;
+
             /// <summary>
             /// Builds one flyout row per call; every value comes from bindings on the item's
             /// BindingContext, so each row only shows the Route, FlyoutIcon, Title, IsShowBadge and

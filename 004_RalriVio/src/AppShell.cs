@@ -12,6 +12,11 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using static RalriVio.Globals.Variables;
 using Extensions = RalriVio.Globals.Extensions;
+using DataStore = RalriVio.DataAccess.DataStore;
+using Route = RalriVio.Models.Route;
+using Branch = RalriVio.Models.Branch;
+using Warehouse = RalriVio.Models.Warehouse;
+using Account = RalriVio.Models.Account;
 
 namespace RalriVio
 {
@@ -64,6 +69,8 @@ namespace RalriVio
         public AppShell()
         {
             InitializeComponent();
+            FlyoutHeaderTemplate = new DataTemplate(new HeaderDataTemplate { root = this }.LoadDataTemplate);
+            ItemTemplate = new DataTemplate(new FlyoutItemTemplate { root = this }.LoadDataTemplate);
         }
 
         public async Task InitializeAppAsync()
@@ -296,7 +303,7 @@ namespace RalriVio
 
             if (Variables.CurrentUser.default_accid.HasValue)
             {
-                Account dfAccount = await ObjectDataManager.GetAccount((int)Variables.CurrentUser.default_accid);
+                Account dfAccount = await ObjectDataManager.GetAccount((Guid)Variables.CurrentUser.default_accid);
                 AccountName = dfAccount?.acc_name;
             }
         }

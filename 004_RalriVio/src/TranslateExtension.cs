@@ -10,7 +10,7 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace RalriVio
+namespace RalriVio.Helpers
 {
     [ContentProperty(nameof(Text))]
     public class TranslateExtension : IMarkupExtension
@@ -37,7 +37,7 @@ namespace RalriVio
         public static CultureInfo GetCurrentCultureInfo()
         {
             var cc = "";
-            if (Variables.Language == Language.Myanmar)
+            if (Variables.Language == Variables.Lang.MyanmarUnicode)
             {
                 cc = "my-MM";
             }

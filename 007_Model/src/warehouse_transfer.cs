@@ -33,11 +33,11 @@ namespace Model
         public string url_attach { get; set; }
         public string carno { get; set; }
         public string containerno { get; set; }
-        public bool scheck_i { get; set; }
+        public int scheck_i { get; set; }
         public virtual string scheck_i_by { get; set; }
         public virtual string scheck_i_url { get; set; }
         public virtual DateTime? scheck_i_dt { get; set; }
-        public bool scheck_r { get; set; }
+        public int scheck_r { get; set; }
         public virtual string scheck_r_by { get; set; }
         public virtual string scheck_r_url { get; set; }
         public virtual DateTime? scheck_r_dt { get; set; }
@@ -72,6 +72,7 @@ namespace Model
         public decimal qty { get; set; }
         public string remark { get; set; }
         public string voucher_ref_id { get; set; }
+        public Guid? prdid { get; set; }
         [Ignore]
         public virtual warehouse_transfer_detail_expire[] expires { get; set; }
         [Ignore]

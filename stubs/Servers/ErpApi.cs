@@ -40,7 +40,13 @@ namespace Servers
                 ctx.Response.StatusCode = StatusCodes.Status401Unauthorized;
                 return;
             }
-            for (int n = segments.Length; n >= Math.Min(2, segments.Length) && n > 0; n--)
+            if (segments.Length == 3 && route.StartsWith("version/getdate/"))
+            {
+                await Write(ctx, JsonValue.Create(DateTime.Now));
+                return;
+            }
+            // a seeded reply answers its route and every longer path under it (e.g. "version" for version/{guid})
+            for (int n = segments.Length; n > 0; n--)
                 if (store.Replies.TryGetValue(string.Join("/", segments.Take(n)), out var reply))
                 {
                     await Write(ctx, reply);
@@ -48,7 +54,6 @@ namespace Servers
                 }
             if (route == "login") await Write(ctx, Login(body as JsonObject));
             else if (route == "login/refreshtoken") await Write(ctx, Refresh(ctx));
-            else if (segments.Length == 3 && route.StartsWith("version/getdate/")) await Write(ctx, JsonValue.Create(DateTime.Now));
             else
             {
                 var template = schema.Find(ctx.Request.Method, segments);

@@ -46,6 +46,7 @@ namespace Servers
 
         void ReadRoutes(string text)
         {
+            text = Regex.Replace(text, @"(?m)^\s*//.*$", "");  // a route named in a comment is not a call
             var methods = Method.Matches(text);
             for (int i = 0; i < methods.Count; i++)
             {

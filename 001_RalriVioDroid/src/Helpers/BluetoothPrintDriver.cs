@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Text;
 using Android.Bluetooth;
-using AndroidX.Core.Content;
 using RalriVio.Droid.Extensions;
 using RalriVio.Droid.Helpers;
 using RalriVio.Globals;

@@ -1,6 +1,5 @@
 using System;
 using Android.Graphics;
-using AndroidX.Core.Content;
 using RalriVio.Droid.Extensions;
 using RalriVio.Globals;
 using RalriVio.Services;

@@ -60,7 +60,7 @@ namespace RalriVio.Droid.Renderers
                 {
                     string[] resources = request.GetResources();
 
-                    new AlertDialog.Builder(this.mContext)
+                    new Android.App.AlertDialog.Builder(this.mContext)
                         .SetMessage($"{request.Origin} wants to use: {string.Join(", ", resources)}")
                         .SetCancelable(false)
                         .SetPositiveButton("Allow", (s, a) => request.Grant(resources))

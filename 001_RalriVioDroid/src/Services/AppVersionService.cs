@@ -3,6 +3,7 @@ using RalriVio.Droid;
 using RalriVio.Services;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(RalriVio.Droid.Services.AppVersionService))]
 namespace RalriVio.Droid.Services
 {
     class AppVersionService : IAppVersion

@@ -4,6 +4,7 @@ using RalriVio.Services;
 using System;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(RalriVio.Droid.Services.AudioPlayerService))]
 namespace RalriVio.Droid.Services
 {
     public class AudioPlayerService : IAudioPlayerService

@@ -4,6 +4,7 @@ using System.IO;
 using Xamarin.Forms;
 using ZXing.Common;
 using ZXing.Mobile;
+[assembly: Xamarin.Forms.Dependency(typeof(RalriVio.Droid.Services.BarcodeService))]
 namespace RalriVio.Droid.Services
 {
     public class BarcodeService : IBarcodeService

@@ -1,5 +1,6 @@
 using RalriVio.Services;
 using Plugin.CurrentActivity;
+[assembly: Xamarin.Forms.Dependency(typeof(RalriVio.Droid.Services.CloseApplicationService))]
 namespace RalriVio.Droid.Services
 {
     public class CloseApplicationService : ICloseApplicationService

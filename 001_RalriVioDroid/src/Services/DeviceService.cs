@@ -7,6 +7,7 @@ using System;
 using System.Text;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(RalriVio.Droid.Services.DeviceService))]
 namespace RalriVio.Droid.Services
 {
     public class DeviceService : IDeviceService

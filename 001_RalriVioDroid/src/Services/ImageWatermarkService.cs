@@ -5,6 +5,7 @@ using RalriVio.Services;
 using System.IO;
 using Color = Android.Graphics.Color;
 
+[assembly: Xamarin.Forms.Dependency(typeof(RalriVio.Droid.Services.ImageWatermarkService))]
 namespace RalriVio.Droid.Services
 {
     class ImageWatermarkService : IImageWatermarkService

@@ -1,11 +1,11 @@
 using Android.Content;
 using Android.Runtime;
-using Android.Util;
 using Android.Views;
 using Android.Views.InputMethods;
 using RalriVio.Services;
 using Plugin.CurrentActivity;
 
+[assembly: Xamarin.Forms.Dependency(typeof(RalriVio.Droid.Services.KeyboardService))]
 namespace RalriVio.Droid.Services
 {
     public class KeyboardService : IKeyboardService

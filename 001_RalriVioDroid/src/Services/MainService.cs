@@ -189,7 +189,7 @@ namespace RalriVio.Droid.Services
                                     // another user is ignored.
                                     if (!string.IsNullOrWhiteSpace(loginObj.DeviceId) && loginObj.DeviceId != Variables.DeviceId && loginObj.UserID == ((user_tbl)Variables.CurrentUser).userid)
                                     {
-                                        Device.BeginInvokeOnMainThread(async () =>
+                                        Xamarin.Forms.Device.BeginInvokeOnMainThread(async () =>
                                         {
                                             await Controls.AlertDialog.ShowCustomDialog(AppResources.LogoutWarning, AppResources.ErrorDialogOk);
 
@@ -309,7 +309,7 @@ namespace RalriVio.Droid.Services
                             {
                                 return;
                             }
-                            var user = await MessagingWebAPI.GetDataAsync<ChatUserAccount>("ChatUserAccount/byuserid", userId);
+                            var user = await MessagingWebAPI.GetDataAsync<RalriVio.Models.ChatUserAccount>("ChatUserAccount/byuserid", userId);
 
                             if (hubMessage.ActType == "reactionsaved")
                             {

@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using static Android.Provider.MediaStore;
 
+[assembly: Xamarin.Forms.Dependency(typeof(RalriVio.Droid.Services.NetworkService))]
 namespace RalriVio.Droid.Services
 {
     /// <summary>
@@ -120,7 +121,7 @@ namespace RalriVio.Droid.Services
                         }
                         // Resolving through this specific network, rather than the process
                         // default, tests the path the callback reported.
-                        var address = ActiveNetwork.GetByName("dns.google");
+                        var address = ActiveNetwork.GetByName(Environment.GetEnvironmentVariable("RALRIVIO_DNS_PROBE_HOST") ?? "dns.google");
                         if (address == null || address.HostAddress == unavailable_host || address.CanonicalHostName == unavailable_host)
                         {
                             RalriVio.Globals.Variables.IsInternetAvailable = false;

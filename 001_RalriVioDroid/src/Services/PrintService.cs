@@ -21,6 +21,7 @@ using System.Net.Sockets;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(RalriVio.Droid.Services.PrintService))]
 namespace RalriVio.Droid.Services
 {
     /// <summary>

@@ -9,6 +9,7 @@ using Java.IO;
 using System;
 using System.IO;
 
+[assembly: Xamarin.Forms.Dependency(typeof(RalriVio.Droid.Services.StorageService))]
 namespace RalriVio.Droid.Services
 {
     /// <summary>
@@ -215,10 +216,10 @@ namespace RalriVio.Droid.Services
             string directory;
             switch (location)
             {
-                case StorageLocation.Documents:
+                case StorageLocation.Document:
                     directory = Android.OS.Environment.DirectoryDocuments + "/";
                     break;
-                case StorageLocation.Downloads:
+                case StorageLocation.Download:
                     directory = Android.OS.Environment.DirectoryDownloads + "/";
                     break;
                 default:
@@ -236,10 +237,10 @@ namespace RalriVio.Droid.Services
             string directory;
             switch (location)
             {
-                case StorageLocation.Documents:
+                case StorageLocation.Document:
                     directory = Android.OS.Environment.DirectoryDocuments;
                     break;
-                case StorageLocation.Downloads:
+                case StorageLocation.Download:
                     directory = Android.OS.Environment.DirectoryDownloads;
                     break;
                 default:
@@ -254,13 +255,13 @@ namespace RalriVio.Droid.Services
             Android.Net.Uri uri;
             switch (location)
             {
-                case StorageLocation.Documents:
+                case StorageLocation.Document:
                     // Documents has no dedicated collection, so the generic external Files
                     // collection is used. Any other location returns null, which makes the insert
                     // or query fail.
                     uri = MediaStore.Files.GetContentUri("external");
                     break;
-                case StorageLocation.Downloads:
+                case StorageLocation.Download:
                     uri = MediaStore.Downloads.ExternalContentUri;
                     break;
                 default:

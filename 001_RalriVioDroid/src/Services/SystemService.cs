@@ -5,6 +5,7 @@ using System;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 
+[assembly: Xamarin.Forms.Dependency(typeof(RalriVio.Droid.Services.SystemService))]
 namespace RalriVio.Droid.Services
 {
     public class SystemService : ISystemService

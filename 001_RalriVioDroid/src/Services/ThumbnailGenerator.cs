@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.IO;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(RalriVio.Droid.Services.ThumbnailGenerator))]
 namespace RalriVio.Droid.Services
 {
     public class ThumbnailGenerator : IThumbnailGenerator

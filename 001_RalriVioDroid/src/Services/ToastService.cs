@@ -1,6 +1,7 @@
 using RalriVio.Services;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(RalriVio.Droid.Services.ToastService))]
 namespace RalriVio.Droid.Services
 {
     public class ToastService : IToast

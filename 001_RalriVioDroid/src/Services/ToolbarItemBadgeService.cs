@@ -5,6 +5,7 @@ using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.Dependency(typeof(RalriVio.Droid.Services.ToolbarItemBadgeService))]
 namespace RalriVio.Droid.Services
 {
     public class ToolbarItemBadgeService : IToolbarItemBadgeService

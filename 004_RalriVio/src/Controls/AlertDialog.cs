@@ -291,9 +291,8 @@ namespace RalriVio.Controls
                 Margin = new Thickness(0, -30, 0, 30)
             };
             // Tapping the icon counts the same as the accept button.
-            circle.GestureRecognizers.Add(new TapGestureRecognizer
-            {
-                Tapped = async (sd, er) =>
+            var circleTap = new TapGestureRecognizer();
+            circleTap.Tapped += async (sd, er) =>
                 {
                     if (isBusy) return;
                     isBusy = true;
@@ -302,8 +301,8 @@ namespace RalriVio.Controls
                     // dialog is gone.
                     error_tcs.TrySetResult(true);
                     isBusy = false;
-                }
-            });
+                };
+            circle.GestureRecognizers.Add(circleTap);
             var titleLbl = new Label
             {
                 Text = AppResources.CriticalMessage + "!",
@@ -474,17 +473,16 @@ namespace RalriVio.Controls
                 Margin = new Thickness(0, -30, 0, 30)
             };
             // Tapping the icon counts as Yes.
-            circle.GestureRecognizers.Add(new TapGestureRecognizer
-            {
-                Tapped = async (sd, er) =>
+            var circleTap = new TapGestureRecognizer();
+            circleTap.Tapped += async (sd, er) =>
                 {
                     if (isBusy) return;
                     isBusy = true;
                     await PopupNavigation.Instance.PopAsync(true);
                     confirmation_tcs.TrySetResult(true);
                     isBusy = false;
-                }
-            });
+                };
+            circle.GestureRecognizers.Add(circleTap);
             var titleLbl = new Label
             {
                 Text = AppResources.ConfirmationMessage,
@@ -637,17 +635,16 @@ namespace RalriVio.Controls
                 VerticalOptions = LayoutOptions.StartAndExpand,
                 Margin = new Thickness(0, -30, 0, 30)
             };
-            circle.GestureRecognizers.Add(new TapGestureRecognizer
-            {
-                Tapped = async (sd, er) =>
+            var circleTap = new TapGestureRecognizer();
+            circleTap.Tapped += async (sd, er) =>
                 {
                     if (isBusy) return;
                     isBusy = true;
                     await PopupNavigation.Instance.PopAsync(true);
                     warning_tcs.TrySetResult(true);
                     isBusy = false;
-                }
-            });
+                };
+            circle.GestureRecognizers.Add(circleTap);
             var titleLbl = new Label
             {
                 Text = AppResources.WarningMessage + "!",
@@ -781,17 +778,16 @@ namespace RalriVio.Controls
                 VerticalOptions = LayoutOptions.StartAndExpand,
                 Margin = new Thickness(0, -30, 0, 30)
             };
-            circle.GestureRecognizers.Add(new TapGestureRecognizer
-            {
-                Tapped = async (sd, er) =>
+            var circleTap = new TapGestureRecognizer();
+            circleTap.Tapped += async (sd, er) =>
                 {
                     if (isBusy) return;
                     isBusy = true;
                     await PopupNavigation.Instance.PopAsync(true);
                     info_tcs.TrySetResult(true);
                     isBusy = false;
-                }
-            });
+                };
+            circle.GestureRecognizers.Add(circleTap);
             var titleLbl = new Label
             {
                 Text = AppResources.InformationMessage,
@@ -926,7 +922,7 @@ namespace RalriVio.Controls
         /// <summary>
         /// A dialog with no title or icon. Completes with true for accept and false for cancel.
         /// </summary>
-        public static Task<bool> ShowCustomDialog(string text, string accept, string cancel)
+        public static Task<bool> ShowCustomDialog(string text, string accept, string cancel = null)
         {
             // Each call gets its own task, so the result cannot be taken by another dialog.
             TaskCompletionSource<bool> plane_tcs = new TaskCompletionSource<bool>();

@@ -371,7 +371,7 @@ namespace RalriVio.Controls
                 CornerRadius = 0
             };
 
-            var attachmentPopup = new PopupPage()
+            var attachmentPopup = new Rg.Plugins.Popup.Pages.PopupPage()
             {
                 Content = mainFrame,
                 BindingContext = this,

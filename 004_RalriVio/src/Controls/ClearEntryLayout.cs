@@ -24,7 +24,10 @@ namespace RalriVio.Controls
         public enum ActionType
         {
             Touch,
-            Clear
+            Clear,
+            // other names the pickers use for a tap on the field
+            Default = Touch,
+            Showing = Touch
         }
 
         bool _IsClearButtonVisible = false;

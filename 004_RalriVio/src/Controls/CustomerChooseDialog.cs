@@ -3,11 +3,8 @@ using Rg.Plugins.Popup.Services;
 using System;
 using Xamarin.Forms;
 using System.Threading.Tasks;
-using Xamarin.CommunityToolkit.Extensions;
-using Xamarin.CommunityToolkit.Effects;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Contracts;
-using Xamarin.CommunityToolkit.ObjectModel;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 

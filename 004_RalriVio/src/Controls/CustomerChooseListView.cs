@@ -16,6 +16,7 @@ using Xamarin.Forms;
 using Color = Xamarin.Forms.Color;
 using ZXing.Net.Mobile.Forms;
 using RalriVio.Services;
+using City = RalriVio.Models.City;
 
 namespace RalriVio.Controls
 {
@@ -1035,9 +1036,9 @@ namespace RalriVio.Controls
 
                     CustomerSelected?.Invoke(this, SaleCustomer);
                 }
-                catch (Exception er)
+                catch (Exception ex)
                 {
-                    await AlertDialog.ShowErrorDialog(er.Message);
+                    await AlertDialog.ShowErrorDialog(ex.Message);
                 }
                 finally
                 {

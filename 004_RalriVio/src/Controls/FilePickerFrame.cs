@@ -13,7 +13,6 @@ using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Rg.Plugins.Popup.Pages;
-using static RalriVio.Globals.Enumerations;
 using RalriVio.Globals;
 using FileInfo = RalriVio.Models.FileInfo;
 
@@ -320,8 +319,8 @@ namespace RalriVio.Controls
                     {
                         webView.Uri = Source;
                         webView.IsUrl = Functions.IsBlobUrl(Source);
-                        webView.On<Android>().EnableZoomControls(true);
-                        webView.On<Android>().DisplayZoomControls(false);
+                        webView.On<Xamarin.Forms.PlatformConfiguration.Android>().EnableZoomControls(true);
+                        webView.On<Xamarin.Forms.PlatformConfiguration.Android>().DisplayZoomControls(false);
                     }
                     else
                     {

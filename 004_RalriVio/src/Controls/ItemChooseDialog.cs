@@ -360,14 +360,14 @@ namespace RalriVio.Controls
                     txtBarcode.SetBinding(Label.TextProperty, nameof(ItemListVir.item_code));
                     // Row templates get the item as their BindingContext, so the visibility flag
                     // is read through the CollectionView, whose BindingContext is this control.
-                    txtBarcode.SetBinding(VisualElement.IsVisibleProperty, "BindingContext." + nameof(IsVisibleTabletLabel), source: collectionView);
+                    txtBarcode.SetBinding(VisualElement.IsVisibleProperty, new Binding("BindingContext." + nameof(IsVisibleTabletLabel), source: collectionView));
                     Label txtItemCodeVertical = new Label()
                     {
                         HorizontalTextAlignment = TextAlignment.Start,
                         Style = (Style)Application.Current.Resources["TextStyle"]
                     };
                     txtItemCodeVertical.SetBinding(Label.TextProperty, nameof(ItemListVir.item_code));
-                    txtItemCodeVertical.SetBinding(VisualElement.IsVisibleProperty, "BindingContext." + nameof(IsVisibleMobileLabel), source: collectionView);
+                    txtItemCodeVertical.SetBinding(VisualElement.IsVisibleProperty, new Binding("BindingContext." + nameof(IsVisibleMobileLabel), source: collectionView));
                     Label txtGroup = new Label()
                     {
                         HorizontalTextAlignment = TextAlignment.Start,

@@ -113,7 +113,7 @@ namespace RalriVio.Controls
                 flexLayout.Children.Add(InitializeChildUI(AppResources.Unit, Item.unit));
 
             // item_type is cast to the enum, and its description is shown only when non-blank.
-            var itemTypeDesc = ((Variables.ItemType)Item.item_type).GetEnumDescription();
+            var itemTypeDesc = ((Variables.ItemType)Item.item_type).GetDescription();
             if (!string.IsNullOrWhiteSpace(itemTypeDesc))
                 flexLayout.Children.Add(InitializeChildUI(AppResources.Type, itemTypeDesc));
 

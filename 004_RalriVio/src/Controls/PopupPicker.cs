@@ -324,9 +324,9 @@ namespace RalriVio.Controls {
             var topLine = new BoxView() {Style = (Style) Application.Current.Resources["Line"]};
             var bottomLine = new BoxView() {Style = (Style) Application.Current.Resources["Line"]};
             var closeImage = new Image() {Style = (Style) Application.Current.Resources["ModalCloseImage"]};
-            closeImage.GestureRecognizers.Add(new TapGestureRecognizer {
-                Tapped = async (sd, er) => { await PopupNavigation.Instance.PopAsync(); }
-            });
+            var closeImageTap = new TapGestureRecognizer();
+            closeImageTap.Tapped += async (sd, er) => { await PopupNavigation.Instance.PopAsync(); };
+            closeImage.GestureRecognizers.Add(closeImageTap);
             var headerLayout = new StackLayout {
                 Padding = 10, Orientation = StackOrientation.Horizontal, Children = {
                     new Label() {Text = TitleName, Style = (Style) Application.Current.Resources["BoldTextStyle"], FontSize = 18}, closeImage

@@ -295,6 +295,27 @@ namespace RalriVio.Controls
         }
 
         /// <summary>
+        /// The entered number (NumberValue), under the name the payment pages use.
+        /// </summary>
+        public decimal Number => NumberValue;
+
+        /// <summary>
+        /// Shows the message under the entry, marks it invalid, focuses it and vibrates the device
+        /// (where it can), so the user sees which value to correct.
+        /// </summary>
+        public void AlertMessageAndVibrate(string message)
+        {
+            errorLabel.Text = message;
+            IsValid = false;
+            FocusTextBox();
+            try
+            {
+                Xamarin.Essentials.Vibration.Vibrate(100);
+            }
+            catch { }
+        }
+
+        /// <summary>
         /// Kiểm tra nếu entry vi phạm các quy tắt xác thực và hiển thị thông báo
         /// </summary>
         public bool Validate()

@@ -1,5 +1,4 @@
 using RalriVio.Globals;
-using RalriVio.Globals.Settings;
 using RalriVio.Models;
 using Model;
 using System;

@@ -1,6 +1,5 @@
 using RalriVio.Controls;
 using RalriVio.Models;
-using RalriVio.Pages.TransactionPages;
 using System;
 using System.Collections.Generic;
 using System.Linq;

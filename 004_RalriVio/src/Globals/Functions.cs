@@ -132,7 +132,8 @@ namespace RalriVio.Globals
 					{
 						// Only DNS-eligible IPv4 addresses on Wi-Fi or Ethernet count. The first
 						// match wins, and null means none was found.
-						if (ip.Address.AddressFamily == AddressFamily.InterNetwork && ip.IsDnsEligible)
+						// (DNS-eligible as Android reports it: not a 169.254 link-local address; .NET on Linux has no IsDnsEligible)
+						if (ip.Address.AddressFamily == AddressFamily.InterNetwork && !(ip.Address.GetAddressBytes()[0] == 169 && ip.Address.GetAddressBytes()[1] == 254))
 						{
 							return ip.Address.ToString();
 						}
@@ -893,7 +894,7 @@ namespace RalriVio.Globals
 				{
 					DirectoryInfo di = new DirectoryInfo(voucherPath);
 
-					foreach (FileInfo file in di.GetFiles())
+					foreach (System.IO.FileInfo file in di.GetFiles())
 					{
 						file.Delete();
 					}
@@ -904,7 +905,7 @@ namespace RalriVio.Globals
 				{
 					DirectoryInfo di = new DirectoryInfo(signPath);
 
-					foreach (FileInfo file in di.GetFiles())
+					foreach (System.IO.FileInfo file in di.GetFiles())
 					{
 						file.Delete();
 					}
@@ -930,7 +931,7 @@ namespace RalriVio.Globals
 				{
 					DirectoryInfo di = new DirectoryInfo(logoFolderPath);
 
-					foreach (FileInfo file in di.GetFiles())
+					foreach (System.IO.FileInfo file in di.GetFiles())
 					{
 						file.Delete();
 					}
@@ -1442,7 +1443,7 @@ namespace RalriVio.Globals
 			return Variables.DefaultRoute.routeid;
 		}
 
-		public static bool IsAccessPermission(string formid, Models.PermissionStatus status, DateTime? datacreate_date = null)
+		public static bool IsAccessPermission(string formid, Models.PermissionStatus status = Models.PermissionStatus.Read, DateTime? datacreate_date = null)
 		{
 			// The name stays empty for a status not listed below, so GetValue is then called with
 			// an empty property name.
@@ -1691,6 +1692,15 @@ namespace RalriVio.Globals
 			{
 				await AlertDialog.ShowErrorDialog(ex.Message);
 			}
+		}
+
+		/// <summary>
+		/// Records that a screen or popup was shown (SaleVoucherDetailView's adjustment popup calls
+		/// it on Appearing); the trail goes to the app log.
+		/// </summary>
+		public static void TrackPage(string pageName)
+		{
+			Logger.Log(pageName, nameof(TrackPage));
 		}
 
 		public static void RemovePageFromNavigationStack(Type type = null)

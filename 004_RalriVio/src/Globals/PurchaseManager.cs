@@ -66,7 +66,7 @@ namespace RalriVio.Globals
                 case "s":
                     if (is_remainingstock)
                     {
-                        route = "ProformaPurchaseVoucherEntryPage";
+                        route = "PurchaseVoucherEntryPage";
                     }
                     else
                     {

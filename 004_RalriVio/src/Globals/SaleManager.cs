@@ -13,6 +13,18 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Forms;
+using DemandAmount = RalriVio.Models.DemandAmount;
+using DemandDiscount = RalriVio.Models.DemandDiscount;
+using Item = RalriVio.Models.Item;
+using PriceType = RalriVio.Models.PriceType;
+using Promotion = RalriVio.Models.Promotion;
+using Promotion2 = RalriVio.Models.Promotion2;
+using SaleCashReceive = RalriVio.Models.SaleCashReceive;
+using SaleCustomer = RalriVio.Models.SaleCustomer;
+using SaleCustomerItemDiscount = RalriVio.Models.SaleCustomerItemDiscount;
+using SaleVoucherCashReceive = RalriVio.Models.SaleVoucherCashReceive;
+using SaleVoucherDetail = RalriVio.Models.SaleVoucherDetail;
+using Currency = RalriVio.Models.Currency;
 
 namespace RalriVio.Globals
 {
@@ -899,7 +911,7 @@ namespace RalriVio.Globals
                                 serverCustomerBalance = saleVoucher.sale_customer_balance;
                             }
 
-                            decimal localCredit_voucher_count = await SaleVoucher.GetCreditVoucherCountByCustomerBranch(saleVoucher.customerid, saleVoucher.branchid);
+                            decimal localCredit_voucher_count = await DataAccess.SaleVoucher.GetCreditVoucherCountByCustomerBranch(saleVoucher.customerid, saleVoucher.branchid);
 
                             // The count combines server and local credit invoices. A limit of 0
                             // means no limit.
@@ -913,7 +925,7 @@ namespace RalriVio.Globals
 
                             if (saleVoucher.sale_customer.creditlimit_amount > 0)
                             {
-                                decimal localCredit_amount = await SaleVoucher.GetCreditVoucherBalanceByCustomerBranch(saleVoucher.customerid, saleVoucher.branchid);
+                                decimal localCredit_amount = await DataAccess.SaleVoucher.GetCreditVoucherBalanceByCustomerBranch(saleVoucher.customerid, saleVoucher.branchid);
 
                                 // The projected credit is the server credit plus local unsynced
                                 // credit plus this invoice's balance.
@@ -926,7 +938,7 @@ namespace RalriVio.Globals
                                 }
                             }
 
-                            List<SaleVoucherSync> local_CreditVouchers = await SaleVoucher.GetCreditVoucherByCustomerBranch(saleVoucher.customerid, saleVoucher.branchid);
+                            List<SaleVoucherSync> local_CreditVouchers = await DataAccess.SaleVoucher.GetCreditVoucherByCustomerBranch(saleVoucher.customerid, saleVoucher.branchid);
                             List<SaleVoucherSync> server_CreditVouchers = new List<SaleVoucherSync>();
 
                             // Offline, only local credit invoices are checked for overdue.
@@ -1042,9 +1054,9 @@ namespace RalriVio.Globals
                         return false;
                     }
 
-                    if (await SaleVoucher.GetAsync(saleVoucher.voucherid) != null)
+                    if (await DataAccess.SaleVoucher.GetAsync(saleVoucher.voucherid) != null)
                     {
-                        await SaleVoucher.DeleteAsync(saleVoucher.voucherid);
+                        await DataAccess.SaleVoucher.DeleteAsync(saleVoucher.voucherid);
 
                         ShouldRefresh.IsShouldRefreshDataInSaleVoucherList = true;
                     }
@@ -1229,7 +1241,7 @@ namespace RalriVio.Globals
                 if (!await SaleManager.DoProcessWithoutInternetAccess(saleVoucher)) return false;
 
                 // The local copy is read before the server save, so it can be removed afterwards.
-                var resultVoucher = await SaleVoucher.GetAsync(saleVoucher.voucherid);
+                var resultVoucher = await DataAccess.SaleVoucher.GetAsync(saleVoucher.voucherid);
 
                 if (await Functions.CheckNetworkAvailableByServerDateTime() is DateTime actualDateTime)
                 {
@@ -1248,7 +1260,7 @@ namespace RalriVio.Globals
                         await SaleManager.SuccessVoucherSave(saleVoucher);
 
                         if (resultVoucher != null)
-                            await SaleVoucher.DeleteAsync(saleVoucher.voucherid);
+                            await DataAccess.SaleVoucher.DeleteAsync(saleVoucher.voucherid);
                     }
                     else
                     {
@@ -1259,7 +1271,7 @@ namespace RalriVio.Globals
                             await SaleManager.ConflictVoucherSave();
 
                             if (resultVoucher != null)
-                                await SaleVoucher.DeleteAsync(saleVoucher.voucherid);
+                                await DataAccess.SaleVoucher.DeleteAsync(saleVoucher.voucherid);
                         }
                         else
                         {
@@ -1272,15 +1284,15 @@ namespace RalriVio.Globals
                 else
                 {
                     if (resultVoucher == null)
-                        await SaleVoucher.InsertAsync(saleVoucher);
+                        await DataAccess.SaleVoucher.InsertAsync(saleVoucher);
                     else
-                        await SaleVoucher.UpdateAsync(saleVoucher);
+                        await DataAccess.SaleVoucher.UpdateAsync(saleVoucher);
                 }
 
 
                 // This runs for both the server and local paths, so a voucher never stays as
                 // temporary.
-                await SaleVoucher.DeleteTempVoucherAsync(saleVoucher.voucherid);
+                await DataAccess.SaleVoucher.DeleteTempVoucherAsync(saleVoucher.voucherid);
 
                 ShouldRefresh.IsShouldRefreshDataInSaleVoucherList = true;
 
@@ -1340,10 +1352,10 @@ namespace RalriVio.Globals
                     saleVoucher.create_by = Variables.CurrentUser.rowid.ToString().ToLower();
                 }
 
-                if (await SaleVoucher.GetAsync(saleVoucher.voucherid) != null)
-                    await SaleVoucher.UpdateAsync(saleVoucher);
+                if (await DataAccess.SaleVoucher.GetAsync(saleVoucher.voucherid) != null)
+                    await DataAccess.SaleVoucher.UpdateAsync(saleVoucher);
                 else
-                    await SaleVoucher.InsertAsync(saleVoucher);
+                    await DataAccess.SaleVoucher.InsertAsync(saleVoucher);
 
                 ShouldRefresh.IsShouldRefreshDataInSaleVoucherList = true;
 
@@ -1397,7 +1409,7 @@ namespace RalriVio.Globals
                     voucher = saleVoucher
                 };
 
-                var resultVoucher = await SaleVoucher.GetAsync(saleVoucher.voucherid);
+                var resultVoucher = await DataAccess.SaleVoucher.GetAsync(saleVoucher.voucherid);
 
                 var result = await APIAccess.sale_cash_receive.SaveVoucherAndPayment(post_sale_voucher_payment);
 
@@ -1406,7 +1418,7 @@ namespace RalriVio.Globals
                     await SaleManager.SuccessVoucherSave(saleVoucher);
 
                     if (resultVoucher != null)
-                        await SaleVoucher.DeleteAsync(saleVoucher.voucherid);
+                        await DataAccess.SaleVoucher.DeleteAsync(saleVoucher.voucherid);
 
                     DependencyService.Get<IToast>().LongAlert(AppResources.SaveSuccess);
 
@@ -1419,7 +1431,7 @@ namespace RalriVio.Globals
                         await SaleManager.ConflictVoucherSave();
 
                         if (resultVoucher != null)
-                            await SaleVoucher.DeleteAsync(saleVoucher.voucherid);
+                            await DataAccess.SaleVoucher.DeleteAsync(saleVoucher.voucherid);
 
                         return true;
                     }
@@ -1550,10 +1562,10 @@ namespace RalriVio.Globals
                         }
                         else
                         {
-                            if (await SaleVoucher.GetAsync(saleVoucher.voucherid) == null)
-                                await SaleVoucher.InsertAsync(saleVoucher);
+                            if (await DataAccess.SaleVoucher.GetAsync(saleVoucher.voucherid) == null)
+                                await DataAccess.SaleVoucher.InsertAsync(saleVoucher);
                             else
-                                await SaleVoucher.UpdateAsync(saleVoucher);
+                                await DataAccess.SaleVoucher.UpdateAsync(saleVoucher);
                         }
                     }
                     return true;
@@ -1683,10 +1695,10 @@ namespace RalriVio.Globals
                 }
                 else
                 {
-                    if (await SaleVoucher.GetAsync(saleVoucher.voucherid) == null)
-                        await SaleVoucher.InsertAsync(saleVoucher);
+                    if (await DataAccess.SaleVoucher.GetAsync(saleVoucher.voucherid) == null)
+                        await DataAccess.SaleVoucher.InsertAsync(saleVoucher);
                     else
-                        await SaleVoucher.UpdateAsync(saleVoucher);
+                        await DataAccess.SaleVoucher.UpdateAsync(saleVoucher);
                 }
             }
             catch (Exception ex)
@@ -1739,7 +1751,7 @@ namespace RalriVio.Globals
                 if (!saleVoucher.dirty)
                     saleVoucher.dirty = true;
 
-                var resultVoucher = await SaleVoucher.GetAsync(saleVoucher.voucherid);
+                var resultVoucher = await DataAccess.SaleVoucher.GetAsync(saleVoucher.voucherid);
 
                 if (await Functions.CheckNetworkAvailableByServerDateTime() is DateTime actualDateTime)
                 {
@@ -1759,7 +1771,7 @@ namespace RalriVio.Globals
                             await SaleManager.SuccessVoucherSave(saleVoucher);
 
                             if (resultVoucher != null)
-                                await SaleVoucher.DeleteAsync(saleVoucher.voucherid);
+                                await DataAccess.SaleVoucher.DeleteAsync(saleVoucher.voucherid);
 
                             Variables.semaphore.Release();
                         }
@@ -1770,7 +1782,7 @@ namespace RalriVio.Globals
                                 await SaleManager.ConflictVoucherSave();
 
                                 if (resultVoucher != null)
-                                    await SaleVoucher.DeleteAsync(saleVoucher.voucherid);
+                                    await DataAccess.SaleVoucher.DeleteAsync(saleVoucher.voucherid);
 
                                 Variables.semaphore.Release();
                             }
@@ -1793,7 +1805,7 @@ namespace RalriVio.Globals
                     if (resultVoucher == null)
                         return await SaveVoucher(saleVoucher);
                     else
-                        await SaleVoucher.LockUnlockAsync(saleVoucher);
+                        await DataAccess.SaleVoucher.LockUnlockAsync(saleVoucher);
                 }
 
                 ShouldRefresh.IsShouldRefreshDataInSaleVoucherList = true;

@@ -16,6 +16,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using OffDay = RalriVio.Models.OffDay;
 
 namespace RalriVio.Globals
 {
@@ -25,6 +26,10 @@ namespace RalriVio.Globals
         public static bool IsDownloadingUpdate = false;
         public static bool IsOpenedUserPwdPopup = false, IsTappedOkButton = false;
         public static TaskCompletionSource<bool> tcs;
+        /// <summary>
+        /// Raised when the user opens a chat notification; the shell then shows the chat.
+        /// </summary>
+        public static event EventHandler NotificationReceived;
 
         public static async Task<bool> IsUserValidAsync(string userId, string pwd,LoginResult loginInfo)
         {
@@ -195,7 +200,7 @@ namespace RalriVio.Globals
 
             HttpClientService._token = new LoginResult
             {
-                VALNOTEC_User = (user_tbl)Variables.CurrentUser,
+                VALNOTEC_User = (Model.user_tbl)Variables.CurrentUser,
                 RefreshToken = Variables.CurrentUserInfo?.refresh_token,
                 Token = Variables.CurrentUserInfo?.token
             };
@@ -268,7 +273,7 @@ namespace RalriVio.Globals
                 //Check App Update
                 var csVersion = DependencyService.Get<IAppVersion>().GetAppVersion();
                 if (!decimal.TryParse(csVersion, out decimal currentVersion) || currentVersion == 0) return false; //CS Error
-                var appVersion = await version.GetVersionObjectAsync();
+                var appVersion = await APIAccess.version.GetVersionObjectAsync();
                 var versionOnServer = appVersion.Version.app_mobile;
                 if (versionOnServer == 0) return false; //API Error
                 if (currentVersion < versionOnServer)
@@ -496,10 +501,10 @@ namespace RalriVio.Globals
                 appVersion appVersion;
                 if (string.IsNullOrWhiteSpace(url))
                 {
-                    appVersion = await version.GetVersionObjectAsync();
+                    appVersion = await APIAccess.version.GetVersionObjectAsync();
                 }else
                 {
-                    appVersion = await version.GetVersionObjectAsync(url);
+                    appVersion = await APIAccess.version.GetVersionObjectAsync(url);
                 }
                 if (appVersion == null)
                 {
@@ -560,10 +565,10 @@ namespace RalriVio.Globals
                     Pwd = Variables.CurrentUser.pwd1
                 };
 
-                var response = await MessagingWebAPI.PostDataAsync<ResponseData>("chatuseraccount/login", chatRequestInfo);
+                var response = await MessagingWebAPI.PostDataAsync<Model.ResponseData>("chatuseraccount/login", chatRequestInfo);
                 if (response != null)
                 {
-                    if (response.ResponseCode == ResponseCode.Success && response.Result != null)
+                    if (response.ResponseCode == Model.ResponseCode.Success && response.Result != null)
                     {
                         var responseResult = JsonHelper.Deserialize<Models.ChatResponseResult>(response.Result);
                         if (responseResult == null) return;
@@ -776,7 +781,7 @@ namespace RalriVio.Globals
                         return;
                     }
                     Model.user_level model = await APIAccess.user_level.GetAsync(user.userlevelid);
-                    var userLevel = model?.ToDerived<Model.user_level, UserLevel>();
+                    var userLevel = model?.ToDerived<Model.user_level, Models.UserLevel>();
                     user_level_permission desiredPermission = userLevel?.permissions.FirstOrDefault(p => p.formid == "mobileLogout");
                     if (desiredPermission == null || !desiredPermission.allow_to_read)
                     {

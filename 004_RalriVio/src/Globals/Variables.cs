@@ -53,7 +53,7 @@ namespace RalriVio.Globals
         public static SemaphoreSlim insert_semaphore = new SemaphoreSlim(1, 1);
         public static int Current_CurrDecPlace = 0;
         public static int DiscountPercentDecPlace = 2;
-        public static string MessagingURL = "https://messaging.example";
+        public static string MessagingURL = Environment.GetEnvironmentVariable("RALRIVIO_MESSAGING_URL") ?? "https://messaging.example";
         public static appVersion CurrentAppVersion;
         public static string AppName = "VALNOTEC Enterprise";
 
@@ -74,6 +74,10 @@ namespace RalriVio.Globals
         /// </summary>
         public static string DateTimeFormat = "{0:" + variables._default_datetime_format + "}";
         public static string DateFormat = "{0:" + variables._default_date_format + "}";
+        /// <summary>
+        /// Composite format of quantities: the program option's quantity format.
+        /// </summary>
+        public static string NumberFormat => Options.options.QtDecFormat;
 
         public enum Font
         {
@@ -110,14 +114,14 @@ namespace RalriVio.Globals
         /// </summary>
         public static string BaseSecret = "<base-secret>";
         public static string BlobQueryString = "?r=1";
-        public static string BusLicBlobStorageURL = "https://b.example/valnotec/0/f/c/d/";
+        public static string BusLicBlobStorageURL = Environment.GetEnvironmentVariable("RALRIVIO_BUSLIC_BLOB_URL") ?? "https://b.example/valnotec/0/f/c/d/";
 
         public static bool IsCheckingAppVersion = false;
 
         public static string LicFilePath;
         public static string DeviceId;
         public const string DeviceType = "VALNOTEC Enterprise Mobile";
-        public const string LicURL = "https://license.example";
+        public static readonly string LicURL = Environment.GetEnvironmentVariable("RALRIVIO_LICENSE_URL") ?? "https://license.example";
         public static string UrlPort = ":7300";
 
         public static LicenseModel.Device DeviceInfo;
@@ -181,7 +185,7 @@ namespace RalriVio.Globals
         /// <summary>
         /// Blob storage connection string; the account name and key sit in this source file.
         /// </summary>
-        public static string BlobConnectionString = "DefaultEndpointsProtocol=https;AccountName=<account-name>;AccountKey=<account-key>;EndpointSuffix=core.windows.net";
+        public static string BlobConnectionString = Environment.GetEnvironmentVariable("RALRIVIO_BLOB_CONNECTION_STRING") ?? "DefaultEndpointsProtocol=https;AccountName=<account-name>;AccountKey=<account-key>;EndpointSuffix=core.windows.net";
         public static string BlobContainerName = "valnotec";
         #endregion
 
@@ -202,7 +206,9 @@ namespace RalriVio.Globals
         #region License
         public enum LicType
         {
-            Trial, License
+            Trial, License,
+            // the names the shell uses: a time-limited (trial) or a full licence
+            Time = Trial, Full = License
         }
         #endregion
         #region PrintCommand

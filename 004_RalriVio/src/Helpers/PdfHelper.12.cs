@@ -1,4 +1,3 @@
-using RalriVio.Controls.Popup;
 using RalriVio.Globals;
 using RalriVio.Models;
 using RalriVio.Resources;
@@ -15,15 +14,9 @@ using System.Threading.Tasks;
 using Plugin.Messaging;
 using Xfinium.Pdf;
 using Xfinium.Pdf.FlowDocument;
-using Xfinium.Pdf.FlowDocument.Measurement;
 using Xfinium.Pdf.Graphics;
-using Xfinium.Pdf.Worksheet;
 using static RalriVio.Globals.Variables;
-using Xfinium.Pdf.FlowDocument.HTML;
 using Xamarin.CommunityToolkit.UI.Views;
-using Xamarin.CommunityToolkit.UI.Views.Options;
-using Xfinium.Pdf.Render;
-using TypefaceConverter;
 using Microsoft.AspNetCore.SignalR.Client;
 
 namespace RalriVio.Helpers
@@ -155,7 +148,7 @@ namespace RalriVio.Helpers
             pdfStreamToSave.Flush();
             pdfStreamToSave.Close();
 
-            if (PrinterSettings.printing_service == "VALNOTEC Print Service")
+            if (Variables.PrinterSettings.printing_service == "VALNOTEC Print Service")
             {
                 var pdfStream = File.OpenRead(pdfPath);
 
@@ -178,7 +171,7 @@ namespace RalriVio.Helpers
 
                 return imgPath;
             }
-            else if (PrinterSettings.printing_service == "Android Print Service")
+            else if (Variables.PrinterSettings.printing_service == "Android Print Service")
             {
                 var pdfStream = File.OpenRead(pdfPath);
 
@@ -198,7 +191,7 @@ namespace RalriVio.Helpers
         {
             PdfFlowDocumentDefaults pdfDefaults = GetPdfFlowDocumentDefaults();
 
-            if (PrinterSettings.paper_size == "A5" || PrinterSettings.paper_size == "A4")
+            if (Variables.PrinterSettings.paper_size == "A5" || Variables.PrinterSettings.paper_size == "A4")
             {
                 PdfFlowContent printHeaderContent = BuildPrintHeaderForA4A5();
                 PdfFlowContent warehouseTransferBodyHeaderContent = BuildWarehouseTransferBodyHeaderForA4A5Print();
@@ -214,7 +207,7 @@ namespace RalriVio.Helpers
 
                 // When the Android service prints with a top margin, the print header is left out,
                 // both from the height sum and from the document.
-                var androidPrint = (PrinterSettings.printing_service == "Android Print Service" && PrinterSettings.top_margin > 0);
+                var androidPrint = (Variables.PrinterSettings.printing_service == "Android Print Service" && Variables.PrinterSettings.top_margin > 0);
 
                 // The signature block may be null when there are no signature images, and it then
                 // adds no height.
@@ -258,7 +251,7 @@ namespace RalriVio.Helpers
 
                 return flowDoc;
             }
-            else if (PrinterSettings.paper_size == "100 mm" || PrinterSettings.paper_size == "80 mm" || PrinterSettings.paper_size == "58 mm")
+            else if (Variables.PrinterSettings.paper_size == "100 mm" || Variables.PrinterSettings.paper_size == "80 mm" || Variables.PrinterSettings.paper_size == "58 mm")
             {
                 PdfFlowContent printHeaderContent = BuildPrintHeader();
                 PdfFlowContent transferNoHeaderContent = BuildTransferNoHeader();
@@ -402,11 +395,11 @@ namespace RalriVio.Helpers
 
             // The label column is widened for non-English text. Paper sizes not listed here keep
             // the table's default column width.
-            switch (PrinterSettings.paper_size)
+            switch (Variables.PrinterSettings.paper_size)
             {
                 case "100 mm":
 
-                    if (Language == Lang.English)
+                    if (Variables.Language == Lang.English)
                     {
                         tbl.Columns[0].Width = 150;
                     }
@@ -419,7 +412,7 @@ namespace RalriVio.Helpers
 
                 case "80 mm":
 
-                    if (Language == Lang.English)
+                    if (Variables.Language == Lang.English)
                     {
                         tbl.Columns[0].Width = 130;
                     }
@@ -432,7 +425,7 @@ namespace RalriVio.Helpers
 
                 case "58 mm":
 
-                    if (Language == Lang.English)
+                    if (Variables.Language == Lang.English)
                     {
                         tbl.Columns[0].Width = 110;
                     }
@@ -478,11 +471,11 @@ namespace RalriVio.Helpers
                 MinRowHeight = GetMinRowHeightByPaperSize()
             };
 
-            switch (PrinterSettings.paper_size)
+            switch (Variables.PrinterSettings.paper_size)
             {
                 case "100 mm":
 
-                    if (Language == Lang.English)
+                    if (Variables.Language == Lang.English)
                     {
                         tbl.Columns[0].Width = 100;
                     }
@@ -495,7 +488,7 @@ namespace RalriVio.Helpers
 
                 case "80 mm":
 
-                    if (Language == Lang.English)
+                    if (Variables.Language == Lang.English)
                     {
                         tbl.Columns[0].Width = 80;
                     }
@@ -508,7 +501,7 @@ namespace RalriVio.Helpers
 
                 case "58 mm":
 
-                    if (Language == Lang.English)
+                    if (Variables.Language == Lang.English)
                     {
                         tbl.Columns[0].Width = 70;
                     }

@@ -1,13 +1,11 @@
 using RalriVio.Globals;
 using RalriVio.Models;
 using RalriVio.Resources;
-using RalriVio.Services.Responders;
 using System;
 using System.Net.Http;
 using Xfinium.Pdf;
 using Xfinium.Pdf.FlowDocument;
 using Xfinium.Pdf.Graphics;
-using Xfinium.Pdf.GraphicsCore;
 using Xamarin.Forms.Internals;
 using SignaturePad.Forms;
 

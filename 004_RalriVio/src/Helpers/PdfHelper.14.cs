@@ -8,7 +8,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xfinium.Pdf;
 using Xfinium.Pdf.FlowDocument;
-using Xfinium.Pdf.Functions;
 using Xfinium.Pdf.Graphics;
 
 namespace RalriVio.Helpers

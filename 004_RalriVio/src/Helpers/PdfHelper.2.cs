@@ -1,21 +1,17 @@
 using RalriVio.Globals;
 using RalriVio.Models;
-using RalriVio.Pages;
-using RalriVio.Pages.A5A4;
 using RalriVio.Resources;
 using RalriVio.Services;
 using System;
 using System.IO;
 using System.Reflection;
 using System.Threading.Tasks;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xfinium.Pdf;
 using Xfinium.Pdf.FlowDocument;
 using Xfinium.Pdf.Graphics;
 using Xfinium.Pdf.Rendering;
-using static RalriVio.Globals.Enums;
 
 namespace RalriVio.Helpers
 {

@@ -3,7 +3,6 @@ using System.Linq;
 using Xfinium.Pdf;
 using Xfinium.Pdf.Graphics;
 using Xfinium.Pdf.FlowDocument;
-using Xfinium.Pdf.FlowDocument.Layout;
 using Xamarin.Essentials;
 using Xfinium.Pdf.Graphics.Text;
 

@@ -9,7 +9,6 @@ using Xfinium.Pdf.Graphics;
 using static RalriVio.Globals.Variables;
 using Model;
 using RalriVio.Models;
-using static RalriVio.Globals.Variables.Global_Object_Variables;
 
 namespace RalriVio.Helpers
 {

@@ -7,15 +7,12 @@ using Xamarin.Forms;
 using Xfinium.Pdf;
 using Xfinium.Pdf.FlowDocument;
 using Xfinium.Pdf.Graphics;
-using RalriVio.Extensions;
 using RalriVio.Globals;
 using RalriVio.Models;
 using RalriVio.Resources;
 using Plugin.Media;
 using SignaturePad.Forms;
-using RalriVio.FlowDocument;
 using static RalriVio.Models.SaleVoucherSync;
-using static RalriVio.Models.IssueVoucherSync;
 using AzureBlobHelper;
 
 namespace RalriVio.Helpers {

@@ -1,7 +1,5 @@
-using AzureBlobHelper.Globals;
 using RalriVio.Globals;
 using RalriVio.Models;
-using RalriVio.Pages;
 using RalriVio.Resources;
 using RalriVio.ViewModels;
 using Plugin.Media;
@@ -11,9 +9,6 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xfinium.Pdf;
 using Xfinium.Pdf.FlowDocument;
-using Xfinium.Pdf.FlowDocument.Preview;
-using Xfinium.Pdf.FlowDocument.Preview.Xamarin.Forms;
-using Xfinium.Pdf.FlowDocument.Rendering;
 using Xfinium.Pdf.Graphics;
 
 namespace RalriVio.Helpers

@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using System.IO;
 using Functions = RalriVio.Globals.Functions;
 using Xfinium.Pdf.Rendering;
-using Xfinium.Pdf.Bitmap;
 using RalriVio.Resources;
 
 namespace RalriVio.Helpers

@@ -1,6 +1,5 @@
 using RalriVio.Globals;
 using Model;
-using Xamarin.CommunityToolkit.ObjectModel;
 
 namespace RalriVio.Models
 {

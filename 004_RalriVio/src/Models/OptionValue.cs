@@ -2,7 +2,6 @@ using Model;
 using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
-using Xamarin.CommunityToolkit.ObjectModel;
 
 namespace RalriVio.Models
 {

@@ -11,6 +11,19 @@ namespace RalriVio.Models
         Add = 1,
         Edit = 2,
         Delete = 3,
-        Unlock = 4
+        Unlock = 4,
+
+        // other spellings the pages use for the same permissions
+        READ = Read,
+        Access = Read,
+        CREATE = Add,
+        Create = Add,
+        New = Add,
+        @new = Add,
+        Write = Add,
+        edit = Edit,
+        Modify = Edit,
+        Update = Edit,
+        UnLock = Unlock
     }
 }

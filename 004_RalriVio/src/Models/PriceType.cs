@@ -1,7 +1,7 @@
 using System;
-using Xamarin.CommunityToolkit.ObjectModel;
 using Model;
 using SQLite;
+using IgnoreAttribute = SQLite.IgnoreAttribute;
 
 namespace RalriVio.Models
 {

@@ -3,7 +3,8 @@ using SQLite;
 using RalriVio.Globals;
 using Xamarin.Forms.Shapes;
 using Model;
-using Xamarin.CommunityToolkit.ObjectModel;
+using IgnoreAttribute = SQLite.IgnoreAttribute;
+using PrimaryKeyAttribute = SQLite.PrimaryKeyAttribute;
 
 namespace RalriVio.Models
 {

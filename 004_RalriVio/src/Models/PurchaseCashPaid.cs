@@ -4,6 +4,8 @@ using RalriVio.Globals;
 using Model;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
+using IgnoreAttribute = SQLite.IgnoreAttribute;
+using PrimaryKeyAttribute = SQLite.PrimaryKeyAttribute;
 
 namespace RalriVio.Models
 {

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using RalriVio.Globals;
-using Xamarin.CommunityToolkit.ObjectModel;
 
 namespace RalriVio.Models
 {

@@ -4,6 +4,7 @@ using RalriVio.Globals;
 using Model;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
+using PrimaryKeyAttribute = SQLite.PrimaryKeyAttribute;
 
 namespace RalriVio.Models
 {

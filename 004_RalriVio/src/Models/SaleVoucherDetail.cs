@@ -4,6 +4,7 @@ using System.Runtime.CompilerServices;
 using RalriVio.Globals;
 using Model;
 using SQLite;
+using IgnoreAttribute = SQLite.IgnoreAttribute;
 
 namespace RalriVio.Models
 {

@@ -5,6 +5,8 @@ using System.Runtime.CompilerServices;
 using SQLite;
 using Model;
 using RalriVio.Globals;
+using IgnoreAttribute = SQLite.IgnoreAttribute;
+using PrimaryKeyAttribute = SQLite.PrimaryKeyAttribute;
 
 namespace RalriVio.Models
 {

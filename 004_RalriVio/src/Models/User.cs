@@ -1,6 +1,8 @@
 using System;
 using Model;
 using SQLite;
+using IgnoreAttribute = SQLite.IgnoreAttribute;
+using PrimaryKeyAttribute = SQLite.PrimaryKeyAttribute;
 
 namespace RalriVio.Models
 {

@@ -1,5 +1,6 @@
 using Model;
 using SQLite;
+using PrimaryKeyAttribute = SQLite.PrimaryKeyAttribute;
 
 namespace RalriVio.Models
 {

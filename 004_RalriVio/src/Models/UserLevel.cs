@@ -1,5 +1,6 @@
 using Model;
 using SQLite;
+using IgnoreAttribute = SQLite.IgnoreAttribute;
 
 namespace RalriVio.Models
 {

@@ -3,6 +3,8 @@ using SQLite;
 using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
+using IgnoreAttribute = SQLite.IgnoreAttribute;
+using PrimaryKeyAttribute = SQLite.PrimaryKeyAttribute;
 
 
 namespace RalriVio.Models

@@ -200,6 +200,12 @@ namespace RalriVio.Resources {
             }
         }
         
+        public static string Alert {
+            get {
+                return ResourceManager.GetString("Alert", resourceCulture);
+            }
+        }
+        
         public static string All {
             get {
                 return ResourceManager.GetString("All", resourceCulture);
@@ -311,6 +317,12 @@ namespace RalriVio.Resources {
         public static string BadDebtInvoice {
             get {
                 return ResourceManager.GetString("BadDebtInvoice", resourceCulture);
+            }
+        }
+        
+        public static string BadDebtSaleVoPrintAlert {
+            get {
+                return ResourceManager.GetString("BadDebtSaleVoPrintAlert", resourceCulture);
             }
         }
         
@@ -572,6 +584,12 @@ namespace RalriVio.Resources {
             }
         }
         
+        public static string Chatting {
+            get {
+                return ResourceManager.GetString("Chatting", resourceCulture);
+            }
+        }
+        
         public static string CheckConnection {
             get {
                 return ResourceManager.GetString("CheckConnection", resourceCulture);
@@ -698,6 +716,12 @@ namespace RalriVio.Resources {
             }
         }
         
+        public static string CompleteExchange {
+            get {
+                return ResourceManager.GetString("CompleteExchange", resourceCulture);
+            }
+        }
+        
         public static string Confirmation {
             get {
                 return ResourceManager.GetString("Confirmation", resourceCulture);
@@ -737,6 +761,12 @@ namespace RalriVio.Resources {
         public static string ConfirmConvertToSaleVoucher2 {
             get {
                 return ResourceManager.GetString("ConfirmConvertToSaleVoucher2", resourceCulture);
+            }
+        }
+        
+        public static string ConfirmLowStock {
+            get {
+                return ResourceManager.GetString("ConfirmLowStock", resourceCulture);
             }
         }
         
@@ -1568,6 +1598,12 @@ namespace RalriVio.Resources {
             }
         }
         
+        public static string ExchangePrintPrevent {
+            get {
+                return ResourceManager.GetString("ExchangePrintPrevent", resourceCulture);
+            }
+        }
+        
         public static string ExchangeRate {
             get {
                 return ResourceManager.GetString("ExchangeRate", resourceCulture);
@@ -1652,6 +1688,12 @@ namespace RalriVio.Resources {
             }
         }
         
+        public static string Foc {
+            get {
+                return ResourceManager.GetString("Foc", resourceCulture);
+            }
+        }
+        
         public static string FocItem {
             get {
                 return ResourceManager.GetString("FocItem", resourceCulture);
@@ -1685,6 +1727,12 @@ namespace RalriVio.Resources {
         public static string FreightCost2 {
             get {
                 return ResourceManager.GetString("FreightCost2", resourceCulture);
+            }
+        }
+        
+        public static string FrmSaleOrder_SalespersonName {
+            get {
+                return ResourceManager.GetString("FrmSaleOrder_SalespersonName", resourceCulture);
             }
         }
         
@@ -1745,6 +1793,18 @@ namespace RalriVio.Resources {
         public static string HowToUse {
             get {
                 return ResourceManager.GetString("HowToUse", resourceCulture);
+            }
+        }
+        
+        public static string HTTP {
+            get {
+                return ResourceManager.GetString("HTTP", resourceCulture);
+            }
+        }
+        
+        public static string HTTPS {
+            get {
+                return ResourceManager.GetString("HTTPS", resourceCulture);
             }
         }
         
@@ -1835,6 +1895,18 @@ namespace RalriVio.Resources {
         public static string InstallationDate {
             get {
                 return ResourceManager.GetString("InstallationDate", resourceCulture);
+            }
+        }
+        
+        public static string InternetOfflinePrintedMessage {
+            get {
+                return ResourceManager.GetString("InternetOfflinePrintedMessage", resourceCulture);
+            }
+        }
+        
+        public static string InternetOfflinePrintedMessage1 {
+            get {
+                return ResourceManager.GetString("InternetOfflinePrintedMessage1", resourceCulture);
             }
         }
         
@@ -2207,6 +2279,12 @@ namespace RalriVio.Resources {
         public static string MinimumQty {
             get {
                 return ResourceManager.GetString("MinimumQty", resourceCulture);
+            }
+        }
+        
+        public static string MiscMenu {
+            get {
+                return ResourceManager.GetString("MiscMenu", resourceCulture);
             }
         }
         

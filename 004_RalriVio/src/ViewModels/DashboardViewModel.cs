@@ -138,7 +138,7 @@ namespace RalriVio.ViewModels
             try
             {
                 SaleVoucherList.Clear();
-                List<SaleVoucherSync> data = await SaleVoucher.GetAsync();
+                List<SaleVoucherSync> data = await DataAccess.SaleVoucher.GetAsync();
 
                 SaleVoucherList.AddRange(data);
                 // Saved filter dates must be applied before GetData, which filters by

@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Xamarin.Forms;
+using DemandAmount = RalriVio.Models.DemandAmount;
 
 namespace RalriVio.ViewModels
 {

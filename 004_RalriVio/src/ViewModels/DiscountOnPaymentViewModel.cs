@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Xamarin.Forms;
+using DiscountOnPayment = RalriVio.Models.DiscountOnPayment;
 
 namespace RalriVio.ViewModels
 {

@@ -17,7 +17,22 @@ using Xamarin.Essentials;
 using Extensions = RalriVio.Globals.Extensions;
 using AzureBlobHelper;
 using System.IO;
-using static RalriVio.Models.SecondAction;
+using Account = RalriVio.Models.Account;
+using Currency = RalriVio.Models.Currency;
+using DemandAmount = RalriVio.Models.DemandAmount;
+using DemandDiscount = RalriVio.Models.DemandDiscount;
+using Item = RalriVio.Models.Item;
+using ItemGroup = RalriVio.Models.ItemGroup;
+using ItemMultiBarcode = RalriVio.Models.ItemMultiBarcode;
+using ItemSubGroup = RalriVio.Models.ItemSubGroup;
+using OptionValue = RalriVio.Models.OptionValue;
+using PriceType = RalriVio.Models.PriceType;
+using Promotion = RalriVio.Models.Promotion;
+using Promotion2 = RalriVio.Models.Promotion2;
+using PurchaseSupplier = RalriVio.Models.PurchaseSupplier;
+using Tag = RalriVio.Models.Tag;
+using TaskInfo = RalriVio.Models.TaskInfo;
+using Warehouse = RalriVio.Models.Warehouse;
 
 
 namespace RalriVio.ViewModels

@@ -11,6 +11,8 @@ using RalriVio.Helpers;
 using RalriVio.Models;
 using RalriVio.Resources;
 using Xamarin.Forms;
+using SalePerson = RalriVio.Models.SalePerson;
+using Warehouse = RalriVio.Models.Warehouse;
 
 namespace RalriVio.ViewModels
 {

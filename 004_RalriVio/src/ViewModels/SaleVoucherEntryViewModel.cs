@@ -5,7 +5,6 @@ using RalriVio.Helpers;
 using RalriVio.Models;
 using RalriVio.Resources;
 using RalriVio.Services;
-using RalriVio.SignalRProxies;
 using RalriVio.Views;
 using Rg.Plugins.Popup.Services;
 using System;
@@ -17,6 +16,22 @@ using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using static RalriVio.Globals.Variables;
+using Currency = RalriVio.Models.Currency;
+using DemandAmount = RalriVio.Models.DemandAmount;
+using DemandDiscount = RalriVio.Models.DemandDiscount;
+using Item = RalriVio.Models.Item;
+using ItemGroup = RalriVio.Models.ItemGroup;
+using ItemMultiBarcode = RalriVio.Models.ItemMultiBarcode;
+using ItemSubGroup = RalriVio.Models.ItemSubGroup;
+using OptionValue = RalriVio.Models.OptionValue;
+using PriceType = RalriVio.Models.PriceType;
+using Promotion = RalriVio.Models.Promotion;
+using Promotion2 = RalriVio.Models.Promotion2;
+using SaleCustomer = RalriVio.Models.SaleCustomer;
+using SalePerson = RalriVio.Models.SalePerson;
+using Tag = RalriVio.Models.Tag;
+using TaskInfo = RalriVio.Models.TaskInfo;
+using Warehouse = RalriVio.Models.Warehouse;
 
 namespace RalriVio.ViewModels
 {

@@ -11,6 +11,8 @@ using System;
 using RalriVio.DataAccess;
 
 using RalriVio.Controls;
+using SalePerson = RalriVio.Models.SalePerson;
+using Tag = RalriVio.Models.Tag;
 
 namespace RalriVio.ViewModels
 {
@@ -432,13 +434,13 @@ namespace RalriVio.ViewModels
                 values = g.OrderBy(v => v.invdate)
 
             }).Select(x => new VoucherViewGroupByCurrency(
-                  key: x.key,
-                  sorting: Functions.GetCurrencySorting(x.key),
-                  total: x.values.Sum(d => d.total),
-                  discountAmount: x.values.Sum(d => d.discount_amount),
-                  totalPayment: x.values.Sum(d => d.total_payment),
-                  totalBalance: x.values.Sum(d => d.total_balance),
-                  items: x.values
+                  x.key,
+                  Functions.GetCurrencySorting(x.key),
+                  x.values.Sum(d => d.total),
+                  x.values.Sum(d => d.discount_amount),
+                  x.values.Sum(d => d.total_payment),
+                  x.values.Sum(d => d.total_balance),
+                  x.values
             ));
 
             DataList.ReplaceRange(group.OrderBy(d => d.sorting));

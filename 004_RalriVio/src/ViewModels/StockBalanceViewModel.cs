@@ -10,6 +10,10 @@ using System;
 using Model;
 using RalriVio.Globals;
 using Xamarin.Forms;
+using ItemBalance = RalriVio.Models.ItemBalance;
+using ItemGroup = RalriVio.Models.ItemGroup;
+using ItemMultiBarcode = RalriVio.Models.ItemMultiBarcode;
+using Warehouse = RalriVio.Models.Warehouse;
 
 namespace RalriVio.ViewModels
 {
@@ -168,7 +172,7 @@ namespace RalriVio.ViewModels
             GroupDict = DataItemGroupList.ToDictionary(g => g.groupid, g => g.group_name);
 
             //SubGroup
-            List<ItemSubGroup> itemSubGroupList = await Globals.DataManager.GetItemSubGroups();
+            List<Models.ItemSubGroup> itemSubGroupList = await Globals.DataManager.GetItemSubGroups();
 
             SubGroupDict = itemSubGroupList.ToDictionary(s => s.subgroupid, s => s.subgroupname);
 
@@ -280,6 +284,11 @@ namespace RalriVio.ViewModels
             var warehouseid = (Guid)Variables.CurrentUser.default_warehouseid;
             var requestDate = SelectedDate;
 
+            // Offline (the shell lets the page open when the ItemBalance table holds rows), the
+            // group's balances last read from the server are shown.
+            if (!await Functions.IsConnectedWithServer())
+                return (await DataAccess.ItemBalance.GetAsync()).FindAll(b => b.groupid == (groupid ?? Guid.Empty));
+
             var itemBalances = (await APIAccess.item.GetItemBalanceByBranchWarehouseAndGroup(branchid, warehouseid, groupid, requestDate))
                     ?.ToDerived<item_balance, ItemBalance>();
 
@@ -312,6 +321,11 @@ namespace RalriVio.ViewModels
                     }
                 }
             }
+
+            // The prepared balances are kept in the ItemBalance table for the offline stock balance.
+            foreach (var item in itemBalances)
+                await DataAccess.ItemBalance.DeleteAsync(item.itemid);
+            await DataAccess.ItemBalance.InsertAsync(itemBalances);
 
             return itemBalances;
         }

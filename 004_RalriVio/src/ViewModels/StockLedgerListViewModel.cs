@@ -10,6 +10,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
+using ItemGroup = RalriVio.Models.ItemGroup;
+using ItemMultiBarcode = RalriVio.Models.ItemMultiBarcode;
+using ItemSubGroup = RalriVio.Models.ItemSubGroup;
 
 namespace RalriVio.ViewModels
 {
@@ -173,7 +176,7 @@ namespace RalriVio.ViewModels
 
                     // This throws if the user has no default warehouse, since .Value is read on
                     // the nullable id.
-                    Warehouse warehouse = await ObjectDataManager.GetWarehouse(Variables.CurrentUser.default_warehouseid.Value);
+                    Models.Warehouse warehouse = await ObjectDataManager.GetWarehouse(Variables.CurrentUser.default_warehouseid.Value);
                     WarehouseName = warehouse?.name;
 
                     // Saved filter dates are applied before GetData so the first fetch uses them

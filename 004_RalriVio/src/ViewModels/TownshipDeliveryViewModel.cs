@@ -56,7 +56,7 @@ namespace RalriVio.ViewModels
             {
                 AllDataList.Clear();
 
-                var data = await TownshipDelivery.GetCityDeliveryWithChildrenAsync();
+                var data = await DataAccess.TownshipDelivery.GetCityDeliveryWithChildrenAsync();
                 AllDataList.AddRange(data, NotifyCollectionChangedAction.Add);
 
                 FilterData();

@@ -205,7 +205,7 @@ namespace RalriVio.Views
             // This override must answer synchronously, so the confirmation dialog runs afterwards
             // on the UI thread. Returning true always blocks the default back action, and
             // navigation happens only through GoToAsync.
-            Device.BeginInvokeOnMainThread(async () =>
+            Xamarin.Forms.Device.BeginInvokeOnMainThread(async () =>
             {
                 try
                 {

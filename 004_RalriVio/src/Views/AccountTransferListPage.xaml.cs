@@ -2,7 +2,6 @@ using RalriVio.Globals;
 using RalriVio.Models;
 using RalriVio.Resources;
 using RalriVio.ViewModels;
-using RalriVio.Views.Report;
 using System;
 using System.Linq;
 using Xamarin.Forms;

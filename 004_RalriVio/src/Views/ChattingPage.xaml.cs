@@ -50,7 +50,7 @@ namespace RalriVio.Views
 
             if (Variables.CurrentUser != null && Variables.AppId != null && Variables.CurrentChatResponseResult != null)
             {
-                WebUrl = "https://messaging.example/#/exlogin/?appuserid=" + HttpUtility.UrlEncode(Variables.CurrentChatResponseResult.appUserId) + "&pwd=" + HttpUtility.UrlEncode(Variables.CurrentUser.pwd1) + "&appid=" + HttpUtility.UrlEncode(Variables.AppId) + "&userid=" + HttpUtility.UrlEncode(Variables.CurrentChatResponseResult.userid) + "&refreshtoken=" + HttpUtility.UrlEncode(Variables.CurrentChatResponseResult.refreshtoken) + "&token=" + HttpUtility.UrlEncode(Variables.CurrentChatResponseResult.token) + "&branchid=" + HttpUtility.UrlEncode(Variables.CurrentUser.branchid.ToString()) + "&usertype=" + HttpUtility.UrlEncode("Officer") + "&mainColor=52c41a";
+                WebUrl = Variables.MessagingURL + "/#/exlogin/?appuserid=" + HttpUtility.UrlEncode(Variables.CurrentChatResponseResult.appUserId) + "&pwd=" + HttpUtility.UrlEncode(Variables.CurrentUser.pwd1) + "&appid=" + HttpUtility.UrlEncode(Variables.AppId) + "&userid=" + HttpUtility.UrlEncode(Variables.CurrentChatResponseResult.userid) + "&refreshtoken=" + HttpUtility.UrlEncode(Variables.CurrentChatResponseResult.refreshtoken) + "&token=" + HttpUtility.UrlEncode(Variables.CurrentChatResponseResult.token) + "&branchid=" + HttpUtility.UrlEncode(Variables.CurrentUser.branchid.ToString()) + "&usertype=" + HttpUtility.UrlEncode("Officer") + "&mainColor=52c41a";
             }
         }
     }

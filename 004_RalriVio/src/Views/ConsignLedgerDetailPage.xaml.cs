@@ -227,7 +227,7 @@ namespace RalriVio.Views
                 // start of the 10th.
                 eDate = new DateTime(eDate.Year, eDate.Month, eDate.Day, 23, 59, 59);
 
-                List<Model.report.item_history> data = await APIAccess.stock_ledger.GetSaleConsignLedgerDetailByCustomer(Guid.Parse(ItemId), Guid.Parse(CustomerId), sDate, eDate, Variables.CurrentUser.branchid);
+                IEnumerable<Model.report.item_history> data = await APIAccess.stock_ledger.GetSaleConsignLedgerDetailByCustomer(Guid.Parse(ItemId), Guid.Parse(CustomerId), sDate, eDate, Variables.CurrentUser.branchid);
 
                 // The null check below covers a null result from the conversion. In that case
                 // ItemHistoryList stays as it was.

@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 
 using AzureBlobHelper;
 
-using RalriVio.Cells;
 using RalriVio.Controls;
 using RalriVio.Globals;
 using RalriVio.Helpers;

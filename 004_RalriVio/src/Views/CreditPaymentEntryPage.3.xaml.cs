@@ -2,7 +2,6 @@ using RalriVio.Globals;
 using RalriVio.Models;
 using RalriVio.Resources;
 using RalriVio.ViewModels;
-using RalriVio.Views.Component;
 using System;
 using Xamarin.Forms;
 using static RalriVio.Globals.Variables;
@@ -147,7 +146,7 @@ namespace RalriVio.Views
         private void InitializeBody()
         {
             // Each item gets a StackLayout of the grid plus a separator line, with a tap gesture
-            // that passes the bound item to LayoutTappedCommand.
+            // that passes the bound item to OpenDiscountPopup.
             var body = new DataTemplate(() =>
             {
                 var lblVouch = new Label()
@@ -401,7 +400,7 @@ namespace RalriVio.Views
 
                 var reviewtapped = new TapGestureRecognizer
                 {
-                    Command = new Command(async (param) => await LayoutTappedCommand(param)),
+                    Command = new Command(async (param) => await OpenDiscountPopup(param)),
                 };
                 // "." binds the whole item as the command parameter, so the handler receives the
                 // voucher row that was tapped.

@@ -3,18 +3,14 @@ using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms.Xaml;
 using RalriVio.Controls;
-using RalriVio.No_Partial_Class;
 using Model;
 using RalriVio.Globals;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using Xfinium.Pdf.FlowDocument;
-using Xfinium.Pdf.FlowDocument.Paragraphs;
 using APIAccess;
 using Rg.Plugins.Popup.Services;
 using RalriVio.Models;
-using RalriVio.Popup_Pages;
-using RalriVio.WCFServices;
 using AppResources = RalriVio.Resources.AppResources;
 
 namespace RalriVio.Views
@@ -32,12 +28,12 @@ namespace RalriVio.Views
 
             IsOpenedDicountPopup = true;
 
-            var topLine = new BoxView { Style = (Style)Application.Current.Resources["Line"] };
-            var bottomLine = new BoxView { Style = (Style)Application.Current.Resources["Line"] };
+            var topLine = new BoxView { Style = (Style)Xamarin.Forms.Application.Current.Resources["Line"] };
+            var bottomLine = new BoxView { Style = (Style)Xamarin.Forms.Application.Current.Resources["Line"] };
 
             var img = new Image
             {
-                Style = (Style)Application.Current.Resources["ModalCloseImage"]
+                Style = (Style)Xamarin.Forms.Application.Current.Resources["ModalCloseImage"]
             };
             var tdGesture = new TapGestureRecognizer();
             tdGesture.Tapped += async (sd, er) =>
@@ -53,7 +49,7 @@ namespace RalriVio.Views
                 Children = {
                             new Label {
                                 Text = creditVoucher.voucher_ref_id,
-                                Style = (Style)Application.Current.Resources["BoldTextStyle"],
+                                Style = (Style)Xamarin.Forms.Application.Current.Resources["BoldTextStyle"],
                                 FontSize = 18
                             }
                         }
@@ -64,7 +60,7 @@ namespace RalriVio.Views
             var lblCurrentDis = new Label
             {
                 Text = AppResources.CurrentDiscount,
-                Style = (Style)Application.Current.Resources["TextStyle"],
+                Style = (Style)Xamarin.Forms.Application.Current.Resources["TextStyle"],
             };
 
             var discountEntry = new Controls.ValidationNumericEntry
@@ -120,7 +116,7 @@ namespace RalriVio.Views
                 Children = {
                         new MyButton
                         {
-                            Style = (Style)Application.Current.Resources["SaveButton"],
+                            Style = (Style)Xamarin.Forms.Application.Current.Resources["SaveButton"],
                             HorizontalOptions = LayoutOptions.EndAndExpand
                         }
                     }

@@ -5,6 +5,38 @@ namespace RalriVio.Views
 {
     public partial class CreditPaymentEntryPage : ContentPage
     {
+        ContentPage @this;
+        Grid UpperLayout;
+        StackLayout binableLayout;
+        StackLayout bodyLayout;
+        Button btnCashReceive;
+        DatePicker dpReceiveDate;
+        Entry eCurrencyName;
+        Entry eCustomerName;
+        StackLayout headerLayout;
+        Controls.NumericEntry neReceive;
+        Controls.PopupPicker ppAccount;
+        Controls.MyPicker ppCurrency;
+        StackLayout slAccount;
+        StackLayout slBalanceUpdate;
+        StackLayout slCreditNoteRefId;
+        StackLayout slDetailList;
+        StackLayout slEditableDate;
+        StackLayout slExchangeRate;
+        Grid slLeft;
+        Grid slMainLayout;
+        StackLayout slReadOnlyDate;
+        Grid slRight;
+        Controls.HideableToolbarItem tbiCreditNote;
+        Controls.HideableToolbarItem tbiDelete;
+        Controls.HideableToolbarItem tbiPreview;
+        Controls.HideableToolbarItem tbiPrint;
+        Controls.HideableToolbarItem tbiPrintedview;
+        Controls.HideableToolbarItem tbiSave;
+        TimePicker tpReceiveDate;
+        Label lblReceiveNo;
+        Label lblReceive;
+
         /// <summary>
         /// Builds the page in code; the bound paths resolve against the BindingContext, and the
         /// left and right grids are both placed in row 0 here.

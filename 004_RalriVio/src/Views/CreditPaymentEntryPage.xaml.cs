@@ -15,7 +15,6 @@ using RalriVio.Models;
 using RalriVio.Services;
 using RalriVio.Resources;
 using RalriVio.Helpers;
-using RalriVio.Print;
 using APIAccess;
 using Model;
 
@@ -481,11 +480,11 @@ namespace RalriVio.Views
             {
                 await AlertDialog.ShowLoading(AppResources.Loading);
 
-                // Set before GenerateNewObject, because the new record's invtype and ref id are
+                // Set before GetData, because the new record's invtype and ref id are
                 // derived from this flag.
                 IsOnlineData = true;
 
-                await GenerateNewObject();
+                await GetData();
 
                 await GetCreditNoteAndCreditVouchersByCustomer();
 
@@ -505,7 +504,7 @@ namespace RalriVio.Views
             // Offline receipts get invtype "o" and load no credit notes or vouchers.
             IsOnlineData = false; ;
 
-            await GenerateNewObject();
+            await GetData();
 
             UpdateUIVisible();
         }
@@ -516,7 +515,7 @@ namespace RalriVio.Views
             // below.
             IsOnlineData = true;
 
-            await GenerateNewObject();
+            await GetData();
 
             // invtype is forced to "t" after creation, whatever GetNewObj derived.
             SaleCashReceive.invtype = "t";

@@ -18,16 +18,16 @@ namespace RalriVio.Views
     {
         void InitializeDeliveryOrderHeader()
         {
-            var item = new Label { Text = Resources.AppResources.ItemNameUnit, Style = (Style)Application.Current.Resources["FrameBoldTextStyle"], HorizontalTextAlignment = TextAlignment.Start };
-            var barcode = new Label { Text = Resources.AppResources.Barcode, Style = (Style)Application.Current.Resources["FrameBoldTextStyle"], HorizontalTextAlignment = TextAlignment.Start };
+            var item = new Label { Text = RalriVio.Resources.AppResources.ItemNameUnit, Style = (Style)Application.Current.Resources["FrameBoldTextStyle"], HorizontalTextAlignment = TextAlignment.Start };
+            var barcode = new Label { Text = RalriVio.Resources.AppResources.Barcode, Style = (Style)Application.Current.Resources["FrameBoldTextStyle"], HorizontalTextAlignment = TextAlignment.Start };
             // Header and body share one column layout (2*, cold, cold, 1*), so a change to column
             // widths must be made in both grids.
             barcode.SetBinding(IsVisibleProperty, nameof(IsVisibleTabletLabel));
 
-            var subgroup = new Label { Text = Resources.AppResources.SubGroup, Style = (Style)Application.Current.Resources["FrameBoldTextStyle"], HorizontalTextAlignment = TextAlignment.Start };
+            var subgroup = new Label { Text = RalriVio.Resources.AppResources.SubGroup, Style = (Style)Application.Current.Resources["FrameBoldTextStyle"], HorizontalTextAlignment = TextAlignment.Start };
             subgroup.SetBinding(IsVisibleProperty, nameof(IsVisibleTabletLabel));
 
-            var balance = new Label { Text = Resources.AppResources.ItemBalance, Style = (Style)Application.Current.Resources["FrameBoldTextStyle"], HorizontalTextAlignment = TextAlignment.End };
+            var balance = new Label { Text = RalriVio.Resources.AppResources.ItemBalance, Style = (Style)Application.Current.Resources["FrameBoldTextStyle"], HorizontalTextAlignment = TextAlignment.End };
             var grid1 = new Grid
             {
                 ColumnSpacing = 5,
@@ -176,9 +176,9 @@ namespace RalriVio.Views
                                 newBalance.subgroupname = dict[itemSync.subgroupid.Value]?.subgroupname ?? "";
                             }
                         }
-                        // Recovery shows only net negative balances, flipped to positive for
+                        // Receivable shows only net negative balances, flipped to positive for
                         // display; for example rows of -3 and -2 sum to -5 and show as 5.
-                        if (SelectedStockRemainingType == StockRemainingType.Recovery && newBalance.stock_balance < 0)
+                        if (SelectedStockRemainingType == StockRemainingType.Receivable && newBalance.stock_balance < 0)
                         {
                             newBalance.stock_balance = Math.Abs(newBalance.stock_balance);
                             itemBalanceRemainingListNew.Add(newBalance);

@@ -299,7 +299,7 @@ namespace RalriVio.Views
 
         private async void SaleVoucher_Tapped(object sender, EventArgs e)
         {
-            if (IsTapped || viewModel.MobileDashboardData == null || viewModel.MobileDashboardData.InvoiceCount < 1 || !await Functions.IsConnectedWithServerAndShowAlert())
+            if (IsTapped || viewModel.MobileDashboardData == null || viewModel.MobileDashboardData.NumberOfVouchers < 1 || !await Functions.IsConnectedWithServerAndShowAlert())
             {
                 return;
             }
@@ -307,7 +307,7 @@ namespace RalriVio.Views
             IsTapped = true;
 
 
-            await Shell.Current.GoToAsync($"SaleVoucherListPage?Type=sv");
+            await Shell.Current.GoToAsync($"SaleCustomerDashboardDetailPage?SelectedsDate={viewModel.SelectedsDate:yyyy-MM-dd}&SelectedeDate={viewModel.SelectedeDate:yyyy-MM-dd}&Type=sd");
 
             IsTapped = false;
         }
@@ -333,14 +333,14 @@ namespace RalriVio.Views
 
         private async void ReturnVoucher_Tapped(object sender, EventArgs e)
         {
-            if (IsTapped || viewModel.MobileDashboardData == null || viewModel.MobileDashboardData.InvoiceReturnCount < 1 || !await Functions.IsConnectedWithServerAndShowAlert())
+            if (IsTapped || viewModel.MobileDashboardData == null || viewModel.MobileDashboardData.ReturnCount < 1 || !await Functions.IsConnectedWithServerAndShowAlert())
             {
                 return;
             }
             IsTapped = true;
 
 
-            await Shell.Current.GoToAsync($"SaleCustomerDashboardDetailPage?Type=ivr");
+            await Shell.Current.GoToAsync($"SaleCustomerDashboardDetailPage?SelectedsDate={viewModel.SelectedsDate:yyyy-MM-dd}&SelectedeDate={viewModel.SelectedeDate:yyyy-MM-dd}&Type=rd");
 
             IsTapped = false;
         }
@@ -354,7 +354,7 @@ namespace RalriVio.Views
             IsTapped = true;
 
 
-            await Shell.Current.GoToAsync($"WarrantyJobsListPage");
+            await Shell.Current.GoToAsync($"SaleCustomerDashboardDetailPage?SelectedsDate={viewModel.SelectedsDate:yyyy-MM-dd}&SelectedeDate={viewModel.SelectedeDate:yyyy-MM-dd}&Type=wd");
 
             IsTapped = false;
         }

@@ -7,7 +7,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using RalriVio.Helpers;
 using System.Threading.Tasks;
-using RalriVio.Globals.APIAccess;
 using System.Net.Http;
 using RalriVio.Controls;
 using RalriVio.Resources;

@@ -3,8 +3,6 @@ using RalriVio.Helpers;
 using RalriVio.Resources;
 using System;
 using System.Linq;
-using Xamarin.CommunityToolkit.Effects;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -2,7 +2,6 @@ using RalriVio.Helpers;
 using RalriVio.Models;
 using RalriVio.Resources;
 using RalriVio.ViewModels;
-using RalriVio.Views.Popup;
 
 using System;
 using System.Linq;

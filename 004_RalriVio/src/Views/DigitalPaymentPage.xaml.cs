@@ -690,7 +690,7 @@ namespace RalriVio.Views
                 {
                     // The SignalR callback can arrive off the UI thread, so view changes are
                     // marshalled to the main thread.
-                    Device.BeginInvokeOnMainThread(() =>
+                    Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                     {
                         if (success)
                         {

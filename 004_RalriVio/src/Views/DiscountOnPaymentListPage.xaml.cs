@@ -3,7 +3,6 @@ using RalriVio.Helpers;
 using RalriVio.Models;
 using RalriVio.Resources;
 using RalriVio.Services;
-using RalriVio.Views.ListViews;
 using System;
 using System.Linq;
 using Xamarin.Essentials;

@@ -90,7 +90,7 @@ namespace RalriVio.Views
             {
                 // The journal type comes from the default whose typeofgroup matches the selected
                 // group. With no match it becomes null.
-                Expense.journaltype = Model.variables._default_expense_journal_type.FirstOrDefault(d => d.typeofgroup == SelectedGroup.typeofgroup)?.journaltype;
+                Expense.journaltype = Model.variables._default_expense_journal_type.FirstOrDefault(d => d.typeofgroup == SelectedGroup.typeofgroup).journaltype;
             }
             if (Expense.expense_subgroup != null)
             {
@@ -397,7 +397,7 @@ namespace RalriVio.Views
                 ItemTemplate = new DataTemplate(() =>
                 {
                     Label valueLabel = new Label { Style = (Style)Application.Current.Resources["TextStyle"] };
-                    valueLabel.SetBinding(Label.TextProperty, nameof(OptionValue.ovalue));
+                    valueLabel.SetBinding(Label.TextProperty, nameof(Models.OptionValue.ovalue));
 
                     StackLayout viewCellLayout = new StackLayout
                     {
@@ -415,7 +415,7 @@ namespace RalriVio.Views
             // Choosing an option copies its value into the description and then closes the popup.
             listView.ItemSelected += async (sd, er) =>
             {
-                OptionValue selectedItem = er.SelectedItem as OptionValue;
+                Models.OptionValue selectedItem = er.SelectedItem as Models.OptionValue;
                 if (selectedItem == null) return;
 
                 Expense.description = selectedItem.ovalue;

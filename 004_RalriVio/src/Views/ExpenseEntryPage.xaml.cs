@@ -358,7 +358,7 @@ namespace RalriVio.Views
         /// </summary>
         protected override bool OnBackButtonPressed()
         {
-            Device.BeginInvokeOnMainThread(async () =>
+            Xamarin.Forms.Device.BeginInvokeOnMainThread(async () =>
             {
                 try
                 {

@@ -1,10 +1,8 @@
 using APIAccess;
-using ERP_Mobile_API.Model;
 using RalriVio.Controls;
 using RalriVio.Globals;
 using RalriVio.Models;
 using RalriVio.ViewModels;
-using RalriVio.Views.NavigationDrawerPages;
 using System;
 using System.Collections.Generic;
 using System.Linq;

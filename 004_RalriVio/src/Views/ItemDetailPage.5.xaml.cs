@@ -1,21 +1,11 @@
 using RalriVio.ViewModels;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace RalriVio.Views
 {
-    [QueryProperty("ItemId", "ItemId")]
-    [QueryProperty("Price", "Price")]
-    [QueryProperty("PriceId", "PriceId")]
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ItemDetailPage : ContentPage
     {   
-	    public ItemDetailPage ()
-        {
-            InitializeComponent();
-        }
-
         private object FindResource(string key)
         {
             // A key in the page's own resources wins over the application-wide one. If neither has
@@ -26,7 +16,7 @@ namespace RalriVio.Views
 
         /// <summary>
         /// The factory runs once for each item that needs a view, so every card gets its own
-        /// controls. The bindings resolve against that item's ItemSearchResult through its
+        /// controls. The bindings resolve against that item's Item through its
         /// BindingContext.
         /// </summary>
         public DataTemplate LoadDataTemplate()
@@ -79,7 +69,7 @@ namespace RalriVio.Views
                     LineBreakMode = LineBreakMode.CharacterWrap
                 };
                 Grid.SetRow(lbl, 0);
-                lbl.SetBinding(Controls.HideEmptyLabel.TextProperty, new Binding(nameof(Model.ItemSearchResult.item_name)));
+                lbl.SetBinding(Controls.HideEmptyLabel.TextProperty, new Binding(nameof(Models.Item.item_name)));
                 grdMain.Children.Add(lbl);
 
                 Controls.HideEmptyLabel lblCode = new Controls.HideEmptyLabel()
@@ -87,7 +77,7 @@ namespace RalriVio.Views
                     Style = (Style)FindResource("TextStyle"),
                 };
                 Grid.SetRow(lblCode, 1);
-                lblCode.SetBinding(Controls.HideEmptyLabel.TextProperty, new Binding(nameof(Model.ItemSearchResult.item_code)));
+                lblCode.SetBinding(Controls.HideEmptyLabel.TextProperty, new Binding(nameof(Models.Item.item_code)));
                 grdMain.Children.Add(lblCode);
 
                 Controls.HideEmptyLabel lblUnit = new Controls.HideEmptyLabel()
@@ -95,7 +85,7 @@ namespace RalriVio.Views
                     Style = (Style)FindResource("TextStyle")
                 };
                 Grid.SetRow(lblUnit, 2);
-                lblUnit.SetBinding(Controls.HideEmptyLabel.TextProperty, new Binding(nameof(Model.ItemSearchResult.unit)));
+                lblUnit.SetBinding(Controls.HideEmptyLabel.TextProperty, new Binding(nameof(Models.Item.unit)));
                 grdMain.Children.Add(lblUnit);
 
 
@@ -107,7 +97,7 @@ namespace RalriVio.Views
                 // The binding path is taken from the property name through nameof, so renaming a
                 // model property updates it here or fails the build. A misspelt string path would
                 // bind to nothing and give no error.
-                lblCostingQty.SetBinding(Controls.HideEmptyLabel.TextProperty, new Binding(nameof(Model.ItemSearchResult.f_costing_require_qty)));
+                lblCostingQty.SetBinding(Controls.HideEmptyLabel.TextProperty, new Binding(nameof(Models.Item.f_costing_require_qty)));
                 grdMain.Children.Add(lblCostingQty);
 
                 // The nesting order is grid, then stkMain, then the frame, then stkOuter. The

@@ -7,9 +7,6 @@ using RalriVio.Models;
 using RalriVio.Helpers;
 using AzureBlobHelper;
 using Rg.Plugins.Popup.Services;
-using RalriVio.Popups;
-using static RalriVio.Helpers.CommonEnums;
-using RalriVio.Base;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.AspNetCore.SignalR;
 using Microsoft.Extensions.Logging;
@@ -19,13 +16,9 @@ using RalriVio.Converters;
 using RalriVio.Controls;
 using static System.Math;
 using Plugin.Messaging;
-using TinyMapper;
-using Xfinium.Pdf;
 using Plugin.Media;
 using SignaturePad.Forms;
-using Xfinium.Pdf.Graphics;
 using Xamarin.Essentials;
-using RalriVio.Views.NonGroup;
 
 namespace RalriVio.Views
 {

@@ -10,7 +10,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System.IO;
 using APIAccess;
-using Xfinium.Pdf;
 using System.Threading.Tasks;
 using RalriVio.Resources;
 
@@ -420,7 +419,7 @@ namespace RalriVio.Views
                     if (Item.item_type == 0 || Item.item_type == 3)
                     {
                         slStockBalance.IsVisible = true;
-                        InitializeStockBalance().SafeFireAndForget(false);
+                        GetItemBalances().SafeFireAndForget(false);
                     }
                 }
                 // Promotions are also not awaited. They use the lists filled at the top of this

@@ -7,7 +7,6 @@ using LicenseAPIAccess;
 using LicenseModel;
 using System;
 using System.Linq;
-using Xamarin.CommunityToolkit.UI.Views.Options;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -13,6 +13,8 @@ using Model;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Variables = RalriVio.Globals.Variables;
+using Device = Xamarin.Forms.Device;
 namespace RalriVio.Views
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]

@@ -52,7 +52,7 @@ namespace RalriVio.Views
             // If any of these is null, WebUrl keeps its previous value.
             if (Variables.CurrentUser != null && Variables.AppId != null && Variables.CurrentChatResponseResult != null)
             {
-                WebUrl = $"https://newsfeed.example?appId={HttpUtility.UrlEncode(Variables.AppId)}&id={HttpUtility.UrlEncode(Variables.CurrentUser.rowid.ToString())}" +
+                WebUrl = $"{System.Environment.GetEnvironmentVariable("RALRIVIO_NEWSFEED_URL") ?? "https://newsfeed.example"}?appId={HttpUtility.UrlEncode(Variables.AppId)}&id={HttpUtility.UrlEncode(Variables.CurrentUser.rowid.ToString())}" +
                         $"&token={HttpUtility.UrlEncode(Variables.CurrentUserInfo.token)}&refreshtoken={HttpUtility.UrlEncode(Variables.CurrentUserInfo.refresh_token)}&type={HttpUtility.UrlEncode("mobile")}";
             }
         }

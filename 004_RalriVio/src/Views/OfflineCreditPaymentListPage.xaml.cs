@@ -7,7 +7,6 @@ using RalriVio.Globals;
 using RalriVio.Models;
 using RalriVio.Resources;
 using RalriVio.ViewModels;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -276,7 +275,7 @@ namespace RalriVio.Views
                 IsTappedListRow = false;
                 return;
             }
-            await Shell.Current.GoToAsync($"{nameof(CreditPaymentEntryPage)}?{nameof(CreditPaymentEntryViewModel.CashReceiveId)}={selecteditem.cash_receive_id}");
+            await Shell.Current.GoToAsync($"{nameof(CreditPaymentEntryPage)}?{nameof(CreditPaymentEntryPage.CashReceiveId)}={selecteditem.cash_receive_id}");
             // The selection is cleared so the same row can be tapped again after returning.
             collectionView.SelectedItem = null;
             IsTappedListRow = false;
@@ -323,11 +322,11 @@ namespace RalriVio.Views
                         }
                         await Functions.SetFilterFieldsToLocalDb(filter);
 
-                        await Shell.Current.GoToAsync($"{nameof(CreditPaymentEntryPage)}?{nameof(CreditPaymentEntryViewModel.CustomerId)}={customer.customerid}");
+                        await Shell.Current.GoToAsync($"{nameof(CreditPaymentEntryPage)}?{nameof(CreditPaymentEntryPage.CustomerId)}={customer.customerid}");
                     }
                     return;
                 }
-                await Shell.Current.GoToAsync($"{nameof(CreditPaymentEntryPage)}?{nameof(CreditPaymentEntryViewModel.CustomerId)}={viewModel.SelectedCustomer.customerid}");
+                await Shell.Current.GoToAsync($"{nameof(CreditPaymentEntryPage)}?{nameof(CreditPaymentEntryPage.CustomerId)}={viewModel.SelectedCustomer.customerid}");
 
             }
             catch (Exception ex)

@@ -8,7 +8,6 @@ using Rg.Plugins.Popup.Services;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Xamarin.Forms.Xaml;
@@ -66,20 +65,20 @@ namespace RalriVio.Views
             var lblpayno = new Label
             {
                 Text = AppResources.PaymentNo + "/" + AppResources.Date,
-                Style = (Style)Application.Current.Resources["FrameBoldTextStyle"],
+                Style = (Style)Xamarin.Forms.Application.Current.Resources["FrameBoldTextStyle"],
                 HorizontalTextAlignment = TextAlignment.Start,
             };
             lblpayno.SetBinding(Label.TextProperty, "currid", stringFormat: AppResources.PaymentNo + "/" + AppResources.Date + "({0})");
             var lblsupplier = new Label
             {
                 Text = AppResources.Supplier,
-                Style = (Style)Application.Current.Resources["FrameBoldTextStyle"],
+                Style = (Style)Xamarin.Forms.Application.Current.Resources["FrameBoldTextStyle"],
                 HorizontalTextAlignment = TextAlignment.Start,
             };
             var lblaccount = new Label
             {
                 Text = AppResources.Account,
-                Style = (Style)Application.Current.Resources["FrameBoldTextStyle"],
+                Style = (Style)Xamarin.Forms.Application.Current.Resources["FrameBoldTextStyle"],
                 HorizontalTextAlignment = TextAlignment.Start,
             };
             // The header is built inside a template, so it binds through the collection view's
@@ -88,7 +87,7 @@ namespace RalriVio.Views
             var lblamt = new Label
             {
                 Text = AppResources.PurchasePayment,
-                Style = (Style)Application.Current.Resources["FrameBoldTextStyle"],
+                Style = (Style)Xamarin.Forms.Application.Current.Resources["FrameBoldTextStyle"],
                 HorizontalTextAlignment = TextAlignment.End,
             };
             var gd = new Grid
@@ -118,7 +117,7 @@ namespace RalriVio.Views
                 {
                     new Frame
                     {
-                        Style = (Style)Application.Current.Resources["HFrame"],
+                        Style = (Style)Xamarin.Forms.Application.Current.Resources["HFrame"],
                         Content = new StackLayout
                         {
                             Children = {gd}
@@ -143,28 +142,28 @@ namespace RalriVio.Views
                 {
                     var lblPurchasepaymentNo = new Label
                     {
-                        Style = (Style)Application.Current.Resources["TextStyle"],
+                        Style = (Style)Xamarin.Forms.Application.Current.Resources["TextStyle"],
                         HorizontalTextAlignment = TextAlignment.Start,
                         LineBreakMode = LineBreakMode.NoWrap,
                     };
                     lblPurchasepaymentNo.SetBinding(Label.TextProperty, "cash_paid_no");
                     var lblpurchasepaymentDate = new Label
                     {
-                        Style = (Style)Application.Current.Resources["TextStyle"],
+                        Style = (Style)Xamarin.Forms.Application.Current.Resources["TextStyle"],
                         HorizontalTextAlignment = TextAlignment.Start,
                         LineBreakMode = LineBreakMode.NoWrap,
                     };
                     lblpurchasepaymentDate.SetBinding(Label.TextProperty, "paid_date", stringFormat: Variables.DateTimeFormat);
                     var lblsupplier = new Label
                     {
-                        Style = (Style)Application.Current.Resources["TextStyle"],
+                        Style = (Style)Xamarin.Forms.Application.Current.Resources["TextStyle"],
                         HorizontalTextAlignment = TextAlignment.Start,
                         LineBreakMode = LineBreakMode.NoWrap,
                     };
                     lblsupplier.SetBinding(Label.TextProperty, "supplier_name");
                     var lblcustomeracc = new Label
                     {
-                        Style = (Style)Application.Current.Resources["TextStyle"],
+                        Style = (Style)Xamarin.Forms.Application.Current.Resources["TextStyle"],
                         HorizontalTextAlignment = TextAlignment.Start,
                         LineBreakMode = LineBreakMode.NoWrap,
                     };
@@ -174,7 +173,7 @@ namespace RalriVio.Views
                     lblcustomeracc.SetBinding(IsVisibleProperty, new Binding("BindingContext.IsVisibleTabletLabel", source: collectionView));
                     var lblinvamt = new Label
                     {
-                        Style = (Style)Application.Current.Resources["TextStyle"],
+                        Style = (Style)Xamarin.Forms.Application.Current.Resources["TextStyle"],
                         HorizontalTextAlignment = TextAlignment.End
                     };
                     lblinvamt.SetBinding(Label.TextProperty, "f_paid_amount");
@@ -201,7 +200,7 @@ namespace RalriVio.Views
                     };
                     // The row background color comes from the payment's invtype through the
                     // converter.
-                    gd.SetBinding(VisualElement.BackgroundColorProperty, "invtype", converter: new InvTypeColorConverter());
+                    gd.SetBinding(Xamarin.Forms.VisualElement.BackgroundColorProperty, "invtype", converter: new InvTypeColorConverter());
                     gd.Children.Add(lblPurchasepaymentNo, 0, 0);
                     gd.Children.Add(lblpurchasepaymentDate, 0, 1);
                     gd.Children.Add(lblsupplier, 1, 0);
@@ -214,7 +213,7 @@ namespace RalriVio.Views
                     Grid.SetRowSpan(lblinvamt, 2);
                     var bv = new BoxView
                     {
-                        Style = (Style)Application.Current.Resources["SeparatorLine"],
+                        Style = (Style)Xamarin.Forms.Application.Current.Resources["SeparatorLine"],
                     };
                     return new StackLayout
                     {
@@ -231,11 +230,11 @@ namespace RalriVio.Views
                 {
                     var fbvline = new BoxView
                     {
-                        Style = (Style)Application.Current.Resources["TotalFooterLine"],
+                        Style = (Style)Xamarin.Forms.Application.Current.Resources["TotalFooterLine"],
                     };
                     var lblfTotalAmt = new Label
                     {
-                        Style = (Style)Application.Current.Resources["FooterTextStyle"],
+                        Style = (Style)Xamarin.Forms.Application.Current.Resources["FooterTextStyle"],
                         HorizontalTextAlignment = TextAlignment.End,
                     };
                     lblfTotalAmt.SetBinding(Label.TextProperty, "f_total_paid_amount");
@@ -423,7 +422,7 @@ namespace RalriVio.Views
             };
             var imgclosemodal = new Image
             {
-                Style = (Style)Application.Current.Resources["ModalCloseImage"],
+                Style = (Style)Xamarin.Forms.Application.Current.Resources["ModalCloseImage"],
             };
             var tapimgclose = new TapGestureRecognizer();
             tapimgclose.Tapped += async (sd, er) =>
@@ -441,7 +440,7 @@ namespace RalriVio.Views
                     {
                         Text = AppResources.VoucherFilter,
                         FontSize = 18,
-                        Style = (Style)Application.Current.Resources["BoldTextStyle"],
+                        Style = (Style)Xamarin.Forms.Application.Current.Resources["BoldTextStyle"],
                     },
                     imgclosemodal
                 }
@@ -449,7 +448,7 @@ namespace RalriVio.Views
             var lblsupplier = new Label
             {
                 Text = AppResources.Supplier,
-                Style = (Style)Application.Current.Resources["TextStyle"],
+                Style = (Style)Xamarin.Forms.Application.Current.Resources["TextStyle"],
             };
             var ppcustomer = new SupplierPicker
             {
@@ -484,35 +483,35 @@ namespace RalriVio.Views
             var lblSFromDate = new Label
             {
                 Text = $"{AppResources.From}",
-                Style = (Style)Application.Current.Resources["TextStyle"]
+                Style = (Style)Xamarin.Forms.Application.Current.Resources["TextStyle"]
             };
             var lblSToDate = new Label
             {
                 Text = $"{AppResources.To}",
-                Style = (Style)Application.Current.Resources["TextStyle"]
+                Style = (Style)Xamarin.Forms.Application.Current.Resources["TextStyle"]
             };
-            var dpSFromDate = new DatePicker
+            var dpSFromDate = new Xamarin.Forms.DatePicker
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.Center,
                 Date = viewModel.SelectedsDate,
                 Format = Model.variables._default_date_format
             };
-            dpSFromDate.SetBinding(Entry.TextProperty, "SelectedsDate");
+            dpSFromDate.SetBinding(Xamarin.Forms.Entry.TextProperty, "SelectedsDate");
             tempSelectedsDate = viewModel.SelectedsDate;
             dpSFromDate.DateSelected += (sd, er) =>
             {
                 // Only the date part is kept, so the range compares by whole days.
                 tempSelectedsDate = er.NewDate.Date;
             };
-            var dpSToDate = new DatePicker
+            var dpSToDate = new Xamarin.Forms.DatePicker
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.Center,
                 Date = viewModel.SelectedeDate,
                 Format = Model.variables._default_date_format
             };
-            dpSToDate.SetBinding(Entry.TextProperty, "SelectedeDate");
+            dpSToDate.SetBinding(Xamarin.Forms.Entry.TextProperty, "SelectedeDate");
             tempSelectedeDate = viewModel.SelectedeDate;
             dpSToDate.DateSelected += (sd, er) =>
             {
@@ -559,7 +558,7 @@ namespace RalriVio.Views
             {
                 HorizontalOptions = LayoutOptions.Start,
                 Text = $"{AppResources.DateFilter}",
-                Style = (Style)Application.Current.Resources["TextStyle"]
+                Style = (Style)Xamarin.Forms.Application.Current.Resources["TextStyle"]
             };
             var sFilterDate = new StackLayout
             {
@@ -572,7 +571,7 @@ namespace RalriVio.Views
                 },
                 Spacing = 10
             };
-            var bottomSheetBody = new ScrollView
+            var bottomSheetBody = new Xamarin.Forms.ScrollView
             {
                 Content = new StackLayout
                 {
@@ -588,7 +587,7 @@ namespace RalriVio.Views
             };
             var btnDateSave = new Controls.MyButton
             {
-                Style = (Style)Application.Current.Resources["OkButton"],
+                Style = (Style)Xamarin.Forms.Application.Current.Resources["OkButton"],
                 Text = AppResources.Search,
                 HorizontalOptions = LayoutOptions.EndAndExpand,
             };

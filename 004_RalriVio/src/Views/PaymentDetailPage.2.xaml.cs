@@ -28,7 +28,7 @@ namespace RalriVio.Views
             // TotalDays can come out fractional or negative when invdate carries a time or lies in
             // the future.
             double no_of_days = (DateTime.Today - Voucher.invdate).TotalDays;
-            foreach (DiscountOnPayment item in DiscountOnPayments)
+            foreach (Models.DiscountOnPayment item in DiscountOnPayments)
             {
                 if (item.withinday >= no_of_days)
                 {
@@ -249,7 +249,7 @@ namespace RalriVio.Views
                     // starting at 1 when there are none.
                     int detailno = cv.sale_vouchers_cashreceives.Any() ? cv.sale_vouchers_cashreceives.Max(v => v.detailno) + 1 : 1;
 
-                    SaleVoucherCashReceive sch = new SaleVoucherCashReceive
+                    Models.SaleVoucherCashReceive sch = new Models.SaleVoucherCashReceive
                     {
                         cash_receive_id = SaleCashReceive.cash_receive_id,
                         currid = Voucher.currid,

@@ -1,4 +1,3 @@
-using RalriVio.Converter;
 using RalriVio.Models;
 using RalriVio.Resources;
 using RalriVio.Services;
@@ -13,10 +12,7 @@ using Xamarin.Forms.Xaml;
 using ZXing;
 using ZXing.Mobile;
 using ZXing.Net.Mobile.Forms;
-using static RalriVio.Models.Sms;
 using System.Text.Json;
-using static APIAccess.Data;
-using LocalModel.VALNOTECModel;
 using RalriVio.Controls;
 using RalriVio.Globals;
 

@@ -1,8 +1,5 @@
 using RalriVio.Controls;
-using RalriVio.Data;
 using RalriVio.Helpers;
-using RalriVio.IServices;
-using RalriVio.Model;
 using RalriVio.ViewModels;
 using Rg.Plugins.Popup.Extensions;
 using Xamarin.Forms;
@@ -10,9 +7,34 @@ using Xamarin.Forms.Xaml;
 
 namespace RalriVio.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PaymentDetailPage : Rg.Plugins.Popup.Pages.PopupPage
     {
+        MyButton btnContinue;
+        MyButton btnSave;
+        MyButton btnSavePrint;
+        RadioButton customPayment;
+        NumericEntry eBalance;
+        NumericEntry eReceivable;
+        ValidationNumericEntry eReceive;
+        NumericEntry eTotalAmt;
+        NumericEntry eTotalRec;
+        Grid gMainLayout;
+        Label lblCashRecRefAmt;
+        Label lblChange;
+        Label lblRecRef;
+        Label lblTotalDis;
+        Label lblTotalReceived;
+        ValidationNumericEntry neDiscountAmount;
+        NumericEntry neDiscountPercent;
+        RadioButton offsetPayment;
+        PopupPicker ppAccount;
+        RadioButton rdFullPayment;
+        StackLayout slDiscount;
+        StackLayout slPay;
+        StackLayout slPaymentType;
+        StackLayout slReceivable;
+        StackLayout slTotalReceived;
+
         /// <summary>
         /// Resolves a localized string by calling the markup extension directly, since this layout
         /// is built in code rather than XAML.

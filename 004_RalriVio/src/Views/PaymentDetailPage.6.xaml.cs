@@ -2,7 +2,6 @@ using RalriVio.Controls;
 using RalriVio.Globals;
 using RalriVio.Models;
 using RalriVio.Services;
-using RalriVio.Services.Sqlite;
 using Rg.Plugins.Popup.Pages;
 using Model;
 using Xamarin.Forms;

@@ -6,7 +6,6 @@ using RalriVio.Resources;
 using RalriVio.ViewModels;
 using System;
 using System.Linq;
-using Xamarin.CommunityToolkit.Converters;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

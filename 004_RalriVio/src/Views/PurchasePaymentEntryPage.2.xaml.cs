@@ -429,7 +429,7 @@ namespace RalriVio.Views
                 if (!await Functions.IsConnectedWithServerAndShowAlert()) return false;
 
                 SetPurchasePaymentRequireData();
-                isSuccess = await SaveOnlinePurchasePayment(PurchaseCashPaid);
+                isSuccess = await Save(PurchaseCashPaid);
             }
             else if (PurchaseCashPaid.invtype == "o")
             {

@@ -322,8 +322,8 @@ public partial class PurchasePaymentEntryPage : ContentPage
             // The tap recognizer sits on the outer stack, so a tap anywhere on the row, including
             // the separator, opens details.
             TapGestureRecognizer tgr = new TapGestureRecognizer();
-            tgr.Command = new Command(async (param) => await LayoutTappedCommand(param));
-            // "." passes the whole invoice item to LayoutTappedCommand.
+            tgr.Command = new Command(async (param) => await OpenCashDetailsAsync(param));
+            // "." passes the whole invoice item to OpenCashDetailsAsync.
             tgr.SetBinding(TapGestureRecognizer.CommandParameterProperty, ".");
             sl.GestureRecognizers.Add(tgr);
 

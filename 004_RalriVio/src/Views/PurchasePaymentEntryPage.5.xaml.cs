@@ -1,6 +1,5 @@
 using RalriVio.Controls;
 using RalriVio.Helpers;
-using RalriVio.Service;
 using RalriVio.ViewModels;
 using System;
 using Xamarin.CommunityToolkit.UI.Views;
@@ -10,12 +9,38 @@ using Xamarin.Forms.Xaml;
 
 namespace RalriVio.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-    [QueryProperty(nameof(SupplierId), "SupplierId")]
-    [QueryProperty(nameof(CashPaidId), "CashPaidId")]
-    [QueryProperty(nameof(Type), "Type")]
     public partial class PurchasePaymentEntryPage : ContentPage
     {
+        private PurchasePaymentEntryPage @this;
+        private HideableToolbarItem tbiSave;
+        private HideableToolbarItem tbiPrint;
+        private HideableToolbarItem tbiPreview;
+        private HideableToolbarItem tbiDelete;
+        private Grid slMainLayout;
+        private Grid UpperLayout;
+        private Grid slLeft;
+        private Grid slRight;
+        private Label lblReceiveNo;
+        private Entry eCustomerName;
+        private StackLayout slExchangeRate;
+        private MyPicker ppCurrency;
+        private Entry eCurrencyName;
+        private StackLayout slAccount;
+        private PopupPicker ppAccount;
+        private Label lblReceive;
+        private NumericEntry neReceive;
+        private StackLayout slEditableDate;
+        private DatePicker dpReceiveDate;
+        private TimePicker tpReceiveDate;
+        private StackLayout slReadOnlyDate;
+        private ValidationEditor veRemark;
+        private Button btnCashReceive;
+        private StackLayout slBalanceUpdate;
+        private StackLayout slDetailList;
+        private StackLayout headerLayout;
+        private StackLayout bodyLayout;
+        private StackLayout binableLayout;
+
         /// <summary>
         /// Builds the whole page in code. The toolbar items bind their visibility to IsShow*
         /// view-model flags, and print, preview and delete share SecondaryToolbarCommand,

@@ -1,13 +1,10 @@
 using RalriVio.Controls;
-using RalriVio.Enums;
 using RalriVio.Globals;
 using RalriVio.Models;
 using RalriVio.Resources;
 using RalriVio.Services;
 using RalriVio.ViewModels;
 using RalriVio.Views;
-using RalriVio.Views.Popups;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -23,7 +20,7 @@ namespace RalriVio.Views
         /// Builds a fresh payment, then applies the current user's default account if one is set.
         /// The decimal format follows the new record's currency.
         /// </summary>
-        public async Task Init()
+        public async Task GenerateNewObject()
         {
             this.PurchaseCashPaid = await GetNewObj();
             DecFormatBySelectedCurr = Functions.GetDecFormat(this.PurchaseCashPaid.currid);

@@ -1,4 +1,3 @@
-using RalriVio.APIAccess;
 using RalriVio.Controls;
 using RalriVio.DataAccess;
 using RalriVio.Globals;
@@ -9,14 +8,10 @@ using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static RalriVio.VALNOTECEnum;
 using Model;
-using RalriVio.Handler;
 
 namespace RalriVio.Views
 {
-    [QueryProperty("PrId", "PrId")]
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PurchaseRequestEntryPage : ContentPage
     {
         private void UpdateLockUnlockDelete()
@@ -24,21 +19,21 @@ namespace RalriVio.Views
             Title = (PurchaseRequest.@lock ? Variables.LockIcon : "") + " " + AppResources.PurchaseRequisitionDetail;
             // Delete needs an unlocked requisition and the Delete permission. Lock needs only an
             // unlocked one, with no permission check here.
-            IsShowDelete = PurchaseRequest != null && !PurchaseRequest.@lock && Functions.IsAccessPermission(nameof(AccessControlMenu.PurchaseRequisition), PermissionStatus.Delete);
+            IsShowDelete = PurchaseRequest != null && !PurchaseRequest.@lock && Functions.IsAccessPermission("PurchaseRequisition", PermissionStatus.Delete);
             IsShowLock = PurchaseRequest != null && !PurchaseRequest.@lock;
             // Unlock is derived from IsShowLock instead of reading the lock flag again, so it
             // appears only on a locked requisition, and then only for users who hold the Unlock
             // permission.
-            IsShowUnLock = PurchaseRequest != null && !IsShowLock && Functions.IsAccessPermission(nameof(AccessControlMenu.PurchaseRequisition), PermissionStatus.Unlock);
+            IsShowUnLock = PurchaseRequest != null && !IsShowLock && Functions.IsAccessPermission("PurchaseRequisition", PermissionStatus.Unlock);
             // The edit check takes the requisition date, so edit rights can depend on the date as
             // well as the role. The same date-aware check gates MainLayout below; keep the two in
             // step or Save could show over a disabled form.
-            IsShowSave = PurchaseRequest != null && !PurchaseRequest.@lock && Functions.IsAccessPermission(nameof(AccessControlMenu.PurchaseRequisition), PermissionStatus.Edit, PurchaseRequest.prdate);
+            IsShowSave = PurchaseRequest != null && !PurchaseRequest.@lock && Functions.IsAccessPermission("PurchaseRequisition", PermissionStatus.Edit, PurchaseRequest.prdate);
             IsShowPrint = PurchaseRequest != null;
             // The whole form is disabled whenever the flags above would hide Save: a locked
             // requisition, or no edit permission for its date. Any control added inside MainLayout
             // inherits this.
-            MainLayout.IsEnabled = !PurchaseRequest.@lock && Functions.IsAccessPermission(nameof(AccessControlMenu.PurchaseRequisition), PermissionStatus.Edit, PurchaseRequest.prdate);
+            MainLayout.IsEnabled = !PurchaseRequest.@lock && Functions.IsAccessPermission("PurchaseRequisition", PermissionStatus.Edit, PurchaseRequest.prdate);
         }
 
         /// <summary>
@@ -59,7 +54,7 @@ namespace RalriVio.Views
                         // locally or remotely.
                         if (!await Functions.IsConnectedWithServerAndShowAlert())
                             return;
-                        if (await RalriVio.APIAccess.purchase_request.Delete(PurchaseRequest) > 0)
+                        if (await APIAccess.purchase_request.Delete(PurchaseRequest) > 0)
                         {
                             await DataAccess.PurchaseRequest.DeleteAsync(PurchaseRequest.prid);
                             // This flag tells the list page to reload, so the deleted row

@@ -222,7 +222,7 @@ namespace RalriVio.Views
                 }
             };
 
-            var itemView = new ItemInfoView
+            var itemView = new Controls.ItemInfoView
             {
                 Item = SelectedDetail.item
             };

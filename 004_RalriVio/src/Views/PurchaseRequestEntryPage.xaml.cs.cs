@@ -1,9 +1,6 @@
-using RalriVio.Api.Distribution;
 using RalriVio.Controls;
 using RalriVio.Globals;
 using RalriVio.Helpers;
-using RalriVio.Helpers.Model;
-using RalriVio.Lookup;
 using RalriVio.ViewModels;
 using Model;
 using Plugin.Media;
@@ -15,12 +12,8 @@ using Xamarin.Forms.Xaml;
 
 namespace RalriVio.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-    [QueryProperty("PrId", "PrId")]
     public partial class PurchaseRequestEntryPage : ContentPage
     {
-        public bool IsLock { get; set; }
-
         private StackLayout slLayout;
         private Grid MainLayout;
         private Grid UpperLayout;
@@ -42,15 +35,6 @@ namespace RalriVio.Views
         private StackLayout headerLayout;
         private StackLayout bodyLayout;
         private StackLayout binableLayout;
-
-        public PurchaseRequestEntryPage()
-        {
-            InitializeComponent();
-            // The form is marked as not loaded while the controls are built. This stops the
-            // checkbox and picker handlers from writing into the request when the initial bindings
-            // set their values.
-            VMContext.purchaserequestvm.SetProperty(nameof(VMContext.purchaserequestvm.IsFormLoadComplete), false);
-        }
 
         /// <summary>
         /// The page is built in code. Toolbar item visibility binds to IsShowSave, IsShowLock,
@@ -263,235 +247,6 @@ namespace RalriVio.Views
                 Text = Translate(textKey),
                 Style = (Style)Application.Current.Resources["fLabel"]
             };
-        }
-
-        protected override void OnAppearing()
-        {
-            base.OnAppearing();
-       
-            InitData();
-            // This is set only after InitData, so defaults applied during InitData are not treated
-            // as user edits by the change handlers.
-            VMContext.purchaserequestvm.SetProperty(nameof(VMContext.purchaserequestvm.IsFormLoadComplete), true);
-            // IsLock reflects the loaded request's is_locked flag after InitData.
-            IsLock = VMContext.purchaserequestvm.DataList.PurchaseRequest.is_locked == 1;
-        }
-
-        protected override bool OnBackButtonPressed()
-        {
-            bool btnBackPress = base.OnBackButtonPressed();
-            if (Application.Current.Properties.ContainsKey(GlobalVar.SETTING_COMMON))
-            {
-                VALNOTEC_Common.Entity.SettingCommon settingCommon =
-                    (VALNOTEC_Common.Entity.SettingCommon)Application.Current.Properties[GlobalVar.SETTING_COMMON];
-                // On back, the editor leaves the request's hub group with a cancel action. This
-                // happens only when common settings are present and the hub is connected.
-                if (VMContext.loginvm.IsHubConnect)
-                    VMContext.purchaserequestvm.LeaveGroup(VMContext.purchaserequestvm.DataList.PurchaseRequest.pr_no, HubActionType.ON_CANCEL);
-            }
-            return btnBackPress;
-        }
-
-        private void InitData()
-        {
-            if (VMContext.purchaserequestvm.DataList == null || string.IsNullOrEmpty(VMContext.purchaserequestvm.DataList.PurchaseRequest.pr_no))
-            {
-                //mean new pr
-                if (string.IsNullOrEmpty(VMContext.purchaserequestvm.LookupRequestBy.userid))
-                {
-                    var user_id = Application.Current.Properties[VarGlobal.DATA_USER_ID_ALIAS].ToString();
-                    VMContext.purchaserequestvm.LookupRequestBy.userid = user_id;
-                    VMContext.purchaserequestvm.LookupApproveBy.userid = user_id;
-                    var all_user_list = (List<Model.Domain.Users>)Application.Current.Properties[VarGlobal.ALL_USER_LIST];
-                    var user = all_user_list.FirstOrDefault(x => x.userid == VMContext.purchaserequestvm.LookupRequestBy.userid);
-                    if (user != null)
-                    {
-                        VMContext.purchaserequestvm.LookupRequestBy.user_name = user.username;
-                        VMContext.purchaserequestvm.LookupApproveBy.user_name = user.username;
-                    }
-                }
-                CheckApprove();
-            }
-        }
-
-        private void Save_Clicked(object sender, EventArgs e)
-        {
-            if (btnSaveClick())
-            {
-                MessagingCenter.Send(this, "SaveAndClose");
-            }
-        }
-        private async void Delete_Clicked(object sender, EventArgs e)
-        {
-            if (await DisplayAlert("Confirmation", "Are you sure want to delete?", "Yes", "No") == false)
-                return;
-            // Confirmation comes first. A non-editable form still gets the prompt and then the
-            // error.
-            if (!VMContext.purchaserequestvm.IsEditableRequest)
-            {
-                await DisplayAlert("Error", "Form not editable", "Ok");
-                return;
-            }
-            // The request is marked inactive before sending, so the server receives the deleted
-            // state together with a Cancelled transaction entry.
-            VMContext.purchaserequestvm.DataList.PurchaseRequest.is_active = 0;
-            var task = await VMContext.purchaserequestvm.DeletePurchaseRequest(
-                new Helpers.Parameter.APIParam.APIParamPurchaseRequest()
-                {
-                    data = new Helpers.Parameter.APIParam.APIDataParamPR()
-                    {
-                        PurchaseRequest = VMContext.purchaserequestvm.DataList.PurchaseRequest,
-                        PurchaseRequestDetailList = VMContext.purchaserequestvm.DataList.PurchaseRequestDetailList,
-                        pr_item_qty_list = VMContext.purchaserequestvm.DataList.PurchaseRequestDetailList.Sum(x => x.qty).ToString(),
-                        ismTrans = new List<ISMTrans>()
-                        {
-                            new ISMTrans()
-                            {
-                                errlog = "Cancelled",
-                                doch1_no = VMContext.purchaserequestvm.DataList.PurchaseRequest.pr_no,
-                                debtorid = VMContext.purchaserequestvm.DataList.PurchaseRequest.debtorid,
-                                is_active = 0
-                            }
-                        },
-                        api_from = "APP"
-                    }
-                }
-                );
-            // An expired token goes to the login flow before any success or error handling.
-            if (task.IsExpired)
-                VMContext.loginvm.GotoTokenExpired();
-            else if (task.IsSuccess)
-            {
-                // The group string is the admin group and the request number joined by a comma.
-                // Other users hear about the deletion only when the hub is connected.
-                if(VMContext.loginvm.IsHubConnect)
-                    VMContext.purchaserequestvm.HubSendMessage($"{HubDefaultGroup._admin},{VMContext.purchaserequestvm.DataList.PurchaseRequest.pr_no}", HubActionType.ON_DELETE);
-                MessagingCenter.Send(this, "SaveAndClose");
-            }
-            else
-                await DisplayAlert("Error Trans", task.Message, "Ok");
-        }
-        private void Lock_Clicked(object sender, EventArgs e)
-        {
-            if (btnSaveClick(
-                nameof(VMContext.purchaserequestvm.DataList.PurchaseRequest.is_locked),
-                1))
-            {
-                MessagingCenter.Send(this, "SaveAndClose");
-            }
-        }
-        private void UnLock_Clicked(object sender, EventArgs e)
-        {
-            if (btnSaveClick(
-                nameof(VMContext.purchaserequestvm.DataList.PurchaseRequest.is_locked),
-                0))
-            {
-                MessagingCenter.Send(this, "SaveAndClose");
-            }
-        }
-        private void ApproveCheckBox_CheckedChanged(object sender, CheckedChangedEventArgs e)
-        {
-            slApproveBy.IsVisible = e.Value;
-            if (!e.Value)
-            {
-                eApproveBy.Text = null;
-            }
-            // The earlier lines only change visibility and run during load too. Model writes below
-            // wait until the form has finished loading.
-            if (!VMContext.purchaserequestvm.IsFormLoadComplete)
-                return;
-            if (VMContext.purchaserequestvm.DataList == null)
-                return;
-            // A null approver becomes empty so later comparisons and saves see a string.
-            if (VMContext.purchaserequestvm.DataList.PurchaseRequest.appr_user_by == null)
-                VMContext.purchaserequestvm.DataList.PurchaseRequest.appr_user_by = string.Empty;
-            if (e.Value)
-                VMContext.purchaserequestvm.DataList.PurchaseRequest.appr_code = RequestApproveType.YES;
-            else
-            {
-                // The approver is cleared only when the request was approved before, so unticking
-                // an unapproved request keeps the chosen approver.
-                if (VMContext.purchaserequestvm.DataList.PurchaseRequest.appr_code == RequestApproveType.YES)
-                    VMContext.purchaserequestvm.DataList.PurchaseRequest.appr_user_by = string.Empty;
-                VMContext.purchaserequestvm.DataList.PurchaseRequest.appr_code = RequestApproveType.NO;
-            }
-        }
-        private void ppUser_SelectedItemChanged(object sender, SelectedItemChangedEventArgs e)
-        {
-            // Picker changes raised by the initial binding, or a cleared selection, must not
-            // overwrite appr_user_by.
-            if (!VMContext.purchaserequestvm.IsFormLoadComplete)
-                return;
-            if (e.SelectedItem == null)
-                return;
-            if (VMContext.purchaserequestvm.DataList == null)
-                return;
-            VMContext.purchaserequestvm.DataList.PurchaseRequest.appr_user_by = ((Model.Domain.Users)e.SelectedItem).userid;
-        }
-        private void ppUser_PopupClosed(object sender, EventArgs e)
-        {
-            CheckApprove();
-        }
-
-        private void CheckApprove()
-        {
-            if (VMContext.purchaserequestvm.DataList == null)
-                return;
-
-            // When an approver is assigned, the approve controls are shown only to that user. With
-            // no approver, they show only if the request is already approved, and the name shown
-            // is the current user's.
-            if (!string.IsNullOrEmpty(VMContext.purchaserequestvm.DataList.PurchaseRequest.appr_user_by))
-                slApprove.IsVisible = VMContext.purchaserequestvm.DataList.PurchaseRequest.appr_user_by == Application.Current.Properties[VarGlobal.DATA_USER_ID_ALIAS].ToString();
-            else
-            {
-                slApprove.IsVisible = VMContext.purchaserequestvm.DataList.PurchaseRequest.appr_code == RequestApproveType.YES;
-                if (slApprove.IsVisible) eApproveBy.Text = Application.Current.Properties[VarGlobal.DATA_USER_NAME_ALIAS].ToString();
-            }
-        }
-
-        private bool btnSaveClick(string editColumn = null, int? editValue = null)
-        {
-            bool isNew = string.IsNullOrEmpty(VMContext.purchaserequestvm.DataList.PurchaseRequest.pr_no);
-            bool isLock = VMContext.purchaserequestvm.DataList.PurchaseRequest.is_locked == 1;
-            // The hub group is keyed by pr_no, so for a new request this joins with an empty
-            // number.
-            if (VMContext.loginvm.IsHubConnect)
-                VMContext.purchaserequestvm.JoinGroup(VMContext.purchaserequestvm.DataList.PurchaseRequest.pr_no, HubActionType.ON_UPDATE);
-
-            if (isNew)
-                VMContext.purchaserequestvm.DataList.PurchaseRequestDetailList.All(x => { x.pr_no = VarGlobal.AUTO_GEN_DOC_NO; return true; });
-
-            if (isLock)
-            {
-                VMContext.purchaserequestvm.DataList.PurchaseRequest.appr_code = VMContext.purchaserequestvm.IsApprove ? RequestApproveType.YES : RequestApproveType.NO;
-                VMContext.purchaserequestvm.DataList.PurchaseRequest.is_locked = 1;
-            }
-            else
-            {
-                VMContext.purchaserequestvm.DataList.PurchaseRequest.appr_code = RequestApproveType.NO;
-                VMContext.purchaserequestvm.DataList.PurchaseRequest.is_locked = 0;
-            }
-
-            // This runs after the lock and approve block, so the value passed by Lock or Unlock
-            // replaces the is_locked set at 439 or 444. editColumn must name an int property on
-            // PurchaseRequest, because the value is boxed as int.
-            if (editValue.HasValue && !string.IsNullOrEmpty(editColumn))
-                VMContext.purchaserequestvm.DataList.PurchaseRequest.GetType().GetProperty(editColumn).SetValue(VMContext.purchaserequestvm.DataList.PurchaseRequest, editValue.Value);
-            // For an existing request, appr_code is recomputed from IsApprove. This replaces the
-            // NO set at 443 for unlocked requests. For a new request, 443's NO stays unless the
-            // request is locked.
-            if (!isNew)
-            {
-                if (VMContext.purchaserequestvm.IsApprove)
-                {
-                    VMContext.purchaserequestvm.DataList.PurchaseRequest.appr_code = RequestApproveType.YES;
-                }
-                else
-                    VMContext.purchaserequestvm.DataList.PurchaseRequest.appr_code = RequestApproveType.NO;
-            }
-            // Every save path returns true, so callers always send SaveAndClose.
-            return true;
         }
     }
 }

@@ -6,7 +6,6 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using RalriVio.Helpers;
-using Model = Model.Objects;
 using RalriVio.Controls;
 
 namespace RalriVio.Views
@@ -106,10 +105,10 @@ namespace RalriVio.Views
 			};
 			// Pulling down runs LoadItemsCommand from the page's BindingContext, which the refresh
 			// view inherits.
-			refreshView.SetBinding(RefreshView.CommandProperty, nameof(PageModel.LoadItemsCommand));
+			refreshView.SetBinding(RefreshView.CommandProperty, nameof(PurchaseRequestViewModel.LoadItemsCommand));
 			// TwoWay lets the pull gesture set IsBusy to true and lets the page model end the
 			// spinner by setting it back to false.
-			refreshView.SetBinding(RefreshView.IsRefreshingProperty, nameof(PageModel.IsBusy), BindingMode.TwoWay);
+			refreshView.SetBinding(RefreshView.IsRefreshingProperty, nameof(PurchaseRequestViewModel.IsBusy), BindingMode.TwoWay);
 			bodyLayout.Children.Add(refreshView);
 			#endregion
 		}
@@ -143,7 +142,7 @@ namespace RalriVio.Views
 			};
 			// Hidden on phones; the column keeps its width from cold, so hiding the label alone
 			// does not collapse it.
-			request.SetBinding(IsVisibleProperty, nameof(PageModel.IsVisibleTabletLabel));
+			request.SetBinding(IsVisibleProperty, nameof(PurchaseRequestViewModel.IsVisibleTabletLabel));
 
 			Label group = new Label
 			{
@@ -153,7 +152,7 @@ namespace RalriVio.Views
 			};
 			// Hidden on phones together with the requester header; group_cold sets the width of
 			// this column.
-			group.SetBinding(IsVisibleProperty, nameof(PageModel.IsVisibleTabletLabel));
+			group.SetBinding(IsVisibleProperty, nameof(PurchaseRequestViewModel.IsVisibleTabletLabel));
 			
 			Label balance = new Label
 			{

@@ -1,7 +1,6 @@
 using RalriVio.Controls;
 using RalriVio.Globals;
 using RalriVio.Helpers;
-using RalriVio.Params;
 using RalriVio.Resources;
 using RalriVio.Services;
 using RalriVio.ViewModels;
@@ -19,10 +18,8 @@ using Xamarin.Forms.Xaml;
 
 namespace RalriVio.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PurchaseRequestListPage : ContentPage
     {
-        PurchaseRequestViewModel viewModel;
 
         /// <summary>
         /// Builds the request-line popup in code and shows it. viewModel and

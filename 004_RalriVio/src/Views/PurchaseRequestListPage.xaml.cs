@@ -345,7 +345,7 @@ namespace RalriVio.Views
             if (args.CurrentSelection == null || args.CurrentSelection.Count < 1)
                 return;
 
-            if (!(args.CurrentSelection.First() is PurchaseRequest selected))
+            if (!(args.CurrentSelection.First() is Models.PurchaseRequest selected))
                 return;
 
             // One flag is shared with the item list handler, so while either list is navigating or

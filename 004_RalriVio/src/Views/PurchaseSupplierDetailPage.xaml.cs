@@ -27,8 +27,8 @@ namespace RalriVio.Views
             }
         }
 
-        private PurchaseSupplier supplier;
-        public PurchaseSupplier Supplier
+        private Models.PurchaseSupplier supplier;
+        public Models.PurchaseSupplier Supplier
         {
             get { return supplier; }
             set
@@ -72,7 +72,7 @@ namespace RalriVio.Views
                     // Guid.Parse throws on a malformed id; the catch below turns that into an
                     // error dialog.
                     var supplier = await APIAccess.purchase_supplier.GetAsync(Guid.Parse(this.SupplierId));
-                    Supplier = supplier?.ToDerived<Model.purchase_supplier, PurchaseSupplier>();
+                    Supplier = supplier?.ToDerived<Model.purchase_supplier, Models.PurchaseSupplier>();
                 }
                 else
                     Supplier = await ObjectDataManager.GetPurchaseSupplier(Guid.Parse(this.SupplierId));

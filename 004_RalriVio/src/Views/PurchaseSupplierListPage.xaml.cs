@@ -6,11 +6,8 @@ using RalriVio.Views;
 using RalriVio.ViewModels;
 using RalriVio.Resources;
 
-using Xamarin.CommunityToolkit.Effects;
-using Xamarin.CommunityToolkit.Behaviors;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Xamarin.CommunityToolkit.Extensions;
 using RalriVio.Controls;
 
 namespace RalriVio.Views

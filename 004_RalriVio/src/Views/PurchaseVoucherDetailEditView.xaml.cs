@@ -8,7 +8,7 @@ using RalriVio.Helpers;
 using RalriVio.Models;
 using RalriVio.Resources;
 using Model;
-using Model.report;
+using static Model.report;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
@@ -137,7 +137,7 @@ namespace RalriVio.Views
       private void InitializeUI()
       {
          //Item Name + Item-Stock
-         ItemInfoView itemInfoGrid = new ItemInfoView
+         Controls.ItemInfoView itemInfoGrid = new Controls.ItemInfoView
          {
             Item = SelectedDetail.item
          };
@@ -625,7 +625,7 @@ namespace RalriVio.Views
                ImageSource = ImageSource.FromFile("delete.png"),
                VerticalOptions = LayoutOptions.StartAndExpand,
                Command = new Command(OnProCodeDelButtonCommand),
-               Margin = Device.RuntimePlatform == "iOS" ? new Thickness(0, 0, 0, 5) : 0
+               Margin = Xamarin.Forms.Device.RuntimePlatform == "iOS" ? new Thickness(0, 0, 0, 5) : 0
             };
             btnDel.SetBinding(Controls.MyButton.CommandParameterProperty, ".");
 
@@ -687,7 +687,7 @@ namespace RalriVio.Views
          // The scan result is applied on the main thread because the scanner raises this from its
          // own thread. Each result writes the entry and pops the top popup.
          zing.OnScanResult += (result) =>
-             Device.BeginInvokeOnMainThread(async () =>
+             Xamarin.Forms.Device.BeginInvokeOnMainThread(async () =>
              {
                 entry.Text = result.Text;
                 await PopupNavigation.Instance.PopAsync(true);
@@ -911,7 +911,7 @@ namespace RalriVio.Views
                ImageSource = ImageSource.FromFile("delete.png"),
                VerticalOptions = LayoutOptions.StartAndExpand,
                Command = new Command(OnExpireDelButtonCommand),
-               Margin = Device.RuntimePlatform == "iOS" ? new Thickness(0, 0, 0, 5) : 0
+               Margin = Xamarin.Forms.Device.RuntimePlatform == "iOS" ? new Thickness(0, 0, 0, 5) : 0
             };
             btnDel.SetBinding(Controls.MyButton.CommandParameterProperty, ".");
 

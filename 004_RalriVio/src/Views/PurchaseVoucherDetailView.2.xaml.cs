@@ -3,35 +3,30 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Model;
-using static RalriVio.Globals.SQLData;
 using static RalriVio.Globals.Variables;
 using ZXing;
-using Xamarin.CommunityToolkit.Extensions;
 using System.IO;
-using static Model.CloudData;
 using Xamarin.Essentials;
 using RalriVio.Globals;
 using Plugin.Messaging;
 using Xamarin.Forms.Shapes;
 using Path = System.IO.Path;
 using RalriVio.Controls;
-using Xfinium.Pdf;
 using Rg.Plugins.Popup.Services;
-using Xfinium.Pdf.FormFields;
 using APIAccess;
 using SignaturePad.Forms;
 using static RalriVio.Globals.Functions;
 using static RalriVio.Globals.PurchaseManager;
 using Command = Xamarin.Forms.Command;
-using RalriVio.Helper;
-using RalriVio.Popups;
-using static RalriVio.Globals.CountryManager;
 using RalriVio.Resources;
 
 namespace RalriVio.Views
 {
     public partial class PurchaseVoucherDetailView : ContentView
     {
+        private Label lblAmount;
+        private Label lblrAmount;
+
         /// <summary>
         /// Builds the whole voucher detail layout in code. Header, title bar and button footer
         /// appear only in popup mode, and the totals area switches between the normal footer and

@@ -1,16 +1,16 @@
-using APIAccess.Models;
 using RalriVio.Controls;
 using RalriVio.Globals;
 using RalriVio.Helpers;
 using RalriVio.Models;
 using RalriVio.ViewModels;
-using Model.Response;
+using static Model.Response;
 using System;
 using System.Data.Common;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Xamarin.CommunityToolkit.Markup;
 using Rg.Plugins.Popup.Services;
 using Rg.Plugins.Popup.Pages;
 using RalriVio.Resources;

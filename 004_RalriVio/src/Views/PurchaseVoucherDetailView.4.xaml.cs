@@ -5,7 +5,7 @@ using RalriVio.Resources;
 using Rg.Plugins.Popup.Services;
 using System;
 using System.Threading.Tasks;
-using Xamarin.Forms; using BoxView = Xamarin.Forms.BoxView; using Image = Xamarin.Forms.Image; using Button = Xamarin.Forms.Button; using TapGestureRecognizer = Xamarin.Forms.TapGestureRecognizer; using EventHandler = System.EventHandler; using Color = Xamarin.Forms.Color; using Frame = Xamarin.Forms.Frame; using Application = Xamarin.Forms.Application; using Keyboard = Xamarin.Forms.Keyboard; using Label = Xamarin.Forms.Label; using View = Xamarin.Forms.View; using Size = Xamarin.Forms.Size; using Matrix = Xamarin.Forms.Matrix; using Device = Xamarin.Forms.Device;
+using Xamarin.Forms; using BoxView = Xamarin.Forms.BoxView; using Image = Xamarin.Forms.Image; using Button = Xamarin.Forms.Button; using TapGestureRecognizer = Xamarin.Forms.TapGestureRecognizer; using EventHandler = System.EventHandler; using Color = Xamarin.Forms.Color; using Frame = Xamarin.Forms.Frame; using Application = Xamarin.Forms.Application; using Keyboard = Xamarin.Forms.Keyboard; using Label = Xamarin.Forms.Label; using View = Xamarin.Forms.View; using Size = Xamarin.Forms.Size; using Device = Xamarin.Forms.Device;
 
 
 namespace RalriVio.Views

@@ -1,12 +1,9 @@
 using RalriVio.Controls;
 using RalriVio.Models;
-using RalriVio.APIService;
 using RalriVio.Helpers;
-using RalriVio.Api;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using Xamarin.CommunityToolkit.ObjectModel;
 using Xamarin.Forms;
 using static RalriVio.Globals.Variables;
 using Rg.Plugins.Popup.Services;

@@ -13,6 +13,8 @@ namespace RalriVio.Views
 {
     public partial class PurchaseVoucherDetailView
     {
+        bool IsValidVoucherQty = true;
+
         /// <summary>
         /// Saves lines with stock as one voucher and lines on order as another, then opens the
         /// stock voucher. A line with both available_qty and order_qty above zero goes into both
@@ -36,14 +38,14 @@ namespace RalriVio.Views
                     // These queries are deferred. Every Any() and foreach below runs the Select
                     // and Where again over the current details.
                     IEnumerable<PurchaseVoucherDetail> availablePurchaseVoucherDetail =
-                        purchaseVoucherAssignPage.OrderQtyConfirm_Voucher.purchase_vouchers_details
+                        this.OrderQtyConfirm_Voucher.purchase_vouchers_details
 
                             .Select(svd => svd.CastObj<PurchaseVoucherDetail>())
 
                             .Where(d => d.available_qty > 0);
 
                     IEnumerable<PurchaseVoucherDetail> notAvailablePurchaseVoucherDetail =
-                        purchaseVoucherAssignPage.OrderQtyConfirm_Voucher.purchase_vouchers_details
+                        this.OrderQtyConfirm_Voucher.purchase_vouchers_details
 
                             .Select(svd => svd.CastObj<PurchaseVoucherDetail>())
 
@@ -64,15 +66,15 @@ namespace RalriVio.Views
                             // away from zero, e.g. 12.345 at 2 places gives 12.35.
                             availablePurchaseVoucherD.lineamount =
                                 Math.Round(PurchaseManager.CalculateLineAmount(availablePurchaseVoucherD),
-                                           purchaseVoucherAssignPage.Voucher_CurrDecplace, MidpointRounding.AwayFromZero);
+                                           this.Voucher_CurrDecplace, MidpointRounding.AwayFromZero);
 
                             PurchaseManager.CalculateLandedCost(availablePurchaseVoucherD,
-                                                                purchaseVoucherAssignPage.PurchaseVoucher.currid);
+                                                                this.PurchaseVoucher.currid);
 
                             details = details.Add(availablePurchaseVoucherD);
                         }
 
-                        purchaseVoucher = Functions.CloneObj<PurchaseVoucher>(purchaseVoucherAssignPage.PurchaseVoucher);
+                        purchaseVoucher = Functions.CloneObj<PurchaseVoucher>(this.PurchaseVoucher);
 
                         purchaseVoucher.purchase_vouchers_details =
                             await PurchaseManager.ConvertModelToMobilePurchaseVoucherDetail(details, purchaseVoucher.currid);
@@ -95,7 +97,7 @@ namespace RalriVio.Views
                         }
 
                         // Must run before SaveVoucher, whose result replaces purchaseVoucher.
-                        purchaseVoucher = await purchaseVoucherAssignPage.AssignPurchaseVoucherData(purchaseVoucher, false);
+                        purchaseVoucher = await this.AssignPurchaseVoucherData(purchaseVoucher, false);
 
                         bool result = await PurchaseManager.SaveVoucher(purchaseVoucher);
 
@@ -119,16 +121,16 @@ namespace RalriVio.Views
 
                             notAvailablePurchaseVoucherD.lineamount =
                                 Math.Round(PurchaseManager.CalculateLineAmount(notAvailablePurchaseVoucherD),
-                                           purchaseVoucherAssignPage.Voucher_CurrDecplace, MidpointRounding.AwayFromZero);
+                                           this.Voucher_CurrDecplace, MidpointRounding.AwayFromZero);
 
                             PurchaseManager.CalculateLandedCost(notAvailablePurchaseVoucherD,
-                                                                purchaseVoucherAssignPage.PurchaseVoucher.currid);
+                                                                this.PurchaseVoucher.currid);
 
                             details = details.Add(notAvailablePurchaseVoucherD);
                         }
 
                         // Cloned from the page voucher, so it keeps the original voucher id.
-                        PurchaseVoucher orderPurchaseVoucher = Functions.CloneObj<PurchaseVoucher>(purchaseVoucherAssignPage.PurchaseVoucher);
+                        PurchaseVoucher orderPurchaseVoucher = Functions.CloneObj<PurchaseVoucher>(this.PurchaseVoucher);
 
                         orderPurchaseVoucher.purchase_vouchers_details =
                             await PurchaseManager.ConvertModelToMobilePurchaseVoucherDetail(details, orderPurchaseVoucher.currid);
@@ -184,7 +186,7 @@ namespace RalriVio.Views
                 // order_qty 6.
                 detail.order_qty = detail.qty - detail.available_qty;
 
-                detail.lineamount = Math.Round(purchaseVoucherAssignPage.Amount, purchaseVoucherAssignPage.Voucher_CurrDecplace, MidpointRounding.AwayFromZero);
+                detail.lineamount = Math.Round(this.Amount, this.Voucher_CurrDecplace, MidpointRounding.AwayFromZero);
             }
         }
     }

@@ -1,16 +1,12 @@
 using Controls = RalriVio.Controls;
-using CV = RalriVio.Helpers.LanguageCovert;
 using DM = RalriVio.Models;
 using RalriVio.Models;
 using RalriVio.Services;
-using LocalDB;
 using Microsoft.AspNetCore.SignalR.Client;
 using Newtonsoft.Json;
 using System;
 using System.Drawing;
 using System.Text.Json;
-using TinyMapper;
-using VM = RalriVio.Models.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -18,36 +14,104 @@ using ZXing.Net.Mobile.Forms;
 using RalriVio.Globals;
 using System.Net.Http;
 using Plugin.Messaging;
-using RalriVio.Popups;
 using System.Net.Http.Headers;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
-using HCM = RalriVio.Helpers.Media;
-using static RalriVio.Helpers.Media;
 
 #pragma warning disable CS0618 // Type or member is obsolete
 namespace RalriVio.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-    [QueryProperty(nameof(VoucherId), nameof(VoucherId))]
-    [QueryProperty(nameof(SupplierId), nameof(SupplierId))]
-    [QueryProperty(nameof(From), nameof(From))]
-    [QueryProperty(nameof(VType), nameof(VType))]
-    [QueryProperty(nameof(ServerDataVoucherId),nameof(ServerDataVoucherId))]
     public partial class PurchaseVoucherEntryPage : ContentPage
     {
+        string from = string.Empty, vtype = string.Empty, voucherid = string.Empty, supplierid = string.Empty, serverDataVoucherId;
+
         /// <summary>
-        /// Filled by Shell navigation through the QueryProperty attributes. These default to empty
-        /// so code that reads them before navigation sets them never sees null.
+        /// Filled by Shell navigation through the QueryProperty attributes, as on the sale entry
+        /// page: a voucher id loads the local voucher, a supplier id puts that supplier on the
+        /// voucher, a type starts a new voucher of that type, and a server voucher id loads it
+        /// from the server.
         /// </summary>
-        public string From { get; set; } = string.Empty;
-        public string VType { get; set; } = string.Empty;
-        public string VoucherId { get; set; } = string.Empty;
-        public string SupplierId { get; set; } = string.Empty;
+        public string From
+        {
+            get => from;
+            set
+            {
+                from = Uri.UnescapeDataString(value ?? "");
+                IsFromVouList = from.ToLower() == "list" || from.ToLower() == "deliver" || from.ToLower() == "delivertogate";
+                IsDeliverVoucher = from.ToLower() == "deliver" || from.ToLower() == "delivertogate";
+                IsProformaVoucher = from.ToLower() == "proforma";
+            }
+        }
+        public string VType
+        {
+            get => vtype;
+            set
+            {
+                vtype = value != null ? Uri.UnescapeDataString(value.Trim('\'')) : "p";
+                InvType = vtype;
+                AssignVoucherObj(GetNewObj());
+                PurchaseAttachments.Clear();
+                PurchaseVoucherDetailList.Clear();
+                GetOptionsFromAttachments(PurchaseVoucher.purchase_attachments);
+                DoRequirementsAfterObjectChanged();
+                UpdateLockDeletePrintToolbarItemVisible(PurchaseVoucher);
+            }
+        }
+        public string VoucherId
+        {
+            get => voucherid;
+            set
+            {
+                voucherid = Uri.UnescapeDataString(value ?? "");
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(async () => await GetVoucherFromLocal());
+            }
+        }
+        public string SupplierId
+        {
+            get => supplierid;
+            set
+            {
+                supplierid = value != null ? Uri.UnescapeDataString(value) : "";
+                if (string.IsNullOrWhiteSpace(supplierid))
+                    return;
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(async () =>
+                {
+                    try
+                    {
+                        Supplier = await Globals.ObjectDataManager.GetPurchaseSupplier(Guid.Parse(supplierid));
+                        PurchaseVoucher.supplierid = Supplier?.supplierid;
+                        PurchaseVoucher.purchase_supplier = viewModel.Supplier = Supplier;
+                        vd.PurchaseVoucher = PurchaseVoucher;
+                    }
+                    catch (Exception ex)
+                    {
+                        await Controls.AlertDialog.ShowErrorDialog(ex.Message);
+                    }
+                });
+            }
+        }
         /// <summary>
-        /// This one has no default and stays null when the query omits it.
+        /// Null skips the fetch. Unlike the other parameters, the value is stored without unescaping.
         /// </summary>
-        public string ServerDataVoucherId { get; set; }
+        public string ServerDataVoucherId
+        {
+            get => serverDataVoucherId;
+            set
+            {
+                serverDataVoucherId = value;
+                if (serverDataVoucherId != null)
+                    Xamarin.Forms.Device.BeginInvokeOnMainThread(async () => await GetVoucherFromServer(Guid.Parse(serverDataVoucherId)));
+            }
+        }
+
+        /// <summary>
+        /// Tapping an option label toggles its selection, as on the task entry page.
+        /// </summary>
+        public Command LabelTappedCommand => new Command(obj =>
+        {
+            if (obj is OptionValue item)
+                item.IsSelected = !item.IsSelected;
+        });
 
         /// <summary>
         /// Looks in the page's own resources first, then in the application's. The app-level

@@ -3,12 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace RalriVio.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-    [QueryProperty(nameof(VoucherId), nameof(VoucherId))]
-    [QueryProperty(nameof(SupplierId), nameof(SupplierId))]
-    [QueryProperty(nameof(From), nameof(From))]
-    [QueryProperty(nameof(VType), nameof(VType))]
-    [QueryProperty(nameof(ServerDataVoucherId), nameof(ServerDataVoucherId))]
     public partial class PurchaseVoucherEntryPage : ContentPage
     {
         /// <summary>

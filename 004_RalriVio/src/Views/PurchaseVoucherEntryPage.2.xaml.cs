@@ -11,7 +11,7 @@ using Model;
 using Rg.Plugins.Popup.Extensions;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using static Model.DataAccess;
+using Xamarin.Forms.Xaml;
 
 namespace RalriVio.Views
 {

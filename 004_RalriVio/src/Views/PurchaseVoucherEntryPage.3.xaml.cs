@@ -1,11 +1,7 @@
 using RalriVio.Controls;
 using RalriVio.Globals;
-using RalriVio.Helper;
-using RalriVio.ModelExtensions;
 using RalriVio.Resources;
 using Model;
-using Model.Enums;
-using Model.UserManagement;
 using System;
 using System.Linq;
 using System.Text.Json;
@@ -15,12 +11,6 @@ using Xamarin.Forms.Xaml;
 
 namespace RalriVio.Views
 {
-    [QueryProperty("VoucherId", "VoucherId")]
-    [QueryProperty("SupplierId", "SupplierId")]
-    [QueryProperty("From", "From")]
-    [QueryProperty("VType", "VType")]
-    [QueryProperty("ServerDataVoucherId", "ServerDataVoucherId")]
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PurchaseVoucherEntryPage : ContentPage
     {
         /// <summary>

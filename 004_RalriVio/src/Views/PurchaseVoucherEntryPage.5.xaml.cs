@@ -1,11 +1,9 @@
 using RalriVio.Controls;
-using RalriVio.Enums;
 using RalriVio.Globals;
 using RalriVio.Helpers;
 using RalriVio.Models;
 using RalriVio.Resources;
 using RalriVio.ViewModels;
-using RalriVio.Views.Base;
 using Model;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;

@@ -8,15 +8,10 @@ using Rg.Plugins.Popup.Services;
 using RalriVio.Services;
 using ZXing.Net.Mobile.Forms;
 using ZXing;
-using RalriVio.APIAccess;
 using Plugin.Messaging;
-using RalriVio.Views.Controls;
-using RalriVio.DatabaseAccess;
 using Plugin.Media;
-using RalriVio.BL;
 using Plugin.Media.Abstractions;
 using Xamarin.Essentials;
-using RalriVio.BL.Printing;
 
 namespace RalriVio.Views
 {

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using RalriVio.Globals;
 using RalriVio.Models;
 using RalriVio.Resources;
-using RalriVio.Views.Popups;
 using Model;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
@@ -21,12 +20,6 @@ using Xamarin.Essentials;
 namespace RalriVio.Views
 {
 
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-    [QueryProperty(propertyName: "VoucherId", queryId: "VoucherId")]
-    [QueryProperty(propertyName: "SupplierId", queryId: "SupplierId")]
-    [QueryProperty(propertyName: "From", queryId: "From")]
-    [QueryProperty(propertyName: "VType", queryId: "VType")]
-    [QueryProperty(propertyName: "ServerDataVoucherId", queryId: "ServerDataVoucherId")]
     public partial class PurchaseVoucherEntryPage : ContentPage
     {
 
@@ -103,7 +96,7 @@ namespace RalriVio.Views
             };
 
             // Shows the item of the line being edited above the cost fields.
-            var item_info = new ItemInfoView()
+            var item_info = new Controls.ItemInfoView()
             {
                 Item = SelectedDetail.item
             };

@@ -1,14 +1,10 @@
-using Acr.UserDialogs;
 using AzureBlobHelper;
 using RalriVio.Controls;
 using RalriVio.Globals;
 using RalriVio.Models;
 using RalriVio.Resources;
-using RalriVio.ViewModels.PurchaseViewModels;
 using Microsoft.AspNetCore.SignalR.Client;
 using Model;
-using Model.ServerEntryModels;
-using Model.ViewDataModels;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
 using Plugin.Messaging;
@@ -26,12 +22,6 @@ using ZXingScannerPage = ZXing.Net.Mobile.Forms.ZXingScannerPage;
 
 namespace RalriVio.Views
 {
-    [QueryProperty("VoucherId", "VoucherId")]
-    [QueryProperty("SupplierId", "SupplierId")]
-    [QueryProperty("From", "From")]
-    [QueryProperty("VType", "VType")]
-    [QueryProperty("ServerDataVoucherId", "ServerDataVoucherId")]
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PurchaseVoucherEntryPage : ContentPage
     {
         /// <summary>

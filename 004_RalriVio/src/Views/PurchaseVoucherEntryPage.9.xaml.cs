@@ -3,10 +3,8 @@ using RalriVio.Controls;
 using RalriVio.DataAccess;
 using RalriVio.Globals;
 using RalriVio.Models;
-using RalriVio.ProcessBarcodes;
 using RalriVio.Resources;
 using RalriVio.Services;
-using RalriVio.Views.PurchaseOrderView;
 using Rg.Plugins.Popup.Services;
 using SignaturePad.Forms;
 using System;
@@ -19,12 +17,6 @@ using Xamarin.Forms.Xaml;
 
 namespace RalriVio.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-    [QueryProperty(nameof(VoucherId), nameof(VoucherId))]
-    [QueryProperty(nameof(SupplierId), nameof(SupplierId))]
-    [QueryProperty(nameof(From), nameof(From))]
-    [QueryProperty(nameof(VType), nameof(VType))]
-    [QueryProperty(nameof(ServerDataVoucherId), nameof(ServerDataVoucherId))]
     public partial class PurchaseVoucherEntryPage : ContentPage
     {
         private void gLayout_SizeChanged(object sender, EventArgs e)
@@ -420,7 +412,7 @@ namespace RalriVio.Views
                 return;
             }
 
-            var data = param as Tag;
+            var data = param as Models.Tag;
             if (data != null)
             {
                 int index = viewModel.DataTagList.FindIndex(d => d.tagid == data.tagid);
@@ -442,7 +434,7 @@ namespace RalriVio.Views
 
         private async Task TagLayoutTappedCommand(object param)
         {
-            var data = param as Tag;
+            var data = param as Models.Tag;
             if (data == null)
             {
                 await AlertDialog.ShowWarningDialog("Selected item can't be null.");

@@ -50,6 +50,110 @@ namespace RalriVio.Views
 
         private string VoucherType = string.Empty;
 
+        public PurchaseVoucherEntryViewModel viewModel;
+
+        SecondaryToolbarMenu moreToolbarItem;
+        Grid gridLandedCost;
+        CollectionView lc_CollectionView;
+        CollectionView PurchaseRequest_CollectionView;
+
+        string InvType;
+        bool IsTappedPayment;
+        bool IsTappedDetail;
+        bool IsTappedPrintPreview;
+        bool IsOpenedSignaturePopup;
+        bool IsVoucherDataChange;
+        bool IsTappedOptionPopup;
+        bool IsTappedHelp;
+        bool isBusy;
+        bool isTappedScanner;
+        bool IsTappedAddTag;
+        bool IsTappedTag;
+        bool IsTappedExpensePlus;
+        bool IsTappedAttach;
+        bool IsTappedLandedCost;
+        bool IsTappedLandedCostSave;
+        bool IsTappedRequestItemListRow;
+        bool IsOpenedRequestItems;
+        bool IsTappedYes;
+        bool IsTappedClearSelect;
+        bool IsTappedSelectAll;
+        bool IsFromVouList;
+        bool IsDeliverVoucher;
+        bool IsProformaVoucher;
+        bool IsSigned;
+        double DeviceWidth;
+
+        PurchaseVoucher purchaseVoucher;
+        Warehouse warehouse;
+        bool isStockRemaining;
+        DateTime? dueDate;
+        string note;
+
+        /// <summary>
+        /// The voucher on the page. The landed-cost entries and the order-detail section bind to
+        /// paths under it with this page as source, so a new voucher is announced to them.
+        /// </summary>
+        public PurchaseVoucher PurchaseVoucher
+        {
+            get => purchaseVoucher;
+            set
+            {
+                purchaseVoucher = value;
+                // as on the sale entry page, the detail view and the type colours follow the voucher
+                vd.PurchaseVoucher = value;
+                ChangeColorAndVoucherType(value?.invtype);
+                OnPropertyChanged("PurchaseVoucher");
+            }
+        }
+
+        // The details popup binds to these four with the page as BindingContext, and assigns them
+        // after binding, so each change is announced.
+        public Warehouse Warehouse
+        {
+            get => warehouse;
+            set
+            {
+                warehouse = value;
+                OnPropertyChanged("Warehouse");
+            }
+        }
+        public bool IsStockRemaining
+        {
+            get => isStockRemaining;
+            set
+            {
+                isStockRemaining = value;
+                OnPropertyChanged("IsStockRemaining");
+            }
+        }
+        public DateTime? DueDate
+        {
+            get => dueDate;
+            set
+            {
+                dueDate = value;
+                OnPropertyChanged("DueDate");
+            }
+        }
+        public string Note
+        {
+            get => note;
+            set
+            {
+                note = value;
+                OnPropertyChanged("Note");
+            }
+        }
+
+        public PurchaseSupplier Supplier { get; set; }
+        public PurchaseVoucherDetail SelectedDetail { get; set; }
+        public Command RemoveTagTappedCommand { get; set; }
+        public List<string> DataPaymentTypeList { get; set; }
+        public ObservableRangeCollection<purchase_attachment> PurchaseAttachments { get; set; }
+        public ObservableRangeCollection<Models.OptionValue> PurchaseOptionValues { get; set; }
+        public ObservableRangeCollection<purchase_voucher_detail> PurchaseVoucherDetailList { get; set; }
+
         public PurchaseVoucherEntryPage()
         {
             InitializeComponent();
@@ -78,7 +182,7 @@ namespace RalriVio.Views
             vd.OnDataChanged -= (string type, object obj) => OnDetailDataChanged(type, obj);
             vd.OnDataChanged += (string type, object obj) => OnDetailDataChanged(type, obj);
 
-            if (Device.RuntimePlatform == "iOS")
+            if (Xamarin.Forms.Device.RuntimePlatform == "iOS")
             {
                 // iOS keeps secondary items out of the native bar, so they are moved into a single
                 // "more" item here.
@@ -121,6 +225,10 @@ namespace RalriVio.Views
             gTabTablet.RowDefinitions.Add(expense_row);
             gTabTablet.RowDefinitions.Add(attachment_row);
             gTabTablet.RowDefinitions.Add(new RowDefinition() { Height = GridLength.Star });
+
+            // item cards and option rows are built in code
+            cvItem.ItemTemplate = CreateItemTemplate();
+            BindableLayout.SetItemTemplate(flOptionValue, CreateOptionValueTemplate());
         }
 
         void InitializeAttachmentLayout()

@@ -60,7 +60,7 @@ namespace RalriVio.Views
                     new Label
                     {
                         Style =  (Style)Application.Current.Resources["BoldTextStyle"],
-                        Text = Resources.AppResources.NewVoucher,
+                        Text = RalriVio.Resources.AppResources.NewVoucher,
                          FontSize =  18
                      },
                      imgClose
@@ -77,7 +77,7 @@ namespace RalriVio.Views
 
             Label fwdLblPurchaseVoucher = new Label
             {
-                Text = Resources.AppResources.PurchaseVoucher,
+                Text = RalriVio.Resources.AppResources.PurchaseVoucher,
                 FontSize = 13,
                 Style = (Style)Application.Current.Resources["TextStyle"],
                 LineBreakMode = LineBreakMode.TailTruncation,
@@ -139,7 +139,7 @@ namespace RalriVio.Views
             };
             Label fwdLblPurchaseOrder = new Label
             {
-                Text = Resources.AppResources.PurchaseOrder,
+                Text = RalriVio.Resources.AppResources.PurchaseOrder,
                 FontSize = 13,
                 Style = (Style)Application.Current.Resources["TextStyle"],
                 LineBreakMode = LineBreakMode.TailTruncation,
@@ -194,7 +194,7 @@ namespace RalriVio.Views
             };
             Label fwdLblPurchaseReturn = new Label
             {
-                Text = Resources.AppResources.PurchaseReturnVoucher,
+                Text = RalriVio.Resources.AppResources.PurchaseReturnVoucher,
                 FontSize = 13,
                 Style = (Style)Application.Current.Resources["TextStyle"],
                 LineBreakMode = LineBreakMode.TailTruncation,
@@ -333,14 +333,14 @@ namespace RalriVio.Views
             // With no supplier object at all, the user is only informed and nothing opens.
             if (viewModel.SelectedSupplier == null)
             {
-                await AlertDialog.ShowInformationDialog(Resources.AppResources.NoSupplierSelected);
+                await AlertDialog.ShowInformationDialog(RalriVio.Resources.AppResources.NoSupplierSelected);
                 return;
             }
             // An empty supplier id stands for "no specific supplier", so a concrete one is chosen
             // here.
             if (viewModel.SelectedSupplier.supplierid == Guid.Empty)
             {
-                PurchaseSupplier supplier = await SupplierChooseDialog.ChooseSupplierData(false, false);
+                Models.PurchaseSupplier supplier = await SupplierChooseDialog.ChooseSupplierData(false, false);
                 // A cancelled choice (null) leaves the user on this page without navigating.
                 if (supplier != null)
                 {

@@ -63,7 +63,7 @@ namespace RalriVio.Views
             tempSelectedSupplier = viewModel.SelectedSupplier;
             ppSupplier.SelectedSupplierChanged += (sd, er) =>
             {
-                var supplier = ppSupplier.SelectedSupplier as PurchaseSupplier;
+                var supplier = ppSupplier.SelectedSupplier as Models.PurchaseSupplier;
                 // A null selection is ignored, so the previous supplier is kept rather than
                 // cleared.
                 if (supplier != null)
@@ -79,7 +79,7 @@ namespace RalriVio.Views
             tempSelectedTag = viewModel.SelectedTag;
             ppTag.SelectionChanged += (sd, er) =>
             {
-                var tag = ppTag.SelectedItem as Tag;
+                var tag = ppTag.SelectedItem as Models.Tag;
                 // A null selection is ignored, so the previous tag is kept rather than cleared.
                 if (tag != null)
                 {

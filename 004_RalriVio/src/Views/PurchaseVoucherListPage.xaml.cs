@@ -1,10 +1,8 @@
 using System;
 using RalriVio.Globals;
-using RalriVio.Globals.Events;
 using RalriVio.Models;
 using RalriVio.Resources;
 using RalriVio.ViewModels;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

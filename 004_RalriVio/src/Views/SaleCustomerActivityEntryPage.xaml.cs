@@ -52,7 +52,7 @@ namespace RalriVio.Views
                 // GetNewObj runs, because the new activity picks its customer from that list.
                 // Validation rules are added only after the activity exists, since they read its
                 // description.
-                Device.BeginInvokeOnMainThread(async () =>
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(async () =>
                 {
                     await GetData();
 

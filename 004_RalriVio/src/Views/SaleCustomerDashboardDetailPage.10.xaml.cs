@@ -10,13 +10,10 @@ using Xamarin.Forms.Xaml;
 
 using RalriVio.Globals;
 using RalriVio.Models;
-using RalriVio.Renders;
 using RalriVio.Resources;
 using RalriVio.Services;
-using RalriVio.Views.Popup;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
-using RalriVio.MvvmHelper.PopupProperty;
 using RalriVio.Controls;
 
 namespace RalriVio.Views

@@ -1,5 +1,4 @@
 using RalriVio.Globals;
-using RalriVio.Utils;
 
 using Rg.Plugins.Popup.Services;
 
@@ -12,12 +11,6 @@ namespace RalriVio.Views
 {
     public partial class SaleCustomerDashboardDetailPage : ContentPage
     {
-        /// <summary>
-        /// Set while the help popup is being built and pushed so a quick double tap on the question
-        /// mark does not push two popups.
-        /// </summary>
-        bool IsTappedQuestionMark = false;
-
         async void QuestionMark_Clicked(object sender, EventArgs e)
         {
             // Drop repeat taps that arrive before the first popup push has finished.
@@ -363,12 +356,6 @@ namespace RalriVio.Views
             await PopupNavigation.Instance.PushAsync(popupPage, false);
             IsTappedQuestionMark = false;
         }
-
-        /// <summary>
-        /// Remembers which tab is active so FilterDeliverOrderData can pick payable or receivable
-        /// remaining stock.
-        /// </summary>
-        private StockRemainingType SelectedStockRemainingType { get; set; }
 
         /// <summary>
         /// Tab handler: restyle both tabs, store the choice, then refresh the list. The type is set

@@ -8,12 +8,6 @@ using Xamarin.Forms.Xaml;
 
 namespace RalriVio.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-    [QueryProperty(nameof(CustomerId), "CustomerId")]
-    [QueryProperty(nameof(CurrencyId), "CurrencyId")]
-    [QueryProperty(nameof(SelectedsDate), "SelectedsDate")]
-    [QueryProperty(nameof(SelectedeDate), "SelectedeDate")]
-    [QueryProperty(nameof(Type), "Type")]
     public partial class SaleCustomerDashboardDetailPage : ContentPage
     {
         enum StockRemainingType

@@ -20,7 +20,8 @@ namespace RalriVio.Views
         /// </summary>
         private void InitializeVoucherBody()
         {
-            CollectionView instance = new CollectionView()
+            CollectionView instance = null;
+            instance = new CollectionView()
             {
                 IsGrouped = true,
                 SelectionMode = SelectionMode.Single,

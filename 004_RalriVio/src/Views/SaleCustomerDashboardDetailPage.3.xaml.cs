@@ -1,8 +1,6 @@
 using RalriVio.Globals;
 using RalriVio.Helpers;
 using RalriVio.Models;
-using RalriVio.PDF;
-using RalriVio.Popup;
 using RalriVio.Resources;
 using RalriVio.Services;
 using RalriVio.ViewModels;
@@ -14,12 +12,6 @@ using Xamarin.Forms.Xaml;
 
 namespace RalriVio.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-    [QueryProperty(nameof(CustomerId), nameof(CustomerId))]
-    [QueryProperty(nameof(CurrencyId), nameof(CurrencyId))]
-    [QueryProperty(nameof(SelectedsDate), nameof(SelectedsDate))]
-    [QueryProperty(nameof(SelectedeDate), nameof(SelectedeDate))]
-    [QueryProperty(nameof(Type), nameof(Type))]
     public partial class SaleCustomerDashboardDetailPage : ContentPage
     {
         #region CreditNote

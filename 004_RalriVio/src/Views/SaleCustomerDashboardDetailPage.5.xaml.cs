@@ -4,7 +4,6 @@ using RalriVio.ViewModels;
 using Model;
 using System;
 using System.Linq;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

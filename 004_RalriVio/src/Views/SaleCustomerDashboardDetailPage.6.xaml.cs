@@ -12,12 +12,6 @@ using Xamarin.Forms.Xaml;
 
 namespace RalriVio.Views
 {
-	[QueryProperty(nameof(CustomerId), nameof(CustomerId))]
-	[QueryProperty(nameof(CurrencyId), nameof(CurrencyId))]
-	[QueryProperty(nameof(SelectedsDate), nameof(SelectedsDate))]
-	[QueryProperty(nameof(SelectedeDate), nameof(SelectedeDate))]
-	[QueryProperty(nameof(Type), nameof(Type))]
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class SaleCustomerDashboardDetailPage : ContentPage
 	{
         /// <summary>

@@ -13,26 +13,8 @@ using Xamarin.Forms.Xaml;
 
 namespace RalriVio.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-    [QueryProperty("Type", "Type")]
-    [QueryProperty("CustomerId", nameof(CustomerId))]
-    [QueryProperty("CurrencyId", nameof(CurrencyId))]
-    [QueryProperty("SelectedsDate", nameof(SelectedsDate))]
-    [QueryProperty("SelectedeDate", nameof(SelectedeDate))]
     public partial class SaleCustomerDashboardDetailPage : ContentPage
     {
-        List<SaleVoucherSync> AllSaleVoucherList;
-
-        string customerid;
-
-        public string Type { get; set; }
-
-        public decimal Count { get; set; }
-
-        public SaleVoucherCashReceive SaleVoucherCashReceive { get; set; }
-
-        public ObservableRangeCollection<VoucherViewGroupByCurrency> SaleVoucherList { get; set; }
-
         async Task AssignData()
         {
             // The list is cleared first so that calling this again rebuilds the groups instead of

@@ -2,7 +2,7 @@ using RalriVio.Controls;
 using RalriVio.Globals;
 using RalriVio.Models;
 using RalriVio.Views;
-using Model.report;
+using static Model.report;
 using Rg.Plugins.Popup.Services;
 using System;
 using System.Linq;

@@ -6,6 +6,23 @@ namespace RalriVio.Views {
 
     public partial class SaleCustomerDashboardDetailPage : global::Xamarin.Forms.ContentPage {
 
+        StackLayout bodyLayout;
+        BoxView bvPayableStock;
+        BoxView bvReceivableStock;
+        StackLayout footerLayout;
+        StackLayout headerLayout;
+        Label lblPayableStock;
+        Label lblReceivableStock;
+        Label lbledate;
+        Label lblsdate;
+        StackLayout slCurrency;
+        StackLayout slCustomer;
+        StackLayout slDate;
+        Grid slStockRemainingOptions;
+        StackLayout slTabPayableStock;
+        StackLayout slTabReceivableStock;
+        ContentPage @this;
+
         private void InitializeComponent() {
             string Translate(string text) {
                 return (string)((IMarkupExtension)new TranslateExtension { Text = text }).ProvideValue(null);

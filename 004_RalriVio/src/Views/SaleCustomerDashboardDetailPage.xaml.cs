@@ -1,15 +1,13 @@
 using AzureBlobHelper;
 using RalriVio.Globals;
 using Model;
-using Model.report;
+using static Model.report;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using RalriVio.Extensions;
-using RalriVio.BackgroundService;
 using RalriVio.Helpers;
 using Plugin.Media;
 using RalriVio.Models;
@@ -367,7 +365,7 @@ namespace RalriVio.Views
 		{
 			Label lblChain6 = new Label
 			{
-				Text = Resources.AppResources.Voucher
+				Text = RalriVio.Resources.AppResources.Voucher
 			};
 			#region Artboard: iOS/Android
 			lblChain6.Style = (Style)Xamarin.Forms.Application.Current.Resources["FrameBoldTextStyle"];
@@ -376,11 +374,11 @@ namespace RalriVio.Views
 
 			// The binding replaces the plain Voucher text set above once "currid" resolves; a
 			// currency id of "USD" would show as the Voucher text followed by "(USD)".
-			lblChain6.SetBinding(Label.TextProperty, "currid", stringFormat: Resources.AppResources.Voucher + "({0})");
+			lblChain6.SetBinding(Label.TextProperty, "currid", stringFormat: RalriVio.Resources.AppResources.Voucher + "({0})");
 
 			Label lblChain7 = new Label
 			{
-				Text = Resources.AppResources.Customer
+				Text = RalriVio.Resources.AppResources.Customer
 			};
 			#region Artboard: iOS/Android
 			lblChain7.Style = (Style)Xamarin.Forms.Application.Current.Resources["FrameBoldTextStyle"];
@@ -394,7 +392,7 @@ namespace RalriVio.Views
 
 			Label lblChain9 = new Label
 			{
-				Text = Resources.AppResources.Amount
+				Text = RalriVio.Resources.AppResources.Amount
 			};
 			#region Artboard: iOS/Android
 			lblChain9.Style = (Style)Xamarin.Forms.Application.Current.Resources["FrameBoldTextStyle"];
@@ -404,7 +402,7 @@ namespace RalriVio.Views
 
 			Label lblChain10 = new Label
 			{
-				Text = Resources.AppResources.Payment
+				Text = RalriVio.Resources.AppResources.Payment
 			};
 
 			#region Artboard: iOS/Android
@@ -417,7 +415,7 @@ namespace RalriVio.Views
 
 			Label lblChain8 = new Label
 			{
-				Text = Resources.AppResources.Balance
+				Text = RalriVio.Resources.AppResources.Balance
 			};
 			#region Artboard: iOS/Android
 			lblChain8.Style = (Style)Xamarin.Forms.Application.Current.Resources["FrameBoldTextStyle"];

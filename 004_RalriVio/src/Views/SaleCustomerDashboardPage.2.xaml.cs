@@ -142,7 +142,7 @@ namespace RalriVio.Views
                 }
                 // Unlike the other voucher tiles, the order route name comes from SaleManager
                 // instead of a literal.
-                await Shell.Current.GoToAsync($"{SaleManager.GetVoucherRouteNameByType("o")}?VType=o&CustomerId={viewModel.SelectedCustomer?.customerid}");
+                await Shell.Current.GoToAsync($"{SaleManager.GetVoucherRouteNameByType("o", false)}?VType=o&CustomerId={viewModel.SelectedCustomer?.customerid}");
                 IsNavigating = false;
             };
             orderVoucherFrame.GestureRecognizers.Add(ovtap);

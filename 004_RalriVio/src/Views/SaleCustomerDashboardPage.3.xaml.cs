@@ -236,23 +236,23 @@ namespace RalriVio.Views
                 var edate = viewModel.SelectedleDate.ToString("yyyy-MM-dd");
                 if (isPersonalLedger)
                 {
-                    // The query keys come from nameof on the detail view model's properties, so
+                    // The query keys come from nameof on the detail page's properties, so
                     // renaming those properties keeps the two in step. Type=l selects the personal
                     // ledger, and it is the only one that carries CurrencyId.
                     await Shell.Current.GoToAsync($"SaleCustomerDashboardDetailPage?" +
-                    $"{nameof(ViewModels.SaleCustomerDashboardDetailViewModel.CustomerId)}={viewModel.SelectedCustomer?.customerid}&" +
-                    $"{nameof(ViewModels.SaleCustomerDashboardDetailViewModel.CurrencyId)}={viewModel.SelectedCurrency?.currid}&" +
-                    $"{nameof(ViewModels.SaleCustomerDashboardDetailViewModel.SelectedsDate)}={sdate}&" +
-                    $"{nameof(ViewModels.SaleCustomerDashboardDetailViewModel.SelectedeDate)}={edate}&" +
+                    $"{nameof(SaleCustomerDashboardDetailPage.CustomerId)}={viewModel.SelectedCustomer?.customerid}&" +
+                    $"{nameof(SaleCustomerDashboardDetailPage.CurrencyId)}={viewModel.SelectedCurrency?.currid}&" +
+                    $"{nameof(SaleCustomerDashboardDetailPage.SelectedsDate)}={sdate}&" +
+                    $"{nameof(SaleCustomerDashboardDetailPage.SelectedeDate)}={edate}&" +
                     $"Type=l");
                 }
                 else
                 {
                     // Type=cl selects the customer ledger, which has no currency parameter.
                     await Shell.Current.GoToAsync($"SaleCustomerDashboardDetailPage?" +
-                    $"{nameof(ViewModels.SaleCustomerDashboardDetailViewModel.CustomerId)}={viewModel.SelectedCustomer?.customerid}&" +
-                    $"{nameof(ViewModels.SaleCustomerDashboardDetailViewModel.SelectedsDate)}={sdate}&" +
-                    $"{nameof(ViewModels.SaleCustomerDashboardDetailViewModel.SelectedeDate)}={edate}&" +
+                    $"{nameof(SaleCustomerDashboardDetailPage.CustomerId)}={viewModel.SelectedCustomer?.customerid}&" +
+                    $"{nameof(SaleCustomerDashboardDetailPage.SelectedsDate)}={sdate}&" +
+                    $"{nameof(SaleCustomerDashboardDetailPage.SelectedeDate)}={edate}&" +
                     $"Type=cl");
                 }
             };

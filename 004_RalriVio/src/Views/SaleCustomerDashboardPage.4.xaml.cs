@@ -587,9 +587,5 @@ namespace RalriVio.Views
                 await AlertDialog.ShowErrorDialog(ex.Message);
             }
         }
-        protected override async void OnSizeAllocated(double width, double height)
-        {
-            base.OnSizeAllocated(width, height);
-        }
     }
 }

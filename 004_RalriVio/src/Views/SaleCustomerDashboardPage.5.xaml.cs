@@ -42,7 +42,7 @@ namespace RalriVio.Views
                 // A clone is stored, so later edits to the dashboard's customer do not write back
                 // into the object the dialog returned.
                 viewModel.SelectedCustomer = Functions.CloneObj(_selectedCustomer);
-                var _filter = await FilterField.GetAsync();
+                var _filter = await DataAccess.FilterField.GetAsync();
                 // With no stored filter, a null filter is still passed on to be saved.
                 if (_filter != null)
                 {
@@ -236,7 +236,7 @@ namespace RalriVio.Views
 
             IsNavigating = true;
 
-            await Shell.Current.GoToAsync($"SaleCustomerDashboardDetailPage?CustomerId={viewModel.SelectedCustomer.customerid}&Type=b");
+            await Shell.Current.GoToAsync($"SaleCustomerDashboardDetailPage?CustomerId={viewModel.SelectedCustomer.customerid}&Type=s");
 
             IsNavigating = false;
         }

@@ -3,13 +3,10 @@ using System;
 
 using RalriVio.ViewModels;
 
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.CommunityToolkit.Helpers;
 using Xamarin.CommunityToolkit.UI.Views;
-using Xamarin.CommunityToolkit.Behaviors;
 using Xamarin.Essentials;
 using RalriVio.Helpers;
-using Xamarin.CommunityToolkit.Effects;
 using System.Xml.Schema;
 using System.Net.NetworkInformation;
 using Rg.Plugins.Popup.Extensions;
@@ -20,8 +17,6 @@ using Xamarin.Forms.Xaml;
 
 namespace RalriVio.Views
 {
-    [QueryProperty("CustomerId", "CustomerId")]
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SaleCustomerDashboardPage : ContentPage
     {
         /// <summary>

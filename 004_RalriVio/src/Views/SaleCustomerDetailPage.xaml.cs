@@ -1,6 +1,5 @@
 using RalriVio.Controls;
 using RalriVio.Globals;
-using RalriVio.Keys;
 using RalriVio.Models;
 using RalriVio.Resources;
 using System;
@@ -17,6 +16,9 @@ namespace RalriVio.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SaleCustomerDetailPage : ContentPage
     {
+        /// <summary>The three bodies of the page, one shown at a time (SetVisibleBodyUI).</summary>
+        enum UIView { CusInfo, SaleOption, ItemDiscount }
+
         UIView SelectedUIView { get; set; }
 
         ColumnDefinition cold = new ColumnDefinition();
@@ -78,9 +80,9 @@ namespace RalriVio.Views
         public SaleCustomerDetailPage()
         {
             InitializeComponent();
-            slTabSaleOption.IsVisible = Functions.IsAccessPermission("mobileAllowPromotions", PermissionStatus.Read);
+            slTabSaleOption.IsVisible = Functions.IsAccessPermission("mobileAllowPromotions", Models.PermissionStatus.Read);
 
-            if (Functions.IsAccessPermission("allowToSeeCustomerFixedDiscount", PermissionStatus.Read))
+            if (Functions.IsAccessPermission("allowToSeeCustomerFixedDiscount", Models.PermissionStatus.Read))
             {
                 slTabItemDiscount.IsVisible = true;
                 InitializeItemDiscountView();
@@ -189,7 +191,7 @@ namespace RalriVio.Views
                 }
 
                 IsVisibleLayout = true;
-                IsVisibleSaleOptions = SaleCustomer.allowcredit && Functions.IsAccessPermission("CustomerToolStripMenuItem", PermissionStatus.Edit);
+                IsVisibleSaleOptions = SaleCustomer.allowcredit && Functions.IsAccessPermission("CustomerToolStripMenuItem", Models.PermissionStatus.Edit);
                 // Both coordinates must be present to show a location; with either missing the
                 // text is "-", for example lat 13.7 with no lng gives "-".
                 Location = !SaleCustomer.lat.HasValue || !SaleCustomer.lng.HasValue ? "-" : SaleCustomer.lat + ", " + SaleCustomer.lng;
@@ -260,7 +262,7 @@ namespace RalriVio.Views
 
                 // The list is shown only when at least one discount passes the filter and the
                 // promotions read permission is granted.
-                IsShowList = CustomerItemDiscountList.Count > 0 && Functions.IsAccessPermission("mobileAllowPromotions", PermissionStatus.Read);
+                IsShowList = CustomerItemDiscountList.Count > 0 && Functions.IsAccessPermission("mobileAllowPromotions", Models.PermissionStatus.Read);
 
                 await AlertDialog.HideLoading();
             }

@@ -423,9 +423,8 @@ namespace RalriVio.Views
 						}
 					};
 
-					// The FOC label is shown only when the item's varienttype matches
-					// VarientType.FOC, using the converter.
-					stkFoc.SetBinding(IsVisibleProperty, new Binding("item.varienttype", BindingMode.Default, new EnumeratedValueConverter(), nameof(Model.VarientType.FOC)));
+					// The FOC label is shown only for a FOC line.
+					stkFoc.SetBinding(IsVisibleProperty, "foc");
 
 					return new StackLayout
 					{

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 using Plugin.Messaging;
 using RalriVio.Models;
 using RalriVio.Resources;
@@ -38,7 +39,7 @@ namespace RalriVio.Views
         /// voucher, and 0 on tablets where the date has its own column.
         /// </summary>
         private RowDefinition rowd = new RowDefinition();
-        Warehouse tempSelectedWarehouse;
+        Models.Warehouse tempSelectedWarehouse;
 
 
         public SaleOrderListPage()
@@ -53,7 +54,7 @@ namespace RalriVio.Views
 
             // A copy, so the popup's pending choice starts apart from the view model's value; the
             // popup later reassigns this field to the live object itself.
-            tempSelectedWarehouse = Functions.CloneObj<Warehouse>(viewModel.SelectedWarehouse);
+            tempSelectedWarehouse = Functions.CloneObj<Models.Warehouse>(viewModel.SelectedWarehouse);
         }
 
         protected override void OnAppearing()
@@ -467,7 +468,7 @@ namespace RalriVio.Views
                 // place.
                 if (ppwarehouse.SelectedItem != null)
                 {
-                    var warehouse = ppwarehouse.SelectedItem as Warehouse;
+                    var warehouse = ppwarehouse.SelectedItem as Models.Warehouse;
                     tempSelectedWarehouse = warehouse;
                 }
 

@@ -23,6 +23,13 @@ namespace RalriVio.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SaleVoucherDetailEditView : ContentView
     {
+        /// <summary>item.item_type values of the items that hold stock (as StockBalanceViewModel lists them: 0 and 3).</summary>
+        static class enum_item_type
+        {
+            public const int GOODS = 0;
+            public const int KIT = 3;
+        }
+
         private StackLayout slBodyContent;
         private StackLayout binableProCodeLayout;
         private StackLayout binableExpireLayout;
@@ -204,7 +211,7 @@ namespace RalriVio.Views
         private void InitializeUI()
         {
             //Item Info
-            ItemInfoView ucItemInfo = new ItemInfoView() { Item = SelectedDetail.item };
+            Controls.ItemInfoView ucItemInfo = new Controls.ItemInfoView() { Item = SelectedDetail.item };
 
             //FOC controls
             CheckBox cbFoc = new CheckBox();
@@ -246,7 +253,7 @@ namespace RalriVio.Views
             StackLayout slFOCCheckbox = new StackLayout { HorizontalOptions = LayoutOptions.StartAndExpand, Orientation = StackOrientation.Horizontal, Margin = new Thickness(-5, 5, 0, 0), Children = { cbFoc, lblFOC } };
             // The FOC checkbox is shown only when the ATSFM option is on, and it follows later
             // changes to that option.
-            slFOCCheckbox.SetBinding(VisualElement.IsVisibleProperty, nameof(Options.options.ATSFM), source: Options.options);
+            slFOCCheckbox.SetBinding(VisualElement.IsVisibleProperty, new Binding(nameof(Options.options.ATSFM), source: Options.options));
 
 
             //Price controls
@@ -887,7 +894,7 @@ namespace RalriVio.Views
                 };
                 imgProControlOptions.GestureRecognizers.Add(imgProControlOptionsClickEvent);
 
-                MyButton btnDelPro = new MyButton { WidthRequest = 40, HeightRequest = 40, BackgroundColor = Color.Red, ImageSource = ImageSource.FromFile("delete.png"), VerticalOptions = LayoutOptions.StartAndExpand, Command = new Command(OnProCodeDelButtonCommand), Margin = Device.RuntimePlatform == Device.iOS ? new Thickness(0, 0, 0, 5) : 0 };
+                MyButton btnDelPro = new MyButton { WidthRequest = 40, HeightRequest = 40, BackgroundColor = Color.Red, ImageSource = ImageSource.FromFile("delete.png"), VerticalOptions = LayoutOptions.StartAndExpand, Command = new Command(OnProCodeDelButtonCommand), Margin = Xamarin.Forms.Device.RuntimePlatform == Xamarin.Forms.Device.iOS ? new Thickness(0, 0, 0, 5) : 0 };
                 btnDelPro.SetBinding(Button.CommandParameterProperty, ".");
 
                 Grid grdSerial = new Grid() { RowSpacing = 0, ColumnSpacing = 10 };
@@ -941,7 +948,7 @@ namespace RalriVio.Views
             {
                 // Scan results arrive off the UI thread, so the entry is set and the popup closed
                 // on the main thread.
-                Device.BeginInvokeOnMainThread(async () =>
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(async () =>
                 {
                     entry.Text = result.Text;
                     await PopupNavigation.Instance.PopAsync(true);
@@ -1137,7 +1144,7 @@ namespace RalriVio.Views
                 };
                 imgExpireOptions.GestureRecognizers.Add(imgExpireOptionsClickEvent);
 
-                MyButton btnDelExpire = new MyButton { WidthRequest = 40, HeightRequest = 40, BackgroundColor = Color.Red, ImageSource = ImageSource.FromFile("delete.png"), VerticalOptions = LayoutOptions.StartAndExpand, Command = new Command(OnExpireDelButtonCommand), Margin = Device.RuntimePlatform == Device.iOS ? new Thickness(0, 0, 0, 5) : 0 };
+                MyButton btnDelExpire = new MyButton { WidthRequest = 40, HeightRequest = 40, BackgroundColor = Color.Red, ImageSource = ImageSource.FromFile("delete.png"), VerticalOptions = LayoutOptions.StartAndExpand, Command = new Command(OnExpireDelButtonCommand), Margin = Xamarin.Forms.Device.RuntimePlatform == Xamarin.Forms.Device.iOS ? new Thickness(0, 0, 0, 5) : 0 };
                 btnDelExpire.SetBinding(Button.CommandParameterProperty, ".");
 
                 Grid grdExpire = new Grid() { RowSpacing = 0, ColumnSpacing = 10 };

@@ -1,9 +1,6 @@
-using RalriVio.Browse;
 using RalriVio.Controls;
 using RalriVio.Globals;
 using RalriVio.Models;
-using RalriVio.Models.Response_Model;
-using RalriVio.Pop;
 using RalriVio.Resources;
 using RalriVio.ViewModels;
 using Model;
@@ -11,7 +8,6 @@ using Rg.Plugins.Popup.Services;
 using SignaturePad.Forms;
 using System;
 using System.Linq;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -20,9 +16,12 @@ using Application = Xamarin.Forms.Application;
 
 namespace RalriVio.Views
 {    
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SaleVoucherDetailView : ContentView
     {
+        ValidationNumericEntry neVoucherQty;
+        ValidationNumericEntry eAdjustmentAmt;
+        bool IsValidVoucherQty = true;
+
         #region Sale Volume Action
         /// <summary>
         /// Splits the confirmed voucher in two: lines with available_qty become a temporary
@@ -79,7 +78,7 @@ namespace RalriVio.Views
                             svd.voucherid = newInv.voucherid;
                     }
 
-                    newInv = await AssignTempSaleVoucherData(newInv);
+                    newInv = await AssignTempSaleVoucherData(newInv, false);
 
                     // If the temp save fails, the method returns before the order is built. So no
                     // order is saved for an invoice that was not stored.

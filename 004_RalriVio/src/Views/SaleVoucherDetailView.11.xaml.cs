@@ -6,11 +6,9 @@ using RalriVio.Globals;
 using RalriVio.Resources;
 using Model;
 using RalriVio.Controls;
-using Xamarin.CommunityToolkit.Converters;
 
 namespace RalriVio.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SaleVoucherDetailView : ContentView
     {
         private async Task pickAdjustment()
@@ -45,7 +43,7 @@ namespace RalriVio.Views
                         }
                     };
 
-                    ValidationNumericEntry txtAdjustmentAmt = new ValidationNumericEntry
+                    ValidationNumericEntry txtAdjustmentAmt = eAdjustmentAmt = new ValidationNumericEntry
                     {
                         VerticalOptions = LayoutOptions.Center,
                         HorizontalOptions = LayoutOptions.FillAndExpand,
@@ -97,7 +95,7 @@ namespace RalriVio.Views
                     };
 
                     var btnApply = new MyButton { Style = (Style)Application.Current.Resources["ContinueButton"], HorizontalOptions = LayoutOptions.EndAndExpand };
-                    btnApply.Clicked += BtnAdjustmentApply_Clicked;
+                    btnApply.Clicked += btnAdjConfirm_Clicked;
 
                     var h4 = new StackLayout
                     {

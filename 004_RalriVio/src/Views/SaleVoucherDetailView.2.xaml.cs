@@ -3,8 +3,6 @@ using RalriVio.Converters;
 using RalriVio.Globals;
 using RalriVio.Models;
 using RalriVio.Resources;
-using RalriVio.Services.RemoteService;
-using RalriVio.Utilities;
 using Model;
 using Plugin.Messaging;
 using Rg.Plugins.Popup.Extensions;
@@ -17,7 +15,6 @@ using Xamarin.Forms.Xaml;
 
 namespace RalriVio.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SaleVoucherDetailView : ContentView
     {
         async void InitializeView()
@@ -76,24 +73,7 @@ namespace RalriVio.Views
                 Margin = new Thickness(0, 2, 0, 1)
             };
             btnEdit.SetBinding(IsVisibleProperty, "IsVisibleEditBtn");
-            btnEdit.Clicked += async (sd, er) =>
-            {
-                // Outside the invoicing area the tap does nothing: the popup stays open and
-                // nothing is navigated.
-                if (IsDuringInvoicingArea(AppCore.db.GetItem<MarketingArea>()))
-                {
-                    await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAsync(true);
-                    // These settings are written before the navigation so the entry view can tell
-                    // which voucher to open and which screen sent it.
-                    Helpers.Settings.LastClickedButtonNameRedirectToEdit = Variables.SaleVoucherDetailView;
-                    Helpers.Settings.LastClickedVoucherInEditing = Data.voucher_id;
-                    // This needs at least two pages on NavigationStack. The entry view goes in
-                    // just below index 1, and the PopAsync that follows removes the current page,
-                    // so the user lands on the entry view for the voucher recorded above.
-                    Navigation.InsertPageBefore(Variables.SaleVoucherEntryView, Navigation.NavigationStack[1]);
-                    await Navigation.PopAsync();
-                }
-            };
+            btnEdit.Clicked += OnEditTapped;
 
             MyButton btnPrint = new MyButton
             {
@@ -103,67 +83,7 @@ namespace RalriVio.Views
                 Margin = new Thickness(0, 2, 0, 1),
                 IsVisible = Data != null && Data.invtype != "t"
             };
-            btnPrint.Clicked += async (sd, er) =>
-            {
-                // When vouchers need a location and there is no network, printing is refused. The
-                // message depends on the Wi-Fi-for-GPS option.
-                if (Options.options.VoucherWithoutLocation == "Y" && !BaseDataModel.IsNetwork)
-                {
-                    await DisplayAlert(AppResources.Information, Options.options.SetWIFIForGPSTracker == "Y" ? AppResources.InternetOfflinePrintedMessage : AppResources.InternetOfflinePrintedMessage1, AppResources.OK);
-                }
-                else
-                {
-                    IsBusy = true;
-                    // Printing needs the voucher location record in every case. The stock-list
-                    // check is skipped when Variables.StockCheck is false. If either required
-                    // check fails, the bad-debt print alert is shown instead.
-                    if ((!Variables.StockCheck || AppCore.db.IsInStockListSaleVoucher(vchList)) && AppCore.db.VchLocIsExists(Data.voucher_id.ToString()))
-                    {
-                        // Only invtype "t" goes on to printing. Any other type gets the
-                        // exchange-print alert.
-                        if (Data.invtype == "t")
-                        {
-                            // ReportData is only usable after this load. If it stays null, no
-                            // printer view opens and IsBusy is simply cleared.
-                            await LoadReportData();
-                            if (ReportData != null)
-                            {
-                                // The printer is chosen by first match: Bluetooth with a device id
-                                // set, then Zebra with a MAC set, then a print machine address,
-                                // and otherwise the on-screen print view.
-                                if (BaseDataModel.IsBluetoothPrint && BaseDataModel.BluetoothDeviceId != 0)
-                                {
-                                    await Navigation.PushPopupAsync(new BluetoothPrintDeviceListPopupView(await LoadPrintData(), EnumPrinterType.A5Single, false, Variables.SaleVoucherDetailView, "", null), true);
-                                }
-                                else if (BaseDataModel.IsZebraPrint && BaseDataModel.ZebraDeviceMAC != "")
-                                {
-                                    await Navigation.PushPopupAsync(new ZebraPrintDeviceListPopupView(await LoadPrintData(), EnumPrinterType.A5Single, false, Variables.SaleVoucherDetailView, "", null), true);
-                                }
-                                else if (BaseDataModel.PrintMachineAddress != "")
-                                {
-                                    // The query results are copied into a new list before being
-                                    // handed to the popup.
-                                    await Navigation.PushPopupAsync(new MyInvoicePrintPopupView(new List<QueryResult>(AppCore.QR.Result), 0, ReportData, EnumUserSelection.PrintView, EnumPrinterType.A5Single, EnumDuplicatePrint.Maybe, Variables.SaleVoucherDetailView), true);
-                                }
-                                else
-                                {
-                                    await Navigation.PushPopupAsync(new MyInvoicePrintView(ReportData, EnumPrinterType.A5Single, EnumDuplicatePrint.Maybe), true);
-                                }
-                            }
-                        }
-                        else
-                        {
-                            await DisplayAlert(AppResources.Alert, AppResources.ExchangePrintPrevent, AppResources.OK);
-                        }
-                    }
-                    else
-                    {
-                        await DisplayAlert(AppResources.Information, AppResources.BadDebtSaleVoPrintAlert, AppResources.Close);
-                    }
-                    IsBusy = false;
-                }
-
-            };
+            btnPrint.Clicked += (sd, er) => LoadPrintedView();
 
             MyButton btnConvert = new MyButton
             {
@@ -221,49 +141,14 @@ namespace RalriVio.Views
             StackLayout StackC = new StackLayout { Orientation = StackOrientation.Horizontal, Padding = new Thickness(5, 5, 5, 0), Children = { lblCustomerIdName } };
 
             CheckBox cbIsExchange = new CheckBox();
-            // The checkbox mirrors Data.is_ichange. Its own changes go to
-            // CbIsExchange_CheckedChanged, separate from the label tap below.
+            // The checkbox mirrors Data.is_ichange; the label tap below opens the exchange.
             cbIsExchange.SetBinding(CheckBox.IsCheckedProperty, "Data.is_ichange");
             cbIsExchange.SetBinding(IsEnabledProperty, "IsEnableExchange");
-
-            cbIsExchange.CheckedChanged += CbIsExchange_CheckedChanged;
 
             Label lblexchange = new Label { Text = AppResources.ExchangeVoucher, Style = (Style)Application.Current.Resources["TextStyle"], VerticalTextAlignment = TextAlignment.Center, Padding = new Thickness(0, 5, 0, 0), FontSize = 16 };
             lblexchange.SetBinding(Label.TextColorProperty, "TxtColor");
             TapGestureRecognizer exchangetap = new TapGestureRecognizer();
-            exchangetap.Tapped
-            +=
-                async (sender, e) =>
-                {
-
-                    // Like Edit, exchange toggling is only allowed inside the invoicing area.
-                    if (IsDuringInvoicingArea(AppCore.db.GetItem<MarketingArea>()))
-                    {
-                        try
-                        {
-                            // int.Parse throws when voucher_id is not a whole number. The empty
-                            // catch below then swallows it, and the tap has no effect. A voucher
-                            // id of zero or less is also ignored.
-                            if (int.Parse(Data.voucher_id.ToString()) > 0 && Data.invtype == "t" && cbIsExchange.IsEnabled)
-                            {
-                                if (await DisplayAlert(AppResources.Information, AppResources.CompleteExchange, AppResources.Yes, AppResources.No))
-                                {
-                                    // The flag is set to the opposite of the checkbox before
-                                    // Edit(true) saves it, so one confirmed tap toggles the
-                                    // exchange state. VouCode is set first so the edit is tagged
-                                    // with it.
-                                    Data.is_ichange = !cbIsExchange.IsChecked;
-                                    VouCode = "SV137";
-                                    await Edit(true);
-                                }
-                            }
-                        }
-                        catch
-                        { }
-                    }
-
-
-                };
+            exchangetap.Tapped += OnExchangeTapped;
 
             lblexchange.GestureRecognizers.Add(exchangetap);
 
@@ -378,7 +263,7 @@ namespace RalriVio.Views
                 Style = (Style)Application.Current.Resources["VouDetailFooterFrameStyle"]
             };
             TapGestureRecognizer tapDiscount = new TapGestureRecognizer();
-            tapDiscount.Tapped += TapDiscount_Tapped;
+            tapDiscount.Tapped += OnDiscountTapped;
             fDiscount.GestureRecognizers.Add(tapDiscount);
 
             lblAdjustment = new Label() { Style = (Style)Application.Current.Resources["VouDetailFooterLabelStyle"], Text = AppResources.Adjustment };
@@ -390,7 +275,7 @@ namespace RalriVio.Views
                 Style = (Style)Application.Current.Resources["VouDetailFooterFrameStyle"]
             };
             TapGestureRecognizer tapAdjustment = new TapGestureRecognizer();
-            tapAdjustment.Tapped += TapAdjustment_Tapped;
+            tapAdjustment.Tapped += OnAdjustmentClicked;
             fAdjustment.GestureRecognizers.Add(tapAdjustment);
 
             lblPoint = new Label() { Style = (Style)Application.Current.Resources["VouDetailFooterLabelStyle"], Text = AppResources.Point };
@@ -403,7 +288,7 @@ namespace RalriVio.Views
                 Style = (Style)Application.Current.Resources["VouDetailFooterFrameStyle"]
             };
             TapGestureRecognizer tapPoint = new TapGestureRecognizer();
-            tapPoint.Tapped += TapPoint_Tapped;
+            tapPoint.Tapped += Point_PopupOpened;
             fPoint.GestureRecognizers.Add(tapPoint);
 
 
@@ -424,7 +309,7 @@ namespace RalriVio.Views
                 Style = (Style)Application.Current.Resources["VouDetailFooterFrameStyle"]
             };
             TapGestureRecognizer tapTax = new TapGestureRecognizer();
-            tapTax.Tapped += TapTax_Tapped;
+            tapTax.Tapped += OnTaxTapped;
             fTTax.GestureRecognizers.Add(tapTax);
 
             //exchange
@@ -445,7 +330,7 @@ namespace RalriVio.Views
                 Style = (Style)Application.Current.Resources["VouDetailFooterFrameStyle"]
             };
             TapGestureRecognizer tapExchange = new TapGestureRecognizer();
-            tapExchange.Tapped += TapExchange_Tapped;
+            tapExchange.Tapped += OnExchangeTapped;
             fExchange.GestureRecognizers.Add(tapExchange);
 
             //Freight Charge
@@ -466,7 +351,7 @@ namespace RalriVio.Views
                 Style = (Style)Application.Current.Resources["VouDetailFooterFrameStyle"]
             };
             TapGestureRecognizer tapFreightCharge = new TapGestureRecognizer();
-            tapFreightCharge.Tapped += TapFreightCharge_Tapped;
+            tapFreightCharge.Tapped += OnFreightChargeTapped;
             fFreightCharge.GestureRecognizers.Add(tapFreightCharge);
 
             //Service Charge
@@ -484,7 +369,7 @@ namespace RalriVio.Views
                 Style = (Style)Application.Current.Resources["VouDetailFooterFrameStyle"]
             };
             TapGestureRecognizer tapServiceCharge = new TapGestureRecognizer();
-            tapServiceCharge.Tapped += TapServiceCharge_Tapped;
+            tapServiceCharge.Tapped += OnServiceChargeTapped;
             fServiceCharge.GestureRecognizers.Add(tapServiceCharge);
 
             Label lblTotal = new Label()
@@ -549,7 +434,7 @@ namespace RalriVio.Views
                 Style = (Style)Application.Current.Resources["VouDetailFooterFrameStyle"]
             };
             TapGestureRecognizer tapDiscount2 = new TapGestureRecognizer();
-            tapDiscount2.Tapped += TapDiscount_Tapped;
+            tapDiscount2.Tapped += OnDiscountTapped;
             frDiscount.GestureRecognizers.Add(tapDiscount2);
 
             lblrTax = new Label()
@@ -569,7 +454,7 @@ namespace RalriVio.Views
                 Style = (Style)Application.Current.Resources["VouDetailFooterFrameStyle"]
             };
             TapGestureRecognizer tapTax2 = new TapGestureRecognizer();
-            tapTax2.Tapped += TapTax_Tapped;
+            tapTax2.Tapped += OnTaxTapped;
             frTTax.GestureRecognizers.Add(tapTax2);
 
             lblrFreightCharge = new Label()
@@ -589,7 +474,7 @@ namespace RalriVio.Views
                 Style = (Style)Application.Current.Resources["VouDetailFooterFrameStyle"]
             };
             TapGestureRecognizer tapFreightCharge2 = new TapGestureRecognizer();
-            tapFreightCharge2.Tapped += TapFreightCharge_Tapped;
+            tapFreightCharge2.Tapped += OnFreightChargeTapped;
             frFreightCharge.GestureRecognizers.Add(tapFreightCharge2);
 
             //Service Charge
@@ -607,7 +492,7 @@ namespace RalriVio.Views
                 Style = (Style)Application.Current.Resources["VouDetailFooterFrameStyle"]
             };
             TapGestureRecognizer tapServiceCharge2 = new TapGestureRecognizer();
-            tapServiceCharge2.Tapped += TapServiceCharge_Tapped;
+            tapServiceCharge2.Tapped += OnServiceChargeTapped;
             frServiceCharge.GestureRecognizers.Add(tapServiceCharge2);
 
             lblrAdjustment = new Label() { Style = (Style)Application.Current.Resources["VouDetailFooterLabelStyle"], Text = AppResources.Adjustment };
@@ -619,7 +504,7 @@ namespace RalriVio.Views
                 Style = (Style)Application.Current.Resources["VouDetailFooterFrameStyle"]
             };
             TapGestureRecognizer tapAdjustment2 = new TapGestureRecognizer();
-            tapAdjustment2.Tapped += TapAdjustment_Tapped;
+            tapAdjustment2.Tapped += OnAdjustmentClicked;
             frAdjustment.GestureRecognizers.Add(tapAdjustment2);
 
             Label lblrTotal = new Label()

@@ -248,7 +248,7 @@ namespace RalriVio.Views
             if (IsTappedRowDelete) return;
             IsTappedRowDelete = true;
             IsDeletingRow = true;
-            if (!(parameter is SaleVoucherDetail deletedRow)) return;
+            if (!(parameter is Models.SaleVoucherDetail deletedRow)) return;
 
             var index = SaleVoucherDetailList.FindIndex(d => d.detailno == deletedRow.detailno);
             if (index >= 0)
@@ -387,14 +387,14 @@ namespace RalriVio.Views
                 IsDeletingRow = false;
                 return;
             }
-            if (!(obj is SaleVoucherDetail detailObj)) return;
+            if (!(obj is Models.SaleVoucherDetail detailObj)) return;
             // Free-of-charge lines can only be edited when the ATSFM option is on.
             if (detailObj.foc && !Options.options.ATSFM) return;
             IsTappedListRow = true;
             // The voucher and the detail are cloned so edits made in the popup leave Data
             // untouched until OnFinishedEditing writes the result back.
             var svSync = Functions.CloneObj<SaleVoucherSync>(Data);
-            var voucherDetail = Functions.CloneObj<SaleVoucherDetail>(detailObj);
+            var voucherDetail = Functions.CloneObj<Models.SaleVoucherDetail>(detailObj);
             // Product codes already used by other lines of the same item are passed so the edit
             // view can see them; the edited line itself is excluded by detailno.
             var details = SaleVoucherDetailList.Where(d => d.itemid == detailObj.itemid && d.detailno != detailObj.detailno).SelectMany(d => d.sale_vouchers_detail_product_codess.Select(pc => pc.product_code)).ToArray();

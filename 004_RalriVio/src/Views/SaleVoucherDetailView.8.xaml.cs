@@ -10,7 +10,6 @@ using Plugin.Media.Abstractions;
 using Plugin.Media;
 using ZXing.Net.Mobile.Forms;
 using ZXing;
-using Xamarin.CommunityToolkit.Extensions;
 using AppResources = RalriVio.Resources.AppResources;
 using Point = Xamarin.Forms.Point;
 
@@ -80,7 +79,7 @@ namespace RalriVio.Views
             // Permission needs sale_adjustment above zero; a null userLevel compares as false and
             // gets the no-permission alert.
             if (Variables.CurrentUser.userLevel?.sale_adjustment > 0)
-                await OpenAdjustmentPopup();
+                await pickAdjustment();
             else
                 await AlertDialog.ShowInformationDialog(AppResources.AdjustmentNoPermission, null, null);
         }

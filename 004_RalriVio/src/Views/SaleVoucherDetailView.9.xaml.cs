@@ -10,21 +10,6 @@ namespace RalriVio.Views
 { 
     public partial class SaleVoucherDetailView : ContentView
     {
-        /// <summary>
-        /// Popups open only while the voucher is unlocked and the view is editable. Data must be a
-        /// SaleVoucher here, while the other handlers only need common_field.
-        /// </summary>
-        private async void Settings_PopupOpened(object sender, EventArgs e)
-        {
-            if (!((SaleVoucher)Data).@lock)
-            {
-                if (IsEditable)
-                {
-                    await OpenSettingPopup();
-                }
-            }
-        }
-
         private async void Tax_PopupOpened(object sender, EventArgs e)
         {
             if (!((common_field)Data).@lock)
@@ -62,7 +47,7 @@ namespace RalriVio.Views
                     // allows adjustments.
                     if (Variables.CurrentUser.userLevel != null && Variables.CurrentUser.userLevel.sale_adjustment > 0)
                     {
-                        await OpenAdjustmentPopup();
+                        await pickAdjustment();
                     }
                     else
                     {
@@ -81,7 +66,7 @@ namespace RalriVio.Views
             if (swipeView != null)
             {
                 // Closing is marshalled to the main thread and not awaited.
-                Device.InvokeOnMainThreadAsync(() => { swipeView.Close(true); });
+                Xamarin.Forms.Device.InvokeOnMainThreadAsync(() => { swipeView.Close(true); });
             }
         }
 
@@ -135,23 +120,23 @@ namespace RalriVio.Views
                     {
                         var context = (SaleVoucherDetail)neVoucherQty.CustomBindingObject;
                         // Low stock means available_qty is no more than order_qty. The user must
-                        // confirm first. A declined confirmation puts the stored voucher_qty back
+                        // confirm first. A declined confirmation puts the stored qty back
                         // into the entry.
                         if (context.available_qty <= context.order_qty)
                         {
-                            if (await AlertDialog.ShowConfirmDialog(AppResources.ConfirmLowStock) && IsValidVoucherQty)
+                            if (await AlertDialog.ShowConfirmationDialog(AppResources.ConfirmLowStock) && IsValidVoucherQty)
                             {
                                 // Here only values strictly below available_qty are stored. For
                                 // example, with available 5 and order 8, entering 4 stores 4 but
                                 // entering 5 is not stored.
                                 if (neVoucherQty.NumberValue < context.available_qty)
                                 {
-                                    context.voucher_qty = neVoucherQty.NumberValue;
+                                    context.qty = neVoucherQty.NumberValue;
                                 }
                             }
                             else
                             {
-                                neVoucherQty.NumberValue = context.voucher_qty;
+                                neVoucherQty.NumberValue = context.qty;
                             }
                         }
                         else if (IsValidVoucherQty)
@@ -160,7 +145,7 @@ namespace RalriVio.Views
                             // ignored.
                             if (neVoucherQty.NumberValue <= context.available_qty)
                             {
-                                context.voucher_qty = neVoucherQty.NumberValue;
+                                context.qty = neVoucherQty.NumberValue;
                             }
                         }
                     }

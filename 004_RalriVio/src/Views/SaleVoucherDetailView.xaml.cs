@@ -9,21 +9,12 @@ using Rg.Plugins.Popup.Pages;
 
 using RalriVio.Globals;
 using RalriVio.Models;
-using RalriVio.Models.LowLevelServices;
-using RalriVio.Models.ThModels;
-using RalriVio.Data.Managers.Test;
-using RalriVio.Data.Services;
 using RalriVio.Controls;
 
 using Model;
-using Model.report;
-using Model.data;
-using Xamarin.CommunityToolkit.Extensions;
+using static Model.report;
 using RalriVio.Helpers;
 using System.Collections.Generic;
-using RalriVio.Extensions;
-using RalriVio.Helpers.Utils;
-using static Xamarin.CommunityToolkit.Effects.TouchEffect;
 
 namespace RalriVio.Views
 {

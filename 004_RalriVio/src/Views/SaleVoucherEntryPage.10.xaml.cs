@@ -63,7 +63,7 @@ namespace RalriVio.Views
                     ImageSource = ImageSource.FromFile("delete.png"),
                     VerticalOptions = LayoutOptions.StartAndExpand,
                     Command = new Command(OnExpireDelButtonCommand),
-                    Margin = Device.RuntimePlatform == Device.iOS ? new Thickness(0, 0, 0, 5) : 0
+                    Margin = Xamarin.Forms.Device.RuntimePlatform == Xamarin.Forms.Device.iOS ? new Thickness(0, 0, 0, 5) : 0
                 };
                 overwriteButton.SetBinding(Button.CommandParameterProperty, ".");
                 var expireGrid = new Grid { RowSpacing = 0, ColumnSpacing = 10 };
@@ -372,9 +372,9 @@ namespace RalriVio.Views
                     sbSearch.Placeholder = AppResources.ScanBarcode;
                     // The short wait lets the page finish appearing before the barcode search box
                     // takes focus; the delay differs per platform.
-                    if (Device.RuntimePlatform == "Android")
+                    if (Xamarin.Forms.Device.RuntimePlatform == "Android")
                         await Task.Delay(200);
-                    if (Device.RuntimePlatform == "iOS")
+                    if (Xamarin.Forms.Device.RuntimePlatform == "iOS")
                         await Task.Delay(300);
                     sbSearch.Focus();
                 }
@@ -388,7 +388,7 @@ namespace RalriVio.Views
         {
             // Returning true stops the system from leaving at once; the page leaves only if the
             // save confirmation returns true.
-            Device.BeginInvokeOnMainThread(async () =>
+            Xamarin.Forms.Device.BeginInvokeOnMainThread(async () =>
             {
                 try
                 {

@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
 using System.Threading.Tasks;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -17,12 +16,6 @@ using ZXing;
 
 namespace RalriVio.Views
 {
-    [QueryProperty(nameof(VoucherId), nameof(VoucherId))]
-    [QueryProperty(nameof(CustomerId), nameof(CustomerId))]
-    [QueryProperty(nameof(From), nameof(From))]
-    [QueryProperty(nameof(VType), nameof(VType))]
-    [QueryProperty(nameof(ServerDataVoucherId), nameof(ServerDataVoucherId))]
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SaleVoucherEntryPage : ContentPage
     {
 

@@ -30,7 +30,7 @@ namespace RalriVio.Views
                 VoucherObj.isdelivered ||
                 VoucherObj.isdelivered2 ||
                 VoucherObj.baddebt_date.HasValue ||
-                !SaleManager.IsAccessSVPermission(VoucherObj.invtype, VoucherObj.invdate, viewModel.IsNewVoucher ? PermissionStatus.Add : PermissionStatus.Edit))
+                !SaleManager.IsAccessSVPermission(VoucherObj.invtype, VoucherObj.invdate, viewModel.IsNewVoucher ? Models.PermissionStatus.Add : Models.PermissionStatus.Edit))
             {
                 return;
             }

@@ -1,10 +1,7 @@
 using RalriVio.Controls;
-using RalriVio.DAO;
-using RalriVio.Enums;
 using RalriVio.Globals;
 using RalriVio.Models;
 using RalriVio.Resources;
-using RalriVio.ViewModels.SyncTran;
 using System;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -12,12 +9,6 @@ using Xamarin.Forms.Xaml;
 
 namespace RalriVio.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-    [QueryProperty(nameof(VType), nameof(VType))]
-    [QueryProperty(nameof(VoucherId), nameof(VoucherId))]
-    [QueryProperty(nameof(ServerDataVoucherId), nameof(ServerDataVoucherId))]
-    [QueryProperty(nameof(From), nameof(From))]
-    [QueryProperty(nameof(CustomerId), nameof(CustomerId))]
     public partial class SaleVoucherEntryPage : ContentPage
     {
         /// <summary>

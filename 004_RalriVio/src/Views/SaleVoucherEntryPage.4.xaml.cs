@@ -8,16 +8,13 @@ using RalriVio.Models;
 using RalriVio.ViewModels;
 using RalriVio.Globals;
 using RalriVio.DataAccess;
-using RalriVio.Utils;
 using Plugin.Messaging;
 using RalriVio.Resources;
-using RalriVio.Views.Popups;
 using RalriVio.Controls;
 using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Essentials;
 using Xamarin.Forms.Shapes;
 using RalriVio.Services;
-using VALNOTEC_APIAccess.Models;
 using static RalriVio.ViewModels.SaleVoucherListViewModel;
 using AzureBlobHelper;
 using System.Runtime.ExceptionServices;
@@ -26,12 +23,6 @@ using PermissionStatus = RalriVio.Models.PermissionStatus;
 
 namespace RalriVio.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-    [QueryProperty("VoucherId", "VoucherId")]
-    [QueryProperty("CustomerId", "CustomerId")]
-    [QueryProperty("From", "From")]
-    [QueryProperty("VType", "VType")]
-    [QueryProperty("ServerDataVoucherId", "ServerDataVoucherId")]
     public partial class SaleVoucherEntryPage : ContentPage
     {
         private void InitializeAttachmentLayout()
@@ -356,7 +347,7 @@ namespace RalriVio.Views
         /// Product codes and expiry rows carry their parent detail's number and must be re-synced
         /// whenever detailno changes.
         /// </summary>
-        private void UpdateDetailNoToProCodesAndExpires(SaleVoucherDetail voucherDetail)
+        private void UpdateDetailNoToProCodesAndExpires(Models.SaleVoucherDetail voucherDetail)
         {
             if (voucherDetail.sale_vouchers_detail_product_codess != null && voucherDetail.sale_vouchers_detail_product_codess.Length != 0)
             {
@@ -414,7 +405,7 @@ namespace RalriVio.Views
             CalculateItemColumnCount();
         }
 
-        private string GenerateSaPerData(SalePerson saleperson) => saleperson == null ? "" : $"{saleperson.saleperson_ref_id} , {saleperson.name}";
+        private string GenerateSaPerData(Models.SalePerson saleperson) => saleperson == null ? "" : $"{saleperson.saleperson_ref_id} , {saleperson.name}";
         
         private string GetTaskRefTypeByInvType()
         {
@@ -449,7 +440,7 @@ namespace RalriVio.Views
              {
                  var saleVoucher = new SaleVoucherSync
                  {
-                     sale_vouchers_cashreceives = new SaleVoucherCashReceive[] { },
+                     sale_vouchers_cashreceives = new Models.SaleVoucherCashReceive[] { },
                      sale_customer = Customer,
                      customerid = Customer?.customerid,
                      discounttype = "p",
@@ -463,9 +454,9 @@ namespace RalriVio.Views
                      printed_count = 0,
                      salepersonid = Variables.CurrentUser?.default_salepersonid,
                      @lock = false,
-                     sale_vouchers_details = new SaleVoucherDetail[] { },
+                     sale_vouchers_details = new Models.SaleVoucherDetail[] { },
                      userid = null,
-                     voucher_ref_id = await SaleVoucher.GetNewVoucherId(InvType, IsProformaVoucher),
+                     voucher_ref_id = await DataAccess.SaleVoucher.GetNewVoucherId(InvType, IsProformaVoucher),
                      voucherid = Guid.NewGuid(),
                      branchid = Variables.CurrentUser.branchid,
                      currid = Variables.DefaultCurrencyId,

@@ -23,41 +23,8 @@ using Model;
 
 namespace RalriVio.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-    [QueryProperty("VoucherId", "VoucherId")]
-    [QueryProperty("CustomerId", "CustomerId")]
-    [QueryProperty("From", "From")]
-    [QueryProperty("VType", "VType")]
-    [QueryProperty("ServerDataVoucherId", "ServerDataVoucherId")]
     public partial class SaleVoucherEntryPage : ContentPage
     {
-        public SaleVoucherEntryViewModel viewModel;
-
-        public string VoucherId { get; set; }
-        public string From { get; set; }
-        public string ServerDataVoucherId { get; set; }
-        public SaleVoucherSync VoucherObj { get; set; }
-        public SaleCustomerSync Customer { get; set; }
-
-        public SalePerson SalePerson { get; set; }
-
-        private string InvType;
-        private bool IsTappedPrintedView = false;
-        private bool IsTappedPrintPreview = false;
-        private bool IsOpenedSignaturePopup = false;
-
-        private bool IsVoucherDataChange;
-
-        private bool IsFromVouList = false;
-        private bool IsDeliverVoucher = false;
-
-        string voucherid;
-        string customerid;
-
-        public string url_attach { get; set; }
-
-        public SaleVoucherDetail SelectedDetail { get; set; }
-
         /// <summary>
         /// Loads a voucher by id from the server when it can be reached, and otherwise from the
         /// local store using ServerDataVoucherId. On any failure it closes all open popups, so a
@@ -80,13 +47,13 @@ namespace RalriVio.Views
                     // When the server returns nothing, the local store is searched with
                     // ServerDataVoucherId, not with the voucherid argument. If neither source has
                     // the voucher, the method returns without changing the screen.
-                    if (tempSaleVoucher == null) { tempSaleVoucher = await SaleVoucher.GetWithChildAsync(Guid.Parse(ServerDataVoucherId)); }
+                    if (tempSaleVoucher == null) { tempSaleVoucher = await DataAccess.SaleVoucher.GetWithChildAsync(Guid.Parse(ServerDataVoucherId)); }
                     if (tempSaleVoucher == null) { return; }
 
                     // The fetched customer is set on both the voucher and the view model in one
                     // statement, so the screen and the voucher refer to the same customer object.
                     if (tempSaleVoucher.customerid != null) { tempSaleVoucher.sale_customer = viewModel.SaleCustomer = (await APIAccess.sale_customer.GetAsync(tempSaleVoucher.customerid.Value))?.ToDerived<Model.sale_customer, SaleCustomerSync>(); }
-                    if (tempSaleVoucher.salepersonid != null) { tempSaleVoucher.sale_person = (await APIAccess.sale_person.GetAsync(tempSaleVoucher.salepersonid.Value))?.ToDerived<Model.sale_person, SalePerson>(); }
+                    if (tempSaleVoucher.salepersonid != null) { tempSaleVoucher.sale_person = (await APIAccess.sale_person.GetAsync(tempSaleVoucher.salepersonid.Value))?.ToDerived<Model.sale_person, Models.SalePerson>(); }
 
                     // Only the connected path marks the voucher as server data. A voucher loaded
                     // from the local store keeps its stored flag.
@@ -94,7 +61,7 @@ namespace RalriVio.Views
                 }
                 else
                 {
-                    tempSaleVoucher = await SaleVoucher.GetWithChildAsync(Guid.Parse(ServerDataVoucherId));
+                    tempSaleVoucher = await DataAccess.SaleVoucher.GetWithChildAsync(Guid.Parse(ServerDataVoucherId));
                 }
 
                 // Details are converted to the mobile form before AssignVoucherObj, so the screen
@@ -133,7 +100,7 @@ namespace RalriVio.Views
             {
                 if (Variables.isPhone && IsFromVouList) { InvoiceTab_Tapped(null, null); }
 
-                var tempSaleVoucher = await SaleVoucher.GetWithChildAsync(Guid.Parse(VoucherId));
+                var tempSaleVoucher = await DataAccess.SaleVoucher.GetWithChildAsync(Guid.Parse(VoucherId));
 
                 if (tempSaleVoucher != null)
                 { viewModel.IsNewVoucher = false; }
@@ -259,7 +226,7 @@ namespace RalriVio.Views
         /// Returns false only when the server is reachable, the item type is 0 or 3, and the stock
         /// check returns false. In every other case, including offline, the quantity passes.
         /// </summary>
-        async Task<bool> CheckStockBalance(Item item, decimal qty)
+        async Task<bool> CheckStockBalance(Models.Item item, decimal qty)
         {
             if (await Functions.IsConnectedWithServer())
             {
@@ -289,11 +256,11 @@ namespace RalriVio.Views
 
                 if (IsPrev)
                 {
-                    tempVoucher = await SaleVoucher.GetPrevious(VoucherObj.voucher_ref_id);
+                    tempVoucher = await DataAccess.SaleVoucher.GetPrevious(VoucherObj.voucher_ref_id);
                 }
                 else
                 {
-                    tempVoucher = await SaleVoucher.GetNext(VoucherObj.voucher_ref_id);
+                    tempVoucher = await DataAccess.SaleVoucher.GetNext(VoucherObj.voucher_ref_id);
                 }
 
                 if (tempVoucher == null)
@@ -324,7 +291,7 @@ namespace RalriVio.Views
 
             DoRequirementsAfterObjectChanged();
             UpdateLockDeletePrintToolbarItemVisible(VoucherObj);
-            await SaleVoucher.UpdateLockUnLockAndPrintCount(VoucherObj);
+            await DataAccess.SaleVoucher.UpdateLockUnLockAndPrintCount(VoucherObj);
         }
 
         private async Task InitComponentForPrintedView()
@@ -490,7 +457,7 @@ namespace RalriVio.Views
             }
             else
             {
-                saleVoucher.voucher_ref_id = await SaleVoucher.GetNewVoucherId(InvType, saleVoucher.is_remainingstock);
+                saleVoucher.voucher_ref_id = await DataAccess.SaleVoucher.GetNewVoucherId(InvType, saleVoucher.is_remainingstock);
             }
 
             await SaveVoucher(saleVoucher);
@@ -567,7 +534,7 @@ namespace RalriVio.Views
                         if (tempdate != null) { VoucherObj.dirtyat = tempdate.Value; }
 
                         // The local row is updated only for a voucher still marked dirty.
-                        if (VoucherObj.dirty) { await SaleVoucher.UpdateAttachUrlDirtyAtAsync(VoucherObj); }
+                        if (VoucherObj.dirty) { await DataAccess.SaleVoucher.UpdateAttachUrlDirtyAtAsync(VoucherObj); }
 
                         DependencyService.Get<IToast>().LongAlert("Attach image saved.");
                     }

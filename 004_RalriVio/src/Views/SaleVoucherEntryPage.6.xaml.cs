@@ -390,7 +390,7 @@ namespace RalriVio.Views
 
                     // The full voucher with its child rows is reloaded by id. The list item only
                     // holds the fields shown in the row.
-                    SaleVoucherSync tempSale = await SaleVoucher.GetWithChildAsync(selectedItem.voucherid);
+                    SaleVoucherSync tempSale = await DataAccess.SaleVoucher.GetWithChildAsync(selectedItem.voucherid);
                     // AssignVoucherObj, ChangeColorAndVoucherType and AssignTitle run in this
                     // order. The colour, type and title then reflect the voucher just loaded.
                     AssignVoucherObj(tempSale);

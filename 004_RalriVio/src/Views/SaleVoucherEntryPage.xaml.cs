@@ -4,21 +4,15 @@ using RalriVio.Helpers;
 using RalriVio.Models;
 using RalriVio.Services;
 using RalriVio.ViewModels;
-using RalriVio.Views.POPUP;
 using Model;
 using Plugin.Messaging;
-using RalriVio.Additions;
-using Model.report;
-using Model.usage;
-using Plugin.Geolocator;
+using static Model.report;
 using Plugin.Media;
 using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Pages;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Xamarin.CommunityToolkit.Effects;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -103,7 +97,7 @@ namespace RalriVio.Views
             set
             {
                 voucherid = Uri.UnescapeDataString(value ?? "");
-                Device.BeginInvokeOnMainThread(async () =>
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(async () =>
                 {
                     await GetVoucherFromLocal();
 
@@ -124,7 +118,7 @@ namespace RalriVio.Views
                 customerid = value != null ? Uri.UnescapeDataString(value) : "";
                 if (!string.IsNullOrWhiteSpace(customerid))
                 {
-                    Device.BeginInvokeOnMainThread(async () =>
+                    Xamarin.Forms.Device.BeginInvokeOnMainThread(async () =>
                     {
                         try
                         {
@@ -230,7 +224,7 @@ namespace RalriVio.Views
                 serverDataVoucherId = value;
                 if (serverDataVoucherId != null)
                 {
-                    Device.BeginInvokeOnMainThread(async () =>
+                    Xamarin.Forms.Device.BeginInvokeOnMainThread(async () =>
                     {
                         await GetVoucherFromServer(Guid.Parse(serverDataVoucherId));
                     });
@@ -450,7 +444,7 @@ namespace RalriVio.Views
                 vd.OnDataChanged += (type, obj) => OnDetailDataChanged(type, obj);
 
                 // On iOS the primary toolbar items are set up separately.
-                if (Device.RuntimePlatform == Device.iOS)
+                if (Xamarin.Forms.Device.RuntimePlatform == Xamarin.Forms.Device.iOS)
                     InitializePrimaryToolbarItemForIOS();
 
                 InitializeDetailLayout();

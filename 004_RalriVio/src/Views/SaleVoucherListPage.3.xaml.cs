@@ -514,7 +514,7 @@ namespace RalriVio.Views
             // Loads the voucher with its detail lines. If the voucher no longer exists the method
             // returns early, which leaves IsTappedListRow set and the selection uncleared, so
             // further row taps are ignored.
-            var vouobj = await SaleVoucher.GetWithChildAsync(voucher.voucherid);
+            var vouobj = await DataAccess.SaleVoucher.GetWithChildAsync(voucher.voucherid);
             if (vouobj == null) return;
 
             //Navigate to Detail Page

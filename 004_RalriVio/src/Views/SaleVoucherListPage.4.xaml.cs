@@ -2,7 +2,6 @@ using RalriVio.Controls;
 using RalriVio.DataAccess;
 using RalriVio.Globals;
 using RalriVio.Models;
-using RalriVio.Models.Helpers;
 using RalriVio.Resources;
 using RalriVio.Services;
 using RalriVio.ViewModels;
@@ -94,7 +93,7 @@ namespace RalriVio.Views
             {
                 if (ppsaleperson.SelectedItem != null)
                 {
-                    var item = ppsaleperson.SelectedItem as SalePerson;
+                    var item = ppsaleperson.SelectedItem as Models.SalePerson;
                     tempSelectedSalePerson = item;
                     if (item != null)
                     {
@@ -131,7 +130,7 @@ namespace RalriVio.Views
             // Here a non-Tag or null selection also leaves the earlier tag in place.
             ppTag.SelectionChanged += (sd, er) =>
             {
-                var item = ppTag.SelectedItem as Tag;
+                var item = ppTag.SelectedItem as Models.Tag;
                 if (item != null)
                 {
                     tempSelectedTag = item;

@@ -9,6 +9,22 @@ namespace RalriVio.Views
 {
     public partial class SaleVoucherListPage : ContentPage
     {
+        ContentPage @this;
+        StackLayout bodyLayout;
+        Grid gridInfoLayout;
+        StackLayout sloCustomer;
+        StackLayout sloDate;
+        StackLayout sloSalePerson;
+        StackLayout sloTag;
+        Frame fTempSale;
+        Frame fSale;
+        Frame fSaleReturn;
+        Frame fOrder;
+        Label lblTempSale;
+        Label lblSale;
+        Label lblSaleReturn;
+        Label lblOrder;
+
         /// <summary>
         /// Builds the page in code; Temporary tab starts highlighted, others gray.
         /// </summary>
@@ -112,7 +128,7 @@ namespace RalriVio.Views
 
             @this = this;
             SetValue(Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.UseSafeAreaProperty, true);
-            SetBinding(TitleProperty, "Title");
+            this.SetBinding(TitleProperty, "Title");
 
             var addItem = new HideableToolbarItem
             {

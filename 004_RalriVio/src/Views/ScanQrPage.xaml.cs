@@ -1,6 +1,5 @@
 using RalriVio.Globals;
 using RalriVio.Models;
-using RalriVio.ViewModel;
 using SignaturePad.Forms;
 using System;
 using System.Collections.Generic;

@@ -164,7 +164,7 @@ namespace RalriVio.Views
                     ScannerView.IsScanning = false;
                     // Navigation runs on the main thread. Errors thrown in here are caught
                     // locally, because the outer catch does not cover this callback.
-                    Device.BeginInvokeOnMainThread(async () =>
+                    Xamarin.Forms.Device.BeginInvokeOnMainThread(async () =>
                     {
                         try
                         {
@@ -214,7 +214,7 @@ namespace RalriVio.Views
                     }
 
                     ScannerView.IsScanning = false;
-                    Device.BeginInvokeOnMainThread(async () =>
+                    Xamarin.Forms.Device.BeginInvokeOnMainThread(async () =>
                     {
                         try
                         {
@@ -247,11 +247,11 @@ namespace RalriVio.Views
         {
             if (isWorking)
             {
-                _ = await AlertDialog.ShowLoading(AppResources.Loading);
+                await AlertDialog.ShowLoading(AppResources.Loading);
             }
             else
             {
-                _ = await AlertDialog.HideLoading();
+                await AlertDialog.HideLoading();
             }
             if (errMsg != null)
             {

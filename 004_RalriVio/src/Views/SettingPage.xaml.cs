@@ -5,13 +5,10 @@ using Xamarin.Forms.Xaml;
 using System.Threading.Tasks;
 using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Pages;
-using Xfinium.Pdf;
-using Xfinium.Pdf.Forms;
 using RalriVio.Globals;
 using RalriVio.Services;
 using RalriVio.Models;
 using System.Linq;
-using Xfinium.Pdf.Graphics;
 using RalriVio.Controls;
 using RalriVio.Resources;
 using RalriVio.DataAccess;
@@ -35,7 +32,7 @@ namespace RalriVio.Views
                 return;
             if (!String.IsNullOrWhiteSpace(SelectedLanguage))
             {
-                Variables.Language = SelectedLanguage.GetEnumValueFromDescription<Variables.Lang>();
+                Variables.Language = Functions.GetEnumValueFromDescription<Variables.Lang>(SelectedLanguage);
                 // The language is saved as the enum's integer value under the "SystemLanguage"
                 // key.
                 await DataAccess.DataStore.SaveAsync(new Models.DataStore { dataId = "SystemLanguage", data = ((int)Variables.Language).ToString() });
@@ -58,7 +55,7 @@ namespace RalriVio.Views
                 var IsConnected = await Functions.IsConnectedWithServerAndShowAlert();
                 if (!IsConnected)
                 {
-                    SelectedBranch = Previous_SelectedBranch.CloneObj<Branch>();
+                    SelectedBranch = Previous_SelectedBranch.CloneObj<Models.Branch>();
                     return;
                 }
                 // A branch switch re-syncs the local store, so any unsynced offline data must be
@@ -74,12 +71,12 @@ namespace RalriVio.Views
                         Shell.Current.FlyoutIsPresented = false;
                         await Shell.Current.GoToAsync("//" + nameof(SyncPage));
                     }
-                    SelectedBranch = Previous_SelectedBranch.CloneObj<Branch>();
+                    SelectedBranch = Previous_SelectedBranch.CloneObj<Models.Branch>();
                     return;
                 }
-                Branch data = null;
+                Models.Branch data = null;
                 if (args.CurrentSelection != null && args.CurrentSelection.Count >= 1)
-                    if (args.CurrentSelection.First() is Branch branch)
+                    if (args.CurrentSelection.First() is Models.Branch branch)
                         data = branch;
 
                 // Here "result" being true means stop. That happens when nothing was selected or
@@ -87,7 +84,7 @@ namespace RalriVio.Views
                 bool result = data == null || !await AlertDialog.ShowConfirmationDialog("Data will be synced. Are you sure that you want to change current branch to " + data.branchname + " ?");
                 if (result)
                 {
-                    SelectedBranch = Previous_SelectedBranch.CloneObj<Branch>();
+                    SelectedBranch = Previous_SelectedBranch.CloneObj<Models.Branch>();
                     return;
                 }
                 await AlertDialog.ShowLoading("Synchronizing data...");
@@ -98,7 +95,7 @@ namespace RalriVio.Views
                 if (await user_tbl.UpdateCurrentBranchId(cloneUser) > 0)
                 {
                     Variables.CurrentUser.branchid = data.branchid;
-                    await User.UpdateAsync(Variables.CurrentUser);
+                    await DataAccess.User.UpdateAsync(Variables.CurrentUser);
                     await UserManager.CheckAppUseTimeLimit();
                     // Branch data is synced before the default warehouse, default account and
                     // branch are looked up below, so those lookups read the new branch's data.
@@ -116,7 +113,7 @@ namespace RalriVio.Views
                     }
 
                     var currentBranch = await ObjectDataManager.GetBranch(Variables.CurrentUser.branchid);
-                    Variables.Branch = currentBranch.CloneObj<Branch>();
+                    Variables.Branch = currentBranch.CloneObj<Models.Branch>();
                     CurrentBusiness = currentBranch?.bname;
                     Functions.UpdateBranchLogo(Variables.Branch.logourl);
                     // The warehouses of the current branch are rebuilt from the full warehouse
@@ -136,7 +133,7 @@ namespace RalriVio.Views
                                 DataManager.Warehouse_By_Other_Branch_Dict.Add(warehouseId, DataManager.Warehouse_Dict[warehouseId]);
                     // The new branch becomes the fallback for later failed switches. The picker
                     // list then leaves out the branch now in use.
-                    Previous_SelectedBranch = SelectedBranch.CloneObj<Branch>();
+                    Previous_SelectedBranch = SelectedBranch.CloneObj<Models.Branch>();
                     BranchList = AllBranchList.FindAll(b => b.branchid != SelectedBranch.branchid);
 
                     // These flags make other screens reload their customer and sales data, because
@@ -171,7 +168,7 @@ namespace RalriVio.Views
             var IsConnected = await Functions.IsConnectedWithServerAndShowAlert();
             if (!IsConnected)
             {
-                SelectedRoute = Previous_SelectedRoute.CloneObj<Route>();
+                SelectedRoute = Previous_SelectedRoute.CloneObj<Models.Route>();
                 return;
             }
             bool IsUnsynDataExist = await Functions.IsUnsyncDataExist();
@@ -184,7 +181,7 @@ namespace RalriVio.Views
                     Shell.Current.FlyoutIsPresented = false;
                     await Shell.Current.GoToAsync("//" + nameof(SyncPage));
                 }
-                SelectedRoute = Previous_SelectedRoute.CloneObj<Route>();
+                SelectedRoute = Previous_SelectedRoute.CloneObj<Models.Route>();
                 return;
             }
             try
@@ -209,7 +206,7 @@ namespace RalriVio.Views
                         await DbAccess.SetDataDamageAsync(true);
                         IsDataDamage = true;
                         await Variables.SQLiteConn.DeleteAllAsync<SaleCustomerSync>();
-                        await SaleCustomer.InsertAsync(customers);
+                        await DataAccess.SaleCustomer.InsertAsync(customers);
 
                         // One SaleCustomerBranch row is written per customer and branch pair. For
                         // example, a customer linked to 3 branches gives 3 rows.

@@ -3,7 +3,6 @@ using RalriVio.DataAccess;
 using RalriVio.Globals;
 using RalriVio.Helpers;
 using RalriVio.Models;
-using RalriVio.Pages.VALNOTEC7;
 using RalriVio.Services;
 using RalriVio.Resources;
 using System;
@@ -174,7 +173,7 @@ namespace RalriVio.Views
             try
             {
                 // Not change until OK clicked
-                var tempObj = Functions.CloneObj(Variables.CurrentBusiness);
+                tempObj = Functions.CloneObj(Variables.CurrentBusiness);
                 // The popup binds to this copy of the current business rather than to the shared
                 // object, so typing in the entry never touches the shared object.
                 BusinessInfo = Functions.CloneObj(Variables.CurrentBusiness);
@@ -295,7 +294,7 @@ namespace RalriVio.Views
                 };
 
                 // The same Appearing handler is attached to each popup this method creates.
-                page.Appearing += PopupPage_Appearing;
+                page.Appearing += OnIpClick;
 
                 await PopupNavigation.Instance.PushAsync(page);
             }

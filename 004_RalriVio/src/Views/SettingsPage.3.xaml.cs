@@ -9,9 +9,7 @@ using RalriVio.Controls;
 using Plugin.Messaging;
 using RalriVio.Helpers;
 using RalriVio.Resources;
-using static RalriVio.Helpers.ConvertHelper;
 using ZXing.Net.Mobile.Forms;
-using static APIAccess.App;
 using APIAccess;
 
 namespace RalriVio.Views

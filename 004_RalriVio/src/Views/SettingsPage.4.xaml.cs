@@ -1,7 +1,6 @@
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using RalriVio.PageArguments;
 using RalriVio.Controls;
 using Xamarin.Essentials;
 using Rg.Plugins.Popup.Services;
@@ -15,6 +14,7 @@ namespace RalriVio.Views
 {
 	public partial class SettingsPage : ContentPage
 	{
+        private BusinessInfo tempObj = Functions.CloneObj(Variables.CurrentBusiness);
         /// <summary>
         /// Save handler: validates the address, then runs server, app-id and clock checks in order;
         /// any failed check returns early and leaves the stored business unchanged.

@@ -10,7 +10,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System.Text.Json;
 using RalriVio.Controls;
-using RalriVio.ViewModel;
 using APIAccess;
 using Model;
 
@@ -133,9 +132,9 @@ namespace RalriVio.Views
 
             // The license and system-option sections share one permission, so they are always
             // shown or hidden together.
-            slLicense.IsVisible = slSysOption.IsVisible = Functions.IsAccessPermission(nameof(Options.options.mobileAllowManageLicense), PermissionStatus.Read);
-            tabGrid.IsVisible = Functions.IsAccessPermission(nameof(Options.options.mobileAllowSetting), PermissionStatus.Read);
-            ppBranch.IsVisible = Functions.IsAccessPermission(nameof(Options.options.allowToSelectBranch), PermissionStatus.Read);
+            slLicense.IsVisible = slSysOption.IsVisible = Functions.IsAccessPermission("mobileAllowManageLicense", PermissionStatus.Read);
+            tabGrid.IsVisible = Functions.IsAccessPermission("mobileAllowSetting", PermissionStatus.Read);
+            ppBranch.IsVisible = Functions.IsAccessPermission("allowToSelectBranch", PermissionStatus.Read);
             // The branch message appears with the picker, and the plain branch label takes its
             // place when the user cannot change branch.
             lblBranchMsg.IsVisible = ppBranch.IsVisible;

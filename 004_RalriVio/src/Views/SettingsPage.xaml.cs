@@ -1,4 +1,3 @@
-using RalriVio.Constants;
 using RalriVio.Globals;
 using SQLitePCL;
 using Xamarin.Forms;
@@ -7,7 +6,6 @@ using System;
 using System.Threading.Tasks;
 using ZXing.PDF417.Internal;
 using Xamarin.Forms.Xaml;
-using DataAccess.Common;
 using System.Collections.Generic;
 using System.Linq;
 using RalriVio.ViewModels;
@@ -77,7 +75,7 @@ namespace RalriVio.Views {
                     // finally block the local tables may be empty or half filled. The flag is only
                     // cleared in finally if it was set here, so a failure during download never
                     // touches it.
-                    await DataAccess.DbAccess.SetDataDamageAsync(isDataDamage: true);
+                    await DataAccess.DbAccess.SetDataDamageAsync(value: true);
                     IsDataDamage = true;
 
                     await Variables.SQLiteConn.DeleteAllAsync<SalePerson>();
@@ -355,7 +353,7 @@ namespace RalriVio.Views {
                 // is always cleared once it was set in this call.
                 if (IsDataDamage)
                 {
-                    await DataAccess.DbAccess.SetDataDamageAsync(isDataDamage: false);
+                    await DataAccess.DbAccess.SetDataDamageAsync(value: false);
                     IsDataDamage = false;
                 }
             }

@@ -6,7 +6,6 @@ using RalriVio.Services;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using StockAdjustmentDataAccess = RalriVio.DataAccess.StockAdjustment;

@@ -4,7 +4,7 @@ using RalriVio.Globals;
 using RalriVio.Models;
 using RalriVio.Resources;
 using Model;
-using Model.report;
+using static Model.report;
 using Rg.Plugins.Popup.Services;
 using System;
 using System.Collections.Generic;
@@ -46,7 +46,7 @@ namespace RalriVio.Views
                 stockAdjustment = value;
                 // Setting a new adjustment rebuilds the serial or expiry section on the UI thread.
                 // The property change is raised before that async work finishes.
-                Device.BeginInvokeOnMainThread(async () => { await InitializeProCodeAndExpire(); });
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(async () => { await InitializeProCodeAndExpire(); });
                 OnPropertyChanged(nameof(StockAdjustment));
             }
         }
@@ -308,7 +308,7 @@ namespace RalriVio.Views
                     ImageSource = ImageSource.FromFile("delete.png"),
                     VerticalOptions = LayoutOptions.StartAndExpand,
                     Command = new Command(OnProCodeDelButtonCommand),
-                    Margin = Device.RuntimePlatform == Device.iOS ? new Thickness(0, 0, 0, 5) : new Thickness(0)
+                    Margin = Xamarin.Forms.Device.RuntimePlatform == Xamarin.Forms.Device.iOS ? new Thickness(0, 0, 0, 5) : new Thickness(0)
                 };
                 deleteRowButton.SetBinding(Button.CommandParameterProperty, ".");
 
@@ -352,7 +352,7 @@ namespace RalriVio.Views
             // Only one scan result is used: the entry is filled and the popup closes on the UI
             // thread.
             zxing.OnScanResult += (result) =>
-                Device.BeginInvokeOnMainThread(async () =>
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(async () =>
                 {
                     entry.Text = result.Text;
                     await PopupNavigation.Instance.PopAsync();
@@ -488,7 +488,7 @@ namespace RalriVio.Views
                 if (!await Functions.IsConnectedWithServer())
                     return;
 
-                var result = await report.Get_Product_Code_By_Item_Warehouse(itemid, warehouseid);
+                var result = await APIAccess.report.Get_Product_Code_By_Item_Warehouse(itemid, warehouseid);
                 All_Item_Product_Codes = result != null ? result.ToList() : null;
             }
             catch (Exception ex)
@@ -559,7 +559,7 @@ namespace RalriVio.Views
                     ImageSource = ImageSource.FromFile("delete.png"),
                     VerticalOptions = LayoutOptions.StartAndExpand,
                     Command = new Command(OnExpireDelButtonCommand),
-                    Margin = Device.RuntimePlatform == Device.iOS ? new Thickness(0, 0, 0, 5) : new Thickness(0)
+                    Margin = Xamarin.Forms.Device.RuntimePlatform == Xamarin.Forms.Device.iOS ? new Thickness(0, 0, 0, 5) : new Thickness(0)
                 };
                 deleteRowButton.SetBinding(Button.CommandParameterProperty, ".");
 
@@ -671,7 +671,7 @@ namespace RalriVio.Views
                 if (!await Functions.IsConnectedWithServer())
                     return;
 
-                var result = await report.Get_Item_Expire_By_Item_Warehouse(itemid, warehouseid);
+                var result = await APIAccess.report.Get_Item_Expire_By_Item_Warehouse(itemid, warehouseid);
                 Item_Expire_Balances = result != null ? result.ToList() : null;
 
                 // The popup height is sized from the fetched balances. If the server returns null,

@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using System.Linq;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 using RalriVio.Models;
 using RalriVio.ViewModels;
 using RalriVio.Helpers;
@@ -154,7 +155,7 @@ namespace RalriVio.Views
                 return;
             }
 
-            var item = args.CurrentSelection.First() as StockAdjustment;
+            var item = args.CurrentSelection.First() as Models.StockAdjustment;
             if (item == null)
             {
                 return;
@@ -625,7 +626,7 @@ namespace RalriVio.Views
                     // nameof(stock_adjust_date) names the local label variable, which yields the
                     // property name "stock_adjust_date" on the item; renaming the variable would
                     // break this binding. The same holds for nameof(qty) below.
-                    stock_adjust_date.SetBinding(Label.TextProperty, nameof(stock_adjust_date), BindingMode.OneWay, Variables.DateTimeFormat);
+                    stock_adjust_date.SetBinding(Label.TextProperty, nameof(stock_adjust_date), BindingMode.OneWay, stringFormat: Variables.DateTimeFormat);
 
                     Label lblItemNameUnitValue = new Label
                     {
@@ -653,7 +654,7 @@ namespace RalriVio.Views
                         Style = (Style)Application.Current.Resources["TextStyle"],
                         HorizontalTextAlignment = TextAlignment.End
                     };
-                    qty.SetBinding(Label.TextProperty, nameof(qty), BindingMode.OneWay, Globals.Options.options.QtDecFormat);
+                    qty.SetBinding(Label.TextProperty, nameof(qty), BindingMode.OneWay, stringFormat: Globals.Options.options.QtDecFormat);
                     qty.SetBinding(VisualElement.IsVisibleProperty, new Binding(nameof(viewModel.IsVisibleTabletLabel), source: viewModel));
 
                     Label lblQtyValue = new Label()
@@ -663,7 +664,7 @@ namespace RalriVio.Views
                     };
                     // The phone quantity label puts the "Qty: " prefix into the format string, so
                     // it appears in the same cell as the value.
-                    lblQtyValue.SetBinding(Label.TextProperty, nameof(qty), BindingMode.OneWay, AppResources.Qty + ": " + Globals.Options.options.QtDecFormat);
+                    lblQtyValue.SetBinding(Label.TextProperty, nameof(qty), BindingMode.OneWay, stringFormat: AppResources.Qty + ": " + Globals.Options.options.QtDecFormat);
                     lblQtyValue.SetBinding(VisualElement.IsVisibleProperty, new Binding(nameof(viewModel.IsVisibleMobileLabel), source: viewModel));
 
                     var aGrid = new Grid()

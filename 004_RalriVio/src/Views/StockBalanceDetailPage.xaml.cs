@@ -1,12 +1,9 @@
 using RalriVio.Controls;
 using RalriVio.Globals;
-using RalriVio.Globals.synctable.stock;
 using RalriVio.Helpers;
-using RalriVio.Interface;
 using RalriVio.Models;
 using RalriVio.Resources;
 using RalriVio.Services;
-using RalriVio.ViewModel;
 using Rg.Plugins.Popup.Extensions;
 using System;
 using System.Collections.Generic;
@@ -137,11 +134,11 @@ namespace RalriVio.Views
                     {
                         if (item.groupid != null)
                         {
-                            item.item_group = await ObjectDataManager.GetItemGroup(item.groupid ?? 0);
+                            item.item_group = await ObjectDataManager.GetItemGroup(item.groupid ?? Guid.Empty);
                         }
                         if(item.subgroupid != null)
                         {
-                            item.item_subgroup = await ObjectDataManager.GetItemSubGroup(item.subgroupid ?? 0);
+                            item.item_subgroup = await ObjectDataManager.GetItemSubGroup(item.subgroupid ?? Guid.Empty);
                         }
 
                         var item_prices = await ObjectDataManager.GetItemPriceByItem(item.itemid);

@@ -263,7 +263,7 @@ namespace RalriVio.Views
             // count check ignores that second event.
             if (e.CurrentSelection != null && e.CurrentSelection.Count >= 1)
             {
-                if (e.CurrentSelection.First() is ItemBalance selectedRoute)
+                if (e.CurrentSelection.First() is Models.ItemBalance selectedRoute)
                 {
                     // This flag blocks a second navigation while the first one is still running,
                     // for example after a quick double tap.
@@ -494,7 +494,7 @@ namespace RalriVio.Views
                 // group and subgroup indexers throw if an id is missing from the dictionaries, and
                 // that goes to the error dialog below.
                 var itemList = viewModel.AllItemList.FindAll(d => d.item_code?.ToLower() == resultValue || d.barcode?.ToLower() == resultValue || item_code_list.Contains(d.item_code))
-                    .Select(i => new ItemBalance
+                    .Select(i => new Models.ItemBalance
                     {
                         itemid = i.itemid,
                         item_code = i.item_code,
@@ -556,7 +556,7 @@ namespace RalriVio.Views
                     // default_warehouseid is null, .Value throws and the error dialog shows.
                     var item_balance = await APIAccess.item.GetItemBalanceByWarehouse(stockBalance.itemid, Variables.CurrentUser.default_warehouseid.Value, endDate);
 
-                    ItemBalance i = item_balance?.ToDerived<Model.item_balance, ItemBalance>();
+                    Models.ItemBalance i = item_balance?.ToDerived<Model.item_balance, Models.ItemBalance>();
 
                     // A missing server balance counts as zero.
                     stockBalance.stock_balance = i?.stock_balance ?? 0;
@@ -588,7 +588,7 @@ namespace RalriVio.Views
                         var lblType = new Label { Text = AppResources.Type + " :", TextColor = Color.White, Style = (Style)Application.Current.Resources["TextStyle"] };
                         FlexLayout.SetGrow(lblType, 0.5f);
 
-                        var lblTypeValue = new Label { TextColor = Color.White, Text = Globals.Extensions.GetEnumDescription((Variables.ItemType)stockBalance?.item_type), Style = (Style)Application.Current.Resources["TextStyle"] };
+                        var lblTypeValue = new Label { TextColor = Color.White, Text = Globals.Extensions.GetDescription((Variables.ItemType)stockBalance?.item_type), Style = (Style)Application.Current.Resources["TextStyle"] };
                         FlexLayout.SetGrow(lblTypeValue, 1f);
 
                         var typeFlexLayout = new FlexLayout { Children = { lblType, lblTypeValue } };

@@ -4,7 +4,7 @@ using RalriVio.Models;
 using RalriVio.Resources;
 using RalriVio.ViewModels;
 using Model;
-using Model.report;
+using static Model.report;
 using System;
 using System.Collections.Generic;
 using System.Linq;

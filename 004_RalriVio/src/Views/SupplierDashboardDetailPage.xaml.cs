@@ -4,7 +4,7 @@ using RalriVio.Globals;
 using RalriVio.Helpers;
 using RalriVio.Models;
 using RalriVio.Resources;
-using Model.report;
+using static Model.report;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -513,7 +513,7 @@ namespace RalriVio.Views
                 // in the XAML.
                 if (SupplierId != null)
                 {
-                    var supplier = (await sale_customer.GetAsync(Guid.Parse(SupplierId)))?.ToDerived<Model.sale_customer, SaleCustomer>();
+                    var supplier = (await purchase_supplier.GetAsync(Guid.Parse(SupplierId)))?.ToDerived<Model.purchase_supplier, PurchaseSupplier>();
                     if (supplier != null)
                     {
                         SupplierName = supplier.name;

@@ -1,6 +1,5 @@
 using RalriVio.Controls;
 using RalriVio.Globals;
-using RalriVio.ModalViews;
 using RalriVio.Models;
 using RalriVio.Resources;
 using RalriVio.Services;
@@ -10,7 +9,6 @@ using Rg.Plugins.Popup.Services;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -22,7 +22,7 @@ namespace RalriVio.Views
         {
             //////////////////// Begin SalePerson ////////////////////
             this.DataSalePersonList.Clear();
-            List<SalePerson> salePeople = await DataManager.GetSalePeople();
+            List<Models.SalePerson> salePeople = await DataManager.GetSalePeople();
             this.DataSalePersonList.AddRange(salePeople);
             //////////////////// End SalePerson ////////////////////
 
@@ -35,7 +35,7 @@ namespace RalriVio.Views
 
             //////////////////// Begin OptionValue ////////////////////
             this.DataOptionValueList.Clear();
-            List<OptionValue> optionValues = await DataManager.GetOptionVaues();
+            List<Models.OptionValue> optionValues = await DataManager.GetOptionVaues();
             // Only type "T" options are kept, cloned so that ticking them does not change the
             // shared list.
             this.DataOptionValueList = Functions.CloneObj(optionValues.FindAll(d => d.otype == "T"));
@@ -245,7 +245,7 @@ namespace RalriVio.Views
                  {
                      return TaskInfo.description.Length <= 200;
                  }),
-                ErrMsg = Resources.AppResources.WarningTaskDesc,
+                ErrMsg = RalriVio.Resources.AppResources.WarningTaskDesc,
             });
 
             veNote.Rules.Add(new ValidationRule
@@ -254,7 +254,7 @@ namespace RalriVio.Views
                 {
                     return TaskInfo.note.Length <= 200;
                 }),
-                ErrMsg = Resources.AppResources.WarningTaskNote,
+                ErrMsg = RalriVio.Resources.AppResources.WarningTaskNote,
             });
         }
 
@@ -479,7 +479,7 @@ namespace RalriVio.Views
         {
             if (param == null) return;
 
-            if (param is OptionValue item)
+            if (param is Models.OptionValue item)
             {
                 item.IsSelected = !item.IsSelected;
             }

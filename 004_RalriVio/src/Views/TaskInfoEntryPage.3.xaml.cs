@@ -4,7 +4,6 @@ using Plugin.Media;
 using Plugin.Media.Abstractions;
 using System;
 using System.Threading.Tasks;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -260,7 +260,7 @@ namespace RalriVio.Views
             Title = AppResources.TaskDetail;
 
             // Save is offered only when the user may add tasks.
-            IsShowSave = Functions.IsAccessPermission(ComponentCaption.TaskList.ToString(), PermissionStatus.Add,null);
+            IsShowSave = Functions.IsAccessPermission("TaskList", PermissionStatus.Add,null);
 
             dpScheduleDate.Format = Model.variables._default_date_format;
             // Only users who may change the date get the editable date picker; everyone else sees

@@ -1,7 +1,6 @@
 using RalriVio.ViewModels;
 using System;
 using System.Linq;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using RalriVio.Globals;

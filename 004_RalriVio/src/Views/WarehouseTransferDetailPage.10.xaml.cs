@@ -5,7 +5,7 @@ using RalriVio.Helpers;
 using RalriVio.Models;
 using RalriVio.Resources;
 using Model;
-using Model.report;
+using static Model.report;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using System;
@@ -91,7 +91,7 @@ namespace RalriVio.Views
                         ImageSource = ImageSource.FromFile("delete.png"),
                         VerticalOptions = LayoutOptions.StartAndExpand,
                         Command = new Command(OnExpireDelButtonCommand),
-                        Margin = Device.RuntimePlatform == Device.iOS ? new Thickness(0, 0, 0, 5) : 0
+                        Margin = Xamarin.Forms.Device.RuntimePlatform == Xamarin.Forms.Device.iOS ? new Thickness(0, 0, 0, 5) : 0
                     };
                     // The row object itself is the command parameter, so OnExpireDelButtonCommand
                     // knows which expiry line to remove.
@@ -330,7 +330,7 @@ namespace RalriVio.Views
                     return;
                 }
 
-                var rowObj = await report.Get_Item_Expire_By_Item_Warehouse(itemid, warehouseid);
+                var rowObj = await APIAccess.report.Get_Item_Expire_By_Item_Warehouse(itemid, warehouseid);
 
                 // A null report result leaves Item_Expire_Balances null, which the icon tap treats
                 // the same as an empty list.
@@ -614,7 +614,7 @@ namespace RalriVio.Views
                 }
                 else
                 {
-                    await OpenStockAdjustmentPopup(SelectedDetail.stock_adjustment);
+                    await OpenStockAdjustmentPopup(SelectedDetail.stock_adjustment, false);
                 }
             }
             else if (Type == "out" || Type == "sdo" || Type == "sdr")

@@ -4,19 +4,11 @@ using Xamarin.Forms.Xaml;
 using RalriVio.Controls;
 using RalriVio.Helpers;
 using RalriVio.ViewModels;
-using DataMemberClient;
 using APIAccess;
 using Rg.Plugins.Popup.Services;
-using Xfinium.Pdf;
-using Xfinium.Pdf.Rendering;
 
 namespace RalriVio.Views
 {
-    [QueryProperty("StockTransferId", "StockTransferId")]
-    [QueryProperty("CustomerId", "CustomerId")]
-    [QueryProperty("Type", "Type")]
-    [QueryProperty("IsFromScan", "IsFromScan")]
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class WarehouseTransferDetailPage : ContentPage
     {
         private StackLayout slLayout;
@@ -70,7 +62,7 @@ namespace RalriVio.Views
             signButtonStyle.Setters.Add(new Setter { Property = View.HorizontalOptionsProperty, Value = LayoutOptions.Center });
             Resources = new ResourceDictionary { { "SignButton", signButtonStyle } };
 
-            SetBinding(TitleProperty, "Title");
+            this.SetBinding(TitleProperty, "Title");
 
             var backButtonBehavior = new BackButtonBehavior();
             backButtonBehavior.SetBinding(BackButtonBehavior.CommandProperty, "BackCommand");

@@ -6,13 +6,12 @@ using Xamarin.Forms.Xaml;
 
 namespace RalriVio.Views
 {
-    [QueryProperty(nameof(StockTransferId), nameof(StockTransferId)),
-     QueryProperty(nameof(CustomerId), nameof(CustomerId)),
-     QueryProperty(nameof(Type), nameof(Type)),
-     QueryProperty(nameof(IsFromScan), nameof(IsFromScan)),
-     XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class WarehouseTransferDetailPage : ContentPage
     {
+        private StockAdjustment stockAdjustment;
+        private StockAdjustment tempStockAdjustment;
+        private StockAdjustmentEntryView entryView;
+
 
         public async void Event_Click_CancelStockAdjustmentPopup(object sd, EventArgs er)
         {

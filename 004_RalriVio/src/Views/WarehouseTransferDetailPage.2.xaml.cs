@@ -14,11 +14,6 @@ using Xamarin.Forms.Xaml;
 
 namespace RalriVio.Views
 {
-    [QueryProperty(nameof(StockTransferId), nameof(StockTransferId))]
-    [QueryProperty(nameof(CustomerId), nameof(CustomerId))]
-    [QueryProperty(nameof(Type), nameof(Type))]
-    [QueryProperty(nameof(IsFromScan), nameof(IsFromScan))]
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class WarehouseTransferDetailPage : ContentPage
     {
         protected override async void OnAppearing()
@@ -110,7 +105,7 @@ namespace RalriVio.Views
             // The platform expects a synchronous answer, so the confirm dialog runs later on the
             // main thread, and returning true always stops the default back navigation; leaving
             // the page happens only through the code in this callback.
-            Device.BeginInvokeOnMainThread(async () =>
+            Xamarin.Forms.Device.BeginInvokeOnMainThread(async () =>
             {
                 try
                 {

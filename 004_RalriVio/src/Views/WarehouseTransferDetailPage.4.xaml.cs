@@ -1,13 +1,7 @@
-using APIProxy;
 using RalriVio.Globals;
-using RalriVio.Model.StockTransfer;
-using RalriVio.Model.Transfer;
 using RalriVio.Resources;
 using RalriVio.Services;
-using Model.DataEntity;
-using Model.Page.DataSync;
-using Model.Response;
-using Model.Response.Report;
+using static Model.Response;
 using Rg.Plugins.Popup.Services;
 using System;
 using System.Collections.Generic;

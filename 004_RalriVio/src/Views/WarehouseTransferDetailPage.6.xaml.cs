@@ -11,14 +11,12 @@ using Plugin.Messaging;
 using RalriVio.Helpers;
 using RalriVio.Controls;
 using Rg.Plugins.Popup.Services;
-using RalriVio.Server;
-using static RalriVio.Globals.BaseClient.CommonFunction;
+using Rg.Plugins.Popup.Pages;
+using Model;
 using RalriVio.Resources;
 using static RalriVio.Controls.AlertDialog;
 using APIAccess;
 using System.Text.Json;
-using RalriVio.Data.Database.Models;
-using RalriVio.Globals.Helpers.Functions;
 using Microsoft.AspNetCore.Http.Connections.Client;
 
 namespace RalriVio.Views
@@ -32,7 +30,7 @@ namespace RalriVio.Views
             ProductCodes = new warehouse_transfer_detail_product_code[0];
             Expires = new warehouse_transfer_detail_expire[0];
             Item_Product_Codes = new List<string>();
-            Item_Expire_Balances = new List<report.item_expire_balance>();
+            Item_Expire_Balances = new List<Model.report.item_expire_balance>();
 
             BoxView line1 = new BoxView { Style = (Style)Application.Current.Resources["Line"] };
             BoxView line2 = new BoxView { Style = (Style)Application.Current.Resources["Line"] };
@@ -56,7 +54,7 @@ namespace RalriVio.Views
             };
 
             #region item info / qty
-            ItemInfoView itemInfo = new ItemInfoView { Item = SelectedDetail.item };
+            Controls.ItemInfoView itemInfo = new Controls.ItemInfoView { Item = SelectedDetail.item };
 
             Label lblQtyTitle = new Label { Text = AppResources.Quantity, Style = (Style)Application.Current.Resources["TextStyle"] };
             NumericEntry ne = new NumericEntry
@@ -277,7 +275,7 @@ namespace RalriVio.Views
 
                         //stock balance
                         var isStockItem = Options.options.MsSsb
-                            && (SelectedDetail.item.item_type == (int)Options.item_type.FG || SelectedDetail.item.item_type == (int)Options.item_type.SP)
+                            && (SelectedDetail.item.item_type == (int)Variables.ItemType.Stock || SelectedDetail.item.item_type == (int)Variables.ItemType.WeightScale)
                             && await Functions.IsConnectedWithServer();
 
                         // Stock balance is only shown for finished goods or spare parts, when the

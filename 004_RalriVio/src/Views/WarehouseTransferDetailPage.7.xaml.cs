@@ -1,17 +1,13 @@
 using APIAccess;
-using AzureBlobHelper.BlobStorage;
+using static AzureBlobHelper.BlobStorage;
 using RalriVio.Controls;
 using RalriVio.DataAccess;
-using RalriVio.Effects;
 using RalriVio.Globals;
 using RalriVio.Helpers;
 using RalriVio.Models;
-using RalriVio.Popups;
-using RalriVio.Printer;
 using RalriVio.Resources;
 using RalriVio.Services;
 using RalriVio.ViewModels;
-using RalriVio.Views.Sales;
 using Model;
 using Rg.Plugins.Popup.Extensions;
 using SignaturePad.Forms;
@@ -22,12 +18,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using Plugin.Messaging;
 
-using ScanBarcodeEffect = RalriVio.Effects.ScanBarcode;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Xfinium.Pdf;
-using Xfinium.Pdf.Printing;
-using Xfinium.Pdf.Layout;
 using Xamarin.Forms.Internals;
 
 namespace RalriVio.Views

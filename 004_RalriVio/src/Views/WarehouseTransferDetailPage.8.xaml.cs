@@ -16,11 +16,6 @@ using Xamarin.Forms.Xaml;
 
 namespace RalriVio.Views
 {
-    [QueryProperty(nameof(StockTransferId), "StockTransferId")]
-    [QueryProperty(nameof(CustomerId), "CustomerId")]
-    [QueryProperty(nameof(Type), "Type")]
-    [QueryProperty(nameof(IsFromScan), "IsFromScan")]
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class WarehouseTransferDetailPage : ContentPage
     {
         async Task OpenPurchaseRequestItemsPopup()

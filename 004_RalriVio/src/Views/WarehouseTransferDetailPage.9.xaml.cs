@@ -1,4 +1,3 @@
-using RalriVio.Activity;
 using RalriVio.Controls;
 using RalriVio.Globals;
 using RalriVio.Helpers;
@@ -127,7 +126,7 @@ namespace RalriVio.Views
                         ImageSource = ImageSource.FromFile("delete.png"),
                         VerticalOptions = LayoutOptions.StartAndExpand,
                         Command = new Command(OnProCodeDelButtonCommand),
-                        Margin = Device.RuntimePlatform == "iOS" ? new Thickness(0, 0, 0, 5) : 0
+                        Margin = Xamarin.Forms.Device.RuntimePlatform == "iOS" ? new Thickness(0, 0, 0, 5) : 0
                     };
                     // Binding to "." passes the whole row object, which the delete command casts
                     // back to the row type.
@@ -185,7 +184,7 @@ namespace RalriVio.Views
             };
             // The scan result is marshalled to the main thread because the entry and popup
             // navigation must be touched on the UI thread.
-            zxing.OnScanResult += (result) => Device.BeginInvokeOnMainThread(async () =>
+            zxing.OnScanResult += (result) => Xamarin.Forms.Device.BeginInvokeOnMainThread(async () =>
             {
                 entry.Text = result.Text;
                 // The scanner popup closes after the first result so that later reads do not
@@ -323,7 +322,7 @@ namespace RalriVio.Views
                 // When offline, the previously loaded code list is kept unchanged.
                 if (!await Functions.IsConnectedWithServer()) return;
 
-                var productCodes = await report.Get_Product_Code_By_Item_Warehouse(itemid, warehouseid);
+                var productCodes = await APIAccess.report.Get_Product_Code_By_Item_Warehouse(itemid, warehouseid);
                 // A null result is stored as null rather than an empty list.
                 All_Item_Product_Codes = (productCodes == null) ? null : productCodes.ToList();
             }

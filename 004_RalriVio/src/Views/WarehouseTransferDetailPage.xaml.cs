@@ -1,13 +1,12 @@
 using RalriVio.Controls;
 using RalriVio.Globals;
-using RalriVio.Handlers;
 using RalriVio.Helpers;
 using RalriVio.Models;
 using RalriVio.Services;
 using RalriVio.ViewModels;
 using FontConverter;
 using Model;
-using Model.report;
+using static Model.report;
 using Rg.Plugins.Popup.Extensions;
 using System;
 using System.Collections.Generic;

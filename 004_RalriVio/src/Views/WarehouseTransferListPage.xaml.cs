@@ -281,7 +281,7 @@ namespace RalriVio.Views
             if (args.CurrentSelection == null || args.CurrentSelection.Count < 1)
                 return;
 
-            var selectedData = args.CurrentSelection.First() as WarehouseTransfer;
+            var selectedData = args.CurrentSelection.First() as Models.WarehouseTransfer;
 
             if (selectedData == null)
                 return;

@@ -308,7 +308,7 @@ namespace RalriVio.Views
                         ImageSource = ImageSource.FromFile("delete.png"),
                         VerticalOptions = LayoutOptions.StartAndExpand,
                         Command = new Command(OnProCodeDelButtonCommand),
-                        Margin = Device.RuntimePlatform == "iOS" ? new Thickness(0, 0, 0, 5) : 0,
+                        Margin = Xamarin.Forms.Device.RuntimePlatform == "iOS" ? new Thickness(0, 0, 0, 5) : 0,
                     };
                     // The parameter is the code object, so OnProCodeDelButtonCommand knows which
                     // line to remove.
@@ -386,7 +386,7 @@ namespace RalriVio.Views
             // The scan callback can arrive off the UI thread, so the entry update and popup close
             // are marshalled to the main thread.
             zxing.OnScanResult += (result) =>
-                Device.BeginInvokeOnMainThread(async () =>
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(async () =>
                 {
                     // Setting the entry text updates product_code through the entry's binding.
                     entry.Text = result.Text;

@@ -4,7 +4,7 @@ using RalriVio.Helpers;
 using RalriVio.Models;
 using RalriVio.Resources;
 using Model;
-using Model.report;
+using static Model.report;
 using Rg.Plugins.Popup.Services;
 using System;
 using System.Collections.Generic;
@@ -15,37 +15,8 @@ using Xamarin.Forms.Xaml;
 
 namespace RalriVio.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-    [QueryProperty(nameof(WarrantyId), nameof(WarrantyId))]
-    [QueryProperty(nameof(ServerWarrantyId), nameof(ServerWarrantyId))]
-    [QueryProperty(nameof(CustomerId), nameof(CustomerId))]
-    [QueryProperty(nameof(SalepersonId), nameof(SalepersonId))]
     public partial class WarrantyEntryPage : ContentPage
     {
-        public ObservableRangeCollection<WarrantyDetail> WarrantyDetailList { get; set; }
-
-        public warranty_detail_product_code[] ProductCodes { get; set; }
-        public warranty_detail_expire[] Expires { get; set; }
-        public List<item_expire_balance> Item_Expire_Balances { get; set; }
-        public List<string> All_Item_Product_Codes { get; set; }
-        public List<string> Item_Product_Codes { get; set; }
-
-        public double ProductCodeListHeight { get; set; }
-        public decimal ProCodeExpireListHeight { get; set; }
-        public double ExpireListHeight { get; set; }
-
-        public decimal Qty { get; set; }
-
-        public WarrantyDetail SelectedDetail { get; set; }
-
-        private bool IsTappedAddBtn;
-        private bool IsTappedSerialCodeIcon;
-        private bool IsTappedProCodeRowDelete;
-        private bool IsTappedExpireDateIcon;
-        private bool IsTappedExpireRowDelete;
-
-        decimal qty;
-
         #region Product Code
         private async Task OpenProductCodePopup(Entry entry)
         {
@@ -325,7 +296,7 @@ namespace RalriVio.Views
                         ImageSource = ImageSource.FromFile("delete.png"),
                         VerticalOptions = LayoutOptions.StartAndExpand,
                         Command = new Command(OnExpireDelButtonCommand),
-                        Margin = Device.RuntimePlatform == "iOS" ? new Thickness(0, 0, 0, 5) : 0
+                        Margin = Xamarin.Forms.Device.RuntimePlatform == "iOS" ? new Thickness(0, 0, 0, 5) : 0
                     };
                     expireDeleteBtn.SetBinding(Button.CommandParameterProperty, ".");
 

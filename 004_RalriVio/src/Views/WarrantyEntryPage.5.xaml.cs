@@ -9,7 +9,6 @@ using Rg.Plugins.Popup.Services;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -144,7 +143,7 @@ namespace RalriVio.Views
             isBusy = true;
             try
             {
-                await LockUnlockData(lockData: true);
+                await LockUnlockData(true);
             }
             catch (Exception ex)
             {
@@ -165,7 +164,7 @@ namespace RalriVio.Views
             isBusy = true;
             try
             {
-                await LockUnlockData(lockData: false);
+                await LockUnlockData(false);
             }
             catch (Exception ex)
             {
@@ -220,7 +219,7 @@ namespace RalriVio.Views
                     Close
                 }
             };
-            ItemInfoView ItemDes = new ItemInfoView
+            Controls.ItemInfoView ItemDes = new Controls.ItemInfoView
             {
                 Item = SelectedDetail.item
             };

@@ -1,14 +1,12 @@
 using RalriVio.Controls;
 using RalriVio.Globals;
 using RalriVio.Models;
-using RalriVio.Utilities;
 using RalriVio.ViewModels;
 using Model;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Xamarin.CommunityToolkit.ObjectModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using static Xamarin.Essentials.Permissions;
@@ -16,11 +14,6 @@ using static Xamarin.Forms.Internals.GIFBitmap;
 
 namespace RalriVio.Views
 {
-    [QueryProperty("WarrantyId", "WarrantyId")]
-    [QueryProperty("ServerWarrantyId", "ServerWarrantyId")]
-    [QueryProperty("CustomerId", "CustomerId")]
-    [QueryProperty("SalepersonId", "SalepersonId")]
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class WarrantyEntryPage : ContentPage
     {
         /// <summary>

@@ -439,7 +439,7 @@ namespace RalriVio.Views
                 return;
             try
             {
-                await GetRequiredData();
+                await _loadDataList();
                 // Load order: a server claim, else a stored claim by WarrantyId, else a new claim.
                 // Customer and sale person passed in by query are applied only to stored or new
                 // claims, not to server claims.
@@ -631,7 +631,7 @@ namespace RalriVio.Views
                         if (item.warehouseid != null)
                         {
                             // A line's warehouse is resolved from the dictionary filled by
-                            // GetRequiredData; an id not found there leaves the warehouse unset.
+                            // _loadDataList; an id not found there leaves the warehouse unset.
                             if (Warehouse_Dict.ContainsKey(item.warehouseid.Value))
                             {
                                 item.warehouse = Warehouse_Dict[item.warehouseid.Value];

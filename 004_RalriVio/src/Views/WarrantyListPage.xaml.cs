@@ -47,7 +47,7 @@ namespace RalriVio.Views
         ColumnDefinition datecold = new ColumnDefinition();
         CollectionView collectionView;
         SaleCustomerSync tempSelectedCus;
-        SalePerson tempSelectedSalePerson;
+        Models.SalePerson tempSelectedSalePerson;
         DateTime tempSelectedsDate;
         DateTime tempSelectedeDate;
         #endregion
@@ -145,25 +145,25 @@ namespace RalriVio.Views
                 ItemTemplate = new DataTemplate(() =>
                 {
                     var warrantyid = new Label { Style = (Style)Application.Current.Resources["TextStyle"], HorizontalTextAlignment = TextAlignment.Start };
-                    warrantyid.SetBinding(Label.TextProperty, nameof(Model.Warranty.warranty_no));
+                    warrantyid.SetBinding(Label.TextProperty, nameof(Models.Warranty.warranty_no));
                     var wdate = new Label { Style = (Style)Application.Current.Resources["TextStyle"], HorizontalTextAlignment = TextAlignment.Start };
                     // Bound to row 1 under the number. It shows only when daterow has height, that
                     // is, on a phone or a tablet at most 768 wide.
-                    wdate.SetBinding(Label.TextProperty, nameof(Model.Warranty.wdate), stringFormat: Variables.DateTimeFormat);
+                    wdate.SetBinding(Label.TextProperty, nameof(Models.Warranty.wdate), stringFormat: Variables.DateTimeFormat);
                     var warranty_date = new Label { Style = (Style)Application.Current.Resources["TextStyle"], HorizontalTextAlignment = TextAlignment.Start };
                     // The same date, placed in column 1. It shows only when datecold has width, so
                     // exactly one of the two date labels shows at a time.
-                    warranty_date.SetBinding(Label.TextProperty, nameof(Model.Warranty.wdate), stringFormat: Variables.DateTimeFormat);
+                    warranty_date.SetBinding(Label.TextProperty, nameof(Models.Warranty.wdate), stringFormat: Variables.DateTimeFormat);
                     var customer = new Label { Style = (Style)Application.Current.Resources["TextStyle"], HorizontalTextAlignment = TextAlignment.Start };
-                    customer.SetBinding(Label.TextProperty, $"{nameof(Model.Warranty.sale_customer)}.{nameof(SaleCustomer.name)}");
+                    customer.SetBinding(Label.TextProperty, $"{nameof(Models.Warranty.sale_customer)}.{nameof(Models.SaleCustomer.name)}");
                     var storePerson = new Label { Style = (Style)Application.Current.Resources["TextStyle"], HorizontalTextAlignment = TextAlignment.Start };
                     // Bound through the nested salesperson object, so the cell stays empty when
                     // that object is null.
-                    storePerson.SetBinding(Label.TextProperty, $"{nameof(Warranty.sale_person)}.{nameof(Model.SalePerson.name)}");
+                    storePerson.SetBinding(Label.TextProperty, $"{nameof(Models.Warranty.sale_person)}.{nameof(Models.SalePerson.name)}");
                     var route = new Label { Style = (Style)Application.Current.Resources["TextStyle"], HorizontalTextAlignment = TextAlignment.Start };
                     // ".name" is written as a literal here, unlike the nameof paths above.
                     // Renaming that property on the route type will not fail at compile time.
-                    route.SetBinding(Label.TextProperty, $"{nameof(Warranty.route)}.name");
+                    route.SetBinding(Label.TextProperty, $"{nameof(Models.Warranty.route)}.name");
 
                     var row = new Grid
                     {
@@ -196,7 +196,7 @@ namespace RalriVio.Views
             // returns with the flag still set, which blocks later taps.
             if (IsTappedListRow) return; IsTappedListRow = true;
 
-            if (!(args.SelectedItem is Warranty item)) return;
+            if (!(args.SelectedItem is Models.Warranty item)) return;
             await Shell.Current.GoToAsync($"WarrantyEntryPage?WarrantyId={item.warrantyid}");
             IsTappedListRow = false;
         }
@@ -204,7 +204,7 @@ namespace RalriVio.Views
         {
 
             if (args.CurrentSelection == null || args.CurrentSelection.Count < 1) return;
-            var item = args.CurrentSelection.First() as Warranty;
+            var item = args.CurrentSelection.First() as Models.Warranty;
             if (item == null) return;
             // The guard comes after the null checks, so clearing the selection below (which fires
             // this event again with an empty selection) returns early without touching the flag.
@@ -247,14 +247,14 @@ namespace RalriVio.Views
             var customerLayout = new StackLayout { Padding = 0, Spacing = 0, Orientation = StackOrientation.Vertical, Children = { lblcustomer, ppcustomer } };
 
             var lblsalePerson = new Label { Text = AppResources.SalePerson, Style = (Style)Application.Current.Resources["TextStyle"] };
-            var ppsaleperson = new PopupPicker { DisplayMember = nameof(SalePerson.saleperson_ref_id), ExtraDisplayMember = nameof(SalePerson.name), ItemsSource = viewModel.DataSalePersonList, SelectedItem = viewModel.SelectedSalePerson, HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.Center, TitleName = AppResources.SalePerson };
+            var ppsaleperson = new PopupPicker { DisplayMember = nameof(Models.SalePerson.saleperson_ref_id), ExtraDisplayMember = nameof(Models.SalePerson.name), ItemsSource = viewModel.DataSalePersonList, SelectedItem = viewModel.SelectedSalePerson, HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.Center, TitleName = AppResources.SalePerson };
             tempSelectedSalePerson = viewModel.SelectedSalePerson;
             if (viewModel.SelectedSalePerson != null) ppsaleperson.Text = $"{viewModel.SelectedSalePerson.saleperson_ref_id}{(string.IsNullOrWhiteSpace(viewModel.SelectedSalePerson.name) ? "" : " , " + viewModel.SelectedSalePerson.name)}";
             ppsaleperson.PopupClosed += (sd, er) =>
             {
                 if (ppsaleperson.SelectedItem != null)
                 {
-                    var obj = ppsaleperson.SelectedItem as SalePerson;
+                    var obj = ppsaleperson.SelectedItem as Models.SalePerson;
                     tempSelectedSalePerson = obj;
                     if (obj != null)
                     {
@@ -325,7 +325,7 @@ namespace RalriVio.Views
                     // filter is loaded from local storage.
                     if (viewModel.SelectedSalePerson != null) { ff.salepersonid = viewModel.SelectedSalePerson.salepersonid; ff.sale_person = viewModel.SelectedSalePerson; }
                     if (viewModel.SelectedSaleCustomer != null) { ff.customerid = viewModel.SelectedSaleCustomer.customerid; ff.customer = viewModel.SelectedSaleCustomer; }
-                    await ff.SetFilterFieldsToLocalDb();
+                    await Functions.SetFilterFieldsToLocalDb(ff);
                     Unfocus();
                     await PopupNavigation.Instance.PopAsync();
                 }

@@ -2,7 +2,9 @@
 // points the app's outside addresses (the RALRIVIO_* settings) at them. Meant as one fixture per test
 // run (xunit collection fixture), since the app reads its settings once; Start(seed) restarts the
 // servers on the same ports with a fresh store holding the seed's rows and replies (stubs/Servers/Store.cs).
-// In BusinessEntry the ERP server is "127.0.0.1:" + ErpPort.
+// The servers listen on a loopback address of their own (127.0.0.2-20, the first whose port 7300 is free), the ERP
+// one on the product's own port 7300, so that the address a user types in BusinessEntry is the plain IP
+// (BusinessAddress) that the app turns into https://<address>:7300.
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -14,21 +16,28 @@ namespace RalriVio.Tests.Infrastructure
 {
     public sealed class ServerFixture : IDisposable
     {
-        public readonly int ErpPort = FreePort(), MessagingPort = FreePort(), LicensePort = FreePort(), BlobPort = FreePort();
-        public string ErpUrl => "https://127.0.0.1:" + ErpPort;
+        public readonly string Host = FreeHost();
+        public string BusinessAddress => Host;
+        public readonly int ErpPort = 7300, MessagingPort = FreePort(), LicensePort = FreePort(), BlobPort = FreePort();
+        public string ErpUrl => $"https://{Host}:{ErpPort}";
         readonly string root, work = Path.Combine(Path.GetTempPath(), "ralrivio-servers-" + Guid.NewGuid().ToString("N"));
         Process servers;
+        readonly object log = new object();
+        /// <summary>What the servers printed (one line a request), for a test's failure message.</summary>
+        public string Log => Path.Combine(work, "servers.log");
 
         public ServerFixture()
         {
             root = AppContext.BaseDirectory;
             while (!File.Exists(Path.Combine(root, "RalriVio.sln"))) root = Path.GetDirectoryName(root.TrimEnd('/'));
+            // the phone's own storage (app data, licence file, local database) is fresh for each test run
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateDirectory(Path.Combine(work, "device")).FullName);
             Run("stubs/Servers/certs.sh");
             Run($"stubs/Servers/azurite.sh {BlobPort} {work}/azurite");
             var blob = $"http://127.0.0.1:{BlobPort}/devstoreaccount1";
-            Environment.SetEnvironmentVariable("RALRIVIO_LICENSE_URL", $"https://127.0.0.1:{LicensePort}");
-            Environment.SetEnvironmentVariable("RALRIVIO_MESSAGING_URL", $"https://127.0.0.1:{MessagingPort}");
-            Environment.SetEnvironmentVariable("RALRIVIO_NEWSFEED_URL", $"https://127.0.0.1:{MessagingPort}/newsfeed");
+            Environment.SetEnvironmentVariable("RALRIVIO_LICENSE_URL", $"https://{Host}:{LicensePort}");
+            Environment.SetEnvironmentVariable("RALRIVIO_MESSAGING_URL", $"https://{Host}:{MessagingPort}");
+            Environment.SetEnvironmentVariable("RALRIVIO_NEWSFEED_URL", $"https://{Host}:{MessagingPort}/newsfeed");
             Environment.SetEnvironmentVariable("RALRIVIO_BLOB_CONNECTION_STRING", "DefaultEndpointsProtocol=http;AccountName=devstoreaccount1;"
                 + $"AccountKey=Eby8vdM02xNOcqFlqUwJPLlmEtlCDXJ1OUzFT50uSRZ6IFsuFq2UVErCz4I6tq/K1SZFPTOtr/KBHBeksoGMGw==;BlobEndpoint={blob};");
             Environment.SetEnvironmentVariable("RALRIVIO_BLOB_STORAGE_HOST", blob);
@@ -45,7 +54,7 @@ namespace RalriVio.Tests.Infrastructure
             Directory.CreateDirectory(data);
             var dll = Path.Combine(root, "stubs/Servers/bin", new DirectoryInfo(AppContext.BaseDirectory).Parent.Name, "net10.0/Servers.dll");
             var info = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
-            foreach (var arg in new[] { dll, "--ErpPort", $"{ErpPort}", "--MessagingPort", $"{MessagingPort}", "--LicensePort", $"{LicensePort}", "--Data", data })
+            foreach (var arg in new[] { dll, "--Host", Host, "--ErpPort", $"{ErpPort}", "--MessagingPort", $"{MessagingPort}", "--LicensePort", $"{LicensePort}", "--Data", data })
                 info.ArgumentList.Add(arg);
             if (seed != null)
             {
@@ -55,7 +64,7 @@ namespace RalriVio.Tests.Infrastructure
             }
             var ready = new ManualResetEventSlim();
             servers = Process.Start(info);
-            servers.OutputDataReceived += (s, e) => { if (e.Data?.StartsWith("Servers ready") == true) ready.Set(); };
+            servers.OutputDataReceived += (s, e) => { if (e.Data?.StartsWith("Servers ready") == true) ready.Set(); if (e.Data != null) lock (log) File.AppendAllText(Log, e.Data + "\n"); };
             servers.BeginOutputReadLine();
             if (!ready.Wait(TimeSpan.FromSeconds(60))) throw new InvalidOperationException("the server stand-ins did not start: " + dll);
         }
@@ -70,6 +79,20 @@ namespace RalriVio.Tests.Infrastructure
             using var bash = Process.Start(new ProcessStartInfo("bash", script) { WorkingDirectory = root });
             bash.WaitForExit();
             if (bash.ExitCode != 0) throw new InvalidOperationException(script + " failed");
+        }
+
+        static string FreeHost()
+        {
+            for (int i = 2; i <= 20; i++)
+                try
+                {
+                    var listener = new TcpListener(IPAddress.Parse("127.0.0." + i), 7300);
+                    listener.Start();
+                    listener.Stop();
+                    return "127.0.0." + i;
+                }
+                catch (SocketException) { }
+            throw new InvalidOperationException("no loopback address with port 7300 free");
         }
 
         static int FreePort()

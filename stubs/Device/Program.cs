@@ -1,0 +1,27 @@
+// The device stand-in (stubs/Device): plays the phone for 001_RalriVioDroid. It starts MainActivity as Android
+// does, shows the screen as text and takes commands from stdin (one a line) until quit or the app closes:
+//   show | tap N|name|text | type N|name text | pick N|name item | answer button|text | back | quit
+using System;
+using Android.Runtime;
+
+namespace DeviceStandIn
+{
+    static class Program
+    {
+        static int Main(string[] args)
+        {
+            Console.WriteLine("[device] storage " + DeviceStorage.ExternalStorage + ", device output " + DeviceStorage.DeviceOutput);
+            var host = DeviceHost.Launch(() => new RalriVio.Droid.MainActivity());
+            Console.Write(host.Screen.Show());
+            string line;
+            while (!host.IsFinished && (line = Console.ReadLine()) != null)
+            {
+                if (line.Trim().Equals("quit", StringComparison.OrdinalIgnoreCase))
+                    break;
+                Console.Write(host.Screen.Execute(line));
+            }
+            host.Dispose();
+            return 0;
+        }
+    }
+}

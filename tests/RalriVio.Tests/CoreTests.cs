@@ -1,0 +1,119 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using RalriVio.Globals;
+using RalriVio.Helpers;
+using RalriVio.Models;
+using SQLite;
+using Xunit;
+
+namespace RalriVio.Tests
+{
+    /// <summary>
+    /// Rules of the app's core (004 Globals, Helpers, DataAccess) that the jobs rest on. The app
+    /// keeps its state in statics (Variables, DataManager), so these run one at a time.
+    /// </summary>
+    [Collection("RalriVio core statics")]
+    public class CoreTests : IDisposable
+    {
+        readonly string dir = Path.Combine(Path.GetTempPath(), "ralrivio-core-" + Guid.NewGuid().ToString("N"));
+
+        public CoreTests()
+        {
+            Directory.CreateDirectory(dir);
+        }
+
+        public void Dispose()
+        {
+            Variables.CurrentUser = null;
+            Variables.DeviceInfo = null;
+            DataManager.Currencies.Clear();
+            Variables.SQLiteConn?.CloseAsync().Wait();
+            Variables.SQLiteConn = null;
+            try { Directory.Delete(dir, true); } catch { }
+        }
+
+        static UserSync UserWith(params UserPermission[] permissions) => new UserSync
+        {
+            rowid = Guid.NewGuid(),
+            branchid = Guid.NewGuid(),
+            userLevel = new UserLevel { permissions = permissions }
+        };
+
+        [Fact]
+        public void PermissionChecksFollowTheUserLevelRow()
+        {
+            Assert.False("MnuSaleToolStripMenuItem".IsAccessPermission());
+
+            Variables.CurrentUser = UserWith(new UserPermission { formid = "MnuSaleToolStripMenuItem", allow_to_read = true, allow_to_add = false, allow_to_delete = true });
+
+            Assert.True("MnuSaleToolStripMenuItem".IsAccessPermission());
+            Assert.True(Functions.IsAccessPermission("MnuSaleToolStripMenuItem", PermissionStatus.READ));
+            Assert.False("MnuSaleToolStripMenuItem".IsAccessPermission(PermissionStatus.Add));
+            Assert.False("MnuSaleToolStripMenuItem".IsAccessPermission(PermissionStatus.New));
+            Assert.True("MnuSaleToolStripMenuItem".IsAccessPermission(PermissionStatus.Delete));
+            Assert.False("MnuSaleReturnToolStripMenuItem".IsAccessPermission());
+        }
+
+        [Fact]
+        public void NumberFormatsFollowTheCurrencyDecimalPlaces()
+        {
+            DataManager.Currencies.Add(new Currency { currid = "MMK", dec_place = 0 });
+            DataManager.Currencies.Add(new Currency { currid = "USD", dec_place = 2 });
+
+            Assert.Equal("1,235", string.Format(CultureInfo.InvariantCulture, "MMK".GetDecFormat(), 1234.56m));
+            Assert.Equal("1,234.5", string.Format(CultureInfo.InvariantCulture, "USD".GetDecFormat(), 1234.5m));
+            Assert.Equal("{0:#,##0}", Functions.GetDecFormat("EUR"));
+        }
+
+        [Fact]
+        public void LicenceFileDecidesValidityAndRemainingDays()
+        {
+            Variables.LicFilePath = Path.Combine(dir, "License.dat");
+            Assert.Null(Licensing.ReadLicenseFile());
+            Assert.False(Licensing.IsLicenseValid(null));
+
+            var valid = new LicenseModel.Device { deviceId = "dev-1", deviceType = Variables.DeviceType, installedDate = DateTime.Now.AddDays(-10), licenseDays = 30 };
+            Licensing.SaveLicenseInfo(valid);
+            Assert.Same(valid, Variables.DeviceInfo);
+            var read = Licensing.ReadLicenseFile();
+            Assert.Equal("dev-1", read.deviceId);
+            Assert.True(Licensing.IsLicenseValid(read));
+            Assert.Equal(20, Licensing.CalcRemainDays(read.installedDate, read.licenseDays));
+            Assert.Equal("20 days", Licensing.GetRemainDayString(read.installedDate, read.licenseDays));
+
+            Licensing.SaveLicenseInfo(new LicenseModel.Device { deviceId = "dev-1", deviceType = Variables.DeviceType, installedDate = DateTime.Now.AddDays(-40), licenseDays = 30 });
+            var expired = Licensing.ReadLicenseFile();
+            Assert.False(Licensing.IsLicenseValid(expired));
+            Assert.Equal(-10, Licensing.CalcRemainDays(expired.installedDate, expired.licenseDays));
+            Assert.False(Licensing.IsLicenseValid(new LicenseModel.Device { installedDate = DateTime.Now }));
+        }
+
+        [Fact]
+        public async Task LocalVouchersAreStoredAndNumberedPerDay()
+        {
+            Variables.SQLiteConn = new SQLiteAsyncConnection(Path.Combine(dir, DataAccess.DbAccess.DatabaseFilename), DataAccess.DbAccess.Flags, true);
+            await DataAccess.DbAccess.CreateRequiredTablesAsync();
+            Variables.CurrentUser = UserWith();
+            Variables.CounterId = "C1";
+            var prefix = "SVC1-" + DateTime.Now.ToString("yyMMdd");
+
+            Assert.Equal(prefix + "00001", await DataAccess.SaleVoucher.GetNewVoucherId("s", false));
+
+            var voucher = new SaleVoucherSync { voucherid = Guid.NewGuid(), voucher_ref_id = prefix + "00001", invtype = "s", invdate = DateTime.Now, dirty = true };
+            voucher.sale_vouchers_details = new[] { new Model.sale_voucher_detail { voucherid = voucher.voucherid, detailno = 1, itemid = Guid.NewGuid(), qty = 2 } };
+            Assert.True(await DataAccess.SaleVoucher.InsertAsync(voucher));
+            Assert.True(await DataAccess.SaleVoucher.InsertAsync(new SaleVoucherSync { voucherid = Guid.NewGuid(), voucher_ref_id = "@" + prefix + "00002", invtype = "s", invdate = DateTime.Now }));
+
+            Assert.Equal(prefix + "00003", await DataAccess.SaleVoucher.GetNewVoucherId("s", false));
+            Assert.Equal("SRC1-" + DateTime.Now.ToString("yyMMdd") + "00001", await DataAccess.SaleVoucher.GetNewVoucherId("r", false));
+
+            var unsynced = await DataAccess.SaleVoucher.GetUnsync();
+            var stored = Assert.Single(unsynced);
+            Assert.Equal(voucher.voucherid, stored.voucherid);
+            Assert.Equal(2, Assert.Single(stored.sale_vouchers_details).qty);
+        }
+    }
+}
