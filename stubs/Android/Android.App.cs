@@ -110,6 +110,8 @@ namespace Android.App
         public void PerformCreate(Bundle savedInstanceState) => OnCreate(savedInstanceState);
         public void PerformStart() => OnStart();
         public void PerformResume() => OnResume();
+        public void PerformPause() => OnPause();
+        public void PerformStop() => OnStop();
 
         /// <summary>Another app would answer (file chooser, camera): the phone prints the request.</summary>
         public void StartActivityForResult(Intent intent, int requestCode)

@@ -244,7 +244,7 @@ namespace Android.Bluetooth
                 throw new Java.IO.IOException("read failed, socket might closed or timeout, read ret: -1");
             var dir = Path.Combine(Android.Runtime.DeviceStorage.DeviceOutput, "bluetooth");
             Directory.CreateDirectory(dir);
-            OutputStream = new FileStream(Path.Combine(dir, RemoteDevice.Address.Replace(':', '-') + ".bin"), FileMode.Append, FileAccess.Write, FileShare.Read);
+            OutputStream = new FileStream(Path.Combine(dir, RemoteDevice.Address.Replace(':', '-') + ".bin"), FileMode.Append, FileAccess.Write, FileShare.Read, 1);  // unbuffered: the printer gets each write as it is sent
         }
 
         public void Close()

@@ -573,7 +573,8 @@ namespace Xamarin.Forms.Platform.Android
                 list.Add(page);
                 page = page switch
                 {
-                    Shell shell => shell.CurrentPage,
+                    // as the shell renderer does, the current shell content's page is made when it comes on screen
+                    Shell shell => shell.CurrentPage ?? (shell.CurrentItem?.CurrentItem?.CurrentItem as IShellContentController)?.GetOrCreateContent(),
                     NavigationPage navigation => navigation.CurrentPage,
                     TabbedPage tabbed => tabbed.CurrentPage,
                     CarouselPage carousel => carousel.CurrentPage,

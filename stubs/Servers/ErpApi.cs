@@ -2,7 +2,7 @@
 // A generic JSON store: a POST write keeps its body in the table named by the controller, keyed by the
 // body's id field, and answers the rows affected (-2 when its dirtyat is older than the stored one);
 // a delete removes the row; reads answer from the stored rows, in the form the 005 wrapper of the
-// route expects. login, login/refreshtoken and version/getdate do what their names say.
+// route expects. login, login/refreshtoken, version/getdate and common/GenerateNewStringId do what their names say.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -54,6 +54,7 @@ namespace Servers
                 }
             if (route == "login") await Write(ctx, Login(body as JsonObject));
             else if (route == "login/refreshtoken") await Write(ctx, Refresh(ctx));
+            else if (segments.Length == 5 && route.StartsWith("common/generatenewstringid/")) await Write(ctx, NewStringId(segments[2], segments[3], segments[4]));
             else
             {
                 var template = schema.Find(ctx.Request.Method, segments);
@@ -133,6 +134,17 @@ namespace Servers
                 }
             }
             return count;
+        }
+
+        /// <summary>GET common/GenerateNewStringId/{prefix}/{table}/{column}: the next reference id of the day,
+        /// prefix-yyMMdd and a five-digit number after the highest stored one (a leading '@' is ignored).</summary>
+        JsonNode NewStringId(string prefix, string table, string column)
+        {
+            var stem = prefix + "-" + DateTime.Now.ToString("yyMMdd");
+            var last = store.Rows(table).Select(r => Store.Text(r[Store.Field(r, column) ?? column])?.TrimStart('@'))
+                .Where(v => v != null && v.StartsWith(stem, StringComparison.OrdinalIgnoreCase) && int.TryParse(v.Substring(stem.Length), out _))
+                .Select(v => int.Parse(v.Substring(stem.Length))).DefaultIfEmpty(0).Max();
+            return stem + (last + 1).ToString("D5");
         }
 
         static bool Older(JsonNode sent, JsonNode stored)

@@ -62,6 +62,13 @@ namespace Servers
                     var route = literal.Groups["route"].Value;
                     if (route.StartsWith("{0}/api/")) route = route.Substring(8);
                     var segments = route.Split('/').Select(s => s.Length == 0 || s.StartsWith("{") ? null : s).ToArray();
+                    if (route.EndsWith("/"))
+                    {
+                        // "task/GetBy/" + a + "/" + b: one path parameter per value joined on
+                        var rest = body.Substring(literal.Index + literal.Length);
+                        rest = rest.Substring(0, Math.Max(0, rest.IndexOfAny(new[] { ';', '\n' })));
+                        segments = segments.Take(segments.Length - 1).Concat(Enumerable.Repeat<string>(null, Regex.Matches(rest, "\"/\"").Count + 1)).ToArray();
+                    }
                     Routes.Add(new Route { Verb = verb, Segments = segments, Kind = kind, CacheBuster = body.Contains("Guid.NewGuid()") });
                 }
             }

@@ -52,7 +52,7 @@ namespace RalriVio.Controls {
             BindableProperty.Create("ExtraDisplayMember", typeof(string), typeof(PopupPicker), "");
 
         public static readonly BindableProperty SelectedItemProperty =
-            BindableProperty.Create("SelectedItem", typeof(object), typeof(PopupPicker), null,
+            BindableProperty.Create("SelectedItem", typeof(object), typeof(PopupPicker), null, BindingMode.TwoWay,
                 propertyChanged: (bindable, oldValue, newValue) => {
                     if (bindable is PopupPicker entryLayout) {
                         // With no DisplayMember, Text is not updated and SelectedItemChanged is

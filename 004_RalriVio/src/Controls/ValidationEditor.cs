@@ -20,7 +20,7 @@ namespace RalriVio.Controls
             returnType: typeof(string),
             declaringType: typeof(ValidationEditor),
             defaultValue: null,
-            defaultBindingMode: BindingMode.OneWay,
+            defaultBindingMode: BindingMode.TwoWay,
             validateValue: null,
             propertyChanged: (bindable, oldValue, newValue) =>
             {

@@ -92,6 +92,7 @@ namespace RalriVio.Views
             fTags = new SyncFrame();
             fOffDay = new SyncFrame();
             btnClose = new MyButton();
+            btnClose.Clicked += btnClose_Clicked;
 
             StackLayout layout = new StackLayout();
 

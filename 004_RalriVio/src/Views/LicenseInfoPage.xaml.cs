@@ -153,6 +153,11 @@ namespace RalriVio.Views
                     // throws, the catch below reports the error and the licence file stays in
                     // place, so the device still counts as licensed.
                     var deviceMaster = await LicenseAPIAccess.Device.Original.DeviceUnInstall(deviceInfo);
+                    if (deviceMaster == null)
+                    {
+                        await Controls.AlertDialog.ShowInformationDialog(AppResources.NotConnectServer);
+                        return;
+                    }
                     //デバイス情報を削除
                     if (System.IO.File.Exists(Variables.LicFilePath))
                     {

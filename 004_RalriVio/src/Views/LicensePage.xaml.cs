@@ -200,7 +200,7 @@ namespace RalriVio.Views
                         AppShell shell = new AppShell();
                         // The shell is initialized before it becomes MainPage, so it is ready when
                         // first shown.
-                        await shell.InitializeAppAsync();
+                        await shell.InitlaizeData();
                         Application.Current.MainPage = shell; 
                     }
                     else
@@ -284,7 +284,7 @@ namespace RalriVio.Views
                     if (await Functions.CheckCurrentBusinessAndAssign() && await UserManager.CheckLoggedInAndInit())
                     {
                         AppShell shell = new AppShell();
-                        await shell.InitializeAppAsync();
+                        await shell.InitlaizeData();
                         Application.Current.MainPage = shell; 
                     }
                     else

@@ -678,7 +678,7 @@ namespace RalriVio.Views
                 });
                 await DataAccess.DbAccess.SetDataDamageAsync(false);
                 var appShell = new AppShell();
-                await appShell.InitializeAppAsync();
+                await appShell.InitlaizeData();
                 Application.Current.MainPage = appShell;
                 await Shell.Current.GoToAsync("//DashboardPage");
             }

@@ -118,6 +118,9 @@ namespace RalriVio.Views
             addTapGestureRecognizer.Tapped += Plus_Tapped;
 
             addItemLayout.GestureRecognizers.Add(addTapGestureRecognizer);
+            // the free third row of the right column
+            Grid.SetRow(addItemLayout, 2);
+            slRight.Children.Add(addItemLayout);
         }
 
         /// <summary>

@@ -76,9 +76,7 @@ namespace RalriVio.Views
                 CurrentIpAddress = Variables.CurrentBusiness.url;
                 
                 
-                // The settings popup is closed before the sync popup is pushed, so the sync page
-                // does not open on top of it.
-                await PopupNavigation.Instance.PopAsync();
+                // The address popup has already closed itself, so the sync popup opens on the page.
                 await PopupNavigation.Instance.PushAsync(new DataSyncPage(), true);
             }
             catch (Exception ex)

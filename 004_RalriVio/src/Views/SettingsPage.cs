@@ -270,8 +270,8 @@ namespace RalriVio.Views
             };
             // A row that passes value "" (for example, when no stock balance option matches SBOIS)
             // falls through to a binding on binding_value. The stock balance row passes null
-            // there, so its label stays empty.
-            if (string.IsNullOrWhiteSpace(value))
+            // there, so it does not bind and its label stays empty.
+            if (string.IsNullOrWhiteSpace(value) && binding_value != null)
             {
                 // Only reached when value is null, empty or whitespace, so a fixed value always
                 // wins over the binding. With no format the binding uses "{0}"; the tax row passes

@@ -252,7 +252,7 @@ namespace RalriVio.Views
                 AppShell appShell = new AppShell();
                 // The shell is fully initialised before it becomes MainPage, so the user never
                 // sees it in a half-loaded state.
-                await appShell.InitializeAppAsync();
+                await appShell.InitlaizeData();
 
                 await ProgressTo(++task_count);
 

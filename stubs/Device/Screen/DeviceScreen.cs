@@ -197,7 +197,7 @@ namespace DeviceStandIn
                         var title = element is BaseShellItem b ? b.Title : (element as MenuItem)?.Text;
                         var current = element == shellRoot.CurrentItem || element == shellRoot.CurrentItem?.CurrentItem;
                         Add(items, layer, "FlyoutItem", NameOf(element), title, current ? "current" : null, element,
-                            tap: () => ((IShellController)shellRoot).OnFlyoutItemSelected(element));
+                            tap: () => TapFlyoutRow(shellRoot, element));
                     }
                 }
                 FlushItems(sb, items);
@@ -437,8 +437,25 @@ namespace DeviceStandIn
         void RenderItems(ItemsView itemsView, string name, StringBuilder sb, List<ScreenItem> items, int layer, HashSet<Element> seen)
         {
             var source = itemsView.ItemsSource?.Cast<object>().ToList() ?? new List<object>();
+            // a grouped view shows each group's header and footer (their templates bound to the group) around its items
+            var groupRows = new Dictionary<object, (object group, DataTemplate template)>();
             if (itemsView is GroupableItemsView groupable && groupable.IsGrouped)
-                source = source.SelectMany(g => g is IEnumerable inner ? inner.Cast<object>() : new[] { g }).ToList();
+                source = source.SelectMany(g =>
+                {
+                    var rows = (g is IEnumerable inner ? inner.Cast<object>() : new[] { g }).ToList();
+                    object header = Tuple.Create(g, "header"), footer = Tuple.Create(g, "footer");
+                    if (groupable.GroupHeaderTemplate != null)
+                    {
+                        groupRows[header] = (g, groupable.GroupHeaderTemplate);
+                        rows.Insert(0, header);
+                    }
+                    if (groupable.GroupFooterTemplate != null)
+                    {
+                        groupRows[footer] = (g, groupable.GroupFooterTemplate);
+                        rows.Add(footer);
+                    }
+                    return rows;
+                }).ToList();
             if (source.Count == 0)
             {
                 if (itemsView.EmptyView is string empty)
@@ -452,6 +469,18 @@ namespace DeviceStandIn
             int shown = 0;
             foreach (var data in source)
             {
+                if (groupRows.TryGetValue(data, out var groupRow))
+                {
+                    if (!views.TryGetValue(data, out var rowView) && (rowView = groupRow.template.CreateContent() as View) != null)
+                    {
+                        rowView.Parent = itemsView;
+                        rowView.BindingContext = groupRow.group;
+                        views[data] = rowView;
+                    }
+                    if (rowView != null)
+                        Add(items, layer, itemsView.GetType().Name + " group " + ((Tuple<object, string>)data).Item2, name, Short(Summary(rowView)), null, rowView);
+                    continue;
+                }
                 if (shown++ >= 50)
                     break;
                 if (!views.TryGetValue(data, out var view))
@@ -879,6 +908,24 @@ namespace DeviceStandIn
         // ---------------------------------------------------------------- waiting
 
         /// <summary>Waits for the app to settle: the main loop idle and the screen unchanged for half a second (or the timeout).</summary>
+        /// <summary>A flyout row as the phone handles a touch on it: a tap gesture on the row the shell's item template
+        /// builds takes the touch (the app's own handler navigates); a row without one selects the item.</summary>
+        static void TapFlyoutRow(Shell shell, Element element)
+        {
+            var template = element is MenuItem ? Shell.GetMenuItemTemplate(element) ?? shell.MenuItemTemplate : Shell.GetItemTemplate(element) ?? shell.ItemTemplate;
+            if (template != null && !(template is DataTemplateSelector) && template.CreateContent() is View row)
+            {
+                var taps = row.GestureRecognizers.OfType<TapGestureRecognizer>().ToList();
+                if (taps.Count > 0)
+                {
+                    row.BindingContext = element;
+                    foreach (var t in taps) t.SendTapped(row);
+                    return;
+                }
+            }
+            ((IShellController)shell).OnFlyoutItemSelected(element);
+        }
+
         public void Settle(TimeSpan timeout)
         {
             var end = DateTime.UtcNow + timeout;

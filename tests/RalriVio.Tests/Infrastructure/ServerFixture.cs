@@ -69,7 +69,8 @@ namespace RalriVio.Tests.Infrastructure
             if (!ready.Wait(TimeSpan.FromSeconds(60))) throw new InvalidOperationException("the server stand-ins did not start: " + dll);
         }
 
-        void Stop()
+        /// <summary>Stops the servers (the app then finds its server unreachable, as offline); Start brings them back.</summary>
+        public void Stop()
         {
             if (servers != null && !servers.HasExited) { servers.Kill(); servers.WaitForExit(); }
         }
@@ -83,7 +84,9 @@ namespace RalriVio.Tests.Infrastructure
 
         static string FreeHost()
         {
-            for (int i = 2; i <= 20; i++)
+            // from a random one on, so that a run whose servers are restarting keeps its address from other runs
+            var first = new Random().Next(19);
+            for (int k = 0, i = 2 + first; k < 19; k++, i = 2 + (first + k) % 19)
                 try
                 {
                     var listener = new TcpListener(IPAddress.Parse("127.0.0." + i), 7300);

@@ -1,0 +1,564 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using DeviceStandIn;
+using RalriVio.Tests.Infrastructure;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+
+namespace RalriVio.Tests
+{
+    /// <summary>
+    /// Dashboards, customer and supplier reports, stock and account reports (J14–J36), on the device stand-in behind
+    /// the licence gate, against the ERP stand-in seeded with each test's own rows and replies.
+    /// </summary>
+    [Collection("RalriVio core statics")]
+    public class ReportJobsTests
+    {
+        static readonly TimeSpan Wait = TimeSpan.FromSeconds(30);
+        static readonly Guid Cust1 = Guid.Parse("22222222-0000-0000-0000-000000000001"), Cust2 = Guid.Parse("22222222-0000-0000-0000-000000000002");
+        readonly ServerFixture servers;
+        public ReportJobsTests(ServerFixture servers) { this.servers = servers; }
+
+        // a second currency beside the session's MMK
+        static object[] Currencies => new object[] { new { currid = "USD", curr_name = "US Dollar", dec_place = 2, rate = 2100m, sorting = 2 } };
+
+        static object[] Customers => new object[]
+        {
+            new { customerid = Cust1, customer_ref_id = "C001", name = "Daw Mya", branchid = AppSession.BranchId },
+            new { customerid = Cust2, customer_ref_id = "C002", name = "U Ba", branches = new[] { AppSession.BranchId } }
+        };
+
+        static object Voucher(string no, string type, Guid customer, string currid, decimal total, decimal balance, int dueInDays) => new
+        {
+            voucherid = Guid.NewGuid(), voucher_ref_id = no, invtype = type, customerid = customer, currid, total, total_payment = total - balance,
+            total_balance = balance, invdate = DateTime.Today.AddDays(-100), duedate = DateTime.Now.AddDays(dueInDays), branchid = AppSession.BranchId
+        };
+
+        DeviceHost Login(object replies, object tables = null, params string[] formIds) =>
+            AppSession.LoginBehindGate(servers, AppSession.Seed(formIds, tables ?? new Dictionary<string, object> { ["currency"] = Currencies, ["sale_customer"] = Customers }, replies));
+
+        /// <summary>
+        /// Sizes the shell and the page on it as a phone's screen does (411 x 731): the pages set their columns in
+        /// OnSizeAllocated, which the device stand-in, drawing no views, does not call. A tablet is 1024 wide.
+        /// </summary>
+        static void LayOut(DeviceHost host, double width = 411, double height = 731)
+        {
+            host.Screen.Settle(TimeSpan.FromSeconds(5));
+            MainLoop.Invoke(() =>
+            {
+                var screen = new Rectangle(0, 0, width, height);
+                Application.Current.MainPage.Layout(screen);
+                Shell.Current?.CurrentPage?.Layout(screen);
+            });
+            host.Screen.Settle(TimeSpan.FromSeconds(2));
+        }
+
+        static void See(DeviceHost host, params string[] texts)
+        {
+            foreach (var text in texts)
+                Assert.True(host.Screen.WaitForText(text, Wait), "no \"" + text + "\" on\n" + host.Screen.Show());
+        }
+
+        /// <summary>The background colour of the list row that begins with this text.</summary>
+        static Color RowColour(DeviceHost host, string text) => MainLoop.Invoke(() =>
+        {
+            host.Screen.Show();
+            var row = (Element)host.Screen.Items.First(i => i.Kind.EndsWith(" item") && i.Text.StartsWith(text)).Element;
+            var todo = new Queue<Element>(new[] { row });
+            while (todo.Count > 0)
+            {
+                var e = todo.Dequeue();
+                if (e is VisualElement v && v.BackgroundColor != Color.Default)
+                    return v.BackgroundColor;
+                foreach (var child in ((IElementController)e).LogicalChildren)
+                    todo.Enqueue(child);
+            }
+            return Color.Default;
+        });
+
+        [Fact]
+        public void J14_SalesDashboardShowsServerFiguresAndOpensThePeriodsVouchers()
+        {
+            using var host = Login(new Dictionary<string, object>
+            {
+                ["sale_voucher/GetMobileDashboard"] = new { NumberOfVouchers = 2, TotalBalance = 1500m, CreditVouchers = 3, Receivable = 700m, ReturnCount = 1, WarrantyCount = 1 },
+                ["sale_voucher/GetNumberOfVoucherDetail/s"] = new[] { Voucher("SV-0001", "s", Cust1, "MMK", 1000, 0, 5), Voucher("SV-0002", "s", Cust2, "MMK", 500, 0, 5) }
+            });
+            See(host, "1,500", "700");
+            AppSession.Do(host, "tap Total Sales");
+            See(host, "SV-0001", "SV-0002", "Daw Mya");
+        }
+
+        [Fact]
+        public void J15_BranchCreditVouchersTotalPerCurrencyAndColourByDueDate()
+        {
+            using var host = Login(new Dictionary<string, object>
+            {
+                ["sale_voucher/GetMobileDashboard"] = new { NumberOfVouchers = 0, CreditVouchers = 3, Receivable = 700m },
+                ["sale_voucher/GetCreditVoucherDetail"] = new[]
+                {
+                    Voucher("SV-0001", "s", Cust1, "MMK", 1000, 100, -45), Voucher("SV-0002", "s", Cust2, "MMK", 500, 40, 10),
+                    Voucher("SV-0003", "s", Cust1, "USD", 20, 12.75m, -100)
+                }
+            });
+            AppSession.Do(host, "tap Credit Vouchers");
+            LayOut(host);
+            See(host, "group footer \"140\"", "group footer \"12.75\"");
+            Assert.Equal(Color.Orange, RowColour(host, "SV-0001"));
+            Assert.Equal(Color.White, RowColour(host, "SV-0002"));
+            Assert.Equal(Color.Red, RowColour(host, "SV-0003"));
+        }
+    
+        /// <summary>
+        /// Unsynced vouchers, receipts, expenses and transfers that earlier tests left in the device's database block
+        /// the cash book and the stock ledger (Functions.IsUnsyncDataExistForCashbook), as on a phone; a new device has none.
+        /// </summary>
+        static void ForgetEarlierTestsVouchers() => RalriVio.DataAccess.DbAccess.ResetTransDataAsync().Wait();
+
+        static void Menu(DeviceHost host, string title)
+        {
+            AppSession.Do(host, "tap ☰", "tap " + title);
+            LayOut(host);
+        }
+
+        static Dictionary<string, object> CustomerDashboard(Dictionary<string, object> more = null)
+        {
+            var replies = new Dictionary<string, object>
+            {
+                ["sale_voucher/GetCustomerDashboard"] = new
+                {
+                    credit_amount = 1110m, credit_sale_count = 2, credit_sale_amount = 140m, credit_sale_return_count = 1, credit_sale_return_amount = 30m,
+                    sale_overdue_count = 1, sale_overdue_amount = 100m, sale_order_count = 2, sale_order_qty = 7m, credit_note_count = 2, credit_note_amount = 25m
+                }
+            };
+            foreach (var reply in more ?? new Dictionary<string, object>())
+                replies[reply.Key] = reply.Value;
+            return replies;
+        }
+
+        [Fact]
+        public void J16_CustomerDashboardShowsTheCustomersFigures()
+        {
+            using var host = Login(CustomerDashboard(), null, "CustomerToolStripMenuItem");
+            Menu(host, "Customer Dashboard");
+            See(host, "== SaleCustomerDashboardPage", "Balance | 1,110", "Credit Sale Voucher | 2 | 140");
+        }
+
+        [Fact]
+        public void J17_CustomersCreditVouchersAndReturnsTotalPerCurrency()
+        {
+            using var host = Login(CustomerDashboard(new Dictionary<string, object>
+            {
+                ["sale_voucher/GetCreditVouchersOfCustomer"] = new[]
+                {
+                    Voucher("SV-0001", "s", Cust1, "MMK", 1000, 100, -45), Voucher("OB-0001", "b", Cust1, "MMK", 40, 40, -200),
+                    Voucher("SV-0003", "s", Cust1, "USD", 20, 12.75m, 3), Voucher("SR-0001", "r", Cust1, "MMK", 30, 30, 3)
+                }
+            }), null, "CustomerToolStripMenuItem");
+            Menu(host, "Customer Dashboard");
+            AppSession.Do(host, "tap Credit Sale Voucher");
+            LayOut(host);
+            See(host, "== SaleCustomerDashboardDetailPage \"Credit Sale Voucher\"", "group footer \"1,040 | 140\"", "group footer \"20 | 12.75\"");
+            Assert.DoesNotContain("SR-0001", host.Screen.Show());
+            Assert.Equal(Color.Red, RowColour(host, "OB-0001"));
+            AppSession.Do(host, "back", "tap Credit Sale Return Voucher");
+            LayOut(host);
+            See(host, "SR-0001", "-30");
+            // the Balance tile opens the credit sale list too (opening balances are its "b" vouchers)
+            AppSession.Do(host, "back", "tap fNetAmount");
+            See(host, "== SaleCustomerDashboardDetailPage \"Credit Sale Voucher\"", "OB-0001");
+        }
+    
+        [Fact]
+        public void J22_CustomerLedgerShowsTheRunningBalanceInLedgerOrder()
+        {
+            using var host = Login(CustomerDashboard(new Dictionary<string, object>
+            {
+                ["report/Get_Customer_Ledger"] = new[]
+                {
+                    new { date = DateTime.Today.AddDays(-3), refid = "CR-0002", type = "Receive", description = "cash", debit = 0m, credit = 300m, balance = 1200m, sortno = 3 },
+                    new { date = DateTime.Today.AddDays(-9), refid = "", type = "Opening", description = "Opening", debit = 0m, credit = 0m, balance = 500m, sortno = 1 },
+                    new { date = DateTime.Today.AddDays(-5), refid = "SV-0009", type = "Sale", description = "invoice", debit = 1000m, credit = 0m, balance = 1500m, sortno = 2 }
+                }
+            }), null, "CustomerToolStripMenuItem");
+            Menu(host, "Customer Dashboard");
+            AppSession.Do(host, "tap Ledger", "tap Continue");
+            LayOut(host, 1024, 768);
+            See(host, "Sale Customer Ledger", "CR-0002");
+            var rows = host.Screen.Items.Where(i => i.Kind.EndsWith(" item")).Select(i => i.Text).ToList();
+            Assert.Equal(3, rows.Count);
+            Assert.Contains("500", rows[0]);
+            Assert.Contains("SV-0009", rows[1]);
+            Assert.Contains("1,500", rows[1]);
+            Assert.Contains("1,200", rows[2]);
+        }
+
+        [Fact]
+        public void J24_CustomersRemainingStockListsUndeliveredItems()
+        {
+            using var host = Login(CustomerDashboard(new Dictionary<string, object>
+            {
+                ["item/GetRemainingStockCustomerByBranch"] = new[]
+                {
+                    new { itemid = Item1, voucher_ref_id = "SV-0001", name = "Rice 50kg", total_sale = 10m, stock_balance = 3m, date = DateTime.Today },
+                    new { itemid = Item1, voucher_ref_id = "SV-0004", name = "Rice 50kg", total_sale = 2m, stock_balance = 1m, date = DateTime.Today },
+                    new { itemid = Item2, voucher_ref_id = "SV-0002", name = "Oil 1L", total_sale = 6m, stock_balance = -6m, date = DateTime.Today }
+                }
+            }), Stock(), "CustomerToolStripMenuItem");
+            Menu(host, "Customer Dashboard");
+            AppSession.Do(host, "tap Delivery Order");
+            LayOut(host);
+            // per item, the rows' balances summed: owed to the customer (payable), then owed by the customer (receivable)
+            See(host, "Stock Remaining", "Rice 50kg/bag | I001 | 4");
+            Assert.DoesNotContain("Oil 1L", host.Screen.Show());
+            AppSession.Do(host, "tap Receivable Stock");
+            See(host, "Oil 1L/btl | I002 | 6");
+            Assert.DoesNotContain("Rice", host.Screen.Show());
+        }
+
+        static readonly Guid Item1 = Guid.Parse("33333333-0000-0000-0000-000000000001"), Item2 = Guid.Parse("33333333-0000-0000-0000-000000000002");
+        static readonly Guid Group1 = Guid.Parse("33333333-0000-0000-0000-0000000000a1");
+        static readonly Guid Sup1 = Guid.Parse("44444444-0000-0000-0000-000000000001");
+
+        static Dictionary<string, object> Stock() => new Dictionary<string, object>
+        {
+            ["currency"] = Currencies, ["sale_customer"] = Customers,
+            ["item_group"] = new object[] { new { groupid = Group1, group_name = "Grocery", branchid = AppSession.BranchId } },
+            ["item"] = new object[]
+            {
+                new { itemid = Item1, item_code = "I001", item_name = "Rice 50kg", unit = "bag", groupid = Group1, item_type = 0, branchid = AppSession.BranchId },
+                new { itemid = Item2, item_code = "I002", item_name = "Oil 1L", unit = "btl", groupid = Group1, item_type = 0, branchid = AppSession.BranchId }
+            },
+            ["purchase_supplier"] = new object[] { new { supplierid = Sup1, supplier_ref_id = "S001", name = "Golden Mill", branches = new[] { AppSession.BranchId } } }
+        };
+
+        static object PurchaseVoucher(string no, string type, string currid, decimal total, decimal balance) => new
+        {
+            voucherid = Guid.NewGuid(), voucher_ref_id = no, invtype = type, supplierid = Sup1, currid, total_lineamount = total, total_payment = total - balance,
+            total_balance = balance, invdate = DateTime.Today.AddDays(-20), duedate = DateTime.Today.AddDays(-10), branchid = AppSession.BranchId
+        };
+
+        static Dictionary<string, object> SupplierDashboard(string route, object rows) => new Dictionary<string, object>
+        {
+            ["purchase_voucher/GetSupplierDashboard"] = new { credit_amount = 900m, credit_purchase_count = 2, credit_purchase_amount = 800m, credit_purchase_return_count = 1, credit_purchase_return_amount = 50m, purchase_order_count = 2, purchase_order_qty = 9m },
+            [route] = rows
+        };
+
+        [Fact]
+        public void J26_J27_SupplierDashboardAndItsCreditPurchasesPerCurrency()
+        {
+            using var host = Login(SupplierDashboard("purchase_voucher/GetCreditVouchersOfSupplier", new[]
+            {
+                PurchaseVoucher("PV-0001", "p", "MMK", 700, 600), PurchaseVoucher("PV-0002", "p", "MMK", 300, 200),
+                PurchaseVoucher("PV-0003", "p", "USD", 10, 7.25m), PurchaseVoucher("PR-0001", "r", "MMK", 50, 50)
+            }), Stock());
+            Menu(host, "Supplier Dashboard");
+            See(host, "Golden Mill", "900");
+            AppSession.Do(host, "tap Credit Purchase Voucher");
+            LayOut(host);
+            See(host, "PV-0001", "group footer \"1,000 | 800\"", "group footer \"10 | 7.25\"", "Golden Mill");
+            Assert.DoesNotContain("PR-0001", host.Screen.Show());
+        }
+    
+        [Fact]
+        public void J31_ReceivablesTotalPerCurrencyAndOpenTheCustomersDashboard()
+        {
+            using var host = Login(CustomerDashboard(new Dictionary<string, object>
+            {
+                ["report/Get_Receivable_Customers"] = new object[]
+                {
+                    new { branchid = AppSession.BranchId, customerid = Cust1, currid = "MMK", total_balance = 300m, overdue_amount = 100m, person_type = "sale_customer" },
+                    new { branchid = AppSession.BranchId, customerid = Cust2, currid = "MMK", total_balance = 1200m, overdue_amount = 0m, person_type = "sale_customer" },
+                    new { branchid = AppSession.BranchId, customerid = Cust1, currid = "USD", total_balance = 9.5m, overdue_amount = 9.5m, person_type = "sale_customer" },
+                    new { branchid = AppSession.BranchId, customerid = Sup1, currid = "MMK", total_balance = 77m, overdue_amount = 0m, person_type = "purchase_supplier" }
+                }
+            }), null, "RP_ReceivableCustomers", "CustomerToolStripMenuItem");
+            Menu(host, "Account Receivable/Payable");
+            // per currency, largest balance first, with the summed overdue and balance; the supplier's row is left out
+            See(host, "C002,U Ba", "group footer \"100 | 1,500\"", "group footer \"9.5 | 9.5\"");
+            var rows = host.Screen.Items.Where(i => i.Kind.EndsWith(" item")).Select(i => i.Text).ToList();
+            Assert.Equal(3, rows.Count);
+            Assert.StartsWith("C002,U Ba", rows[0]);
+            AppSession.Do(host, "tap C002,U Ba");
+            See(host, "== SaleCustomerDashboardPage", "C002, U Ba", "Balance | 1,110");
+        }
+
+        [Fact]
+        public void J32_CashBookListsTheAccountsMovements()
+        {
+            using var host = Login(new Dictionary<string, object>
+            {
+                ["report/Get_CashBook"] = new object[]
+                {
+                    new { date = DateTime.Today, refid = "", type = "Opening", description = "", debit = 0m, credit = 0m, balance = 5000m, sortno = 1, accid = AppSession.AccountId },
+                    new { date = DateTime.Today, refid = "CR-0001", type = "Receive", description = "Daw Mya", debit = 700m, credit = 0m, balance = 5700m, sortno = 2, accid = AppSession.AccountId },
+                    new { date = DateTime.Today, refid = "EX-0001", type = "Expense", description = "Fuel", debit = 0m, credit = 200m, balance = 5500m, sortno = 3, accid = AppSession.AccountId }
+                }
+            }, null, "RP_CashBook");
+            ForgetEarlierTestsVouchers();
+            Menu(host, "Cashbook");
+            See(host, "== CashBookPage", "\"Opening | ", "\"Receive CR-0001 Daw Mya | ", " | 700 | 0\"", "\"Expense EX-0001 Fuel | ", " | 0 | 200\"");
+        }
+
+        [Fact]
+        public void J33_StockLedgerAndTheItemsHistory()
+        {
+            using var host = Login(new Dictionary<string, object>
+            {
+                ["stock_ledger/calculate_all_item_of_abranch_items"] = new object[]
+                {
+                    new { itemid = Item1, opening = 10m, purchase = 5m, sale = 3m },
+                    new { itemid = Item2, opening = 4m, purchase = 0m, sale = 1m }
+                },
+                ["report/Get_Item_History"] = new object[]
+                {
+                    new { transaction_id = 2, transaction_type = "Sale", refid = "SV-0001", date = DateTime.Today, description = "Daw Mya", qty = -3m, currid = "MMK" },
+                    new { transaction_id = 1, transaction_type = "Purchase", refid = "PV-0001", date = DateTime.Today, description = "Golden Mill", qty = 5m, currid = "MMK" }
+                }
+            }, Stock(), "cmdMainLedger");
+            ForgetEarlierTestsVouchers();
+            Menu(host, "Stock Ledger");
+            See(host, "== StockLedgerListPage", "Rice 50kg", "Oil 1L");
+            AppSession.Do(host, "tap Rice 50kg");
+            LayOut(host);
+            See(host, "== StockLedgerDetailPage", "SV-0001", "PV-0001");
+        }
+
+        [Fact]
+        public void J34_StockBalanceIsKeptForOfflineUse()
+        {
+            using var host = Login(new Dictionary<string, object>
+            {
+                ["item/GetItemBalanceByBranchWarehouseAndGroup"] = new object[]
+                {
+                    new { itemid = Item1, stock_balance = 12m }, new { itemid = Item2, stock_balance = 3m }
+                }
+            }, Stock(), "cmdItems");
+            Menu(host, "Stock Balance");
+            See(host, "== StockBalancePage", "Rice 50kg", "12", "Oil 1L");
+            var kept = RalriVio.DataAccess.ItemBalance.GetAsync().Result;
+            Assert.Equal(new[] { 12m, 3m }, kept.OrderBy(b => b.item_code).Select(b => b.stock_balance));
+            // the server lost (as the network service reports it): another date shows the kept balances
+            int Asked() => System.IO.File.ReadAllLines(servers.Log).Count(l => l.Contains("GetItemBalanceByBranchWarehouseAndGroup"));
+            var asked = Asked();
+            RalriVio.Globals.Variables.IsConnectedWithServer = false;
+            try
+            {
+                AppSession.Do(host, "type DatePicker " + DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd"));
+                See(host, "Rice 50kg/bag | I001 | 12", "Oil 1L/btl | I002 | 3");
+                Assert.Equal(asked, Asked());
+            }
+            finally { RalriVio.Globals.Variables.IsConnectedWithServer = null; }
+        }
+
+        [Fact]
+        public void J35_SaleTargetsAndTheirDetail()
+        {
+            var target = Guid.NewGuid();
+            using var host = Login(new Dictionary<string, object>
+            {
+                ["sale_target/GetByBranch"] = new object[]
+                {
+                    new { targetid = target, name = "December push", active = true, active_from = DateTime.Today.AddDays(-5), active_to = DateTime.Today.AddDays(20), items = new[] { Item1 } },
+                    new { targetid = Guid.NewGuid(), name = "Rainy season", active = true, active_from = DateTime.Today.AddDays(-50), active_to = DateTime.Today.AddDays(50), items = new[] { Item2 } }
+                },
+                ["sale_target/Get"] = new { targetid = target, name = "December push", active = true, active_from = DateTime.Today.AddDays(-5), active_to = DateTime.Today.AddDays(20), items = new[] { Item1 } }
+            }, Stock(), "lblCustomerAward");
+            Menu(host, "Sale Target");
+            See(host, "== SaleTargetListPage", "December push", "Rainy season");
+            AppSession.Do(host, "tap December push");
+            LayOut(host);
+            AppSession.Do(host, "tap fItem");
+            See(host, "== SaleTargetDetailPage", "Rice 50kg");
+        }
+
+        [Fact]
+        public void J36_TodaysBirthdayCustomers()
+        {
+            using var host = Login(new Dictionary<string, object>(), new Dictionary<string, object>
+            {
+                ["sale_customer"] = new object[]
+                {
+                    new { customerid = Cust1, customer_ref_id = "C001", name = "Daw Mya", dob = DateTime.Today.AddYears(-30), branches = new[] { AppSession.BranchId } },
+                    new { customerid = Cust2, customer_ref_id = "C002", name = "U Ba", dob = DateTime.Today.AddYears(-40).AddDays(1), branches = new[] { AppSession.BranchId } }
+                }
+            }, "CustomerToolStripMenuItem");
+            // the flyout header's gift badge: its count, then its tap (AppShell.BirthdayCustomer_Tapped)
+            var shell = MainLoop.Invoke(() => (AppShell)Shell.Current);
+            MainLoop.Invoke(() => shell.GetBirthdayCustomers()).Wait();
+            Assert.True(shell.IsShowBirthdayCusCount);
+            Assert.Equal(1m, shell.BirthdayCusCount);
+            MainLoop.Invoke(() => Shell.Current.GoToAsync("BirthdaySaleCustomerListPage"));
+            See(host, "== BirthdaySaleCustomerListPage", "Daw Mya");
+            Assert.DoesNotContain("U Ba", host.Screen.Show());
+        }
+    
+        [Fact]
+        public void J18_CustomersSaleOrders()
+        {
+            var old = Voucher("SO-0001", "o", Cust2, "MMK", 400, 400, 5);
+            using var host = Login(CustomerDashboard(new Dictionary<string, object>
+            {
+                ["sale_voucher/GetOrderVouchersOfCustomer"] = new[] { old, Voucher("SO-0002", "o", Cust2, "MMK", 250, 250, 5) },
+                ["sale_voucher/Get"] = old
+            }), null, "CustomerToolStripMenuItem");
+            Menu(host, "Customer Dashboard");
+            AppSession.Do(host, "tap Saler Order");
+            LayOut(host);
+            See(host, "== SaleCustomerDashboardDetailPage \"Saler Order\"", "SO-0001", "SO-0002", "group footer \"650\"");
+            // an order older than its validity days is not converted
+            AppSession.Do(host, "tap SO-0001");
+            See(host, "Convert To Sale Voucher");
+            AppSession.Do(host, "tap Convert To Sale Voucher");
+            See(host, "Overdue Sale Order Warning");
+        }
+
+        [Fact]
+        public void J19_CustomersUnusedCreditNotes()
+        {
+            using var host = Login(CustomerDashboard(new Dictionary<string, object>
+            {
+                ["credit_note/GetByCustomerUnUsedByBranch"] = new object[]
+                {
+                    new { cnoteid = Guid.NewGuid(), cnote_ref_id = "CN-0001", customerid = Cust2, note = "damaged bag", total_amount = 15m, createdate = DateTime.Today },
+                    new { cnoteid = Guid.NewGuid(), cnote_ref_id = "CN-0002", customerid = Cust2, note = "price fix", total_amount = 10m, createdate = DateTime.Today }
+                }
+            }), null, "CustomerToolStripMenuItem");
+            Menu(host, "Customer Dashboard");
+            AppSession.Do(host, "tap Credit Note");
+            LayOut(host);
+            See(host, "== SaleCustomerDashboardDetailPage \"Credit Note\"", "CN-0001 | ", " | 15\"", "CN-0002 | ", " | 10\"");
+        }
+
+        [Fact]
+        public void J21_CustomersActivities()
+        {
+            using var host = Login(CustomerDashboard(new Dictionary<string, object>
+            {
+                ["sale_customer_activity/GetByCustomerDate"] = new object[]
+                {
+                    new { aid = Guid.NewGuid(), adate = DateTime.Now.AddHours(-2), customerid = Cust2, atype = "visit", description = "Visited the shop", usedmedia = "", sendto = "" },
+                    new { aid = Guid.NewGuid(), adate = DateTime.Now.AddHours(-5), customerid = Cust2, atype = "call", description = "Called about the order", usedmedia = "", sendto = "" }
+                }
+            }), null, "CustomerToolStripMenuItem");
+            Menu(host, "Customer Dashboard");
+            See(host, "Customer Activity | 2");
+            AppSession.Do(host, "tap Customer Activity");
+            LayOut(host, 1024, 768);
+            See(host, "== SaleCustomerDashboardDetailPage \"Customer Activity\"", "Visit", "Visited the shop", "Call", "Called about the order");
+            // by time of day: the earlier call first
+            var rows = host.Screen.Items.Where(i => i.Kind.EndsWith(" item")).Select(i => i.Text).ToList();
+            Assert.Contains("Called about the order", rows[0]);
+        }
+
+        [Fact]
+        public void J29_SupplierLedger()
+        {
+            var replies = SupplierDashboard("report/Get_Supplier_Ledger", new object[]
+            {
+                new { date = DateTime.Today.AddDays(-2), refid = "CP-0001", type = "Payment", description = "paid", debit = 200m, credit = 0m, sortno = 2 },
+                new { date = DateTime.Today.AddDays(-6), refid = "PV-0001", type = "Purchase", description = "invoice", debit = 0m, credit = 700m, sortno = 1 }
+            });
+            using var host = Login(replies, Stock());
+            Menu(host, "Supplier Dashboard");
+            AppSession.Do(host, "tap Supplier Ledger", "tap Continue");
+            LayOut(host);
+            See(host, "== SupplierDashboardDetailPage \"Supplier Ledger\"", "CP-0001");
+            var rows = host.Screen.Items.Where(i => i.Kind.EndsWith(" item")).Select(i => i.Text).ToList();
+            Assert.Equal(2, rows.Count);
+            Assert.Contains("PV-0001", rows[0]);
+        }
+
+        [Fact]
+        public void J30_SuppliersRemainingStock()
+        {
+            using var host = Login(SupplierDashboard("item/GetRemainingStockSupplierByBranch", new object[]
+            {
+                new { itemid = Item1, voucher_ref_id = "PV-0001", name = "Rice 50kg", stock_balance = 8m, date = DateTime.Today },
+                new { itemid = Item2, voucher_ref_id = "PV-0002", name = "Oil 1L", stock_balance = 2m, date = DateTime.Today }
+            }), Stock());
+            Menu(host, "Supplier Dashboard");
+            AppSession.Do(host, "tap Delivery Order");
+            LayOut(host);
+            See(host, "== SupplierDashboardDetailPage", "Rice 50kg", "Oil 1L");
+        }
+    
+        [Fact]
+        public void J20_CustomersWarranties()
+        {
+            using var host = Login(CustomerDashboard(new Dictionary<string, object>
+            {
+                ["warranty/GetByCustomerBranchDate"] = new object[]
+                {
+                    new { warrantyid = Guid.NewGuid(), warranty_ref_id = "WR-0002", warranty_no = "WR-0002", wdate = DateTime.Today, customerid = Cust2, branchid = AppSession.BranchId },
+                    new { warrantyid = Guid.NewGuid(), warranty_ref_id = "WR-0001", warranty_no = "WR-0001", wdate = DateTime.Today.AddDays(-1), customerid = Cust2, branchid = AppSession.BranchId }
+                }
+            }), null, "CustomerToolStripMenuItem");
+            Menu(host, "Customer Dashboard");
+            See(host, "Warranty | 2");
+            AppSession.Do(host, "tap fWarranty");
+            LayOut(host);
+            See(host, "== SaleCustomerDashboardDetailPage \"Warranty\"", "WR-0001", "WR-0002");
+            var rows = host.Screen.Items.Where(i => i.Kind.EndsWith(" item")).Select(i => i.Text).ToList();
+            Assert.Contains("WR-0001", rows[0]);
+        }
+
+        [Fact]
+        public void J25_DashboardsReturnTileListsThePeriodsReturns()
+        {
+            using var host = Login(new Dictionary<string, object>
+            {
+                ["sale_voucher/GetMobileDashboard"] = new { NumberOfVouchers = 0, ReturnCount = 2 },
+                ["sale_voucher/GetNumberOfVoucherDetail/r"] = new[] { Voucher("SR-0001", "r", Cust1, "MMK", 30, 30, 5), Voucher("SR-0002", "r", Cust2, "MMK", 45, 45, 5) }
+            });
+            AppSession.Do(host, "tap fSaleReturnVoucher");
+            LayOut(host);
+            // returns count against the balance
+            See(host, "== SaleCustomerDashboardDetailPage \"Sale Return Voucher\"", "SR-0001", "SR-0002", "group footer \"75 | -75\"");
+        }
+
+        [Fact]
+        public void J28_SuppliersPurchaseOrders()
+        {
+            using var host = Login(SupplierDashboard("purchase_voucher/GetOrderVouchersOfSupplier", new[]
+            {
+                PurchaseVoucher("PO-0001", "o", "MMK", 500, 500), PurchaseVoucher("PO-0002", "o", "MMK", 120, 120)
+            }), Stock());
+            Menu(host, "Supplier Dashboard");
+            AppSession.Do(host, "tap Purchase Order");
+            LayOut(host);
+            See(host, "== SupplierDashboardDetailPage \"Purchase Order\"", "PO-0001", "PO-0002", "group footer \"620");
+        }
+    
+        [Fact]
+        public void J23_ConsignmentLedgerClosingPerItem()
+        {
+            var tables = Stock();
+            tables["sale_customer"] = new object[]
+            {
+                new { customerid = Cust1, customer_ref_id = "C001", name = "Daw Mya", is_consign = true, branches = new[] { AppSession.BranchId } },
+                new { customerid = Cust2, customer_ref_id = "C002", name = "U Ba", is_consign = true, branches = new[] { AppSession.BranchId } }
+            };
+            using var host = Login(CustomerDashboard(new Dictionary<string, object>
+            {
+                ["stock_ledger/GetSaleConsignLedgerByCustomer"] = new object[]
+                {
+                    new { itemid = Item2, itemname = "Oil 1L", opening = 2m, consign = 10m, sale = 4m, consign_return = 1m },
+                    new { itemid = Item1, itemname = "Rice 50kg", opening = 5m, consign = 0m, sale = 2m, consign_return = 0m }
+                }
+            }), tables, "CustomerToolStripMenuItem");
+            Menu(host, "Customer Dashboard");
+            AppSession.Do(host, "tap Consign Ledger", "tap Continue");
+            LayOut(host);
+            See(host, "== SaleCustomerDashboardDetailPage \"Consign Ledger\"", "Rice 50kg");
+            var rows = host.Screen.Items.Where(i => i.Kind.EndsWith(" item")).Select(i => i.Text).ToList();
+            Assert.Equal(2, rows.Count);
+            // by item name, closing = opening + consigned - sold - returned
+            Assert.Contains("Oil 1L", rows[0]);
+            Assert.Contains("| 10 | 4 | 1 | 7 |", rows[0]);
+            Assert.Contains("| 0 | 2 | 0 | 3 |", rows[1]);
+        }
+    }
+}

@@ -1,0 +1,422 @@
+using System;
+using System.IO;
+using System.Linq;
+using DeviceStandIn;
+using RalriVio.Tests.Infrastructure;
+using Xunit;
+
+namespace RalriVio.Tests
+{
+    /// <summary>
+    /// Jobs J80–J103 (items, stock, promotions, expenses, accounts, tasks, chat, newsfeed, sync) on the device
+    /// stand-in, behind the licence gate, against the server stand-ins seeded here.
+    /// </summary>
+    [Collection("RalriVio core statics")]
+    public class StockAndOtherJobsTests
+    {
+        static readonly Guid Soap = Guid.Parse("22222222-0000-0000-0000-000000000001"), Rice = Guid.Parse("22222222-0000-0000-0000-000000000002");
+        readonly ServerFixture servers;
+
+        public StockAndOtherJobsTests(ServerFixture servers)
+        {
+            this.servers = servers;
+        }
+
+        /// <summary>Two items with their prices in the branch and a price type (in the seed's currency).</summary>
+        static object Catalogue()
+        {
+            var b = AppSession.BranchId;
+            return new
+            {
+                price_type = new[] { new { priceid = 1, price_name = "Retail", currid = "MMK", show_in_pos = true, branchid = b } },
+                item = new[]
+                {
+                    new { itemid = Soap, item_name = "Soap", item_code = "S-01", unit = "pcs", branchid = b },
+                    new { itemid = Rice, item_name = "Rice", item_code = "R-01", unit = "bag", branchid = b },
+                },
+                item_price = new[]
+                {
+                    new { rowid = Guid.NewGuid(), itemid = Soap, priceid = 1, price = 1500m, branchid = b },
+                    new { rowid = Guid.NewGuid(), itemid = Rice, priceid = 1, price = 42000m, branchid = b },
+                },
+            };
+        }
+
+        [Fact]
+        public void J80_J81_ItemListShowsPricesFiltersAndOpensDetails()
+        {
+            using var host = AppSession.LoginBehindGate(servers, AppSession.Seed(new[] { "cmdItems" }, Catalogue()));
+            AppSession.Do(host, "tap Menu", "tap Item List");
+            Assert.True(host.Screen.WaitForText("Soap/pcs | 1,500 MMK", AppSession.Wait), AppSession.Why(host, servers));
+            Assert.Contains("Rice/bag | 42,000 MMK", host.Screen.Show());
+
+            AppSession.Do(host, "type sbSearch ri");
+            Assert.True(host.Screen.WaitFor(s => !s.Contains("Soap/pcs"), AppSession.Wait), host.Screen.Show());
+            Assert.Contains("Rice/bag | 42,000 MMK", host.Screen.Show());
+
+            AppSession.Do(host, "tap Rice/bag | 42,000 MMK");
+            Assert.True(host.Screen.WaitForText("== ItemDetailPage", AppSession.Wait), host.Screen.Show());
+            Assert.Contains("\"R-01\"", host.Screen.Show());
+            Assert.Contains("\"bag\"", host.Screen.Show());
+        }
+
+        [Fact]
+        public void J82_J83_StockAdjustmentSavedOnlineReachesServerAndList()
+        {
+            using var host = AppSession.LoginBehindGate(servers, AppSession.Seed(new[] { "cmdStockAdjustment" }, Catalogue()));
+            AppSession.Do(host, "tap Menu", "tap Stock Adjustment", "tap Add", "tap slItemGesture", "tap Soap/pcs | S-01", "type 15 -3", "tap Save");
+            Assert.True(host.Screen.WaitForText("ToolbarItem \"Lock\"", AppSession.Wait), AppSession.Why(host, servers));
+
+            var row = Assert.Single(ServerRows("stock_adjustment"));
+            Assert.Equal(Soap.ToString(), (string)row["itemid"]);
+            Assert.Equal(-3m, (decimal)row["qty"]);
+            Assert.Equal(AppSession.WarehouseId.ToString(), (string)row["warehouseid"]);
+
+            AppSession.Do(host, "back");
+            Assert.True(host.Screen.WaitForText("CollectionView item \"" + (string)row["stock_adjust_ref_id"], AppSession.Wait), host.Screen.Show());
+        }
+
+        /// <summary>The rows the ERP stand-in holds in a table (its store file, written after each write).</summary>
+        System.Collections.Generic.List<System.Text.Json.Nodes.JsonObject> ServerRows(string table)
+        {
+            var store = new DirectoryInfo(Path.GetDirectoryName(servers.Log)).GetFiles("store.json", SearchOption.AllDirectories).OrderBy(f => f.LastWriteTimeUtc).Last();
+            var root = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(store.FullName));
+            return root["tables"]?[table]?.AsArray().Select(r => r.AsObject()).ToList() ?? new System.Collections.Generic.List<System.Text.Json.Nodes.JsonObject>();
+        }
+
+        /// <summary>The phone loses (or gets back) its way to the ERP server: the app's requests go to a closed port.</summary>
+        static void ServerReachable(bool reachable)
+        {
+            if (!reachable)
+            {
+                offlineSavedUrl = APIAccess.Shared.HttpClientService.AbsoluteUrl;
+                APIAccess.Shared.HttpClientService.AbsoluteUrl = "https://127.0.0.1:9";
+            }
+            else
+                APIAccess.Shared.HttpClientService.AbsoluteUrl = offlineSavedUrl;
+        }
+        static string offlineSavedUrl;
+
+        /// <summary>What the office adds on the server meanwhile (a POST to the ERP stand-in, as the desktop does).</summary>
+        void ServerSave(string route, object row)
+        {
+            using var http = new System.Net.Http.HttpClient();
+            var body = new System.Net.Http.StringContent(System.Text.Json.JsonSerializer.Serialize(row), System.Text.Encoding.UTF8, "application/json");
+            Assert.True(http.PostAsync(servers.ErpUrl + "/api/" + route, body).Result.IsSuccessStatusCode);
+        }
+
+        [Fact]
+        public void J102_J103_PleaseSyncUploadsOfflineRecordsAndReloadsMasters()
+        {
+            var replies = new System.Collections.Generic.Dictionary<string, object> { ["program_option/GetPleaseSync"] = DateTime.Now.AddDays(1) };
+            using var host = AppSession.LoginBehindGate(servers, AppSession.Seed(new[] { "cmdStockAdjustment", "cmdItems" }, Catalogue(), replies));
+
+            // saved while the server cannot be reached: kept on the phone only
+            ServerReachable(false);
+            AppSession.Do(host, "tap Menu", "tap Stock Adjustment", "tap Add", "tap slItemGesture", "tap Rice/bag | R-01", "type 15 4", "tap Save");
+            Assert.True(host.Screen.WaitForText("ToolbarItem \"Lock\"", AppSession.Wait), host.Screen.Show());
+            ServerReachable(true);
+            Assert.Empty(ServerRows("stock_adjustment"));
+            // meanwhile the office adds an item on the server
+            ServerSave("item/Save", new { itemid = Guid.NewGuid(), item_name = "Tea", item_code = "T-01", unit = "box", branchid = AppSession.BranchId });
+
+            // the server asks for a sync (J103): opening the item list leads to the sync popup (J102)
+            AppSession.Do(host, "back", "tap Menu", "tap Item List");
+            Assert.True(host.Screen.WaitForText("MyButton \"Go To Offline Data\"", AppSession.Wait), AppSession.Why(host, servers));
+            AppSession.Do(host, "tap Go To Offline Data");
+            Assert.True(host.Screen.WaitForText("-- popup DataSyncPage", AppSession.Wait), host.Screen.Show());
+            Assert.True(host.Screen.WaitForText("MyButton \"Close\"", AppSession.Wait), AppSession.Why(host, servers));
+            AppSession.Do(host, "tap Close");
+            Assert.True(host.Screen.WaitFor(s => !s.Contains("-- popup DataSyncPage"), AppSession.Wait), host.Screen.Show());
+
+            var row = Assert.Single(ServerRows("stock_adjustment"));
+            Assert.Equal(Rice.ToString(), (string)row["itemid"]);
+            Assert.Equal(4m, (decimal)row["qty"]);
+            // the reloaded items offer the new one
+            AppSession.Do(host, "tap Menu", "tap Stock Adjustment", "tap Add", "tap slItemGesture");
+            Assert.True(host.Screen.WaitForText("Tea/box | T-01", AppSession.Wait), host.Screen.Show());
+        }
+
+        [Fact]
+        public void J99_ChatOpensTheMessagingAppLoggedInAsTheUser()
+        {
+            var replies = new System.Collections.Generic.Dictionary<string, object>
+            {
+                ["version"] = new { App = new { appid = "APP1", bname = "Acme Trading", cloudstorage_use = true }, Version = new { app_mobile = 1.0m } }
+            };
+            using var host = AppSession.OpenLoginPage(servers, AppSession.Seed(new[] { "allowToChat" }, null, replies));
+            // the business is (re)chosen, so the app takes this server's settings (cloud storage in use)
+            if (host.Screen.Show().Contains("\"Click Set Up Business\""))
+                AppSession.RegisterBusiness(host, servers);
+            else
+                AppSession.Do(host, "tap slServerIp", "tap Acme");
+            AppSession.Do(host, "type entUserId " + AppSession.UserId, "type entPassword " + AppSession.Password, "tap fLogin");
+            Assert.True(host.Screen.WaitForText("== DashboardPage", AppSession.Wait), AppSession.Why(host, servers));
+            AppSession.Do(host, "tap Menu", "tap scChatting");
+            Assert.True(host.Screen.WaitForText("== ChattingPage", AppSession.Wait), AppSession.Why(host, servers));
+            var web = host.Screen.Show().Split('\n').Single(l => l.Contains("WebView"));
+            Assert.Contains("\"" + Environment.GetEnvironmentVariable("RALRIVIO_MESSAGING_URL") + "/#/exlogin/?appuserid=", web);
+            Assert.Contains("&appid=APP1&", web);
+            Assert.Contains("&branchid=" + AppSession.BranchId + "&", web);
+            Assert.DoesNotContain("token=&", web);
+        }
+
+        [Fact]
+        public void J100_NewsfeedOpensTheNewsPageWithTheUsersTokens()
+        {
+            using var host = AppSession.LoginBehindGate(servers, AppSession.Seed());
+            AppSession.Do(host, "tap Menu", "tap Newsfeed");
+            Assert.True(host.Screen.WaitForText("== NewsFeedPage", AppSession.Wait), AppSession.Why(host, servers));
+            var web = host.Screen.Show().Split('\n').Single(l => l.Contains("WebView"));
+            Assert.Contains("\"" + Environment.GetEnvironmentVariable("RALRIVIO_NEWSFEED_URL") + "?appId=APP1&id=" + AppSession.UserRowId + "&token=", web);
+            Assert.DoesNotContain("token=&", web);
+            Assert.Contains("&type=mobile\"", web);
+        }
+
+        /// <summary>The branch's price schemes: a promotion, a V2 promotion, a demand discount and amount, a discount on payment.</summary>
+        static object Schemes()
+        {
+            var b = AppSession.BranchId;
+            DateTime from = DateTime.Today.AddDays(-1), to = DateTime.Today.AddDays(30);
+            return new
+            {
+                price_type = new[] { new { priceid = 1, price_name = "Retail", currid = "MMK", show_in_pos = true, branchid = b } },
+                item = new[] { new { itemid = Soap, item_name = "Soap", item_code = "S-01", unit = "pcs", branchid = b }, new { itemid = Rice, item_name = "Rice", item_code = "R-01", unit = "bag", branchid = b } },
+                promotion = new[] { new { promotionid = Guid.NewGuid(), name = "Soap Week", pro_type = "DP", discount = 10m, active = true, active_from = from, active_to = to, promotion_items = new[] { Soap }, promotion_branches = new[] { b } } },
+                promotion2 = new[] { new { promotion2id = Guid.NewGuid(), name = "Buy Rice Get Soap", active = true, active_from = from, active_to = to, branches = new[] { b }, custypes = new[] { "Retail" },
+                    items = new[] { new { buyitemid = Rice, buyqty = 2m, giveitemid = Soap, giveqty = 1m, pro_type = "FQ", pro_value = 0m } } } },
+                demand_discount = new[] { new { demandid = Guid.NewGuid(), name = "Bulk Soap", discount = 5m, priceid = 1, active = true, active_from = from, active_to = to, demand_discount_branches = new[] { b },
+                    demand_discount_items = new object[0] } },
+                demand_amount = new[] { new { demandid = Guid.NewGuid(), name = "Big Basket", priceid = 1, active = true, active_from = from, active_to = to, demand_amount_branches = new[] { b }, demand_amount_items = new object[0] } },
+                discount_onpayment = new[] { new { discountid = Guid.NewGuid(), withinday = 7, discountpercent = 2m, active = true, branches = new[] { b } } },
+            };
+        }
+
+        static readonly string[] SchemeForms = { "lblTitleOfPromotionPlan", "lblTitleOfPromotionPlan2", "lblTitleOfDemandDiscount", "lblTitleOfDemandDiscountAmount", "lblTitleOfDiscountOnPayment" };
+
+        /// <summary>Opens a menu entry and waits for the list row that starts with the text.</summary>
+        string OpenListRow(DeviceHost host, string menu, string row)
+        {
+            AppSession.Do(host, "tap Menu", "tap " + menu);
+            Assert.True(host.Screen.WaitForText("CollectionView item \"" + row, AppSession.Wait), AppSession.Why(host, servers));
+            return host.Screen.Show().Split('\n').First(l => l.Contains("CollectionView item \"" + row));
+        }
+
+        [Fact]
+        public void J87_PromotionListOpensThePromotionWithItsItems()
+        {
+            using var host = AppSession.LoginBehindGate(servers, AppSession.Seed(SchemeForms, Schemes()));
+            var row = OpenListRow(host, "Promotion", "Soap Week | ");
+            AppSession.Do(host, "tap " + row.Substring(row.IndexOf('"')).Trim('"'));
+            Assert.True(host.Screen.WaitForText("== PromotionDetailPage", AppSession.Wait), host.Screen.Show());
+            Assert.True(host.Screen.WaitForText("Label \"Soap/pcs\"", AppSession.Wait), host.Screen.Show());
+            Assert.Contains("Label \"" + DateTime.Today.AddDays(30).ToString("dd/MM/yyyy"), host.Screen.Show());
+        }
+
+        [Fact]
+        public void J88_PromotionSetupV2ListsTheBranchsPromotions()
+        {
+            using var host = AppSession.LoginBehindGate(servers, AppSession.Seed(SchemeForms, Schemes()));
+            OpenListRow(host, "Promotion Setup V2", "Buy Rice Get Soap | ");
+        }
+
+        [Fact]
+        public void J89_DemandDiscountsListTheQtySchemes()
+        {
+            using var host = AppSession.LoginBehindGate(servers, AppSession.Seed(SchemeForms, Schemes()));
+            OpenListRow(host, "Demand Discount", "Bulk Soap | ");
+        }
+
+        [Fact]
+        public void J90_DemandAmountsListTheAmountSchemes()
+        {
+            using var host = AppSession.LoginBehindGate(servers, AppSession.Seed(SchemeForms, Schemes()));
+            OpenListRow(host, "Demand Amount", "Big Basket | ");
+        }
+
+        [Fact]
+        public void J91_DiscountOnPaymentListsDaysAndPercent()
+        {
+            using var host = AppSession.LoginBehindGate(servers, AppSession.Seed(SchemeForms, Schemes()));
+            OpenListRow(host, "Discount On Payment", "7 | 2%");
+        }
+
+        static readonly Guid Travel = Guid.Parse("22222222-0000-0000-0000-000000000040"), Fares = Guid.Parse("22222222-0000-0000-0000-000000000041");
+        static readonly Guid Commission = Guid.Parse("22222222-0000-0000-0000-000000000042"), Fees = Guid.Parse("22222222-0000-0000-0000-000000000043");
+
+        /// <summary>An expense group (EX) and an other-income group (OI) for the user's level, with a title each.</summary>
+        static object ExpenseGroups() => new
+        {
+            expense_group = new[]
+            {
+                new { expensegroupid = Travel, description = "Travel", typeofgroup = "EX", acc_no = "6100", levels = new[] { AppSession.UserLevelId } },
+                new { expensegroupid = Commission, description = "Commission", typeofgroup = "OI", acc_no = "4100", levels = new[] { AppSession.UserLevelId } },
+            },
+            expense_sub = new[]
+            {
+                new { expensesubid = Fares, description = "Bus fares", expensegroupid = Travel, acc_no = "6101", branches = new[] { AppSession.BranchId } },
+                new { expensesubid = Fees, description = "Agent fees", expensegroupid = Commission, acc_no = "4101", branches = new[] { AppSession.BranchId } },
+            },
+        };
+
+        [Fact]
+        public void J93_ExpenseSavedOnlineReachesServer()
+        {
+            using var host = AppSession.LoginBehindGate(servers, AppSession.Seed(new[] { "cmdExpenseAndOthersIncome" }, ExpenseGroups()));
+            AppSession.Do(host, "tap Menu", "tap Expense", "tap Add");
+            Assert.True(host.Screen.WaitForText("\"6101 - Bus fares\"", AppSession.Wait), AppSession.Why(host, servers));
+            AppSession.Do(host, "type 19 2500", "type meDescription Taxi to market", "tap Save");
+            Assert.True(host.Screen.WaitFor(s => ServerRows("expense").Count == 1, AppSession.Wait), AppSession.Why(host, servers));
+
+            var row = ServerRows("expense").Single();
+            Assert.Equal(2500m, (decimal)row["payment"]);
+            Assert.Equal(Fares.ToString(), (string)row["expensesubid"]);
+            Assert.Equal("EX-CP", (string)row["journaltype"]);
+            Assert.Equal(AppSession.AccountId.ToString(), (string)row["accid"]);
+        }
+
+        [Fact]
+        public void J94_OtherIncomeSavedOnlineReachesServer()
+        {
+            using var host = AppSession.LoginBehindGate(servers, AppSession.Seed(new[] { "cmdExpenseAndOthersIncome" }, ExpenseGroups()));
+            AppSession.Do(host, "tap Menu", "tap Other Income", "tap Add");
+            Assert.True(host.Screen.WaitForText("\"4101 - Agent fees\"", AppSession.Wait), AppSession.Why(host, servers));
+            AppSession.Do(host, "type 19 8000", "tap Save");
+            Assert.True(host.Screen.WaitFor(s => ServerRows("expense").Count == 1, AppSession.Wait), AppSession.Why(host, servers));
+
+            var row = ServerRows("expense").Single();
+            Assert.Equal(Fees.ToString(), (string)row["expensesubid"]);
+            Assert.Equal("OI-CR", (string)row["journaltype"]);
+            AppSession.Do(host, "back");
+            Assert.True(host.Screen.WaitForText((string)row["expense_ref_id"], AppSession.Wait), host.Screen.Show());
+        }
+
+        static readonly Guid Bank = Guid.Parse("22222222-0000-0000-0000-000000000050");
+
+        [Fact]
+        public void J95_AccountTransferSavedOnlineReachesServer()
+        {
+            var tables = new { account = new[] { new { accid = Bank, acc_name = "Bank", acc_no = "1002", currid = "MMK", branches = new[] { AppSession.BranchId } } } };
+            // u1 may use the bank account too
+            var seed = System.Text.Json.Nodes.JsonNode.Parse(AppSession.Seed(new[] { "cmdAccountTransfer" }, tables));
+            seed["tables"]["user_tbl"][0]["accounts"].AsArray().Add(Bank.ToString());
+            using var host = AppSession.LoginBehindGate(servers, seed.ToJsonString());
+            AppSession.Do(host, "tap Menu", "tap Account Transfer", "tap Add", "tap ppAccount");
+            AppSession.Do(host, "tap Bank", "type 13 To the bank", "type 15 50000", "tap Save");
+            Assert.True(host.Screen.WaitFor(s => ServerRows("account_transfer").Count == 1, AppSession.Wait), AppSession.Why(host, servers));
+
+            var row = ServerRows("account_transfer").Single();
+            Assert.Equal(AppSession.AccountId.ToString(), (string)row["from_accid"]);
+            Assert.Equal(Bank.ToString(), (string)row["to_accid"]);
+            Assert.Equal(50000m, Math.Max((decimal)row["out_amount"], (decimal)row["in_amount"]));
+            Assert.Equal("To the bank", (string)row["remark"]);
+        }
+
+        [Fact]
+        public void J96_J97_TaskCreatedOnlineReachesServerAndTaskList()
+        {
+            using var host = AppSession.LoginBehindGate(servers, AppSession.Seed(new[] { "TaskList" }));
+            AppSession.Do(host, "tap Menu", "tap Task", "tap Add", "type veDescription Deliver the samples", "tap ppUser", "tap User One", "tap Save");
+            Assert.True(host.Screen.WaitFor(s => ServerRows("task").Count == 1, AppSession.Wait), AppSession.Why(host, servers));
+
+            var row = ServerRows("task").Single();
+            Assert.Equal("Deliver the samples", (string)row["description"]);
+            Assert.Equal(AppSession.UserId, (string)row["assign_userid"]);
+            Assert.Contains("#eManualId \"" + (string)row["manualid"] + "\"", host.Screen.Show());
+
+            // the list (from the server while online) shows the new task as assigned to the user
+            AppSession.Do(host, "back");
+            Assert.True(host.Screen.WaitForText("\"Deliver the samples | Assigned to me | ", AppSession.Wait), AppSession.Why(host, servers));
+        }
+
+        [Fact]
+        public void J101_LogoutWithOfflineExpenseLeadsToOfflineDataAndItsSync()
+        {
+            using var host = AppSession.LoginBehindGate(servers, AppSession.Seed(new[] { "cmdExpenseAndOthersIncome" }, ExpenseGroups()));
+            ServerReachable(false);
+            AppSession.Do(host, "tap Menu", "tap Expense", "tap Add", "type 19 1200", "tap Save");
+            Assert.True(host.Screen.WaitForText("ToolbarItem \"Lock\"", AppSession.Wait), host.Screen.Show());
+            ServerReachable(true);
+            Assert.Empty(ServerRows("expense"));
+
+            // logout is held back by the unsynced expense and offers the offline data hub
+            AppSession.Do(host, "back", "tap Menu", "tap Logout");
+            Assert.True(host.Screen.WaitForText("[Go To Offline Data]", AppSession.Wait), host.Screen.Show());
+            AppSession.Do(host, "answer Go To Offline Data");
+            Assert.True(host.Screen.WaitForText("== SyncPage", AppSession.Wait), host.Screen.Show());
+            AppSession.Do(host, "tap fSync");
+            Assert.True(host.Screen.WaitForText("MyButton \"Close\"", AppSession.Wait), AppSession.Why(host, servers));
+
+            var row = Assert.Single(ServerRows("expense"));
+            Assert.Equal(1200m, (decimal)row["payment"]);
+            Assert.Equal(Fares.ToString(), (string)row["expensesubid"]);
+        }
+
+        [Fact]
+        public void J92_TownshipDeliveryChargesFromSettings()
+        {
+            var tables = new
+            {
+                township_delivery = new[] { new { ts_pcode = "MMR013001", deli_fee = 3000m }, new { ts_pcode = "MMR013002", deli_fee = 4500m } },
+                city = new[]
+                {
+                    new { cityid = Guid.NewGuid(), name = "Kamayut", ts_pcode = "MMR013001", routes = new Guid[0] },
+                    new { cityid = Guid.NewGuid(), name = "Sanchaung", ts_pcode = "MMR013002", routes = new Guid[0] },
+                },
+            };
+            using var host = AppSession.LoginBehindGate(servers, AppSession.Seed(new[] { "mobileAllowSetting" }, tables));
+            AppSession.Do(host, "tap Menu", "tap scSettings", "tap App Settings", "tap slTownshipDelivery");
+            Assert.True(host.Screen.WaitForText("CollectionView item \"Kamayut | 3,000\"", AppSession.Wait), AppSession.Why(host, servers));
+            AppSession.Do(host, "type ceSearch sanch");
+            Assert.True(host.Screen.WaitFor(s => !s.Contains("Kamayut"), AppSession.Wait), host.Screen.Show());
+            Assert.Contains("CollectionView item \"Sanchaung | 4,500\"", host.Screen.Show());
+        }
+
+        [Fact]
+        public void SyncKeepsARecordTheServerRefuses()
+        {
+            var replies = new System.Collections.Generic.Dictionary<string, object>
+            {
+                ["program_option/GetPleaseSync"] = DateTime.Now.AddDays(1),
+                ["stock_adjustment/Save"] = 0,
+            };
+            using var host = AppSession.LoginBehindGate(servers, AppSession.Seed(new[] { "cmdStockAdjustment", "cmdItems" }, Catalogue(), replies));
+            ServerReachable(false);
+            AppSession.Do(host, "tap Menu", "tap Stock Adjustment", "tap Add", "tap slItemGesture", "tap Soap/pcs | S-01", "type 15 2", "tap Save");
+            Assert.True(host.Screen.WaitForText("ToolbarItem \"Lock\"", AppSession.Wait), host.Screen.Show());
+            ServerReachable(true);
+
+            AppSession.Do(host, "back", "tap Menu", "tap Item List");
+            Assert.True(host.Screen.WaitForText("MyButton \"Go To Offline Data\"", AppSession.Wait), AppSession.Why(host, servers));
+            AppSession.Do(host, "tap Go To Offline Data");
+            Assert.True(host.Screen.WaitForText("MyButton \"Close\"", AppSession.Wait), AppSession.Why(host, servers));
+            // none of the one adjustment went through, and it stays on the phone for the next sync
+            Assert.Contains("SyncFrame \"0/1 to sync\"", host.Screen.Show());
+            AppSession.Do(host, "tap Close", "tap Menu", "tap Stock Adjustment");
+            Assert.True(host.Screen.WaitForText("CollectionView item \"AJC1-", AppSession.Wait), host.Screen.Show());
+        }
+
+        static readonly Guid Shop = Guid.Parse("22222222-0000-0000-0000-000000000060");
+
+        [Fact]
+        public void J84_J85_WarehouseTransfersListedOutAndIn()
+        {
+            var b = AppSession.BranchId;
+            var tables = new
+            {
+                warehouse = new[] { new { warehouseid = Shop, name = "Shop Floor", branchid = b } },
+                warehouse_transfer = new[]
+                {
+                    new { stocktransferid = Guid.NewGuid(), stocktransfer_ref_id = "TO-0001", stocktransferdate = DateTime.Now, sttype = "A", from_warehouseid = AppSession.WarehouseId, to_warehouseid = Shop, branchid = b, detail = new object[0] },
+                    new { stocktransferid = Guid.NewGuid(), stocktransfer_ref_id = "TI-0002", stocktransferdate = DateTime.Now, sttype = "A", from_warehouseid = Shop, to_warehouseid = AppSession.WarehouseId, branchid = b, detail = new object[0] },
+                },
+            };
+            using var host = AppSession.LoginBehindGate(servers, AppSession.Seed(new[] { "StockTransferOut", "StockTransferIn" }, tables));
+            // each list keeps the transfers of its own direction from the user's warehouse
+            OpenListRow(host, "Warehouse Out", "TO-0001 | ");
+            Assert.DoesNotContain("TI-0002", host.Screen.Show());
+            OpenListRow(host, "Warehouse In", "TI-0002 | ");
+            Assert.DoesNotContain("TO-0001", host.Screen.Show());
+        }
+    }
+}
