@@ -396,6 +396,127 @@ namespace RalriVio.Tests
             Assert.True(host.Screen.WaitForText("CollectionView item \"AJC1-", AppSession.Wait), host.Screen.Show());
         }
 
+        /// <summary>
+        /// The items' pictures as the office puts them in blob storage: a PNG each in the app's container, under
+        /// {appid}/i/i/ and named by the item id (the name DownloadItemImagePage maps back to the item); their URLs.
+        /// </summary>
+        static string[] ItemImagesInBlobStorage(params Guid[] items)
+        {
+            var container = new Azure.Storage.Blobs.BlobContainerClient(Environment.GetEnvironmentVariable("RALRIVIO_BLOB_CONNECTION_STRING"), RalriVio.Globals.Variables.BlobContainerName);
+            return items.Select(item =>
+            {
+                using var bitmap = new SkiaSharp.SKBitmap(64, 48);
+                bitmap.Erase(SkiaSharp.SKColors.SeaGreen);
+                using var png = bitmap.Encode(SkiaSharp.SKEncodedImageFormat.Png, 100);
+                var blob = container.GetBlobClient("APP1/i/i/" + item + ".png");
+                blob.Upload(png.AsStream(), overwrite: true);
+                return blob.Uri.AbsoluteUri;
+            }).ToArray();
+        }
+
+        [Fact]
+        public void J86_ItemImagesDownloadedForOfflineUseAndTheCacheCleared()
+        {
+            var urls = ItemImagesInBlobStorage(Soap, Rice);
+            var seed = System.Text.Json.Nodes.JsonNode.Parse(AppSession.Seed(new[] { "cmdExpenseAndOthersIncome", "cmdItems" }, Catalogue()));
+            seed["tables"]["item"][0]["imgurl"] = urls[0];
+            seed["tables"]["item"][1]["imgurl"] = urls[1];
+            foreach (var table in System.Text.Json.JsonSerializer.SerializeToNode(ExpenseGroups()).AsObject().ToList())
+                seed["tables"][table.Key] = table.Value.DeepClone();
+            using var host = AppSession.LoginBehindGate(servers, seed.ToJsonString());
+            var cache = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), RalriVio.Globals.Variables.LocalItemImageUrlFolderName);
+
+            // an expense kept on the phone holds logout back; the prompt leads to the offline data hub
+            ServerReachable(false);
+            AppSession.Do(host, "tap Menu", "tap Expense", "tap Add", "type 19 1200", "tap Save");
+            Assert.True(host.Screen.WaitForText("ToolbarItem \"Lock\"", AppSession.Wait), host.Screen.Show());
+            ServerReachable(true);
+            void OpenImagePopup()
+            {
+                AppSession.Do(host, "back", "tap Menu", "tap Logout");
+                Assert.True(host.Screen.WaitForText("[Go To Offline Data]", AppSession.Wait), host.Screen.Show());
+                AppSession.Do(host, "answer Go To Offline Data");
+                Assert.True(host.Screen.WaitForText("== SyncPage", AppSession.Wait), host.Screen.Show());
+                AppSession.Do(host, "tap fDownloadItemImage");
+                Assert.True(host.Screen.WaitForText("-- popup DownloadItemImagePage", AppSession.Wait), host.Screen.Show());
+            }
+
+            OpenImagePopup();
+            AppSession.Do(host, "tap Download");
+            Assert.True(host.Screen.WaitForText("Download completed.", AppSession.Wait), AppSession.Why(host, servers));
+            AppSession.Do(host, "answer Error Dialog Ok");
+            Assert.True(host.Screen.WaitFor(s => !s.Contains("-- popup"), AppSession.Wait), host.Screen.Show());
+            // each picture with its thumbnail, as the blob holds it
+            Assert.Equal(new[] { Rice + ".png", Rice + "_t.png", Soap + ".png", Soap + "_t.png" }.OrderBy(f => f), Directory.GetFiles(cache).Select(Path.GetFileName).OrderBy(f => f));
+            Assert.Equal(new System.Net.Http.HttpClient().GetByteArrayAsync(urls[0]).Result, File.ReadAllBytes(Path.Combine(cache, Soap + ".png")));
+
+            // the item's page shows the downloaded picture, not the blob's
+            AppSession.Do(host, "tap Menu", "tap Item List", "tap Soap/pcs | 1,500 MMK");
+            Assert.True(host.Screen.WaitForText("Image #imgItem \"" + Path.Combine(cache, Soap + ".png") + "\"", AppSession.Wait), AppSession.Why(host, servers));
+            Assert.True(host.Screen.WaitFor(s => !s.Contains("-- popup"), AppSession.Wait), host.Screen.Show());
+
+            OpenImagePopup();
+            AppSession.Do(host, "tap Cache Clear");
+            Assert.True(host.Screen.WaitFor(s => Directory.GetFiles(cache).Length == 0, AppSession.Wait), host.Screen.Show());
+            // the popup's back arrow (its first view)
+            var arrow = host.Screen.Show().Split('\n').SkipWhile(l => !l.StartsWith("-- popup DownloadItemImagePage")).ElementAt(1).Trim().Split(' ')[0];
+            AppSession.Do(host, "tap " + arrow);
+            Assert.True(host.Screen.WaitFor(s => !s.Contains("-- popup"), AppSession.Wait), host.Screen.Show());
+            // the item's page falls back to the blob
+            AppSession.Do(host, "tap Menu", "tap Item List", "tap Soap/pcs | 1,500 MMK");
+            Assert.True(host.Screen.WaitForText("Image #imgItem \"" + urls[0] + "\"", AppSession.Wait), AppSession.Why(host, servers));
+            Assert.True(host.Screen.WaitFor(s => !s.Contains("-- popup"), AppSession.Wait), host.Screen.Show());
+            // the expense goes up, so the phone holds nothing unsynced
+            AppSession.Do(host, "back", "tap Menu", "tap Logout");
+            Assert.True(host.Screen.WaitForText("[Go To Offline Data]", AppSession.Wait), host.Screen.Show());
+            AppSession.Do(host, "answer Go To Offline Data", "tap fSync");
+            Assert.True(host.Screen.WaitForText("MyButton \"Close\"", AppSession.Wait), AppSession.Why(host, servers));
+            AppSession.Do(host, "tap Close");
+            Assert.Single(ServerRows("expense"));
+        }
+
+        static readonly Guid Customer = Guid.Parse("22222222-0000-0000-0000-000000000070"), OtherCustomer = Guid.Parse("22222222-0000-0000-0000-000000000071");
+
+        [Fact]
+        public void J98_ExistingTasksLinkedToTheSavedInvoice()
+        {
+            var b = AppSession.BranchId;
+            var tables = System.Text.Json.Nodes.JsonNode.Parse(System.Text.Json.JsonSerializer.Serialize(Catalogue())).AsObject();
+            tables["price_type"][0]["branches"] = new System.Text.Json.Nodes.JsonArray(b.ToString());
+            tables["sale_customer"] = System.Text.Json.JsonSerializer.SerializeToNode(new[]
+            {
+                new { customerid = Customer, customer_ref_id = "C-001", name = "Daw Mya", allowcredit = true, creditlimit_amount = 1000000m, priceid = 1, branches = new[] { b } },
+                new { customerid = OtherCustomer, customer_ref_id = "C-002", name = "U Hla", allowcredit = true, creditlimit_amount = 1000000m, priceid = 1, branches = new[] { b } },
+            });
+            Func<string, Guid, object> task = (text, customer) => new { taskid = Guid.NewGuid(), description = text, status = "A", schedule_date = DateTime.Today.AddDays(1), create_date = DateTime.Today,
+                userid = AppSession.UserId, assign_userid = AppSession.UserId, customerid = customer, branchid = b, manualid = "T-" + text.Length };
+            tables["task"] = System.Text.Json.JsonSerializer.SerializeToNode(new[] { task("Measure the shop", Customer), task("Fit the shelves", Customer), task("Call back", OtherCustomer) });
+            using var host = AppSession.LoginBehindGate(servers, AppSession.Seed(new[] { "MnuSaleToolStripMenuItem", "TaskList" }, tables));
+            AppSession.Do(host, "tap Menu", "tap Invoice", "tap Daw Mya");
+            Assert.True(host.Screen.WaitForText("Customer : C-001, Daw Mya", AppSession.Wait), AppSession.Why(host, servers));
+            AppSession.Do(host, "tap Soap/pcs | S-01 | 1,500 MMK", "tap Save");
+            Assert.True(host.Screen.WaitFor(s => ServerRows("sale_voucher").Count == 1, AppSession.Wait), AppSession.Why(host, servers));
+            var voucher = ServerRows("sale_voucher").Single();
+
+            // the invoice's task tab offers the customer's open tasks; the two are linked one after the other
+            AppSession.Do(host, "tap slTabTask");
+            foreach (var text in new[] { "Measure the shop", "Fit the shelves" })
+            {
+                AppSession.Do(host, "tap fTaskAdd", "tap Add Existing Task");
+                Assert.True(host.Screen.WaitForText("Choose Task", AppSession.Wait), AppSession.Why(host, servers));
+                Assert.True(host.Screen.WaitForText(text, AppSession.Wait), AppSession.Why(host, servers));
+                Assert.DoesNotContain("Call back", host.Screen.Show());
+                AppSession.Do(host, "tap " + text);
+                Assert.True(host.Screen.WaitFor(s => !s.Contains("Choose Task"), AppSession.Wait), AppSession.Why(host, servers));
+            }
+            var linked = ServerRows("task").Where(t => (string)t["ref_id"] == (string)voucher["voucherid"]).ToList();
+            Assert.Equal(new[] { "Fit the shelves", "Measure the shop" }, linked.Select(t => (string)t["description"]).OrderBy(d => d));
+            Assert.All(linked, t => Assert.Equal("A", (string)t["ref_type"]));
+            Assert.All(linked, t => Assert.Equal(Customer.ToString(), (string)t["customerid"]));
+            // the tab lists them as the voucher's tasks
+            Assert.True(host.Screen.WaitFor(s => s.Contains("Measure the shop") && s.Contains("Fit the shelves"), AppSession.Wait), host.Screen.Show());
+        }
+
         static readonly Guid Shop = Guid.Parse("22222222-0000-0000-0000-000000000060");
 
         [Fact]
