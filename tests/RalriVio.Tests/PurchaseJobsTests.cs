@@ -3,8 +3,10 @@ using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
 using System.Collections.Generic;
+using Azure.Storage.Blobs;
 using DeviceStandIn;
 using RalriVio.Tests.Infrastructure;
+using Xamarin.Forms.Platform.Android;
 using Xunit;
 
 namespace RalriVio.Tests
@@ -58,11 +60,24 @@ namespace RalriVio.Tests
             return (JsonNode.Parse(File.ReadAllText(store.FullName))["tables"][table] as JsonArray)?.Select(r => (JsonObject)r).ToList() ?? new List<JsonObject>();
         }
 
-        static string SeedWithPrices() => PurchaseSeed(new Dictionary<string, object> { ["item/GetLastPurchasePrice/" + Bolt] = 1200m, ["item/GetLastPurchasePrice/" + Nut] = 350m });
-
-        /// <summary>Opens a new purchase voucher from the flyout item for Alpha Trading and adds Bolt twice and Nut once.</summary>
-        static void NewVoucherWithLines(DeviceHost host, string menu)
+        /// <summary>
+        /// Logs in with the items' last purchase prices (and the business's cloud storage on or off), opens a new purchase
+        /// voucher from the flyout item for Alpha Trading, adds Bolt twice and Nut once and, if asked, saves it.
+        /// </summary>
+        DeviceHost VoucherWithLines(string menu, bool save, bool cloudStorage = false)
         {
+            var host = AppSession.OpenLoginPage(servers, PurchaseSeed(new Dictionary<string, object>
+            {
+                ["item/GetLastPurchasePrice/" + Bolt] = 1200m, ["item/GetLastPurchasePrice/" + Nut] = 350m,
+                ["version"] = new { App = new { appid = "APP1", bname = "Acme Trading", cloudstorage_use = cloudStorage }, Version = new { app_mobile = 1.0m } }
+            }));
+            // the app reads the business's settings (cloud storage use) when the business is picked in the login page
+            if (cloudStorage && !host.Screen.Show().Contains("\"Click Set Up Business\""))
+            {
+                AppSession.Do(host, "tap slServerIp", "tap Acme");
+                Assert.True(host.Screen.WaitFor(s => !s.Contains("-- popup"), AppSession.Wait), host.Screen.Show());
+            }
+            AppSession.LogIn(host, servers);
             host.Screen.Tap("Menu");
             host.Screen.Tap(menu);
             Assert.True(host.Screen.WaitForText("Alpha Trading", AppSession.Wait), host.Screen.Show());
@@ -74,19 +89,27 @@ namespace RalriVio.Tests
                 host.Screen.Tap(item);
                 host.Screen.Settle(TimeSpan.FromSeconds(1));
             }
+            if (save)
+                Save(host);
+            return host;
+        }
+
+        /// <summary>Saves the voucher on the entry page; a saved voucher offers Lock.</summary>
+        static void Save(DeviceHost host)
+        {
+            host.Screen.Tap("Save");
+            Assert.True(host.Screen.WaitForText("ToolbarItem \"Lock\"", AppSession.Wait), host.Screen.Show());
         }
 
         [Fact]
         public void J65_PurchaseInvoiceIsSavedToTheServerWithItsTotal()
         {
-            using var host = AppSession.LoginBehindGate(servers, SeedWithPrices());
-            NewVoucherWithLines(host, "scCreatePurchaseVoucher");
+            using var host = VoucherWithLines("scCreatePurchaseVoucher", save: false);
             var screen = host.Screen.Show();
             Assert.True(screen.Contains("Bolt/pcs | 2,400 | 2 |  x  | 1,200 MMK"), screen);
             Assert.Contains("Nut/pcs | 350 | 1 |  x  | 350 MMK", screen);
             Assert.Contains("Label \"2,750\"", screen);
-            host.Screen.Tap("Save");
-            Assert.True(host.Screen.WaitForText("ToolbarItem \"Lock\"", AppSession.Wait), host.Screen.Show());
+            Save(host);
             var saved = ServerRows("purchase_voucher").Single();
             Assert.Equal("p", (string)saved["invtype"]);
             Assert.Equal(Alpha.ToString(), (string)saved["supplierid"]);
@@ -100,10 +123,7 @@ namespace RalriVio.Tests
         [InlineData("scCreatePurchaseReturnVoucher", "r", "PRC1-")]
         public void J66_J67_PurchaseOrdersAndReturnsAreSavedWithTheirOwnType(string menu, string invtype, string prefix)
         {
-            using var host = AppSession.LoginBehindGate(servers, SeedWithPrices());
-            NewVoucherWithLines(host, menu);
-            host.Screen.Tap("Save");
-            Assert.True(host.Screen.WaitForText("ToolbarItem \"Lock\"", AppSession.Wait), host.Screen.Show());
+            using var host = VoucherWithLines(menu, save: true);
             Assert.Contains(prefix, host.Screen.Show());
             var saved = ServerRows("purchase_voucher").Single();
             Assert.Equal(invtype, (string)saved["invtype"]);
@@ -114,8 +134,7 @@ namespace RalriVio.Tests
         [Fact]
         public void J68_PaymentOfAPurchaseInvoiceIsSavedWithIt()
         {
-            using var host = AppSession.LoginBehindGate(servers, SeedWithPrices());
-            NewVoucherWithLines(host, "scCreatePurchaseVoucher");
+            using var host = VoucherWithLines("scCreatePurchaseVoucher", save: false);
             host.Screen.Tap("Payment");
             Assert.True(host.Screen.WaitForText("Cash Payable", AppSession.Wait), host.Screen.Show());
             host.Screen.Tap("tick.png");
@@ -131,8 +150,7 @@ namespace RalriVio.Tests
         [Fact]
         public void J69_EditingALineQuantityChangesTheTotalShownAndSaved()
         {
-            using var host = AppSession.LoginBehindGate(servers, SeedWithPrices());
-            NewVoucherWithLines(host, "scCreatePurchaseVoucher");
+            using var host = VoucherWithLines("scCreatePurchaseVoucher", save: false);
             host.Screen.Tap("Nut/pcs | 350 | 1 |  x  | 350 MMK");
             Assert.True(host.Screen.WaitForText("Label \"Edit\"", AppSession.Wait), host.Screen.Show());
             host.Screen.Tap("+");
@@ -141,19 +159,49 @@ namespace RalriVio.Tests
             host.Screen.Tap("save.png");
             Assert.True(host.Screen.WaitForText("Nut/pcs | 1,050 | 3 |  x  | 350 MMK", AppSession.Wait), host.Screen.Show());
             Assert.Contains("Label \"3,450\"", host.Screen.Show());
-            host.Screen.Tap("Save");
-            Assert.True(host.Screen.WaitForText("ToolbarItem \"Lock\"", AppSession.Wait), host.Screen.Show());
+            Save(host);
             Assert.Equal(3450m, (decimal)ServerRows("purchase_voucher").Single()["total"]);
+        }
+
+        [Fact]
+        public void J70_AttachmentOfASavedPurchaseGoesToTheBlobStoreAndTheVoucher()
+        {
+            // the phone's file picker answers with the file the user picks: a scanned delivery note
+            var file = Path.Combine(Path.GetTempPath(), "delivery-note-" + Guid.NewGuid().ToString("N") + ".pdf");
+            File.WriteAllText(file, "%PDF-1.4 delivery note of Alpha Trading");
+            Xamarin.Essentials.FilePicker.Picker = _ => System.Threading.Tasks.Task.FromResult(file);
+            try
+            {
+                using var host = VoucherWithLines("scCreatePurchaseVoucher", save: true, cloudStorage: true);
+                // the attachment tab (its layout, unnamed, just above its image), "+", then File
+                AppSession.Do(host, "tap " + (host.Screen.Items.Single(i => i.Name == "imgAttachment").Number - 1), "tap Frame", "tap File");
+                Assert.True(host.Screen.WaitForText("FilePickerFrame", AppSession.Wait), host.Screen.Show());
+                // saved again with its attachment (the page shows Lock before and after)
+                host.Screen.Tap("Save");
+                Assert.True(host.Screen.WaitFor(_ => ServerRows("purchase_voucher").Single()["purchase_attachments"].AsArray().Count > 0, AppSession.Wait), AppSession.Why(host, servers));
+                var attachment = ServerRows("purchase_voucher").Single()["purchase_attachments"].AsArray().Single();
+                Assert.Equal(Path.GetFileName(file), (string)attachment["avalue"]);
+                Assert.Equal("A", (string)attachment["atype"]);
+                var blob = new BlobContainerClient(AzureBlobHelper.BlobStorage.ConnectionString, AzureBlobHelper.BlobStorage.ContainerName).GetBlobClient("APP1/p/p/" + (string)attachment["aid"] + ".pdf");
+                Assert.EndsWith(blob.Name, (string)attachment["url_att"]);
+                Assert.Equal(File.ReadAllText(file), blob.DownloadContent().Value.Content.ToString());
+            }
+            finally
+            {
+                // the picker as this machine has it, and the business's cloud storage off again, as the other tests expect
+                Xamarin.Essentials.FilePicker.Picker = null;
+                File.Delete(file);
+                RalriVio.Globals.Variables.IsCloudStorageUse = false;
+                MainLoop.Invoke(() => RalriVio.DataAccess.DataStore.SaveAsync(new RalriVio.Models.DataStore { dataId = "CloudStorageUse", data = false.ToString() })).Wait();
+            }
         }
 
         [Fact]
         public void J71_APurchaseSavedOfflineIsListedOnTheDevice()
         {
-            using var host = AppSession.LoginBehindGate(servers, SeedWithPrices());
-            NewVoucherWithLines(host, "scCreatePurchaseVoucher");
+            using var host = VoucherWithLines("scCreatePurchaseVoucher", save: false);
             servers.Stop();
-            host.Screen.Tap("Save");
-            Assert.True(host.Screen.WaitForText("ToolbarItem \"Lock\"", AppSession.Wait), host.Screen.Show());
+            Save(host);
             host.Screen.Tap("Menu");
             host.Screen.Tap("scPurchaseVoucherList");
             Assert.True(host.Screen.WaitForText("Label \": 1\"", AppSession.Wait), host.Screen.Show());
@@ -224,7 +272,7 @@ namespace RalriVio.Tests
             Assert.Contains("Label \": 1\"", host.Screen.Show());
         }
 
-        [Fact(Skip = "passes alone; fails late in the whole run (state left by earlier tests), not fixed this session")]
+        [Fact]
         public void J72_J73_SupplierPaymentIsSavedOnTheServer()
         {
             using var host = AppSession.LoginBehindGate(servers, PurchaseSeed());
@@ -233,16 +281,18 @@ namespace RalriVio.Tests
             Assert.True(host.Screen.WaitForText("== OfflinePurchasePaymentListPage", AppSession.Wait), host.Screen.Show());
             host.Screen.Settle(TimeSpan.FromSeconds(2));
             host.Screen.Tap("Add");
-            // with no supplier in the filter the picker asks for one
-            if (host.Screen.WaitForText("Choose Supplier", TimeSpan.FromSeconds(3)))
-                host.Screen.Tap("Alpha Trading");
-            Assert.True(host.Screen.WaitForText("== PurchasePaymentEntryPage", AppSession.Wait), host.Screen.Show());
+            // with no supplier in the filter (the device keeps the last one chosen) the picker asks for one; its title
+            // shows before its list has loaded
+            Assert.True(host.Screen.WaitFor(s => s.Contains("Alpha Trading") || s.Contains("== PurchasePaymentEntryPage"), AppSession.Wait), host.Screen.Show());
+            if (host.Screen.Show().Contains("Choose Supplier"))
+                AppSession.Do(host, "tap Alpha Trading");
+            Assert.True(host.Screen.WaitFor(s => s.Contains("== PurchasePaymentEntryPage") && s.Contains("NumericEntry"), AppSession.Wait), host.Screen.Show());
             host.Screen.Settle(TimeSpan.FromSeconds(2));
             host.Screen.Type(host.Screen.Items.First(i => i.Kind == "NumericEntry").Number.ToString(), "5000");
             host.Screen.Tap("Save");
             Assert.True(host.Screen.WaitForText("Paid In Advance : 5,000", AppSession.Wait), host.Screen.Show());
             host.Screen.Tap("Yes");
-            host.Screen.Settle(TimeSpan.FromSeconds(4));
+            Assert.True(host.Screen.WaitFor(_ => ServerRows("purchase_cash_paid").Count > 0, AppSession.Wait), AppSession.Why(host, servers));
             // a payment with no credit vouchers to settle is kept as an advance ("o")
             var saved = ServerRows("purchase_cash_paid").Single()["payment"];
             Assert.Equal(5000m, (decimal)saved["paid_amount"]);
@@ -303,10 +353,7 @@ namespace RalriVio.Tests
         [Fact]
         public void J76_ExpenseOfASavedPurchaseIsLinkedToIt()
         {
-            using var host = AppSession.LoginBehindGate(servers, SeedWithPrices());
-            NewVoucherWithLines(host, "scCreatePurchaseVoucher");
-            host.Screen.Tap("Save");
-            Assert.True(host.Screen.WaitForText("ToolbarItem \"Lock\"", AppSession.Wait), host.Screen.Show());
+            using var host = VoucherWithLines("scCreatePurchaseVoucher", save: true);
             host.Screen.Tap("slTabExpense");
             host.Screen.Settle(TimeSpan.FromSeconds(2));
             host.Screen.Tap("Frame");

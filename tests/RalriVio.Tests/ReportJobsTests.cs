@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using DeviceStandIn;
 using RalriVio.Tests.Infrastructure;
 using Xamarin.Forms;
@@ -38,6 +40,13 @@ namespace RalriVio.Tests
 
         DeviceHost Login(object replies, object tables = null, params string[] formIds) =>
             AppSession.LoginBehindGate(servers, AppSession.Seed(formIds, tables ?? new Dictionary<string, object> { ["currency"] = Currencies, ["sale_customer"] = Customers }, replies));
+
+        /// <summary>The rows of a table as the ERP stand-in stored them (its store file).</summary>
+        List<JsonObject> ServerRows(string table)
+        {
+            var store = new DirectoryInfo(Path.GetDirectoryName(servers.Log)).GetFiles("store.json", SearchOption.AllDirectories).OrderBy(f => f.LastWriteTimeUtc).Last();
+            return (JsonNode.Parse(File.ReadAllText(store.FullName))["tables"][table] as JsonArray)?.Select(r => (JsonObject)r).ToList() ?? new List<JsonObject>();
+        }
 
         /// <summary>
         /// Sizes the shell and the page on it as a phone's screen does (411 x 731): the pages set their columns in
@@ -240,11 +249,17 @@ namespace RalriVio.Tests
             total_balance = balance, invdate = DateTime.Today.AddDays(-20), duedate = DateTime.Today.AddDays(-10), branchid = AppSession.BranchId
         };
 
-        static Dictionary<string, object> SupplierDashboard(string route, object rows) => new Dictionary<string, object>
+        /// <summary>The supplier dashboard's figures and, if given, one route's reply; other routes answer from the seeded tables.</summary>
+        static Dictionary<string, object> SupplierDashboard(string route = null, object rows = null)
         {
-            ["purchase_voucher/GetSupplierDashboard"] = new { credit_amount = 900m, credit_purchase_count = 2, credit_purchase_amount = 800m, credit_purchase_return_count = 1, credit_purchase_return_amount = 50m, purchase_order_count = 2, purchase_order_qty = 9m },
-            [route] = rows
-        };
+            var replies = new Dictionary<string, object>
+            {
+                ["purchase_voucher/GetSupplierDashboard"] = new { credit_amount = 900m, credit_purchase_count = 2, credit_purchase_amount = 800m, credit_purchase_return_count = 1, credit_purchase_return_amount = 50m, purchase_order_count = 2, purchase_order_qty = 9m }
+            };
+            if (route != null)
+                replies[route] = rows;
+            return replies;
+        }
 
         [Fact]
         public void J26_J27_SupplierDashboardAndItsCreditPurchasesPerCurrency()
@@ -385,25 +400,42 @@ namespace RalriVio.Tests
                     new { customerid = Cust2, customer_ref_id = "C002", name = "U Ba", dob = DateTime.Today.AddYears(-40).AddDays(1), branches = new[] { AppSession.BranchId } }
                 }
             }, "CustomerToolStripMenuItem");
-            // the flyout header's gift badge: its count, then its tap (AppShell.BirthdayCustomer_Tapped)
-            var shell = MainLoop.Invoke(() => (AppShell)Shell.Current);
-            MainLoop.Invoke(() => shell.GetBirthdayCustomers()).Wait();
-            Assert.True(shell.IsShowBirthdayCusCount);
-            Assert.Equal(1m, shell.BirthdayCusCount);
-            MainLoop.Invoke(() => Shell.Current.GoToAsync("BirthdaySaleCustomerListPage"));
+            // the flyout header's gift badge (AppShell's header template, which the device stand-in does not draw): the
+            // login counted today's birthdays into it; then its tap (AppShell.BirthdayCustomer_Tapped)
+            static IEnumerable<Element> Within(Element e) => new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(Within));
+            MainLoop.Invoke(() =>
+            {
+                var badge = Within(((IShellController)Shell.Current).FlyoutHeader).OfType<StackLayout>()
+                    .Single(l => l.Children.OfType<Image>().Any(i => (i.Source as FileImageSource)?.File == "giftbox.png"));
+                Assert.True(badge.IsVisible);
+                Assert.Equal("1", Within(badge).OfType<Label>().Single().Text);
+                ((TapGestureRecognizer)badge.GestureRecognizers.Single()).SendTapped(badge);
+            });
             See(host, "== BirthdaySaleCustomerListPage", "Daw Mya");
             Assert.DoesNotContain("U Ba", host.Screen.Show());
         }
     
         [Fact]
-        public void J18_CustomersSaleOrders()
+        public void J18_CustomersSaleOrdersAndConvertingOneToAnInvoice()
         {
-            var old = Voucher("SO-0001", "o", Cust2, "MMK", 400, 400, 5);
-            using var host = Login(CustomerDashboard(new Dictionary<string, object>
+            var order = Guid.NewGuid();
+            var tables = Stock();
+            tables["sale_customer"] = new object[] { new { customerid = Cust2, customer_ref_id = "C002", name = "U Ba", allowcredit = true, creditlimit_amount = 100000m, branches = new[] { AppSession.BranchId } } };
+            tables["sale_voucher"] = new object[]
             {
-                ["sale_voucher/GetOrderVouchersOfCustomer"] = new[] { old, Voucher("SO-0002", "o", Cust2, "MMK", 250, 250, 5) },
-                ["sale_voucher/Get"] = old
-            }), null, "CustomerToolStripMenuItem");
+                Voucher("SO-0001", "o", Cust2, "MMK", 400, 400, 5),
+                new
+                {
+                    voucherid = order, voucher_ref_id = "SO-0002", invtype = "o", customerid = Cust2, currid = "MMK", warehouseid = AppSession.WarehouseId, total_lineamount = 250m,
+                    total = 250m, total_balance = 250m, invdate = DateTime.Now.AddDays(-1), branchid = AppSession.BranchId, dirtyat = DateTime.Now.AddDays(-1),
+                    sale_vouchers_details = new object[]
+                    {
+                        new { voucherid = order, detailno = 1, itemid = Item1, item_name = "Rice 50kg", qty = 2m, price = 100m, lineamount = 200m, warehouseid = AppSession.WarehouseId },
+                        new { voucherid = order, detailno = 2, itemid = Item2, item_name = "Oil 1L", qty = 5m, price = 10m, lineamount = 50m, warehouseid = AppSession.WarehouseId }
+                    }
+                }
+            };
+            using var host = Login(CustomerDashboard(), tables, "CustomerToolStripMenuItem", "MnuSaleToolStripMenuItem", "MnuSaleOrderToolStripMenuItem");
             Menu(host, "Customer Dashboard");
             AppSession.Do(host, "tap Saler Order");
             LayOut(host);
@@ -413,6 +445,19 @@ namespace RalriVio.Tests
             See(host, "Convert To Sale Voucher");
             AppSession.Do(host, "tap Convert To Sale Voucher");
             See(host, "Overdue Sale Order Warning");
+            AppSession.Do(host, "tap Error Dialog Ok", "tap uncheck.png");
+            // a recent one, whole, into a sale invoice: the entry page holds it as a temporary invoice until saved
+            AppSession.Do(host, "tap SO-0002", "tap Convert To Sale Voucher", "tap Sale Voucher", "tap Yes", "tap Yes");
+            See(host, "== SaleVoucherEntryPage", "Customer : C002, U Ba", "Description (Qty: 7)", "Label \"250\"");
+            AppSession.Do(host, "tap Save", "tap Yes");
+            See(host, "ToolbarItem #tbiLock");
+            var saved = ServerRows("sale_voucher").Single(v => (string)v["voucherid"] == order.ToString());
+            Assert.Equal("s", (string)saved["invtype"]);
+            Assert.StartsWith("SVC1-", (string)saved["voucher_ref_id"]);
+            Assert.StartsWith("SO-0002, ", (string)saved["oinfo"]);
+            Assert.Equal(250m, (decimal)saved["total"]);
+            Assert.Equal(new[] { (Item1.ToString(), 2m, 200m), (Item2.ToString(), 5m, 50m) },
+                saved["sale_vouchers_details"].AsArray().Select(d => ((string)d["itemid"], (decimal)d["qty"], (decimal)d["lineamount"])).OrderBy(d => d.Item1));
         }
 
         [Fact]
@@ -520,18 +565,43 @@ namespace RalriVio.Tests
         }
 
         [Fact]
-        public void J28_SuppliersPurchaseOrders()
+        public void J28_SuppliersPurchaseOrdersAndConvertingOneToAnInvoice()
         {
-            using var host = Login(SupplierDashboard("purchase_voucher/GetOrderVouchersOfSupplier", new[]
+            var order = Guid.NewGuid();
+            var tables = Stock();
+            tables["purchase_voucher"] = new object[]
             {
-                PurchaseVoucher("PO-0001", "o", "MMK", 500, 500), PurchaseVoucher("PO-0002", "o", "MMK", 120, 120)
-            }), Stock());
+                new
+                {
+                    voucherid = order, voucher_ref_id = "PO-0001", invtype = "o", supplierid = Sup1, currid = "MMK", warehouseid = AppSession.WarehouseId, total_lineamount = 500m,
+                    total = 500m, total_balance = 500m, invdate = DateTime.Today.AddDays(-2), branchid = AppSession.BranchId, dirtyat = DateTime.Now.AddDays(-2),
+                    purchase_vouchers_details = new object[]
+                    {
+                        new { voucherid = order, detailno = 1, itemid = Item1, item_name = "Rice 50kg", qty = 4m, price = 100m, lineamount = 400m, warehouseid = AppSession.WarehouseId },
+                        new { voucherid = order, detailno = 2, itemid = Item2, item_name = "Oil 1L", qty = 5m, price = 20m, lineamount = 100m, warehouseid = AppSession.WarehouseId }
+                    }
+                },
+                PurchaseVoucher("PO-0002", "o", "MMK", 120, 120)
+            };
+            using var host = Login(SupplierDashboard(), tables, "MnuPurchaseToolStripMenuItem");
             Menu(host, "Supplier Dashboard");
             AppSession.Do(host, "tap Purchase Order");
             LayOut(host);
             See(host, "== SupplierDashboardDetailPage \"Purchase Order\"", "PO-0001", "PO-0002", "group footer \"620");
+            // the whole order into an invoice: saved, then opened on the entry page and saved again there
+            AppSession.Do(host, "tap PO-0001", "tap Convert To Purchase Voucher", "tap Yes", "tap Yes");
+            See(host, "== PurchaseVoucherEntryPage \"PVC1-", "Supplier : S001, Golden Mill", "Rice 50kg/bag | 400 | 4 |  x  | 100 MMK", "Oil 1L/btl | 100 | 5 |  x  | 20 MMK", "Label \"500\"");
+            AppSession.Do(host, "tap Save");
+            // the invoice takes the order's place: the same voucher id, now a purchase
+            var saved = ServerRows("purchase_voucher").Single(v => (string)v["voucherid"] == order.ToString());
+            Assert.Equal("p", (string)saved["invtype"]);
+            Assert.StartsWith("PVC1-", (string)saved["voucher_ref_id"]);
+            Assert.Equal(500m, (decimal)saved["total"]);
+            Assert.Equal(new[] { (Item1.ToString(), 4m, 400m), (Item2.ToString(), 5m, 100m) },
+                saved["purchase_vouchers_details"].AsArray().Select(d => ((string)d["itemid"], (decimal)d["qty"], (decimal)d["lineamount"])).OrderBy(d => d.Item1));
+            Assert.Equal("o", (string)ServerRows("purchase_voucher").Single(v => (string)v["voucher_ref_id"] == "PO-0002")["invtype"]);
         }
-    
+
         [Fact]
         public void J23_ConsignmentLedgerClosingPerItem()
         {

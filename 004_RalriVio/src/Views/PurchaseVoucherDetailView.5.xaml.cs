@@ -409,7 +409,7 @@ namespace RalriVio.Views
                     if (await PurchaseManager.SaveVoucher(PurchaseVoucher))
                     {
                         await PopupNavigation.Instance.PopAllAsync(true);
-                        await Shell.Current.GoToAsync($"{PurchaseManager.GetVoucherRouteNameByType(PurchaseVoucher.invtype,PurchaseVoucher.is_remainingstock)}?From=list&VoucherId={PurchaseVoucher.voucherid}");
+                        await Shell.Current.GoToAsync($"{PurchaseManager.GetVoucherRouteNameByType(PurchaseVoucher.invtype,PurchaseVoucher.is_remainingstock)}?From=list&ServerDataVoucherId={PurchaseVoucher.voucherid}");
                     }
                     #endregion
 

@@ -150,7 +150,7 @@ namespace RalriVio.Views
                     {
                         await Shell.Current.GoToAsync(
                             state: $"{PurchaseManager.GetVoucherRouteNameByType(purchaseVoucher.invtype, purchaseVoucher.is_remainingstock)}?" +
-                            $"From=list&VoucherId={purchaseVoucher.voucherid}");
+                            $"From=list&ServerDataVoucherId={purchaseVoucher.voucherid}");
                     }
 
                     availablePurchaseVoucherDetail = null;
