@@ -6,9 +6,11 @@ using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
 using Azure.Storage.Blobs;
+using Microsoft.AspNetCore.SignalR.Client;
 using DeviceStandIn;
 using RalriVio.Globals;
 using RalriVio.Models;
+using RalriVio.Resources;
 using RalriVio.Tests.Infrastructure;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
@@ -30,7 +32,7 @@ namespace RalriVio.Tests
         static string SaleSeed(string hosting = "Cloud", bool cloudStorage = false)
         {
             var branch = AppSession.BranchId;
-            return AppSession.Seed(new[] { "MnuSaleToolStripMenuItem", "MnuSaleOrderToolStripMenuItem", "MnuSaleReturnToolStripMenuItem", "SaleVoucherListToolStripMenuItem", "CashReceiveToolStripMenuItem1", "lblTitleOfWarranty", "CustomerToolStripMenuItem", "allowToChangeSaleDiscount", "allowToChangeSaleTax", "allowToChangeFreightCharge", "mobileScanQrToDeliver", "mobileScanQrForDeliveryOrder" }, new
+            return AppSession.Seed(new[] { "MnuSaleToolStripMenuItem", "MnuSaleOrderToolStripMenuItem", "MnuSaleReturnToolStripMenuItem", "SaleVoucherListToolStripMenuItem", "CashReceiveToolStripMenuItem1", "lblTitleOfWarranty", "CustomerToolStripMenuItem", "allowToChangeSaleDiscount", "allowToChangeSaleTax", "allowToChangeFreightCharge", "mobileScanQrToDeliver", "mobileScanQrForDeliveryOrder", "allowToUseOrderConfirmation" }, new
             {
                 price_type = new[] { new { priceid = 1, price_name = "Retail", show_in_pos = true, public_price = true, currid = "MMK", rowid = Guid.NewGuid(), branches = new[] { branch } } },
                 item = new[]
@@ -148,7 +150,10 @@ namespace RalriVio.Tests
 
             // J47: the local invoice list shows it
             AppSession.Do(host, "tap Menu", "tap Invoice List", "tap Sale");
-            Assert.True(host.Screen.WaitForText(voucher.voucher_ref_id, AppSession.Wait), host.Screen.Show());
+            var listed = host.Screen.WaitForText(voucher.voucher_ref_id, AppSession.Wait);
+            // an unsynced invoice would keep the next test's login from choosing its business
+            MainLoop.Invoke(() => RalriVio.DataAccess.SaleVoucher.DeleteAsync(voucher.voucherid)).Wait();
+            Assert.True(listed, host.Screen.Show());
         }
 
         static string PdfText(string path)
@@ -223,21 +228,293 @@ namespace RalriVio.Tests
             Assert.Equal(5390m, (decimal)voucher["total"]);
         }
 
-        [Fact]
-        public void CustomerReceiptBeyondTheOpenCreditIsRefused()
+        /// <summary>A seed with more tables and route replies added.</summary>
+        static string With(string seed, object tables, object replies = null)
         {
-            using var host = AppSession.LoginBehindGate(servers, SaleSeed());
+            var root = JsonNode.Parse(seed);
+            foreach (var (part, added) in new[] { ("tables", tables), ("replies", replies) })
+                foreach (var entry in System.Text.Json.JsonSerializer.SerializeToNode(added ?? new { }).AsObject().ToList())
+                    root[part][entry.Key] = entry.Value?.DeepClone();
+            return root.ToJsonString();
+        }
+
+        static readonly Guid OldInvoice = Guid.Parse("22222222-0000-0000-0000-000000000021"), NewInvoice = Guid.Parse("22222222-0000-0000-0000-000000000022");
+
+        /// <summary>The sale seed with two open credit invoices of Daw Mya (balances 2,000 and 3,000, the older first).</summary>
+        static string SeedWithCreditInvoices() => With(SaleSeed(), new
+        {
+            sale_voucher = new[]
+            {
+                new { voucherid = NewInvoice, voucher_ref_id = "SVC1-0002", invtype = "s", invdate = DateTime.Today.AddDays(-10), customerid = Customer, branchid = AppSession.BranchId, currid = "MMK", curr_rate = 1m, total = 3000m, total_payment = 0m, total_balance = 3000m },
+                new { voucherid = OldInvoice, voucher_ref_id = "SVC1-0001", invtype = "s", invdate = DateTime.Today.AddDays(-20), customerid = Customer, branchid = AppSession.BranchId, currid = "MMK", curr_rate = 1m, total = 2000m, total_payment = 0m, total_balance = 2000m }
+            }
+        });
+
+        /// <summary>J49 "+" with Daw Mya: the receipt entry page.</summary>
+        static void OpenNewReceipt(DeviceHost host)
+        {
             AppSession.Do(host, "tap Menu", "tap Credit/Payment", "tap Add");
             if (host.Screen.Show().Contains("Choose Customer"))
                 AppSession.Do(host, "tap Daw Mya");
             Assert.True(host.Screen.WaitForText("== CreditPaymentEntryPage", AppSession.Wait), host.Screen.Show());
-            var receive = host.Screen.Items.First(i => i.Kind == "NumericEntry" && i.Number > host.Screen.Items.First(l => l.Text == "Receive").Number);
-            AppSession.Do(host, $"type {receive.Number} 3000", "tap Save");
-
-            Assert.Contains("Credit Receive Warning", host.Screen.Show());
-            Assert.Empty(ServerRows("sale_cash_receive"));
         }
 
+        static ScreenItem ReceiveEntry(DeviceHost host) =>
+            host.Screen.Items.First(i => i.Kind == "NumericEntry" && i.Number > host.Screen.Items.First(l => l.Text == "Receive").Number);
+
+        [Fact]
+        public void J50_ReceiptIsSpreadOverTheOldestInvoicesAndSaved()
+        {
+            using var host = AppSession.LoginBehindGate(servers, SeedWithCreditInvoices());
+            OpenNewReceipt(host);
+            // more than the 5,000 the two invoices still owe is refused
+            AppSession.Do(host, $"type {ReceiveEntry(host).Number} 6000", "tap Save");
+            Assert.Contains(AppResources.CreditReceiveWarning, host.Screen.Show());
+            Assert.Empty(ServerRows("sale_cash_receive"));
+            AppSession.Do(host, "tap Error Dialog Ok", $"type {ReceiveEntry(host).Number} 2500");
+            // the older invoice is paid off, the rest goes to the next one: discount | payment | balance
+            var screen = host.Screen.Show();
+            Assert.Contains("\"0 | 2,000 | 0\"", screen);
+            Assert.Contains("\"0 | 500 | 2,500\"", screen);
+            Assert.Contains("NumericEntry \"2,500\" [read-only", screen);  // balance after the receipt
+            AppSession.Do(host, "tap Save");
+            Assert.Contains("Payment : 2,500⏎Number Of Vouchers : 2", host.Screen.Show());
+            AppSession.Do(host, "tap Yes");
+
+            var saved = ServerRows("sale_cash_receive").Single();
+            var receipt = saved["payments"].AsArray().Single();
+            Assert.Equal(2500m, (decimal)receipt["receive_amount"]);
+            Assert.Equal("s", (string)receipt["invtype"]);
+            Assert.Equal(AppSession.AccountId.ToString(), (string)receipt["accid"]);
+            Assert.Equal(new[] { ("SVC1-0001", 2000m), ("SVC1-0002", 500m) }, saved["voucher_payments"].AsArray()
+                .Select(l => ((Guid)l["voucherid"] == OldInvoice ? "SVC1-0001" : "SVC1-0002", (decimal)l["receive"])).OrderBy(l => l.Item1).ToArray());
+            Assert.All(saved["voucher_payments"].AsArray(), l => Assert.Equal((string)receipt["cash_receive_id"], (string)l["cash_receive_id"]));
+        }
+
+        static readonly Guid Order1 = Guid.Parse("22222222-0000-0000-0000-000000000031"), Order2 = Guid.Parse("22222222-0000-0000-0000-000000000032");
+
+        static object OrderLine(Guid order, int no, Guid item, string name, decimal qty, decimal price) =>
+            new { voucherid = order, detailno = no, itemid = item, item_name = name, qty, qtyx = qty.ToString(), price, lineamount = qty * price, priceid = 1, warehouseid = AppSession.WarehouseId };
+
+        /// <summary>The sale seed with two unconfirmed orders of Daw Mya in the main store (the first of Widget x2 and
+        /// Gadget x3) and the store's balances of the two items.</summary>
+        static string SeedWithOrders() => With(SaleSeed(), new
+        {
+            sale_voucher = new[]
+            {
+                new { voucherid = Order1, voucher_ref_id = "SOC1-0001", invtype = "o", scheck = 0, invdate = DateTime.Today.AddDays(-2), customerid = Customer, salepersonid = SalePerson, branchid = AppSession.BranchId, warehouseid = AppSession.WarehouseId, currid = "MMK", curr_rate = 1m, total = 10500m, total_balance = 10500m, dirtyat = DateTime.Now.AddDays(-2),
+                      sale_vouchers_details = new[] { OrderLine(Order1, 1, Widget, "Widget", 2, 1500m), OrderLine(Order1, 2, Gadget, "Gadget", 3, 2500m) } },
+                new { voucherid = Order2, voucher_ref_id = "SOC1-0002", invtype = "o", scheck = 0, invdate = DateTime.Today.AddDays(-1), customerid = Customer, salepersonid = SalePerson, branchid = AppSession.BranchId, warehouseid = AppSession.WarehouseId, currid = "MMK", curr_rate = 1m, total = 1500m, total_balance = 1500m, dirtyat = DateTime.Now.AddDays(-1),
+                      sale_vouchers_details = new[] { OrderLine(Order2, 1, Widget, "Widget", 1, 1500m) } }
+            }
+        }, new Dictionary<string, object>
+        {
+            ["item/GetItemsBalanceByWarehouse"] = new[] { new { itemid = Widget, warehouseid = AppSession.WarehouseId, stock_balance = 5m }, new { itemid = Gadget, warehouseid = AppSession.WarehouseId, stock_balance = 1m } },
+            ["item/GetItemBalanceByBranchWarehouse"] = new[] { new { itemid = Widget, stock_balance = 8m }, new { itemid = Gadget, stock_balance = 4m } }
+        });
+
+        [Fact]
+        public void J48_ConfirmedOrderIsSavedWithItsCheckAndLeavesTheList()
+        {
+            using var host = AppSession.LoginBehindGate(servers, SeedWithOrders());
+            AppSession.Do(host, "tap Menu", "tap Sale Order Confirmation");
+            Assert.True(host.Screen.WaitForText("SOC1-0002", AppSession.Wait), AppSession.Why(host, servers));
+            Assert.Contains("\"SOC1-0001 | C-001, Daw Mya | 10,500\"", host.Screen.Show());
+            Assert.Contains("\"12,000\"", host.Screen.Show());  // the orders' total
+            AppSession.Do(host, "tap SOC1-0001");
+            // each line with the ordered quantity, the main store's and all warehouses' balance
+            Assert.True(host.Screen.WaitForText("\"Widget/pcs | Order Qty: 2 | 5 | 8 | 2\"", AppSession.Wait), host.Screen.Show());
+            Assert.Contains("\"Gadget/pcs | Order Qty: 3 | 1 | 4 | 3\"", host.Screen.Show());
+            // "No" to the question leaves the order as it was
+            AppSession.Do(host, "tap Yes", "tap No");
+            Assert.Equal(0, (int)ServerRows("sale_voucher").Single(o => (Guid)o["voucherid"] == Order1)["scheck"]);
+            AppSession.Do(host, "tap Yes", "tap Yes");
+
+            var orders = ServerRows("sale_voucher");
+            var confirmed = orders.Single(o => (Guid)o["voucherid"] == Order1);
+            Assert.Equal(1, (int)confirmed["scheck"]);
+            Assert.Equal(10500m, (decimal)confirmed["total"]);
+            Assert.Equal(2, confirmed["sale_vouchers_details"].AsArray().Count);
+            Assert.Equal(0, (int)orders.Single(o => (Guid)o["voucherid"] == Order2)["scheck"]);
+            // back at the list, which now holds only the other order
+            Assert.True(host.Screen.WaitFor(s => s.Contains("== SaleOrderListPage") && s.Contains("SOC1-0002") && !s.Contains("SOC1-0001"), AppSession.Wait), host.Screen.Show());
+        }
+
+        [Fact]
+        public void J42_EditedLineChangesTheTotalShownAndSaved()
+        {
+            using var host = OpenVoucherWithTwoLines("Invoice");
+            AppSession.Do(host, "tap Widget/pcs | 3,000 | 2");
+            Assert.True(host.Screen.WaitForText("Label \"Edit\"", AppSession.Wait), host.Screen.Show());
+            // a negative quantity is refused by the editor's rule
+            var qty = host.Screen.Items.First(i => i.Kind == "EntryValid" && i.Number > host.Screen.Items.First(l => l.Text == "Quantity").Number);
+            AppSession.Do(host, $"type {qty.Number} -1", "tap save.png");
+            Assert.Contains(AppResources.VoucherDetailQtyWarning, host.Screen.Show());
+            AppSession.Do(host, $"type {qty.Number} 2", "tap +");
+            Assert.Contains("Entry \"4,500\" [read-only]", host.Screen.Show());  // the line's amount in the editor
+            AppSession.Do(host, "tap save.png");
+            Assert.True(host.Screen.WaitForText("\"Widget/pcs | 4,500 | 3 |  x 1,500 MMK\"", AppSession.Wait), host.Screen.Show());
+            Assert.Contains("Description (Qty: 4)", host.Screen.Show());
+            Assert.Contains("Label \"7,000\"", host.Screen.Show());
+            AppSession.Do(host, "tap Save");
+
+            var voucher = ServerRows("sale_voucher").Single();
+            Assert.Equal(7000m, (decimal)voucher["total"]);
+            Assert.Equal(new[] { ("Gadget", 1m, 2500m), ("Widget", 3m, 4500m) }, voucher["sale_vouchers_details"].AsArray()
+                .Select(d => ((string)d["item_name"], (decimal)d["qty"], (decimal)d["lineamount"])).OrderBy(l => l.Item1).ToArray());
+        }
+
+        /// <summary>A photo as the phone's camera leaves it: a 300x200 JPEG, red on its left half.</summary>
+        static string TakePhoto()
+        {
+            var path = Path.Combine(Path.GetTempPath(), "IMG_" + Guid.NewGuid().ToString("N") + ".jpg");
+            using var bitmap = new SkiaSharp.SKBitmap(300, 200);
+            using (var canvas = new SkiaSharp.SKCanvas(bitmap))
+            {
+                canvas.Clear(SkiaSharp.SKColors.White);
+                canvas.DrawRect(0, 0, 150, 200, new SkiaSharp.SKPaint { Color = SkiaSharp.SKColors.Red });
+            }
+            using var file = File.Create(path);
+            bitmap.Encode(file, SkiaSharp.SKEncodedImageFormat.Jpeg, 90);
+            return path;
+        }
+
+        [Fact]
+        public void J46_PhotoTakenForASavedInvoiceReachesTheBlobStoreAndTheInvoice()
+        {
+            using var host = OpenVoucherWithTwoLines("Invoice", cloudStorage: true);
+            var photo = TakePhoto();
+            Plugin.Media.CrossMedia.Camera = _ => System.Threading.Tasks.Task.FromResult(photo);
+            try
+            {
+                // an invoice not saved yet takes no attachment
+                AppSession.Do(host, "tap slTabAttachment");
+                Assert.Contains("It is need to save before attachment adding.", host.Screen.Show());
+                AppSession.Do(host, "tap Error Dialog Ok", "tap Save", "tap slTabAttachment");
+                Assert.Contains("-- popup PopupPage", host.Screen.Show());
+                AppSession.Do(host, "tap Camera");
+            }
+            finally
+            {
+                Plugin.Media.CrossMedia.Camera = null;
+                File.Delete(photo);
+            }
+
+            var url = (string)ServerRows("sale_voucher").Single()["url_attach"];
+            Assert.Matches("/APP1/i/i/[0-9a-f-]{36}\\.jpeg$", url);
+            // the page shows the photo from its address in the blob store, with edit and delete
+            var frame = host.Screen.Items.Single(i => i.Kind == "AttachFrame");
+            Assert.Equal(url, ((Xamarin.Forms.UriImageSource)((RalriVio.Controls.AttachFrame)frame.Element).JustShowImageSource).Uri.ToString());
+            Assert.Contains("Image \"edit.png\"", host.Screen.Show());
+            var container = new BlobContainerClient(AzureBlobHelper.BlobStorage.ConnectionString, AzureBlobHelper.BlobStorage.ContainerName);
+            var blob = container.GetBlobs().Single(b => url.EndsWith(b.Name));
+            using var stored = SkiaSharp.SKBitmap.Decode(container.GetBlobClient(blob.Name).DownloadContent().Value.Content.ToArray());
+            Assert.Equal((300, 200), (stored.Width, stored.Height));
+            Assert.True(stored.GetPixel(20, 100).Red > 200 && stored.GetPixel(20, 100).Green < 60, "the photo's red half");
+            Assert.True(stored.GetPixel(280, 100).Green > 200, "the photo's white half");
+        }
+
+        [Fact]
+        public void J49_ReceiptsTakenWithoutTheServerAreKeptAndListed()
+        {
+            using var host = AppSession.LoginBehindGate(servers, SaleSeed("On-Premise"));
+            GoOffline();
+            try
+            {
+                foreach (var amount in new[] { "2000", "500" })
+                {
+                    OpenNewReceipt(host);
+                    AppSession.Do(host, $"type {ReceiveEntry(host).Number} {amount}", "tap Save");
+                    Assert.True(host.Screen.WaitForText("ToolbarItem \"Print\"", AppSession.Wait), host.Screen.Show());  // saved: now printable
+                    AppSession.Do(host, "back");
+                }
+
+                var kept = Local<SaleCashReceive>().OrderBy(r => r.cash_receive_ref_id).ToList();
+                Assert.Equal(new[] { 2000m, 500m }, kept.Select(r => r.receive_amount));
+                Assert.All(kept, r => Assert.Equal(("o", true, AppSession.AccountId, (Guid?)Customer), (r.invtype, r.dirty, r.accid.Value, r.customerid)));
+                var screen = host.Screen.Show();
+                Assert.Contains($"\"{kept[0].cash_receive_ref_id} | ", screen);
+                Assert.Contains("\"2,500\"", screen);  // the receipts' total
+                Assert.Contains("\": 2\"", screen);
+                // a row opens its receipt
+                AppSession.Do(host, "tap " + kept[1].cash_receive_ref_id);
+                Assert.True(host.Screen.WaitForText("== CreditPaymentEntryPage", AppSession.Wait), host.Screen.Show());
+                Assert.Contains($"Entry \"{kept[1].cash_receive_ref_id}\"", host.Screen.Show());
+                Assert.Contains("NumericEntry \"500\"", host.Screen.Show());
+            }
+            finally
+            {
+                // unsynced receipts would keep the next test's login from choosing its business
+                foreach (var receipt in Local<SaleCashReceive>())
+                    MainLoop.Invoke(() => RalriVio.DataAccess.SaleCashReceive.DeleteAsync(receipt.cash_receive_id)).Wait();
+            }
+        }
+
+        [Fact]
+        public void J51_OtherTransactionReceiptIsSavedWithoutInvoices()
+        {
+            using var host = AppSession.LoginBehindGate(servers, SeedWithCreditInvoices());
+            AppSession.Do(host, "tap Menu", "tap Customer Dashboard");
+            host.Screen.Settle(TimeSpan.FromSeconds(3));
+            AppSession.Do(host, "tap Add", "tap Other Transaction");
+            Assert.True(host.Screen.WaitForText("== CreditPaymentEntryPage \"Other Transaction\"", AppSession.Wait), host.Screen.Show());
+            // no amount: refused
+            AppSession.Do(host, "tap Save");
+            Assert.Contains(AppResources.OtherTransactionReceiveWarning, host.Screen.Show());
+            // more than the customer's open invoices: an other transaction is not spread over them
+            AppSession.Do(host, "tap Error Dialog Ok", $"type {ReceiveEntry(host).Number} 7000", "tap Save");
+            Assert.Contains("Payment : 7,000⏎Do you want to save data?", host.Screen.Show());
+            AppSession.Do(host, "tap Yes");
+
+            var saved = ServerRows("sale_cash_receive").Single();
+            var receipt = saved["payments"].AsArray().Single();
+            Assert.Equal(("t", 7000m, Customer), ((string)receipt["invtype"], (decimal)receipt["receive_amount"], (Guid)receipt["customerid"]));
+            Assert.StartsWith("OTC1-", (string)receipt["cash_receive_ref_id"]);
+            Assert.Empty(saved["voucher_payments"].AsArray());
+        }
+
+        [Fact]
+        public void J52_DigitalPaymentClaimForTheChosenInvoicesEndsInSuccess()
+        {
+            var seed = With(SeedWithCreditInvoices(), null, new Dictionary<string, object> { ["payment/RequestClaimPayment"] = new { ResponseCode = 1, ResponseMessage = "" } });
+            using var host = AppSession.LoginBehindGate(servers, seed);
+            AppSession.Do(host, "tap Menu", "tap Customer Dashboard");
+            host.Screen.Settle(TimeSpan.FromSeconds(3));
+            AppSession.Do(host, "tap Add", "tap Claim With Digital Payment");
+            Assert.True(host.Screen.WaitForText("\"SVC1-0002\"", AppSession.Wait), host.Screen.Show());
+            // no phone: refused
+            AppSession.Do(host, "type veMobile ", "tap Save");
+            Assert.Contains("Please fill mobile.", host.Screen.Show());
+            Assert.Empty(ServerRows("sale_cash_receive"));
+            AppSession.Do(host, "type veMobile 0922222222");
+            foreach (var invoice in new[] { "SVC1-0001", "SVC1-0002" })
+                AppSession.Do(host, "tap " + host.Screen.Items.First(i => i.Kind == "CheckBox" && i.Number > host.Screen.Items.First(l => l.Text == invoice).Number).Number);
+            Assert.Contains("NumericEntry \"5,000\" [read-only", host.Screen.Show());
+            AppSession.Do(host, "tap Save");
+            // the claim waits for the payment provider, with what it asked for
+            Assert.True(host.Screen.WaitForText("Waiting Payment...", AppSession.Wait), host.Screen.Show());
+            var screen = host.Screen.Show();
+            Assert.Contains("Label \"0922222222\"", screen);
+            Assert.Contains("Label \"5,000 MMK\"", screen);
+            Assert.Contains("Label \"SVC1-0001, SVC1-0002\"", screen);
+            var receipt = ServerRows("sale_cash_receive").Single();
+            Assert.Equal((5000m, "AYAPAY", "o", Customer), ((decimal)receipt["receive_amount"], (string)receipt["paytype"], (string)receipt["invtype"], (Guid)receipt["customerid"]));
+
+            // the ERP server tells the branch's phones that the claim was paid
+            var hub = new HubConnectionBuilder().WithUrl(servers.ErpUrl + "/ebshub").Build();
+            hub.StartAsync().Wait(AppSession.Wait);
+            try
+            {
+                hub.SendAsync("SendMessage", new Model.HubMessage { UserId = "system", BranchId = AppSession.BranchId, ActionName = "claim payment success", ActionType = Model.ActionType.Update }).Wait(AppSession.Wait);
+                Assert.True(host.Screen.WaitForText("Label \"Success\"", AppSession.Wait), host.Screen.Show());
+                Assert.DoesNotContain("Waiting Payment...", host.Screen.Show());
+            }
+            finally
+            {
+                hub.DisposeAsync().AsTask().Wait();
+            }
+            AppSession.Do(host, "tap Close");
+        }
 
         [Fact]
         public void QrScanHubOffersTheModesTheUserMayUse()

@@ -153,8 +153,8 @@ namespace RalriVio.Views
             Warehouse_Dict = await DataManager.GetWarehouseDictionary();
             Item_Dict = await DataManager.GetItemDictionary();
 
-            // sale_customer stays null for a voucher without a customer. Note that AssignAmount
-            // reads sale_customer.priceid without a null check.
+            // sale_customer stays null for a voucher without a customer, and AssignAmount then
+            // recalculates nothing.
             if (SaleVoucher.customerid.HasValue)
                 sale_customer = await ObjectDataManager.GetSaleCustomer(SaleVoucher.customerid.Value);
 
@@ -702,7 +702,9 @@ namespace RalriVio.Views
         /// </summary>
         private async Task AssignAmount(bool isFromPriceChanged = false)
         {
-            if (SelectedDetail.item == null)
+            // The quantity binding raises a change as soon as the view is built, before
+            // OnViewAppearing has loaded the customer the prices depend on.
+            if (SelectedDetail.item == null || sale_customer == null)
                 return;
 
             decimal detail_discount = 0;

@@ -185,15 +185,47 @@ namespace RalriVio.Views
 
             Frame frameLblTitle = new Frame { Style = (Style)Application.Current.Resources["HFrame"], Margin = 5, Content = new StackLayout { Children = { gridLblTitle } } };
 
-            // dt is declared before it is assigned so the template factory can refer to it.
-            DataTemplate dt = null;
-            dt = new DataTemplate(() =>
+            // Each line shows the item name with its amount, then qty x price. A tap opens the line
+            // editor and a swipe offers delete, both only while the voucher is editable.
+            DataTemplate dt = new DataTemplate(() =>
             {
-                // Each item built from this template is itself a CollectionView that uses the same
-                // template.
-                CollectionView cview = new CollectionView { ItemTemplate = dt };
+                Grid rowContent = new Grid { RowSpacing = 0, Padding = new Thickness(10, 5, 10, 5) };
+                rowContent.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+                rowContent.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
 
-                return cview;
+                Label itemName = new Label { Style = (Style)Application.Current.Resources["TextStyle"], LineBreakMode = LineBreakMode.CharacterWrap };
+                itemName.SetBinding(Label.TextProperty, "itemname");
+                itemName.SetBinding(Label.TextColorProperty, new Binding("TxtColor", source: this));
+                Label qty = new Label { Style = (Style)Application.Current.Resources["TextStyle"] };
+                qty.SetBinding(Label.TextProperty, "qty", stringFormat: Options.options.QtDecFormat);
+                qty.SetBinding(Label.TextColorProperty, new Binding("TxtColor", source: this));
+                Label price = new Label { Style = (Style)Application.Current.Resources["TextStyle"] };
+                price.SetBinding(Label.TextProperty, "f_price", stringFormat: " x {0}");
+                price.SetBinding(Label.TextColorProperty, new Binding("TxtColor", source: this));
+                Label lineAmount = new Label { Style = (Style)Application.Current.Resources["TextStyle"], HorizontalTextAlignment = TextAlignment.End };
+                lineAmount.SetBinding(Label.TextProperty, "f_lineamount");
+                lineAmount.SetBinding(Label.TextColorProperty, new Binding("TxtColor", source: this));
+
+                rowContent.Children.Add(itemName, 0, 0);
+                rowContent.Children.Add(lineAmount, 1, 0);
+                rowContent.Children.Add(new StackLayout { Orientation = StackOrientation.Horizontal, Spacing = 0, Children = { qty, price } }, 0, 1);
+
+                var deleteItem = new SwipeItemView
+                {
+                    Command = new Command<object>(OnDeleteCommand),
+                    Content = new StackLayout { BackgroundColor = Color.Red, WidthRequest = 60, Children = { new Image { Source = "delete.png", WidthRequest = 50, HeightRequest = 50, VerticalOptions = LayoutOptions.CenterAndExpand } } }
+                };
+                deleteItem.SetBinding(SwipeItemView.CommandParameterProperty, ".");
+
+                SwipeView swipeView = new SwipeView { RightItems = new SwipeItems(new List<SwipeItemView> { deleteItem }), Content = rowContent };
+                TapGestureRecognizer tap = new TapGestureRecognizer { Command = new Command<object>(OnSwipeItemCommand) };
+                tap.SetBinding(TapGestureRecognizer.CommandParameterProperty, ".");
+                swipeView.GestureRecognizers.Add(tap);
+                swipeView.SetBinding(IsEnabledProperty, new Binding(nameof(IsEditable), source: this));
+                CloseSwipeView += () => swipeView.Close(true);
+
+                BoxView line = new BoxView { Style = (Style)Application.Current.Resources["SeparatorLine"], Color = Color.FromHex("#333333"), HeightRequest = .5 };
+                return new StackLayout { Padding = 0, Spacing = 0, Children = { swipeView, line } };
             });
             // With SelectionMode.None, rows do not keep a selection highlight when tapped.
             CollectionView cView = new CollectionView() { SelectionMode = SelectionMode.None, ItemTemplate = dt };

@@ -55,7 +55,7 @@ namespace DeviceStandIn
     {
         static readonly FieldInfo NamesField = typeof(NameScope).GetField("_names", BindingFlags.Instance | BindingFlags.NonPublic);
         static readonly BindablePropertyKey IsFocusedKey = (BindablePropertyKey)typeof(VisualElement)
-            .GetField("IsFocusedPropertyKey", BindingFlags.Static | BindingFlags.NonPublic)?.GetValue(null);
+            .GetField("IsFocusedPropertyKey", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)?.GetValue(null);
 
         readonly Activity _activity;
         readonly List<object> _dialogs = new List<object>();
