@@ -2,7 +2,7 @@
 // Forms.Init: what 001 calls (Forms.Init, FormsAppCompatActivity.LoadApplication, the entry and web view renderer
 // bases, ColorExtensions.ToAndroid), plus the platform under them: a main loop (the UI thread), the platform
 // services, and a pass after each batch of work that shows the current pages as Android's renderers would
-// (IsPlatformEnabled, Appearing/Disappearing, exported renderers created for their elements).
+// (IsPlatformEnabled, Appearing/Disappearing, the screen's size, exported renderers created for their elements).
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -527,7 +527,8 @@ namespace Xamarin.Forms.Platform.Android
     /// <summary>
     /// What Android's renderers do for the pages on screen, done after each batch of main-loop work: every element
     /// of a shown page is platform-enabled (so DisplayAlert and friends go out at once), the pages that came on
-    /// screen appear and those that left disappear, and exported renderers are made for their elements.
+    /// screen appear and those that left disappear, pages are laid out to the screen's size when one is set, and
+    /// exported renderers are made for their elements.
     /// </summary>
     public static class Platform
     {
@@ -601,7 +602,17 @@ namespace Xamarin.Forms.Platform.Android
             _shown = shown;
             foreach (var page in shown)
                 page.SendAppearing();
+            // as the renderers do, a page on screen is given the screen's size (its OnSizeAllocated then runs)
+            foreach (var page in shown)
+            {
+                if (ScreenBounds != null && page.Bounds != ScreenBounds.Value)
+                    page.Layout(ScreenBounds.Value);
+            }
         }
+
+        /// <summary>The screen the pages fill, in device-independent units (e.g. 411 x 731 for a phone held upright);
+        /// null (the default) leaves the pages unsized, so no page's OnSizeAllocated runs.</summary>
+        public static Rectangle? ScreenBounds { get; set; }
 
         static void Enable(VisualElement element)
         {

@@ -30,7 +30,7 @@ namespace RalriVio.Controls
         /// example, ref id "C001" with name "Ann" shows "C001, Ann", and a blank name shows just
         /// "C001".
         /// </summary>
-        public static readonly BindableProperty SelectedCustomerProperty = BindableProperty.Create(nameof(SelectedCustomer), typeof(object), typeof(CustomerPicker), null, BindingMode.OneWay, propertyChanged: (bindable, oldValue, newValue) =>
+        public static readonly BindableProperty SelectedCustomerProperty = BindableProperty.Create(nameof(SelectedCustomer), typeof(object), typeof(CustomerPicker), null, BindingMode.TwoWay, propertyChanged: (bindable, oldValue, newValue) =>
         {
             var entryCustomerPicker = bindable as CustomerPicker;
             if (entryCustomerPicker != null)

@@ -171,9 +171,12 @@ namespace RalriVio.Controls
                     Functions.SaveFileToLocal(Functions.GetFolderNameByFileExtension(first_sign.filename), snd_sign.filename, result, true, snd_sign.IsOnlyShowSignImage);
                 }
                
-                // SignAction runs before the popup closes, once the file has been saved.
-                SignAction?.Invoke();
+                // SignAction runs once the file has been saved and the popup has closed, so a popup it
+                // opens (the printer settings of a first print) is not the one closed here; it is
+                // taken before closing, because the callers clear it when the popup disappears.
+                var signAction = SignAction;
                 await PopupNavigation.Instance.PopAsync(true);
+                signAction?.Invoke();
                 btnSave.IsEnabled = true;
               
             };
