@@ -73,7 +73,7 @@ namespace RalriVio.Tests
             Assert.False(File.Exists(Variables.LicFilePath));
         }
 
-        [Fact(Skip = "passes alone; fails late in the whole run (state left by earlier tests), not fixed this session")]
+        [Fact]
         public void ActivatingAKeyOnATrialEndsAtTheInvalidKey()
         {
             using var host = OpenLicenceInformation(false);
@@ -94,7 +94,7 @@ namespace RalriVio.Tests
             Assert.False(File.Exists(Variables.LicFilePath));
         }
 
-        [Fact(Skip = "passes alone; fails late in the whole run (state left by earlier tests), not fixed this session")]
+        [Fact]
         public void TransferringAnUninstalledLicenceEndsAtTheInvalidKey()
         {
             using var host = OpenLicenceInformation(false);
@@ -110,7 +110,7 @@ namespace RalriVio.Tests
             Assert.False(File.Exists(Variables.LicFilePath));
         }
 
-        [Fact(Skip = "passes alone; fails late in the whole run (state left by earlier tests), not fixed this session")]
+        [Fact]
         public void LicenceInformationShowsTheLicensedBusiness()
         {
             using var host = OpenLicenceInformation(true);
@@ -122,7 +122,7 @@ namespace RalriVio.Tests
             Assert.DoesNotContain("\"Activate\"", screen);
         }
 
-        [Fact(Skip = "passes alone; fails late in the whole run (state left by earlier tests), not fixed this session")]
+        [Fact]
         public void EditingTheBusinessDetailsChecksTheNameAndSendsThemToTheLicenceServer()
         {
             using var host = OpenLicenceInformation(true);
@@ -138,7 +138,7 @@ namespace RalriVio.Tests
             Assert.Equal("Mandalay", Licensing.ReadLicenseFile().city);
         }
 
-        [Fact(Skip = "passes alone; fails late in the whole run (state left by earlier tests), not fixed this session")]
+        [Fact]
         public void UninstallRefusedByTheLicenceServerKeepsTheLicence()
         {
             using var host = OpenLicenceInformation(true);
