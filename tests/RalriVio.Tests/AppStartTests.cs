@@ -18,10 +18,13 @@ namespace RalriVio.Tests
     public class AppStartTests
     {
         static readonly TimeSpan Wait = TimeSpan.FromSeconds(60);
+        readonly ServerFixture servers;
+        public AppStartTests(ServerFixture servers) => this.servers = servers;
 
         [Fact]
         public void StartStopsAtTheLicenceGate()
         {
+            servers.Start(null);  // an earlier test may have left the servers stopped
             using var host = DeviceHost.Launch(() => new RalriVio.Droid.MainActivity());
 
             // No licence file and a refused server: the registration screen, then (trial refused) the key screen.

@@ -332,6 +332,9 @@ namespace RalriVio.Tests
 
             AppSession.Do(host, "tap Back");
             Assert.True(host.Screen.WaitForText("CollectionView item \"" + ref_id, AppSession.Wait), host.Screen.Show());
+            // the phone keeps nothing unsynced for the next test, and the servers are back
+            MainLoop.Invoke(async () => { await DataAccess.WarrantyDetail.Delete(claim.warrantyid); await DataAccess.Warranty.DeleteAsync(claim.warrantyid); }).Wait(AppSession.Wait);
+            servers.Start(null);
         });
     }
 }
