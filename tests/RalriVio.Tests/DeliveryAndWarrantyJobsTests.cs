@@ -51,15 +51,7 @@ namespace RalriVio.Tests
             return AppSession.Seed(rights, tables, new { version = new { App = new { appid = "APP1", bname = "Acme Trading", cloudstorage_use = cloudStorage }, Version = new { app_mobile = 1.0m } } });
         }
 
-        /// <summary>The server stand-in's stored rows of a table (its store file).</summary>
-        JsonArray ServerRows(string table)
-        {
-            var file = new DirectoryInfo(Path.GetDirectoryName(servers.Log)).GetFiles("store.json", SearchOption.AllDirectories).OrderBy(f => f.LastWriteTimeUtc).Last();
-            return JsonNode.Parse(File.ReadAllText(file.FullName))["tables"][table]?.AsArray() ?? new JsonArray();
-        }
 
-        /// <summary>The app's local rows, read on its main thread.</summary>
-        static List<T> Local<T>() where T : new() => MainLoop.Invoke(() => Variables.SQLiteConn.Table<T>().ToListAsync().Result);
 
         /// <summary>Gives the device a phone's screen for the test (pages are sized, so their OnSizeAllocated runs, as
         /// on a phone), and takes it away again afterwards, with the phone flag that the sized shell set.</summary>
@@ -140,12 +132,12 @@ namespace RalriVio.Tests
             Assert.Contains("SwipeView \"Gadget/pcs | G1 | 1\"", host.Screen.Show());
             AppSession.Do(host, "tap Save");
 
-            var claim = ServerRows("warranty").Single();
+            var claim = servers.Rows("warranty").Single();
             Assert.Equal(Customer, (Guid)claim["customerid"]);
             Assert.StartsWith("WDC1-", (string)claim["warranty_ref_id"]);
-            var lines = ServerRows("warranty_detail").Select(d => ((string)d["item_name"], (decimal)d["qty"], (Guid)d["warrantyid"])).OrderBy(d => d.Item1);
+            var lines = servers.Rows("warranty_detail").Select(d => ((string)d["item_name"], (decimal)d["qty"], (Guid)d["warrantyid"])).OrderBy(d => d.Item1);
             Assert.Equal(new[] { ("Gadget", 1m, (Guid)claim["warrantyid"]), ("Widget", 1m, (Guid)claim["warrantyid"]) }, lines);
-            Assert.False(Local<Models.Warranty>().Single(w => w.warrantyid == (Guid)claim["warrantyid"]).dirty);
+            Assert.False(AppSession.Local<Models.Warranty>().Single(w => w.warrantyid == (Guid)claim["warrantyid"]).dirty);
 
             var since = DateTime.UtcNow;
             AppSession.Do(host, "tap Sign Print");
@@ -183,7 +175,7 @@ namespace RalriVio.Tests
             Assert.Contains("SwipeView \"2 | Gadget/pcs | G1 | 1\"", host.Screen.Show());
             AppSession.Do(host, "tap Save");
 
-            var order = ServerRows("warehouse_transfer").Single();
+            var order = servers.Rows("warehouse_transfer").Single();
             Assert.Equal(sttype, (string)order["sttype"]);
             Assert.StartsWith("SDC1-", (string)order["stocktransfer_ref_id"]);
             Assert.Equal(Customer, (Guid)order[customerSide]);
@@ -248,8 +240,8 @@ namespace RalriVio.Tests
             Sign(host);
             AppSession.Do(host, "tap Save");
 
-            Assert.True(host.Screen.WaitFor(_ => (bool?)ServerRows("sale_voucher").Single()[flag] == true, AppSession.Wait), ServerRows("sale_voucher").ToJsonString() + AppSession.Why(host, servers));
-            var invoice = ServerRows("sale_voucher").Single();
+            Assert.True(host.Screen.WaitFor(_ => (bool?)servers.Rows("sale_voucher").Single()[flag] == true, AppSession.Wait), string.Join(", ", servers.Rows("sale_voucher")) + AppSession.Why(host, servers));
+            var invoice = servers.Rows("sale_voucher").Single();
             Assert.Equal(1, (int)invoice["scheck"]);
             Assert.Equal(5500m, (decimal)invoice["total"]);
             Assert.Equal(2, invoice["sale_vouchers_details"].AsArray().Count);
@@ -283,8 +275,8 @@ namespace RalriVio.Tests
             Sign(host);
             AppSession.Do(host, "tap Save");
 
-            Assert.True(host.Screen.WaitFor(_ => (int?)ServerRows("warehouse_transfer").Single()["scheck_i"] == 1, AppSession.Wait), ServerRows("warehouse_transfer").ToJsonString() + AppSession.Why(host, servers));
-            var issued = ServerRows("warehouse_transfer").Single();
+            Assert.True(host.Screen.WaitFor(_ => (int?)servers.Rows("warehouse_transfer").Single()["scheck_i"] == 1, AppSession.Wait), string.Join(", ", servers.Rows("warehouse_transfer")) + AppSession.Why(host, servers));
+            var issued = servers.Rows("warehouse_transfer").Single();
             Assert.Equal(AppSession.UserId, (string)issued["scheck_i_by"]);
             Assert.Contains("w/i/" + orderId + ".jpeg", (string)issued["scheck_i_url"]);
             Assert.Equal(new[] { ("Gadget", 1m), ("Widget", 2m) }, issued["detail"].AsArray().Select(d => ((string)d["item_name"], (decimal)d["qty"])).OrderBy(d => d.Item1));
@@ -307,7 +299,7 @@ namespace RalriVio.Tests
                 Assert.StartsWith("== ScanVoucherToDeliverPage", host.Screen.Show());
                 Assert.DoesNotContain("-- popup", host.Screen.Show());
             }
-            Assert.False((bool)ServerRows("sale_voucher").Single()["isdelivered"]);
+            Assert.False((bool)servers.Rows("sale_voucher").Single()["isdelivered"]);
         }
 
         [Fact]
@@ -323,10 +315,10 @@ namespace RalriVio.Tests
             var ref_id = host.Screen.Items.First(i => i.Kind == "Entry" && i.Text.StartsWith("WDC1-")).Text;
             AppSession.Do(host, "tap Save");
 
-            var claim = Local<Models.Warranty>().Single(w => w.warranty_ref_id == ref_id);
+            var claim = AppSession.Local<Models.Warranty>().Single(w => w.warranty_ref_id == ref_id);
             Assert.True(claim.dirty);
             Assert.Equal(Customer, claim.customerid);
-            var lines = Local<Models.WarrantyDetail>().Where(d => d.warrantyid == claim.warrantyid).ToList();
+            var lines = AppSession.Local<Models.WarrantyDetail>().Where(d => d.warrantyid == claim.warrantyid).ToList();
             Assert.Equal(new[] { "Gadget", "Widget" }, lines.Select(d => d.item_name).OrderBy(n => n));
             Assert.All(lines, d => Assert.True(d.dirty));
 

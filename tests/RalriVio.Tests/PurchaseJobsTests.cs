@@ -53,12 +53,6 @@ namespace RalriVio.Tests
             }, replies);
         }
 
-        /// <summary>The rows of a table as the ERP stand-in stored them (its store file).</summary>
-        List<JsonObject> ServerRows(string table)
-        {
-            var store = new DirectoryInfo(Path.GetDirectoryName(servers.Log)).GetFiles("store.json", SearchOption.AllDirectories).OrderBy(f => f.LastWriteTimeUtc).Last();
-            return (JsonNode.Parse(File.ReadAllText(store.FullName))["tables"][table] as JsonArray)?.Select(r => (JsonObject)r).ToList() ?? new List<JsonObject>();
-        }
 
         /// <summary>
         /// Logs in with the items' last purchase prices (and the business's cloud storage on or off), opens a new purchase
@@ -110,7 +104,7 @@ namespace RalriVio.Tests
             Assert.Contains("Nut/pcs | 350 | 1 |  x  | 350 MMK", screen);
             Assert.Contains("Label \"2,750\"", screen);
             Save(host);
-            var saved = ServerRows("purchase_voucher").Single();
+            var saved = servers.Rows("purchase_voucher").Single();
             Assert.Equal("p", (string)saved["invtype"]);
             Assert.Equal(Alpha.ToString(), (string)saved["supplierid"]);
             Assert.StartsWith("PVC1-", (string)saved["voucher_ref_id"]);
@@ -125,7 +119,7 @@ namespace RalriVio.Tests
         {
             using var host = VoucherWithLines(menu, save: true);
             Assert.Contains(prefix, host.Screen.Show());
-            var saved = ServerRows("purchase_voucher").Single();
+            var saved = servers.Rows("purchase_voucher").Single();
             Assert.Equal(invtype, (string)saved["invtype"]);
             Assert.StartsWith(prefix, (string)saved["voucher_ref_id"]);
             Assert.Equal(2750m, (decimal)saved["total"]);
@@ -141,7 +135,7 @@ namespace RalriVio.Tests
             host.Screen.Settle(TimeSpan.FromSeconds(1));
             host.Screen.Tap("MyButton");
             Assert.True(host.Screen.WaitForText("ToolbarItem \"Lock\"", AppSession.Wait), host.Screen.Show());
-            var saved = ServerRows("purchase_voucher").Single();
+            var saved = servers.Rows("purchase_voucher").Single();
             Assert.Equal(2750m, (decimal)saved["total"]);
             Assert.Equal(2750m, saved["purchase_vouchers_cashreceives"].AsArray().Sum(c => (decimal)c["receive"]));
             Assert.Equal(AppSession.AccountId.ToString(), (string)saved["purchase_vouchers_cashreceives"][0]["accid"]);
@@ -160,7 +154,7 @@ namespace RalriVio.Tests
             Assert.True(host.Screen.WaitForText("Nut/pcs | 1,050 | 3 |  x  | 350 MMK", AppSession.Wait), host.Screen.Show());
             Assert.Contains("Label \"3,450\"", host.Screen.Show());
             Save(host);
-            Assert.Equal(3450m, (decimal)ServerRows("purchase_voucher").Single()["total"]);
+            Assert.Equal(3450m, (decimal)servers.Rows("purchase_voucher").Single()["total"]);
         }
 
         [Fact]
@@ -178,8 +172,8 @@ namespace RalriVio.Tests
                 Assert.True(host.Screen.WaitForText("FilePickerFrame", AppSession.Wait), host.Screen.Show());
                 // saved again with its attachment (the page shows Lock before and after)
                 host.Screen.Tap("Save");
-                Assert.True(host.Screen.WaitFor(_ => ServerRows("purchase_voucher").Single()["purchase_attachments"].AsArray().Count > 0, AppSession.Wait), AppSession.Why(host, servers));
-                var attachment = ServerRows("purchase_voucher").Single()["purchase_attachments"].AsArray().Single();
+                Assert.True(host.Screen.WaitFor(_ => servers.Rows("purchase_voucher").Single()["purchase_attachments"].AsArray().Count > 0, AppSession.Wait), AppSession.Why(host, servers));
+                var attachment = servers.Rows("purchase_voucher").Single()["purchase_attachments"].AsArray().Single();
                 Assert.Equal(Path.GetFileName(file), (string)attachment["avalue"]);
                 Assert.Equal("A", (string)attachment["atype"]);
                 var blob = new BlobContainerClient(AzureBlobHelper.BlobStorage.ConnectionString, AzureBlobHelper.BlobStorage.ContainerName).GetBlobClient("APP1/p/p/" + (string)attachment["aid"] + ".pdf");
@@ -206,7 +200,7 @@ namespace RalriVio.Tests
             host.Screen.Tap("scPurchaseVoucherList");
             Assert.True(host.Screen.WaitForText("Label \": 1\"", AppSession.Wait), host.Screen.Show());
             Assert.Contains("2,750", host.Screen.Show());
-            Assert.Empty(ServerRows("purchase_voucher"));
+            Assert.Empty(servers.Rows("purchase_voucher"));
             // the row's popup, then Edit: the voucher opens again on the entry page
             host.Screen.Tap(host.Screen.Items.First(x => x.Text != null && x.Text.Contains("2,750")).Number.ToString());
             Assert.True(host.Screen.WaitForText("MyButton \"Edit\"", AppSession.Wait), host.Screen.Show());
@@ -264,7 +258,7 @@ namespace RalriVio.Tests
             host.Screen.Type("eDescription", "Showed the new price list");
             host.Screen.Tap("Save");
             Assert.True(host.Screen.WaitFor(t => !t.Contains("ToolbarItem \"Save\""), AppSession.Wait), host.Screen.Show());
-            var saved = ServerRows("sale_customer_activity").Single();
+            var saved = servers.Rows("sale_customer_activity").Single();
             Assert.Equal("visit", (string)saved["atype"]);
             Assert.Equal(Mya.ToString(), (string)saved["customerid"]);
             host.Screen.Back();
@@ -292,9 +286,9 @@ namespace RalriVio.Tests
             host.Screen.Tap("Save");
             Assert.True(host.Screen.WaitForText("Paid In Advance : 5,000", AppSession.Wait), host.Screen.Show());
             host.Screen.Tap("Yes");
-            Assert.True(host.Screen.WaitFor(_ => ServerRows("purchase_cash_paid").Count > 0, AppSession.Wait), AppSession.Why(host, servers));
+            Assert.True(host.Screen.WaitFor(_ => servers.Rows("purchase_cash_paid").Count > 0, AppSession.Wait), AppSession.Why(host, servers));
             // a payment with no credit vouchers to settle is kept as an advance ("o")
-            var saved = ServerRows("purchase_cash_paid").Single()["payment"];
+            var saved = servers.Rows("purchase_cash_paid").Single()["payment"];
             Assert.Equal(5000m, (decimal)saved["paid_amount"]);
             Assert.Equal("o", (string)saved["invtype"]);
             Assert.Equal(Alpha.ToString(), (string)saved["supplierid"]);
@@ -316,7 +310,7 @@ namespace RalriVio.Tests
             Assert.True(host.Screen.WaitForText("Bolt/pcs | ", AppSession.Wait), host.Screen.Show());
             host.Screen.Tap("Save");
             host.Screen.Settle(TimeSpan.FromSeconds(4));
-            var saved = ServerRows("purchase_request").Single();
+            var saved = servers.Rows("purchase_request").Single();
             Assert.True(saved.ToJsonString().Contains(Bolt.ToString()), saved.ToJsonString());
             host.Screen.Back();
             Assert.True(host.Screen.WaitForText("PQC1-", AppSession.Wait), host.Screen.Show());
@@ -346,7 +340,7 @@ namespace RalriVio.Tests
             host.Screen.Type(fields[0].Number.ToString(), "C-003");
             host.Screen.Tap("MyButton");
             Assert.True(host.Screen.WaitForText("C-003, Ma Khin", AppSession.Wait), host.Screen.Show());
-            var saved = ServerRows("sale_customer").Single(r => (string)r["customer_ref_id"] == "C-003");
+            var saved = servers.Rows("sale_customer").Single(r => (string)r["customer_ref_id"] == "C-003");
             Assert.Equal("0966666666", (string)saved["mobile"]);
         }
 
@@ -359,7 +353,7 @@ namespace RalriVio.Tests
             host.Screen.Tap("Frame");
             Assert.True(host.Screen.WaitForText("#eType \"Purchase Voucher\"", AppSession.Wait), host.Screen.Show());
             var screen = host.Screen.Show();
-            Assert.Contains((string)ServerRows("purchase_voucher").Single()["voucher_ref_id"], screen);
+            Assert.Contains((string)servers.Rows("purchase_voucher").Single()["voucher_ref_id"], screen);
             Assert.Contains("#eSupName \"S-001, Alpha Trading\"", screen);
         }
 
@@ -384,7 +378,7 @@ namespace RalriVio.Tests
             FillNewSupplier(host, "S-003", "Gamma Tools");
             host.Screen.Tap("MyButton");
             Assert.True(host.Screen.WaitForText("Supplier : S-003, Gamma Tools", AppSession.Wait), host.Screen.Show());
-            var saved = ServerRows("purchase_supplier").Single(r => (string)r["supplier_ref_id"] == "S-003");
+            var saved = servers.Rows("purchase_supplier").Single(r => (string)r["supplier_ref_id"] == "S-003");
             Assert.Equal("Gamma Tools", (string)saved["name"]);
             Assert.Contains(AppSession.BranchId.ToString(), saved["branches"].AsArray().Select(b => (string)b));
         }
@@ -403,7 +397,7 @@ namespace RalriVio.Tests
             Assert.True(host.Screen.WaitForText("Supplier : S-009, Copy Of Alpha", AppSession.Wait), host.Screen.Show());
             var local = Xamarin.Forms.Platform.Android.MainLoop.Invoke(() => DataAccess.PurchaseSupplier.GetByNaturalId("S-009")).Result;
             Assert.True(local.dirty);
-            Assert.DoesNotContain(ServerRows("purchase_supplier"), r => (string)r["supplier_ref_id"] == "S-009");
+            Assert.DoesNotContain(servers.Rows("purchase_supplier"), r => (string)r["supplier_ref_id"] == "S-009");
         }
     }
 }

@@ -41,12 +41,6 @@ namespace RalriVio.Tests
         DeviceHost Login(object replies, object tables = null, params string[] formIds) =>
             AppSession.LoginBehindGate(servers, AppSession.Seed(formIds, tables ?? new Dictionary<string, object> { ["currency"] = Currencies, ["sale_customer"] = Customers }, replies));
 
-        /// <summary>The rows of a table as the ERP stand-in stored them (its store file).</summary>
-        List<JsonObject> ServerRows(string table)
-        {
-            var store = new DirectoryInfo(Path.GetDirectoryName(servers.Log)).GetFiles("store.json", SearchOption.AllDirectories).OrderBy(f => f.LastWriteTimeUtc).Last();
-            return (JsonNode.Parse(File.ReadAllText(store.FullName))["tables"][table] as JsonArray)?.Select(r => (JsonObject)r).ToList() ?? new List<JsonObject>();
-        }
 
         /// <summary>
         /// Sizes the shell and the page on it as a phone's screen does (411 x 731): the pages set their columns in
@@ -451,7 +445,7 @@ namespace RalriVio.Tests
             See(host, "== SaleVoucherEntryPage", "Customer : C002, U Ba", "Description (Qty: 7)", "Label \"250\"");
             AppSession.Do(host, "tap Save", "tap Yes");
             See(host, "ToolbarItem #tbiLock");
-            var saved = ServerRows("sale_voucher").Single(v => (string)v["voucherid"] == order.ToString());
+            var saved = servers.Rows("sale_voucher").Single(v => (string)v["voucherid"] == order.ToString());
             Assert.Equal("s", (string)saved["invtype"]);
             Assert.StartsWith("SVC1-", (string)saved["voucher_ref_id"]);
             Assert.StartsWith("SO-0002, ", (string)saved["oinfo"]);
@@ -593,13 +587,13 @@ namespace RalriVio.Tests
             See(host, "== PurchaseVoucherEntryPage \"PVC1-", "Supplier : S001, Golden Mill", "Rice 50kg/bag | 400 | 4 |  x  | 100 MMK", "Oil 1L/btl | 100 | 5 |  x  | 20 MMK", "Label \"500\"");
             AppSession.Do(host, "tap Save");
             // the invoice takes the order's place: the same voucher id, now a purchase
-            var saved = ServerRows("purchase_voucher").Single(v => (string)v["voucherid"] == order.ToString());
+            var saved = servers.Rows("purchase_voucher").Single(v => (string)v["voucherid"] == order.ToString());
             Assert.Equal("p", (string)saved["invtype"]);
             Assert.StartsWith("PVC1-", (string)saved["voucher_ref_id"]);
             Assert.Equal(500m, (decimal)saved["total"]);
             Assert.Equal(new[] { (Item1.ToString(), 4m, 400m), (Item2.ToString(), 5m, 100m) },
                 saved["purchase_vouchers_details"].AsArray().Select(d => ((string)d["itemid"], (decimal)d["qty"], (decimal)d["lineamount"])).OrderBy(d => d.Item1));
-            Assert.Equal("o", (string)ServerRows("purchase_voucher").Single(v => (string)v["voucher_ref_id"] == "PO-0002")["invtype"]);
+            Assert.Equal("o", (string)servers.Rows("purchase_voucher").Single(v => (string)v["voucher_ref_id"] == "PO-0002")["invtype"]);
         }
 
         [Fact]

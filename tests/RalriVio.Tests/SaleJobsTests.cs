@@ -51,15 +51,7 @@ namespace RalriVio.Tests
             }, new { version = new { App = new { appid = "APP1", bname = "Acme Trading", cloudstorage_use = cloudStorage }, Version = new { app_mobile = 1.0m } } });
         }
 
-        /// <summary>The server stand-in's stored rows of a table (its store file).</summary>
-        JsonArray ServerRows(string table)
-        {
-            var file = new DirectoryInfo(Path.GetDirectoryName(servers.Log)).GetFiles("store.json", SearchOption.AllDirectories).OrderBy(f => f.LastWriteTimeUtc).Last();
-            return JsonNode.Parse(File.ReadAllText(file.FullName))["tables"][table]?.AsArray() ?? new JsonArray();
-        }
 
-        /// <summary>The app's local rows, read on its main thread.</summary>
-        static List<T> Local<T>() where T : new() => MainLoop.Invoke(() => Variables.SQLiteConn.Table<T>().ToListAsync().Result);
 
         /// <summary>The server goes away; the phone's network service notices it (as on a network change; an
         /// On-Premise business, whose probe asks the server itself).</summary>
@@ -100,12 +92,12 @@ namespace RalriVio.Tests
             using var host = OpenVoucherWithTwoLines("Invoice");
             AppSession.Do(host, "tap Save");
 
-            var voucher = ServerRows("sale_voucher").Single().AsObject();
+            var voucher = servers.Rows("sale_voucher").Single().AsObject();
             Assert.Equal("s", (string)voucher["invtype"]);
             Assert.Equal("SVC1-" + DateTime.Now.ToString("yyMMdd") + "00001", (string)voucher["voucher_ref_id"]);
             Assert.Equal(5500m, (decimal)voucher["total"]);
             AssertTwoLines(voucher["sale_vouchers_details"].AsArray().Select(d => ((string)d["item_name"], (decimal)d["qty"], (decimal)d["price"], (decimal)d["lineamount"])));
-            Assert.DoesNotContain(Local<SaleVoucherSync>(), v => v.voucherid == (Guid)voucher["voucherid"]);
+            Assert.DoesNotContain(AppSession.Local<SaleVoucherSync>(), v => v.voucherid == (Guid)voucher["voucherid"]);
         }
 
         [Theory]
@@ -117,7 +109,7 @@ namespace RalriVio.Tests
             using var host = OpenVoucherWithTwoLines(menu);
             AppSession.Do(host, "tap Save");
 
-            var voucher = ServerRows("sale_voucher").Single().AsObject();
+            var voucher = servers.Rows("sale_voucher").Single().AsObject();
             Assert.Equal(invtype, (string)voucher["invtype"]);
             Assert.Equal(remainingStock, (bool)voucher["is_remainingstock"]);
             Assert.StartsWith(prefix + "C1-", (string)voucher["voucher_ref_id"]);
@@ -130,9 +122,9 @@ namespace RalriVio.Tests
             using var host = OpenVoucherWithTwoLines("Invoice");
             AppSession.Do(host, "tap Temporary");
 
-            var parked = Local<SaleVoucherSync>().Single(v => v.invtype == "t");
+            var parked = AppSession.Local<SaleVoucherSync>().Single(v => v.invtype == "t");
             Assert.Equal(5500m, parked.total);
-            Assert.Empty(ServerRows("sale_voucher"));
+            Assert.Empty(servers.Rows("sale_voucher"));
         }
 
         [Fact]
@@ -140,13 +132,13 @@ namespace RalriVio.Tests
         {
             using var host = OpenVoucherWithTwoLines("Invoice", "On-Premise");
             GoOffline();
-            var before = Local<SaleVoucherSync>().Select(v => v.voucherid).ToList();
+            var before = AppSession.Local<SaleVoucherSync>().Select(v => v.voucherid).ToList();
             AppSession.Do(host, "tap Save");
 
-            var voucher = Local<SaleVoucherSync>().Single(v => !before.Contains(v.voucherid));
+            var voucher = AppSession.Local<SaleVoucherSync>().Single(v => !before.Contains(v.voucherid));
             Assert.True(voucher.dirty);
             Assert.Equal(5500m, voucher.total);
-            AssertTwoLines(Local<Models.SaleVoucherDetail>().Where(d => d.voucherid == voucher.voucherid).Select(d => (d.item_name, d.qty, d.price, d.lineamount)));
+            AssertTwoLines(AppSession.Local<Models.SaleVoucherDetail>().Where(d => d.voucherid == voucher.voucherid).Select(d => (d.item_name, d.qty, d.price, d.lineamount)));
 
             // J47: the local invoice list shows it
             AppSession.Do(host, "tap Menu", "tap Invoice List", "tap Sale");
@@ -190,8 +182,8 @@ namespace RalriVio.Tests
             Assert.True(host.Screen.WaitFor(_ => Directory.Exists(printed) && Directory.GetFiles(printed, "*.pdf").Length > 0, AppSession.Wait), host.Screen.Show());
             AssertVoucherText(PdfText(Directory.GetFiles(printed, "*.pdf").OrderBy(File.GetLastWriteTimeUtc).Last()));
 
-            Assert.True(host.Screen.WaitFor(_ => (bool?)ServerRows("sale_voucher").Single()["lock"] == true, AppSession.Wait), host.Screen.Show());
-            var voucher = ServerRows("sale_voucher").Single();
+            Assert.True(host.Screen.WaitFor(_ => (bool?)servers.Rows("sale_voucher").Single()["lock"] == true, AppSession.Wait), host.Screen.Show());
+            var voucher = servers.Rows("sale_voucher").Single();
             Assert.Equal(1, (int)voucher["printed_count"]);
             var blob = new BlobContainerClient(AzureBlobHelper.BlobStorage.ConnectionString, AzureBlobHelper.BlobStorage.ContainerName)
                 .GetBlobs().Single(b => b.Name.EndsWith("v/" + (string)voucher["voucherid"] + ".pdf"));
@@ -207,7 +199,7 @@ namespace RalriVio.Tests
             AppSession.Do(host, "tap Payment", "tap Full Payment");
             AppSession.Do(host, "tap Save");
 
-            var voucher = ServerRows("sale_voucher").Single();
+            var voucher = servers.Rows("sale_voucher").Single();
             var receipt = voucher["sale_vouchers_cashreceives"].AsArray().Single();
             Assert.Equal(5500m, (decimal)receipt["receive"]);
             Assert.Equal(5500m, (decimal)voucher["total"]);
@@ -223,7 +215,7 @@ namespace RalriVio.Tests
             Assert.Contains("\"5,390\"", host.Screen.Show());
             AppSession.Do(host, "tap Save");
 
-            var voucher = ServerRows("sale_voucher").Single();
+            var voucher = servers.Rows("sale_voucher").Single();
             Assert.Equal(110m, (decimal)voucher["discount_amount"]);
             Assert.Equal(5390m, (decimal)voucher["total"]);
         }
@@ -270,7 +262,7 @@ namespace RalriVio.Tests
             // more than the 5,000 the two invoices still owe is refused
             AppSession.Do(host, $"type {ReceiveEntry(host).Number} 6000", "tap Save");
             Assert.Contains(AppResources.CreditReceiveWarning, host.Screen.Show());
-            Assert.Empty(ServerRows("sale_cash_receive"));
+            Assert.Empty(servers.Rows("sale_cash_receive"));
             AppSession.Do(host, "tap Error Dialog Ok", $"type {ReceiveEntry(host).Number} 2500");
             // the older invoice is paid off, the rest goes to the next one: discount | payment | balance
             var screen = host.Screen.Show();
@@ -281,7 +273,7 @@ namespace RalriVio.Tests
             Assert.Contains("Payment : 2,500⏎Number Of Vouchers : 2", host.Screen.Show());
             AppSession.Do(host, "tap Yes");
 
-            var saved = ServerRows("sale_cash_receive").Single();
+            var saved = servers.Rows("sale_cash_receive").Single();
             var receipt = saved["payments"].AsArray().Single();
             Assert.Equal(2500m, (decimal)receipt["receive_amount"]);
             Assert.Equal("s", (string)receipt["invtype"]);
@@ -327,10 +319,10 @@ namespace RalriVio.Tests
             Assert.Contains("\"Gadget/pcs | Order Qty: 3 | 1 | 4 | 3\"", host.Screen.Show());
             // "No" to the question leaves the order as it was
             AppSession.Do(host, "tap Yes", "tap No");
-            Assert.Equal(0, (int)ServerRows("sale_voucher").Single(o => (Guid)o["voucherid"] == Order1)["scheck"]);
+            Assert.Equal(0, (int)servers.Rows("sale_voucher").Single(o => (Guid)o["voucherid"] == Order1)["scheck"]);
             AppSession.Do(host, "tap Yes", "tap Yes");
 
-            var orders = ServerRows("sale_voucher");
+            var orders = servers.Rows("sale_voucher");
             var confirmed = orders.Single(o => (Guid)o["voucherid"] == Order1);
             Assert.Equal(1, (int)confirmed["scheck"]);
             Assert.Equal(10500m, (decimal)confirmed["total"]);
@@ -358,7 +350,7 @@ namespace RalriVio.Tests
             Assert.Contains("Label \"7,000\"", host.Screen.Show());
             AppSession.Do(host, "tap Save");
 
-            var voucher = ServerRows("sale_voucher").Single();
+            var voucher = servers.Rows("sale_voucher").Single();
             Assert.Equal(7000m, (decimal)voucher["total"]);
             Assert.Equal(new[] { ("Gadget", 1m, 2500m), ("Widget", 3m, 4500m) }, voucher["sale_vouchers_details"].AsArray()
                 .Select(d => ((string)d["item_name"], (decimal)d["qty"], (decimal)d["lineamount"])).OrderBy(l => l.Item1).ToArray());
@@ -400,7 +392,7 @@ namespace RalriVio.Tests
                 File.Delete(photo);
             }
 
-            var url = (string)ServerRows("sale_voucher").Single()["url_attach"];
+            var url = (string)servers.Rows("sale_voucher").Single()["url_attach"];
             Assert.Matches("/APP1/i/i/[0-9a-f-]{36}\\.jpeg$", url);
             // the page shows the photo from its address in the blob store, with edit and delete
             var frame = host.Screen.Items.Single(i => i.Kind == "AttachFrame");
@@ -429,7 +421,7 @@ namespace RalriVio.Tests
                     AppSession.Do(host, "back");
                 }
 
-                var kept = Local<SaleCashReceive>().OrderBy(r => r.cash_receive_ref_id).ToList();
+                var kept = AppSession.Local<SaleCashReceive>().OrderBy(r => r.cash_receive_ref_id).ToList();
                 Assert.Equal(new[] { 2000m, 500m }, kept.Select(r => r.receive_amount));
                 Assert.All(kept, r => Assert.Equal(("o", true, AppSession.AccountId, (Guid?)Customer), (r.invtype, r.dirty, r.accid.Value, r.customerid)));
                 var screen = host.Screen.Show();
@@ -445,7 +437,7 @@ namespace RalriVio.Tests
             finally
             {
                 // unsynced receipts would keep the next test's login from choosing its business
-                foreach (var receipt in Local<SaleCashReceive>())
+                foreach (var receipt in AppSession.Local<SaleCashReceive>())
                     MainLoop.Invoke(() => RalriVio.DataAccess.SaleCashReceive.DeleteAsync(receipt.cash_receive_id)).Wait();
             }
         }
@@ -466,7 +458,7 @@ namespace RalriVio.Tests
             Assert.Contains("Payment : 7,000⏎Do you want to save data?", host.Screen.Show());
             AppSession.Do(host, "tap Yes");
 
-            var saved = ServerRows("sale_cash_receive").Single();
+            var saved = servers.Rows("sale_cash_receive").Single();
             var receipt = saved["payments"].AsArray().Single();
             Assert.Equal(("t", 7000m, Customer), ((string)receipt["invtype"], (decimal)receipt["receive_amount"], (Guid)receipt["customerid"]));
             Assert.StartsWith("OTC1-", (string)receipt["cash_receive_ref_id"]);
@@ -485,7 +477,7 @@ namespace RalriVio.Tests
             // no phone: refused
             AppSession.Do(host, "type veMobile ", "tap Save");
             Assert.Contains("Please fill mobile.", host.Screen.Show());
-            Assert.Empty(ServerRows("sale_cash_receive"));
+            Assert.Empty(servers.Rows("sale_cash_receive"));
             AppSession.Do(host, "type veMobile 0922222222");
             foreach (var invoice in new[] { "SVC1-0001", "SVC1-0002" })
                 AppSession.Do(host, "tap " + host.Screen.Items.First(i => i.Kind == "CheckBox" && i.Number > host.Screen.Items.First(l => l.Text == invoice).Number).Number);
@@ -497,7 +489,7 @@ namespace RalriVio.Tests
             Assert.Contains("Label \"0922222222\"", screen);
             Assert.Contains("Label \"5,000 MMK\"", screen);
             Assert.Contains("Label \"SVC1-0001, SVC1-0002\"", screen);
-            var receipt = ServerRows("sale_cash_receive").Single();
+            var receipt = servers.Rows("sale_cash_receive").Single();
             Assert.Equal((5000m, "AYAPAY", "o", Customer), ((decimal)receipt["receive_amount"], (string)receipt["paytype"], (string)receipt["invtype"], (Guid)receipt["customerid"]));
 
             // the ERP server tells the branch's phones that the claim was paid

@@ -67,7 +67,7 @@ namespace RalriVio.Tests
             AppSession.Do(host, "tap Menu", "tap Stock Adjustment", "tap Add", "tap slItemGesture", "tap Soap/pcs | S-01", "type 15 -3", "tap Save");
             Assert.True(host.Screen.WaitForText("ToolbarItem \"Lock\"", AppSession.Wait), AppSession.Why(host, servers));
 
-            var row = Assert.Single(ServerRows("stock_adjustment"));
+            var row = Assert.Single(servers.Rows("stock_adjustment"));
             Assert.Equal(Soap.ToString(), (string)row["itemid"]);
             Assert.Equal(-3m, (decimal)row["qty"]);
             Assert.Equal(AppSession.WarehouseId.ToString(), (string)row["warehouseid"]);
@@ -76,13 +76,6 @@ namespace RalriVio.Tests
             Assert.True(host.Screen.WaitForText("CollectionView item \"" + (string)row["stock_adjust_ref_id"], AppSession.Wait), host.Screen.Show());
         }
 
-        /// <summary>The rows the ERP stand-in holds in a table (its store file, written after each write).</summary>
-        System.Collections.Generic.List<System.Text.Json.Nodes.JsonObject> ServerRows(string table)
-        {
-            var store = new DirectoryInfo(Path.GetDirectoryName(servers.Log)).GetFiles("store.json", SearchOption.AllDirectories).OrderBy(f => f.LastWriteTimeUtc).Last();
-            var root = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(store.FullName));
-            return root["tables"]?[table]?.AsArray().Select(r => r.AsObject()).ToList() ?? new System.Collections.Generic.List<System.Text.Json.Nodes.JsonObject>();
-        }
 
         /// <summary>The phone loses (or gets back) its way to the ERP server: the app's requests go to a closed port.</summary>
         static void ServerReachable(bool reachable)
@@ -116,7 +109,7 @@ namespace RalriVio.Tests
             AppSession.Do(host, "tap Menu", "tap Stock Adjustment", "tap Add", "tap slItemGesture", "tap Rice/bag | R-01", "type 15 4", "tap Save");
             Assert.True(host.Screen.WaitForText("ToolbarItem \"Lock\"", AppSession.Wait), host.Screen.Show());
             ServerReachable(true);
-            Assert.Empty(ServerRows("stock_adjustment"));
+            Assert.Empty(servers.Rows("stock_adjustment"));
             // meanwhile the office adds an item on the server
             ServerSave("item/Save", new { itemid = Guid.NewGuid(), item_name = "Tea", item_code = "T-01", unit = "box", branchid = AppSession.BranchId });
 
@@ -129,7 +122,7 @@ namespace RalriVio.Tests
             AppSession.Do(host, "tap Close");
             Assert.True(host.Screen.WaitFor(s => !s.Contains("-- popup DataSyncPage"), AppSession.Wait), host.Screen.Show());
 
-            var row = Assert.Single(ServerRows("stock_adjustment"));
+            var row = Assert.Single(servers.Rows("stock_adjustment"));
             Assert.Equal(Rice.ToString(), (string)row["itemid"]);
             Assert.Equal(4m, (decimal)row["qty"]);
             // the reloaded items offer the new one
@@ -266,9 +259,9 @@ namespace RalriVio.Tests
             AppSession.Do(host, "tap Menu", "tap Expense", "tap Add");
             Assert.True(host.Screen.WaitForText("\"6101 - Bus fares\"", AppSession.Wait), AppSession.Why(host, servers));
             AppSession.Do(host, "type 19 2500", "type meDescription Taxi to market", "tap Save");
-            Assert.True(host.Screen.WaitFor(s => ServerRows("expense").Count == 1, AppSession.Wait), AppSession.Why(host, servers));
+            Assert.True(host.Screen.WaitFor(s => servers.Rows("expense").Count == 1, AppSession.Wait), AppSession.Why(host, servers));
 
-            var row = ServerRows("expense").Single();
+            var row = servers.Rows("expense").Single();
             Assert.Equal(2500m, (decimal)row["payment"]);
             Assert.Equal(Fares.ToString(), (string)row["expensesubid"]);
             Assert.Equal("EX-CP", (string)row["journaltype"]);
@@ -282,9 +275,9 @@ namespace RalriVio.Tests
             AppSession.Do(host, "tap Menu", "tap Other Income", "tap Add");
             Assert.True(host.Screen.WaitForText("\"4101 - Agent fees\"", AppSession.Wait), AppSession.Why(host, servers));
             AppSession.Do(host, "type 19 8000", "tap Save");
-            Assert.True(host.Screen.WaitFor(s => ServerRows("expense").Count == 1, AppSession.Wait), AppSession.Why(host, servers));
+            Assert.True(host.Screen.WaitFor(s => servers.Rows("expense").Count == 1, AppSession.Wait), AppSession.Why(host, servers));
 
-            var row = ServerRows("expense").Single();
+            var row = servers.Rows("expense").Single();
             Assert.Equal(Fees.ToString(), (string)row["expensesubid"]);
             Assert.Equal("OI-CR", (string)row["journaltype"]);
             AppSession.Do(host, "back");
@@ -303,9 +296,9 @@ namespace RalriVio.Tests
             using var host = AppSession.LoginBehindGate(servers, seed.ToJsonString());
             AppSession.Do(host, "tap Menu", "tap Account Transfer", "tap Add", "tap ppAccount");
             AppSession.Do(host, "tap Bank", "type 13 To the bank", "type 15 50000", "tap Save");
-            Assert.True(host.Screen.WaitFor(s => ServerRows("account_transfer").Count == 1, AppSession.Wait), AppSession.Why(host, servers));
+            Assert.True(host.Screen.WaitFor(s => servers.Rows("account_transfer").Count == 1, AppSession.Wait), AppSession.Why(host, servers));
 
-            var row = ServerRows("account_transfer").Single();
+            var row = servers.Rows("account_transfer").Single();
             Assert.Equal(AppSession.AccountId.ToString(), (string)row["from_accid"]);
             Assert.Equal(Bank.ToString(), (string)row["to_accid"]);
             Assert.Equal(50000m, Math.Max((decimal)row["out_amount"], (decimal)row["in_amount"]));
@@ -317,9 +310,9 @@ namespace RalriVio.Tests
         {
             using var host = AppSession.LoginBehindGate(servers, AppSession.Seed(new[] { "TaskList" }));
             AppSession.Do(host, "tap Menu", "tap Task", "tap Add", "type veDescription Deliver the samples", "tap ppUser", "tap User One", "tap Save");
-            Assert.True(host.Screen.WaitFor(s => ServerRows("task").Count == 1, AppSession.Wait), AppSession.Why(host, servers));
+            Assert.True(host.Screen.WaitFor(s => servers.Rows("task").Count == 1, AppSession.Wait), AppSession.Why(host, servers));
 
-            var row = ServerRows("task").Single();
+            var row = servers.Rows("task").Single();
             Assert.Equal("Deliver the samples", (string)row["description"]);
             Assert.Equal(AppSession.UserId, (string)row["assign_userid"]);
             Assert.Contains("#eManualId \"" + (string)row["manualid"] + "\"", host.Screen.Show());
@@ -337,7 +330,7 @@ namespace RalriVio.Tests
             AppSession.Do(host, "tap Menu", "tap Expense", "tap Add", "type 19 1200", "tap Save");
             Assert.True(host.Screen.WaitForText("ToolbarItem \"Lock\"", AppSession.Wait), host.Screen.Show());
             ServerReachable(true);
-            Assert.Empty(ServerRows("expense"));
+            Assert.Empty(servers.Rows("expense"));
 
             // logout is held back by the unsynced expense and offers the offline data hub
             AppSession.Do(host, "back", "tap Menu", "tap Logout");
@@ -347,7 +340,7 @@ namespace RalriVio.Tests
             AppSession.Do(host, "tap fSync");
             Assert.True(host.Screen.WaitForText("MyButton \"Close\"", AppSession.Wait), AppSession.Why(host, servers));
 
-            var row = Assert.Single(ServerRows("expense"));
+            var row = Assert.Single(servers.Rows("expense"));
             Assert.Equal(1200m, (decimal)row["payment"]);
             Assert.Equal(Fares.ToString(), (string)row["expensesubid"]);
         }
@@ -472,7 +465,7 @@ namespace RalriVio.Tests
             AppSession.Do(host, "answer Go To Offline Data", "tap fSync");
             Assert.True(host.Screen.WaitForText("MyButton \"Close\"", AppSession.Wait), AppSession.Why(host, servers));
             AppSession.Do(host, "tap Close");
-            Assert.Single(ServerRows("expense"));
+            Assert.Single(servers.Rows("expense"));
         }
 
         static readonly Guid Customer = Guid.Parse("22222222-0000-0000-0000-000000000070"), OtherCustomer = Guid.Parse("22222222-0000-0000-0000-000000000071");
@@ -495,8 +488,8 @@ namespace RalriVio.Tests
             AppSession.Do(host, "tap Menu", "tap Invoice", "tap Daw Mya");
             Assert.True(host.Screen.WaitForText("Customer : C-001, Daw Mya", AppSession.Wait), AppSession.Why(host, servers));
             AppSession.Do(host, "tap Soap/pcs | S-01 | 1,500 MMK", "tap Save");
-            Assert.True(host.Screen.WaitFor(s => ServerRows("sale_voucher").Count == 1, AppSession.Wait), AppSession.Why(host, servers));
-            var voucher = ServerRows("sale_voucher").Single();
+            Assert.True(host.Screen.WaitFor(s => servers.Rows("sale_voucher").Count == 1, AppSession.Wait), AppSession.Why(host, servers));
+            var voucher = servers.Rows("sale_voucher").Single();
 
             // the invoice's task tab offers the customer's open tasks; the two are linked one after the other
             AppSession.Do(host, "tap slTabTask");
@@ -509,7 +502,7 @@ namespace RalriVio.Tests
                 AppSession.Do(host, "tap " + text);
                 Assert.True(host.Screen.WaitFor(s => !s.Contains("Choose Task"), AppSession.Wait), AppSession.Why(host, servers));
             }
-            var linked = ServerRows("task").Where(t => (string)t["ref_id"] == (string)voucher["voucherid"]).ToList();
+            var linked = servers.Rows("task").Where(t => (string)t["ref_id"] == (string)voucher["voucherid"]).ToList();
             Assert.Equal(new[] { "Fit the shelves", "Measure the shop" }, linked.Select(t => (string)t["description"]).OrderBy(d => d));
             Assert.All(linked, t => Assert.Equal("A", (string)t["ref_type"]));
             Assert.All(linked, t => Assert.Equal(Customer.ToString(), (string)t["customerid"]));

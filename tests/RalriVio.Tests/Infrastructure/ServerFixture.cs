@@ -6,10 +6,13 @@
 // one on the product's own port 7300, so that the address a user types in BusinessEntry is the plain IP
 // (BusinessAddress) that the app turns into https://<address>:7300.
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text.Json.Nodes;
 using System.Threading;
 
 namespace RalriVio.Tests.Infrastructure
@@ -67,6 +70,13 @@ namespace RalriVio.Tests.Infrastructure
             servers.OutputDataReceived += (s, e) => { if (e.Data?.StartsWith("Servers ready") == true) ready.Set(); if (e.Data != null) lock (log) File.AppendAllText(Log, e.Data + "\n"); };
             servers.BeginOutputReadLine();
             if (!ready.Wait(TimeSpan.FromSeconds(60))) throw new InvalidOperationException("the server stand-ins did not start: " + dll);
+        }
+
+        /// <summary>The rows the ERP stand-in holds in a table now (its store file, written after each write).</summary>
+        public List<JsonObject> Rows(string table)
+        {
+            var store = new DirectoryInfo(work).GetFiles("store.json", SearchOption.AllDirectories).OrderBy(f => f.LastWriteTimeUtc).Last();
+            return (JsonNode.Parse(File.ReadAllText(store.FullName))["tables"][table] as JsonArray)?.Select(r => (JsonObject)r).ToList() ?? new List<JsonObject>();
         }
 
         /// <summary>Stops the servers (the app then finds its server unreachable, as offline); Start brings them back.</summary>
