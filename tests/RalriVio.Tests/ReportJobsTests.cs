@@ -144,6 +144,13 @@ namespace RalriVio.Tests
         [Fact]
         public void J16_CustomerDashboardShowsTheCustomersFigures()
         {
+            // a branch with no customers yet: a tile tapped with no customer chosen says so
+            using (var none = Login(CustomerDashboard(), new Dictionary<string, object>(), "CustomerToolStripMenuItem"))
+            {
+                Menu(none, "Customer Dashboard");
+                AppSession.Do(none, "tap Credit Sale Voucher");
+                See(none, "No Customer Selected");
+            }
             using var host = Login(CustomerDashboard(), null, "CustomerToolStripMenuItem");
             Menu(host, "Customer Dashboard");
             See(host, "== SaleCustomerDashboardPage", "Balance | 1,110", "Credit Sale Voucher | 2 | 140");
@@ -412,7 +419,7 @@ namespace RalriVio.Tests
         [Fact]
         public void J18_CustomersSaleOrdersAndConvertingOneToAnInvoice()
         {
-            var order = Guid.NewGuid();
+            Guid order = Guid.NewGuid(), part = Guid.NewGuid();
             var tables = Stock();
             tables["sale_customer"] = new object[] { new { customerid = Cust2, customer_ref_id = "C002", name = "U Ba", allowcredit = true, creditlimit_amount = 100000m, branches = new[] { AppSession.BranchId } } };
             tables["sale_voucher"] = new object[]
@@ -427,13 +434,23 @@ namespace RalriVio.Tests
                         new { voucherid = order, detailno = 1, itemid = Item1, item_name = "Rice 50kg", qty = 2m, price = 100m, lineamount = 200m, warehouseid = AppSession.WarehouseId },
                         new { voucherid = order, detailno = 2, itemid = Item2, item_name = "Oil 1L", qty = 5m, price = 10m, lineamount = 50m, warehouseid = AppSession.WarehouseId }
                     }
+                },
+                new
+                {
+                    voucherid = part, voucher_ref_id = "SO-0003", invtype = "o", customerid = Cust2, currid = "MMK", curr_rate = 1m, warehouseid = AppSession.WarehouseId, total_lineamount = 320m,
+                    total = 320m, total_balance = 320m, invdate = DateTime.Now.AddDays(-1), branchid = AppSession.BranchId, dirtyat = DateTime.Now.AddDays(-1),
+                    sale_vouchers_details = new object[]
+                    {
+                        new { voucherid = part, detailno = 1, itemid = Item1, item_name = "Rice 50kg", barcode = "885001", qty = 3m, price = 100m, lineamount = 300m, warehouseid = AppSession.WarehouseId },
+                        new { voucherid = part, detailno = 2, itemid = Item2, item_name = "Oil 1L", qty = 2m, price = 10m, lineamount = 20m, warehouseid = AppSession.WarehouseId }
+                    }
                 }
             };
             using var host = Login(CustomerDashboard(), tables, "CustomerToolStripMenuItem", "MnuSaleToolStripMenuItem", "MnuSaleOrderToolStripMenuItem");
             Menu(host, "Customer Dashboard");
             AppSession.Do(host, "tap Saler Order");
             LayOut(host);
-            See(host, "== SaleCustomerDashboardDetailPage \"Saler Order\"", "SO-0001", "SO-0002", "group footer \"650\"");
+            See(host, "== SaleCustomerDashboardDetailPage \"Saler Order\"", "SO-0001", "SO-0002", "SO-0003", "group footer \"970\"");
             // an order older than its validity days is not converted
             AppSession.Do(host, "tap SO-0001");
             See(host, "Convert To Sale Voucher");
@@ -451,6 +468,19 @@ namespace RalriVio.Tests
             Assert.StartsWith("SO-0002, ", (string)saved["oinfo"]);
             Assert.Equal(250m, (decimal)saved["total"]);
             Assert.Equal(new[] { (Item1.ToString(), 2m, 200m), (Item2.ToString(), 5m, 50m) },
+                saved["sale_vouchers_details"].AsArray().Select(d => ((string)d["itemid"], (decimal)d["qty"], (decimal)d["lineamount"])).OrderBy(d => d.Item1));
+
+            // another, partly: the quantity typed on a line's row becomes the invoice line's quantity
+            AppSession.Do(host, "back", "tap SO-0003", "tap Convert To Sale Voucher", "tap Sale Voucher", "tap Yes", "tap No");
+            See(host, "item \"Rice 50kg | 885001 | 3.0 | 3.0\"", "item \"Oil 1L | 2.0 | 2.0\"");
+            AppSession.Do(host, "type " + host.Screen.Items.First(i => i.Kind == "Entry" && !i.Covered).Number + " 1", "tap Save");
+            See(host, "== SaleVoucherEntryPage", "Description (Qty: 3)", "Label \"120\"");
+            Assert.DoesNotContain("-- popup", host.Screen.Show());
+            AppSession.Do(host, "tap Save", "tap Yes");
+            See(host, "ToolbarItem #tbiLock");
+            saved = servers.Rows("sale_voucher").Single(v => (string)v["voucherid"] == part.ToString());
+            Assert.Equal(120m, (decimal)saved["total"]);
+            Assert.Equal(new[] { (Item1.ToString(), 1m, 100m), (Item2.ToString(), 2m, 20m) },
                 saved["sale_vouchers_details"].AsArray().Select(d => ((string)d["itemid"], (decimal)d["qty"], (decimal)d["lineamount"])).OrderBy(d => d.Item1));
         }
 

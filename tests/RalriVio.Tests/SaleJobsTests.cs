@@ -195,8 +195,15 @@ namespace RalriVio.Tests
         [Fact]
         public void FullPaymentIsSavedWithTheInvoice()
         {
-            using var host = OpenVoucherWithTwoLines("Invoice");
-            AppSession.Do(host, "tap Payment", "tap Full Payment");
+            // the business uses SmartPay (J44), and the server asks the phone to sync: the sync brings it down
+            var seed = With(SaleSeed(), new { smart_pay = new[] { new { rowid = Guid.NewGuid(), payname = "MSP" } } },
+                new Dictionary<string, object> { ["program_option/GetPleaseSync"] = DateTime.Now.AddDays(1) });
+            using var host = AppSession.LoginBehindGate(servers, seed);
+            AppSession.Do(host, "tap Menu", "tap Invoice", "tap Go To Offline Data");
+            Assert.True(host.Screen.WaitForText("MyButton \"Close\"", AppSession.Wait), AppSession.Why(host, servers));
+            AppSession.Do(host, "tap Close", "tap Daw Mya", "tap Widget/pcs | W1 | 1,500 MMK", "tap Widget/pcs | W1 | 1,500 MMK", "tap Gadget/pcs | G1 | 2,500 MMK", "tap Payment");
+            Assert.True(host.Screen.WaitForText("MyButton \"Smart Pay\"", AppSession.Wait), host.Screen.Show());
+            AppSession.Do(host, "tap Full Payment");
             AppSession.Do(host, "tap Save");
 
             var voucher = servers.Rows("sale_voucher").Single();
@@ -209,15 +216,22 @@ namespace RalriVio.Tests
         public void VoucherDiscountLowersTheTotalShownAndSaved()
         {
             using var host = OpenVoucherWithTwoLines("Invoice");
-            // the percent steps with its + button (a typed percent is not taken: the entry's binding is one-way)
-            AppSession.Do(host, "tap 0 | Discount", "tap +", "tap +", "tap Continue");
+            // the popup's entries: the amount, then the percent
+            string Entry(int n) => "type " + host.Screen.Items.Where(i => i.Kind == "NumericEntry" && !i.Covered).ElementAt(n).Number;
+            // an amount typed
+            AppSession.Do(host, "tap 0 | Discount");
+            AppSession.Do(host, Entry(0) + " 110", "tap Continue");
             Assert.Contains("\"110 | Discount\"", host.Screen.Show());
             Assert.Contains("\"5,390\"", host.Screen.Show());
+            // a percent typed, and one step of its + button
+            AppSession.Do(host, "tap 110 | Discount");
+            AppSession.Do(host, Entry(1) + " 3", "tap +", "tap Continue");
+            Assert.Contains("\"220 | Discount\"", host.Screen.Show());
             AppSession.Do(host, "tap Save");
 
             var voucher = servers.Rows("sale_voucher").Single();
-            Assert.Equal(110m, (decimal)voucher["discount_amount"]);
-            Assert.Equal(5390m, (decimal)voucher["total"]);
+            Assert.Equal(220m, (decimal)voucher["discount_amount"]);
+            Assert.Equal(5280m, (decimal)voucher["total"]);
         }
 
         /// <summary>A seed with more tables and route replies added.</summary>

@@ -45,10 +45,22 @@ namespace RalriVio.Tests
         [Fact]
         public void J80_J81_ItemListShowsPricesFiltersAndOpensDetails()
         {
-            using var host = AppSession.LoginBehindGate(servers, AppSession.Seed(new[] { "cmdItems" }, Catalogue()));
+            // Rice in the item group Grains
+            var tables = System.Text.Json.JsonSerializer.SerializeToNode(Catalogue());
+            var grains = Guid.NewGuid();
+            tables["item"][1]["groupid"] = grains.ToString();
+            tables["item_group"] = System.Text.Json.JsonSerializer.SerializeToNode(new[] { new { groupid = grains, group_name = "Grains", branchid = AppSession.BranchId } });
+            using var host = AppSession.LoginBehindGate(servers, AppSession.Seed(new[] { "cmdItems" }, tables));
             AppSession.Do(host, "tap Menu", "tap Item List");
             Assert.True(host.Screen.WaitForText("Soap/pcs | 1,500 MMK", AppSession.Wait), AppSession.Why(host, servers));
             Assert.Contains("Rice/bag | 42,000 MMK", host.Screen.Show());
+
+            // the group filter, then all groups again
+            AppSession.Do(host, "tap pmpGroup", "tap Grains");
+            Assert.True(host.Screen.WaitFor(s => !s.Contains("Soap/pcs"), AppSession.Wait), host.Screen.Show());
+            Assert.Contains("Rice/bag | 42,000 MMK", host.Screen.Show());
+            AppSession.Do(host, "tap pmpGroup", "tap - All -");
+            Assert.True(host.Screen.WaitForText("Soap/pcs | 1,500 MMK", AppSession.Wait), host.Screen.Show());
 
             AppSession.Do(host, "type sbSearch ri");
             Assert.True(host.Screen.WaitFor(s => !s.Contains("Soap/pcs"), AppSession.Wait), host.Screen.Show());

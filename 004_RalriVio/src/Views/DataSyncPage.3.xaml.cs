@@ -234,6 +234,8 @@ namespace RalriVio.Views
             failed |= !await Download<option_value, OptionValue>(fOptionVaue, () => APIAccess.option_value.GetAsync(), DataAccess.OptionValue.InsertAsync, DataManager.Option_Values);
             failed |= !await Download<tag, Tag>(fTags, () => APIAccess.tag.Get(), DataAccess.Tag.InsertAsync, DataManager.Tags);
             failed |= !await Download<offday, OffDay>(fOffDay, () => APIAccess.offday.GetAsync(), DataAccess.OffDay.InsertAsync, DataManager.OffDays);
+            // the SmartPay settings that PaymentDetailPage offers; the page has no row of its own for them
+            failed |= !await Download<smart_pay, SmartPay>(new SyncFrame(), () => APIAccess.smart_pay.Get(), DataAccess.SmartPay.InsertAsync, new List<SmartPay>());
 
             // the customers' own item discounts ("fixed discounts")
             fFixedDiscount.Status = Status.Running;

@@ -106,9 +106,9 @@ namespace RalriVio.Views
 
         private async void CreditSaleVoucher_Tapped(object sender, EventArgs e)
         {
-            // CustomerDashboardData is read before the customer null check, so these counts must
-            // be loaded even before a customer is chosen; a zero count makes the tap do nothing.
-            if (IsNavigating || viewModel.CustomerDashboardData.credit_sale_count < 1) return;
+            // With no customer chosen there are no counts yet, and the customer check below says
+            // so; a zero count makes the tap do nothing.
+            if (IsNavigating || viewModel.CustomerDashboardData?.credit_sale_count < 1) return;
 
             if (viewModel.SelectedCustomer == null)
             {
@@ -125,7 +125,7 @@ namespace RalriVio.Views
 
         private async void CreditSaleReturnVoucher_Tapped(object sender, EventArgs e)
         {
-            if (IsNavigating || viewModel.CustomerDashboardData.credit_sale_return_count < 1) return;
+            if (IsNavigating || viewModel.CustomerDashboardData?.credit_sale_return_count < 1) return;
 
             if (viewModel.SelectedCustomer == null)
             {
@@ -142,7 +142,7 @@ namespace RalriVio.Views
 
         private async void OverdueSaleVoucher_Tapped(object sender, EventArgs e)
         {
-            if (IsNavigating || viewModel.CustomerDashboardData.sale_overdue_count < 1) return;
+            if (IsNavigating || viewModel.CustomerDashboardData?.sale_overdue_count < 1) return;
 
             if (viewModel.SelectedCustomer == null)
             {
@@ -159,7 +159,7 @@ namespace RalriVio.Views
 
         private async void CreditSaleOrderVoucher_Tapped(object sender, EventArgs e)
         {
-            if (IsNavigating || viewModel.CustomerDashboardData.sale_order_count < 1) return;
+            if (IsNavigating || viewModel.CustomerDashboardData?.sale_order_count < 1) return;
 
             if (viewModel.SelectedCustomer == null)
             {
@@ -176,7 +176,7 @@ namespace RalriVio.Views
 
         private async void CreditNote_Tapped(object sender, EventArgs e)
         {
-            if (IsNavigating || viewModel.CustomerDashboardData.credit_note_count < 1) return;
+            if (IsNavigating || viewModel.CustomerDashboardData?.credit_note_count < 1) return;
 
             if (viewModel.SelectedCustomer == null)
             {

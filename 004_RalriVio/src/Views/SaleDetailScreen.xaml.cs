@@ -192,10 +192,6 @@ namespace RalriVio.Views
 
 			IsOpenedOrderQtyConfirmPopup = true;
 
-			// Nothing in the shown code changes this value, so the invalid-quantity branch in Save
-			// is never taken.
-			var IsValidVoucherQty = true;
-
 			var bvTop = new BoxView
 			{
 				Style = (Style)Xamarin.Forms.Application.Current.Resources["Line"],
@@ -374,7 +370,7 @@ namespace RalriVio.Views
 						VerticalTextAlignment = TextAlignment.Center
 					};
 
-					lblName.SetBinding(Label.TextProperty, "item.name");
+					lblName.SetBinding(Label.TextProperty, "item_name");
 
 					var lblBarcode = new Label
 					{
@@ -384,7 +380,7 @@ namespace RalriVio.Views
 						FontAttributes = FontAttributes.Italic
 					};
 
-					lblBarcode.SetBinding(Label.TextProperty, "item.barcode");
+					lblBarcode.SetBinding(Label.TextProperty, "barcode");
 					lblBarcode.TextColor = (Color)Xamarin.Forms.Application.Current.Resources["GrayColor"];
 
 					var lblOrderQty = new Label
@@ -393,7 +389,7 @@ namespace RalriVio.Views
 						Style = (Style)Xamarin.Forms.Application.Current.Resources["TextStyle"],
 						VerticalTextAlignment = TextAlignment.Center
 					};
-					lblOrderQty.SetBinding(Label.TextProperty, "orderinventory", stringFormat: "{0:#,0.0}");
+					lblOrderQty.SetBinding(Label.TextProperty, "order_qty", stringFormat: "{0:#,0.0}");
 
 					var entVoucherQty = new Entry
 					{
@@ -404,9 +400,10 @@ namespace RalriVio.Views
 					};
 					entVoucherQty.Focus();
 
-					// The entry binds to voucherinventory with a format string. One instance is
-					// added to all three grids, so it can have only one parent at a time.
-					entVoucherQty.SetBinding(Entry.TextProperty, "voucherinventory", stringFormat: "{0:#,0.0}");
+					// The entry binds to the line's qty with a format string, so the typed quantity
+					// is the invoice line's. One instance is added to all three grids, so it can
+					// have only one parent at a time.
+					entVoucherQty.SetBinding(Entry.TextProperty, "qty", stringFormat: "{0:#,0.0}");
 
 					var stkFoc = new StackLayout
 					{
@@ -532,6 +529,8 @@ namespace RalriVio.Views
 				// shows without it.
 				await PopupNavigation.Instance.PopAsync();
 
+				// A line's invoice quantity lies between none and its order quantity.
+				var IsValidVoucherQty = OrderQtyConfirm_Voucher.sale_vouchers_details.All(d => d.qty >= 0 && d.qty <= ((SaleVoucherDetail)d).order_qty);
 				if (!IsValidVoucherQty)
 				{
 					await AlertDialog.ShowErrorDialog("Invalid Voucher Qty Input!");
@@ -540,13 +539,18 @@ namespace RalriVio.Views
 
 				await AlertDialog.ShowLoading(AppResources.Loading);
 
+				// Each line's amount follows its quantity, as in the sale volume split.
+				foreach (SaleVoucherDetail svd in OrderQtyConfirm_Voucher.sale_vouchers_details)
+					svd.lineamount = Math.Round(functions.Calculate_Line_Amount(svd.qty, svd.price, svd.discount, svd.pro_type, svd.dis_plus, svd.discount_amount, Functions.GetCurrencyRate(svd.currid) / OrderQtyConfirm_Voucher.curr_rate), Voucher_CurrDecplace, MidpointRounding.AwayFromZero);
+
 				// Passing false recalculates promotions and totals from the entered quantities. If
 				// this returns null, the next lines read from it.
 				Data = await AssignTempSaleVoucherData(Data, false);
 
 				if (await SaleManager.SaveTempVoucher(Data))
 				{
-
+					// the order's popup too, as on the whole-order path
+					await PopupNavigation.Instance.PopAllAsync();
 					await Shell.Current.GoToAsync($"{SaleManager.GetVoucherRouteNameByType(Data.invtype, Data.is_remainingstock)}?From=list&VoucherId={Data.voucherid}");
 				}
 

@@ -282,9 +282,7 @@ namespace RalriVio.Views
                 FormatString = Functions.GetDecFormat(Data.currid),
                 Margin = new Thickness(0, 0, 30, 0)
             };
-            // The binding is one-way, so typing in this entry does not write back to DiscountAmt
-            // through the binding.
-            eDiscountAmt.SetBinding(NumericEntry.NumberValueProperty, "DiscountAmt", BindingMode.OneWay);
+            eDiscountAmt.SetBinding(NumericEntry.NumberValueProperty, "DiscountAmt", BindingMode.TwoWay);
             eDiscountAmt.SetBinding(NumericEntry.IsReadOnlyProperty, "IsReadonlyDiscountAmount");
             // The popup starts from the voucher's stored discount amount and percent.
             DiscountAmt = Data.discount_amount;
@@ -302,7 +300,7 @@ namespace RalriVio.Views
                 FormatString = Options.options.DcPercentDecFormat,
                 WidthRequest = 70
             };
-            eDiscountPercent.SetBinding(NumericEntry.NumberValueProperty, "DiscountPercent", BindingMode.OneWay);
+            eDiscountPercent.SetBinding(NumericEntry.NumberValueProperty, "DiscountPercent", BindingMode.TwoWay);
             DiscountPercent = Data.discount_percent;
             // A positive percent makes the amount read-only, so that only one of the two can drive
             // the discount.
