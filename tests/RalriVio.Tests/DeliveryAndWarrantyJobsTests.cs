@@ -172,12 +172,15 @@ namespace RalriVio.Tests
             AppSession.Do(host, "tap " + After(host, "Customer", "StackLayout"), "tap Daw Mya", "tap Item", "tap Widget", "tap Item", "tap Gadget");
             AppSession.Do(host, "tap 1 | Widget", "tap +", "tap Save");
             Assert.Contains("SwipeView \"1 | Widget/pcs | W1 | 2\"", host.Screen.Show());
-            Assert.Contains("SwipeView \"2 | Gadget/pcs | G1 | 1\"", host.Screen.Show());
+            var unsaved = host.Screen.Show();
+            Assert.Contains("SwipeView \"2 | Gadget/pcs | G1 | 1\"", unsaved);
             AppSession.Do(host, "tap Save");
 
             var order = servers.Rows("warehouse_transfer").Single();
             Assert.Equal(sttype, (string)order["sttype"]);
             Assert.StartsWith("SDC1-", (string)order["stocktransfer_ref_id"]);
+            // the number shown before saving is the one saved
+            Assert.Contains("Entry \"" + (string)order["stocktransfer_ref_id"] + "\"", unsaved);
             Assert.Equal(Customer, (Guid)order[customerSide]);
             Assert.Equal(AppSession.WarehouseId, (Guid)order[warehouseSide]);
             Assert.Equal(new[] { ("Gadget", 1m), ("Widget", 2m) }, order["detail"].AsArray().Select(d => ((string)d["item_name"], (decimal)d["qty"])).OrderBy(d => d.Item1));

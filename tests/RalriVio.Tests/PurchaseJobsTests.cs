@@ -292,6 +292,10 @@ namespace RalriVio.Tests
             Assert.Equal(5000m, (decimal)saved["paid_amount"]);
             Assert.Equal("o", (string)saved["invtype"]);
             Assert.Equal(Alpha.ToString(), (string)saved["supplierid"]);
+            // the supplier dashboard offers an "other transaction" for the supplier too
+            AppSession.Do(host, "back", "tap Menu", "tap Supplier Dashboard", "tap Add", "tap Other Transaction");
+            Assert.True(host.Screen.WaitForText("== PurchasePaymentEntryPage \"Other Transaction\"", AppSession.Wait), host.Screen.Show());
+            Assert.Contains("\"Alpha Trading\"", host.Screen.Show());
         }
 
         [Fact]

@@ -258,17 +258,27 @@ namespace RalriVio.Tests
         [Fact]
         public void J26_J27_SupplierDashboardAndItsCreditPurchasesPerCurrency()
         {
+            var tables = Stock();
+            tables["purchase_supplier"] = ((object[])tables["purchase_supplier"])
+                .Append(new { supplierid = Guid.NewGuid(), supplier_ref_id = "S002", name = "Silver Oil", branches = new[] { AppSession.BranchId } }).ToArray();
             using var host = Login(SupplierDashboard("purchase_voucher/GetCreditVouchersOfSupplier", new[]
             {
                 PurchaseVoucher("PV-0001", "p", "MMK", 700, 600), PurchaseVoucher("PV-0002", "p", "MMK", 300, 200),
                 PurchaseVoucher("PV-0003", "p", "USD", 10, 7.25m), PurchaseVoucher("PR-0001", "r", "MMK", 50, 50)
-            }), Stock());
+            }), tables, "SupplierToolStripMenuItem");
             Menu(host, "Supplier Dashboard");
             See(host, "Golden Mill", "900");
             AppSession.Do(host, "tap Credit Purchase Voucher");
             LayOut(host);
             See(host, "PV-0001", "group footer \"1,000 | 800\"", "group footer \"10 | 7.25\"", "Golden Mill");
             Assert.DoesNotContain("PR-0001", host.Screen.Show());
+            // the dashboard opened from another supplier's detail page shows that supplier
+            AppSession.Do(host, "back");
+            Menu(host, "Supplier List");
+            AppSession.Do(host, "tap Silver Oil");
+            See(host, "== PurchaseSupplierDetailPage \" Silver Oil\"");
+            AppSession.Do(host, "tap Frame");
+            See(host, "== SupplierDashboardPage", "S002, Silver Oil");
         }
     
         [Fact]

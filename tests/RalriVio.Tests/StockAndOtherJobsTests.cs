@@ -320,6 +320,12 @@ namespace RalriVio.Tests
             // the list (from the server while online) shows the new task as assigned to the user
             AppSession.Do(host, "back");
             Assert.True(host.Screen.WaitForText("\"Deliver the samples | Assigned to me | ", AppSession.Wait), AppSession.Why(host, servers));
+
+            // a task saved with no assignee previews too
+            AppSession.Do(host, "tap Add", "type veDescription Call the shop", "tap Save");
+            Assert.True(host.Screen.WaitForText("\"Print Preview\"", AppSession.Wait), AppSession.Why(host, servers));
+            AppSession.Do(host, "tap Print Preview");
+            Assert.True(host.Screen.WaitForText("-- popup PopupPrintPreview", AppSession.Wait), host.Screen.Show());
         }
 
         [Fact]
@@ -522,15 +528,28 @@ namespace RalriVio.Tests
                 warehouse_transfer = new[]
                 {
                     new { stocktransferid = Guid.NewGuid(), stocktransfer_ref_id = "TO-0001", stocktransferdate = DateTime.Now, sttype = "A", from_warehouseid = AppSession.WarehouseId, to_warehouseid = Shop, branchid = b, detail = new object[0] },
-                    new { stocktransferid = Guid.NewGuid(), stocktransfer_ref_id = "TI-0002", stocktransferdate = DateTime.Now, sttype = "A", from_warehouseid = Shop, to_warehouseid = AppSession.WarehouseId, branchid = b, detail = new object[0] },
+                    new { stocktransferid = Guid.NewGuid(), stocktransfer_ref_id = "TI-0002", stocktransferdate = DateTime.Now, sttype = "A", from_warehouseid = Shop, to_warehouseid = AppSession.WarehouseId, branchid = b,
+                        detail = new object[] { new { detailno = 1, itemid = Soap, item_name = "Soap", qty = 10m } } },
                 },
+                item = new[] { new { itemid = Soap, item_name = "Soap", item_code = "S-01", unit = "pcs", branchid = b } },
             };
-            using var host = AppSession.LoginBehindGate(servers, AppSession.Seed(new[] { "StockTransferOut", "StockTransferIn" }, tables));
+            using var host = AppSession.LoginBehindGate(servers, AppSession.Seed(new[] { "StockTransferOut", "StockTransferIn", "cmdStockAdjustment" }, tables));
             // each list keeps the transfers of its own direction from the user's warehouse
             OpenListRow(host, "Warehouse Out", "TO-0001 | ");
             Assert.DoesNotContain("TI-0002", host.Screen.Show());
             OpenListRow(host, "Warehouse In", "TI-0002 | ");
             Assert.DoesNotContain("TO-0001", host.Screen.Show());
+            // a shortage on the received line is saved on the server against the transfer
+            AppSession.Do(host, "tap TI-0002 | ");
+            Assert.True(host.Screen.WaitForText("\"1 | Soap\"", AppSession.Wait), AppSession.Why(host, servers));
+            AppSession.Do(host, "tap 1 | Soap");
+            Assert.True(host.Screen.WaitForText("\"Warehoust Transfer Adjustment\"", AppSession.Wait), AppSession.Why(host, servers));
+            AppSession.Do(host, "type NumericEntry -2", "tap Save");
+            Assert.True(host.Screen.WaitFor(s => servers.Rows("stock_adjustment").Count == 1, AppSession.Wait), AppSession.Why(host, servers));
+            var row = servers.Rows("stock_adjustment").Single();
+            Assert.Equal((string)servers.Rows("warehouse_transfer").Single(t => (string)t["stocktransfer_ref_id"] == "TI-0002")["stocktransferid"], (string)row["stocktransferid"]);
+            Assert.Equal(Soap.ToString(), (string)row["itemid"]);
+            Assert.Equal(-2m, (decimal)row["qty"]);
         }
     }
 }

@@ -70,7 +70,7 @@ namespace RalriVio.DataAccess
             if (type == "in" || type == "out")
             {
                 type_text = "ST";
-            }else if(type == "sdo")
+            }else if(type == "sdo" || type == "sdr")
             {
                 type_text = "SD";
             }

@@ -510,7 +510,7 @@ namespace RalriVio.Helpers
                 SetPdfFontPlus1(taskBodyTableContent.Rows.AddRowWithCells(ConvertUniToZg(AppResources.RefID), ConvertUniToZg(VoucherRefId)));
             }
 
-            SetPdfFontPlus1(taskBodyTableContent.Rows.AddRowWithCells(ConvertUniToZg(AppResources.AssignTo), ConvertUniToZg(TaskInfo.assign_user.userid + ", " + TaskInfo.assign_user.username)));
+            SetPdfFontPlus1(taskBodyTableContent.Rows.AddRowWithCells(ConvertUniToZg(AppResources.AssignTo), ConvertUniToZg(TaskInfo.assign_user?.userid + ", " + TaskInfo.assign_user?.username)));
 
             SetPdfFontPlus1(taskBodyTableContent.Rows.AddRowWithCells(ConvertUniToZg(AppResources.Remark), ConvertUniToZg(TaskInfo.note)));
 

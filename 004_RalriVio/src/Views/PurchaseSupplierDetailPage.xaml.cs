@@ -123,7 +123,7 @@ namespace RalriVio.Views
                 // id from the query string.
                 await Functions.SetFilterFieldsToLocalDb(filterField);
 
-                await Shell.Current.GoToAsync($"//SupplierDashboardPage?Supplier={Supplier.supplierid}");
+                await Shell.Current.GoToAsync($"//SupplierDashboardPage?SupplierId={Supplier.supplierid}");
             }
             catch (Exception ex)
             {

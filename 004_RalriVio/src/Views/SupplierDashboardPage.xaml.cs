@@ -333,8 +333,6 @@ namespace RalriVio.Views
                 creditVoucherFrame.GestureRecognizers.Add(tapGesture);
             }
 
-            // This tile is built but never added to permitFrames, so it does not appear in the
-            // grid.
             var otherTransactionFrame = CreateNewFrame("transaction.png", AppResources.OtherTransaction);
             {
                 var tapGesture = new TapGestureRecognizer();
@@ -367,7 +365,7 @@ namespace RalriVio.Views
                 otherTransactionFrame.GestureRecognizers.Add(tapGesture);
             }
 
-            // Order of adds sets tile order: invoice, order, return, cash payment.
+            // Order of adds sets tile order: invoice, order, return, cash payment, other transaction.
             var permitFrames = new List<Frame>();
 
             if (Functions.IsAccessPermission(PurchaseManager.GetPermissionIdByType("p"), PermissionStatus.Add))
@@ -377,9 +375,9 @@ namespace RalriVio.Views
             if(Functions.IsAccessPermission(PurchaseManager.GetPermissionIdByType("r"), PermissionStatus.Add))
                 permitFrames.Add(saleReturnVoucherFrame);
             if (Functions.IsAccessPermission("CashPaymentToolStripMenuItem", PermissionStatus.Add))
-                permitFrames.Add(creditVoucherFrame);
+                permitFrames.AddRange(new[] { creditVoucherFrame, otherTransactionFrame });
 
-            // Two equal columns, three Auto rows; at most four tiles are added, filling two rows.
+            // Two equal columns, three Auto rows; at most five tiles are added, filling three rows.
             var gridLayout = new Grid
             {
                 RowSpacing = 0,

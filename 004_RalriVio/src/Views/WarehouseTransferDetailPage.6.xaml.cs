@@ -348,11 +348,9 @@ namespace RalriVio.Views
                 Style = (Style)Application.Current.Resources["SaveButton"],
                 HorizontalOptions = LayoutOptions.EndAndExpand
             };
-            saveButton.Clicked += (sd, er) =>
-            {
-                IsOpenedStockAdjustmentPopup = false;
-                PopupNavigation.Instance.PopAsync(true);
-            };
+            this.stockAdjustment = stockAdjustment;
+            this.entryView = stockAdjustmentEntryView;
+            saveButton.Clicked += Event_Click_SaveStockAdjustmentPopup;
 
             StackLayout slButtonContainer = new StackLayout
             {
