@@ -1,6 +1,8 @@
 // The device stand-in (stubs/Device): plays the phone for 001_RalriVioDroid. It starts MainActivity as Android
 // does, shows the screen as text and takes commands from stdin (one a line) until quit or the app closes:
 //   show | tap N|name|text | type N|name text | pick N|name item | answer button|text | back | quit
+//   scan text|FILE.png | sign N | camera FILE | file FILE | location LAT LON (the scanner, signature pad, camera,
+//   file picker and position fix; see DeviceScreen)
 using System;
 using Android.Runtime;
 

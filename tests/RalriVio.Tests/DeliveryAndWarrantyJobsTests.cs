@@ -142,10 +142,7 @@ namespace RalriVio.Tests
             var since = DateTime.UtcNow;
             AppSession.Do(host, "tap Sign Print");
             Assert.True(host.Screen.WaitForText("-- popup PopupSignaturePad", AppSession.Wait), host.Screen.Show());
-            Sign(host);
-            AppSession.Do(host, "tap Next");
-            Sign(host, 90);
-            AppSession.Do(host, "tap Save");
+            AppSession.Do(host, "sign SignaturePadView", "tap Next", "sign SignaturePadView", "tap Save");
             ChooseAndroidPrintService(host);
             var text = PrintedText(host, since);
             Assert.Contains("Daw Mya", text);
@@ -207,21 +204,6 @@ namespace RalriVio.Tests
             }
         };
 
-        /// <summary>The camera of the phone sees a QR code with this text (the scanner on screen reads it).</summary>
-        static void ScanQr(DeviceHost host, string text)
-        {
-            Assert.True(MainLoop.Invoke(() => ZXing.Net.Mobile.Forms.ZXingScannerView.Scan(text)), host.Screen.Show());
-            host.Screen.Settle(TimeSpan.FromSeconds(10));
-        }
-
-        /// <summary>A finger signs on the signature pad of the popup on top (a stroke that ends this high).</summary>
-        static void Sign(DeviceHost host, int end = 50)
-        {
-            MainLoop.Invoke(() => Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Last().Descendants().OfType<SignaturePad.Forms.SignaturePadView>().First()
-                .AddStroke(new[] { new Xamarin.Forms.Point(10, 40), new Xamarin.Forms.Point(60, 10), new Xamarin.Forms.Point(120, end) }));
-            host.Screen.Settle(TimeSpan.FromSeconds(2));
-        }
-
         [Theory]
         [InlineData("fSalesStockIssue", "tbiDeliver", "isdelivered")]          // J54, take out stock
         [InlineData("fDeliverToGate", "tbiDeliverToGate", "isdelivered2")]     // J54, deliver at the gate
@@ -230,15 +212,14 @@ namespace RalriVio.Tests
             var invoiceId = Guid.NewGuid();
             using var host = LogIn(Seed(new[] { "mobileScanQrToIssueStock", "mobileScanQrToDeliver", "MnuSaleToolStripMenuItem" }, new { sale_voucher = new[] { Invoice(invoiceId) } }, cloudStorage: true), cloudStorage: true);
             AppSession.Do(host, "tap Menu", "tap PrintQR", "tap " + mode);
-            ScanQr(host, "https://cdn.example/APP1/v/" + invoiceId + ".pdf");
+            AppSession.Do(host, "scan https://cdn.example/APP1/v/" + invoiceId + ".pdf");
             Assert.True(host.Screen.WaitFor(s => s.StartsWith("== SaleVoucherEntryPage") && s.Contains("SVC1-0001"), AppSession.Wait), AppSession.Why(host, servers));
             Assert.Contains("Description (Qty: 3)", host.Screen.Show());
             Assert.Contains("\"5,500\"", host.Screen.Show());
 
             AppSession.Do(host, "tap " + deliver);
             Assert.True(host.Screen.WaitForText("-- popup PopupSignaturePad", AppSession.Wait), host.Screen.Show());
-            Sign(host);
-            AppSession.Do(host, "tap Save");
+            AppSession.Do(host, "sign SignaturePadView", "tap Save");
 
             Assert.True(host.Screen.WaitFor(_ => (bool?)servers.Rows("sale_voucher").Single()[flag] == true, AppSession.Wait), string.Join(", ", servers.Rows("sale_voucher")) + AppSession.Why(host, servers));
             var invoice = servers.Rows("sale_voucher").Single();
@@ -264,7 +245,7 @@ namespace RalriVio.Tests
             };
             using var host = LogIn(Seed(new[] { "mobileScanQrForDeliveryOrder", "cmdSaleDeliveryOrderList" }, new { warehouse_transfer = new[] { order } }, cloudStorage: true), cloudStorage: true);
             AppSession.Do(host, "tap Menu", "tap PrintQR", "tap fProformaSalesStockIssue");
-            ScanQr(host, orderId.ToString());
+            AppSession.Do(host, "scan " + orderId);
             Assert.True(host.Screen.WaitForText("SwipeView \"2 | Gadget | G1 | 1\"", AppSession.Wait), AppSession.Why(host, servers));
             Assert.Contains("SwipeView \"1 | Widget | W1 | 2\"", host.Screen.Show());
             Assert.Contains("\"SDC1-0007\"", host.Screen.Show());
@@ -272,8 +253,7 @@ namespace RalriVio.Tests
 
             AppSession.Do(host, "tap Issue");
             Assert.True(host.Screen.WaitForText("-- popup PopupSignaturePad", AppSession.Wait), host.Screen.Show());
-            Sign(host);
-            AppSession.Do(host, "tap Save");
+            AppSession.Do(host, "sign SignaturePadView", "tap Save");
 
             Assert.True(host.Screen.WaitFor(_ => (int?)servers.Rows("warehouse_transfer").Single()["scheck_i"] == 1, AppSession.Wait), string.Join(", ", servers.Rows("warehouse_transfer")) + AppSession.Why(host, servers));
             var issued = servers.Rows("warehouse_transfer").Single();
@@ -293,7 +273,7 @@ namespace RalriVio.Tests
 
             foreach (var (code, refusal) in new[] { ("https://cdn.example/APP1/v/receipt.pdf", "Sale invoice is invalid."), ("https://cdn.example/APP1/v/" + proformaId + ".pdf", "Could not deliver proforma sale invoice.") })
             {
-                ScanQr(host, code);
+                AppSession.Do(host, "scan " + code);
                 Assert.True(host.Screen.WaitForText(refusal, AppSession.Wait), AppSession.Why(host, servers));
                 AppSession.Do(host, "tap OK");
                 Assert.StartsWith("== ScanVoucherToDeliverPage", host.Screen.Show());

@@ -163,12 +163,11 @@ namespace RalriVio.Tests
             // the phone's file picker answers with the file the user picks: a scanned delivery note
             var file = Path.Combine(Path.GetTempPath(), "delivery-note-" + Guid.NewGuid().ToString("N") + ".pdf");
             File.WriteAllText(file, "%PDF-1.4 delivery note of Alpha Trading");
-            Xamarin.Essentials.FilePicker.Picker = _ => System.Threading.Tasks.Task.FromResult(file);
             try
             {
                 using var host = VoucherWithLines("scCreatePurchaseVoucher", save: true, cloudStorage: true);
                 // the attachment tab (its layout, unnamed, just above its image), "+", then File
-                AppSession.Do(host, "tap " + (host.Screen.Items.Single(i => i.Name == "imgAttachment").Number - 1), "tap Frame", "tap File");
+                AppSession.Do(host, "tap " + (host.Screen.Items.Single(i => i.Name == "imgAttachment").Number - 1), "tap Frame", "file " + file, "tap File");
                 Assert.True(host.Screen.WaitForText("FilePickerFrame", AppSession.Wait), host.Screen.Show());
                 // saved again with its attachment (the page shows Lock before and after)
                 host.Screen.Tap("Save");
@@ -182,8 +181,7 @@ namespace RalriVio.Tests
             }
             finally
             {
-                // the picker as this machine has it, and the business's cloud storage off again, as the other tests expect
-                Xamarin.Essentials.FilePicker.Picker = null;
+                // the business's cloud storage off again, as the other tests expect
                 File.Delete(file);
                 RalriVio.Globals.Variables.IsCloudStorageUse = false;
                 MainLoop.Invoke(() => RalriVio.DataAccess.DataStore.SaveAsync(new RalriVio.Models.DataStore { dataId = "CloudStorageUse", data = false.ToString() })).Wait();
@@ -239,6 +237,14 @@ namespace RalriVio.Tests
             host.Screen.Tap("U Hla");
             Assert.True(host.Screen.WaitForText("== SaleCustomerDetailPage \" U Hla\"", AppSession.Wait), host.Screen.Show());
             Assert.Contains("Label \"0944444444\"", host.Screen.Show());
+
+            // J61: the phone's position fix is saved as the customer's location
+            AppSession.Do(host, "location 16.8 96.15", "tap imgBlackLocation");
+            Assert.True(host.Screen.WaitFor(_ => servers.Rows("sale_customer").Single(r => (string)r["customerid"] == Hla.ToString())["lat"] != null, AppSession.Wait), AppSession.Why(host, servers));
+            var located = servers.Rows("sale_customer").Single(r => (string)r["customerid"] == Hla.ToString());
+            Assert.Equal(16.8, (double)located["lat"], 4);
+            Assert.Equal(96.15, (double)located["lng"], 4);
+            Assert.Contains("#imgRedLocation", host.Screen.Show());
         }
 
         [Fact]

@@ -376,7 +376,6 @@ namespace RalriVio.Tests
         {
             using var host = OpenVoucherWithTwoLines("Invoice", cloudStorage: true);
             var photo = TakePhoto();
-            Plugin.Media.CrossMedia.Camera = _ => System.Threading.Tasks.Task.FromResult(photo);
             try
             {
                 // an invoice not saved yet takes no attachment
@@ -384,11 +383,10 @@ namespace RalriVio.Tests
                 Assert.Contains("It is need to save before attachment adding.", host.Screen.Show());
                 AppSession.Do(host, "tap Error Dialog Ok", "tap Save", "tap slTabAttachment");
                 Assert.Contains("-- popup PopupPage", host.Screen.Show());
-                AppSession.Do(host, "tap Camera");
+                AppSession.Do(host, "camera " + photo, "tap Camera");
             }
             finally
             {
-                Plugin.Media.CrossMedia.Camera = null;
                 File.Delete(photo);
             }
 

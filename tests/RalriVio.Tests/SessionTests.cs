@@ -5,7 +5,6 @@ using DeviceStandIn;
 using RalriVio.Tests.Infrastructure;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
-using ZXing.Net.Mobile.Forms;
 
 namespace RalriVio.Tests
 {
@@ -64,9 +63,7 @@ namespace RalriVio.Tests
 
             // the QR code of a server: the name is taken from its address
             AppSession.Do(host, "tap " + Last(host, "IconView"));
-            Assert.True(MainLoop.Invoke(() => ZXingScannerView.Scan("127.0.0.99")));
-            host.Screen.Settle(TimeSpan.FromSeconds(5));
-            AppSession.Do(host, "tap Save");
+            AppSession.Do(host, "scan 127.0.0.99", "tap Save");
             Assert.Contains("\"127.0.0.99 | https://127.0.0.99:7300\"", host.Screen.Show());
             var kept = File.ReadAllText(RalriVio.Globals.Functions.GetConfigFilePath());
             Assert.Contains("127.0.0.98", kept);
@@ -74,8 +71,7 @@ namespace RalriVio.Tests
 
             // the same server scanned again is refused
             AppSession.Do(host, "tap " + Last(host, "IconView"));
-            MainLoop.Invoke(() => ZXingScannerView.Scan("127.0.0.98"));
-            host.Screen.Settle(TimeSpan.FromSeconds(5));
+            AppSession.Do(host, "scan 127.0.0.98");
             Assert.Contains("127.0.0.98 Already Exist Business", host.Screen.Show());
         }
 

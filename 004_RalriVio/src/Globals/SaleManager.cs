@@ -1615,12 +1615,7 @@ namespace RalriVio.Globals
             // does not complete twice. TrySetResult also guards against that.
             page.Appearing += (sd, er) =>
             {
-                page.SignAction += async () =>
-                {
-                    await PopupNavigation.Instance.PopAsync();
-
-                    tcs.TrySetResult(true);
-                };
+                page.SignAction += () => tcs.TrySetResult(true);
             };
 
             page.Disappearing += (sd, er) =>

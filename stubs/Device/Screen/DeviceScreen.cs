@@ -2,24 +2,31 @@
 // The screen shows the current page (title, app bar, tabs, then each visible view numbered with its type, name,
 // text or value and state), the popups above it (Rg.Plugins.Popup's stack), and the alert, action sheet or prompt
 // on top (as Xamarin.Forms sends them on MessagingCenter). Commands: show, tap N|name|text, type N|name text,
-// pick N|name item, answer button|text, back.
+// pick N|name item, answer button|text, back; and the phone's devices: scan text|FILE.png (the scanner on screen sees
+// that code), sign N (a finger draws a stroke on the signature pad N), camera FILE and file FILE (the photo the camera
+// takes, the file the picker picks, the next time the app asks; without one they cancel), location LAT LON (the fix).
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Android.App;
+using Plugin.Media;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
+using SignaturePad.Forms;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Platform.Android;
 using AlertDialog = Android.App.AlertDialog;
 using Application = Xamarin.Forms.Application;
+using ZXingScannerView = ZXing.Net.Mobile.Forms.ZXingScannerView;
 
 namespace DeviceStandIn
 {
@@ -62,10 +69,14 @@ namespace DeviceStandIn
         readonly ConditionalWeakTable<ItemsView, Dictionary<object, View>> _itemViews = new ConditionalWeakTable<ItemsView, Dictionary<object, View>>();
         List<ScreenItem> _items = new List<ScreenItem>();
         Dictionary<object, string> _names = new Dictionary<object, string>();
+        string _photo, _file;
 
         public DeviceScreen(Activity activity)
         {
             _activity = activity;
+            // the phone's camera and file picker: each answers the file set for it once, else the user cancels
+            CrossMedia.Camera = _ => Task.FromResult(Interlocked.Exchange(ref _photo, null));
+            Xamarin.Essentials.FilePicker.Picker = _ => Task.FromResult(Interlocked.Exchange(ref _file, null));
             MainLoop.Invoke(() =>
             {
                 MessagingCenter.Subscribe<Page, AlertArguments>(this, "Xamarin.SendAlert", (page, args) => Open(args));
@@ -365,6 +376,10 @@ namespace DeviceStandIn
                     var source = web.Source is UrlWebViewSource url ? url.Url : web.Source is HtmlWebViewSource html ? Short(html.Html) : null;
                     Add(items, layer, element.GetType().Name, name, source, null, web);
                     break;
+                case SignaturePadView pad:
+                    var strokes = pad.Strokes.Count();
+                    Add(items, layer, element.GetType().Name, name, null, Join(strokes == 0 ? "blank" : strokes + " strokes", disabled), pad);
+                    break;
                 case ListView list:
                     RenderList(list, name, sb, items, layer, seen);
                     break;
@@ -638,8 +653,8 @@ namespace DeviceStandIn
         // ---------------------------------------------------------------- commands
 
         /// <summary>
-        /// Runs one command line (show, tap, type, pick, answer, back) and returns what the screen shows then, or why
-        /// the command could not be done.
+        /// Runs one command line (show, tap, type, pick, answer, back, scan, sign, camera, file, location) and returns
+        /// what the screen shows then, or why the command could not be done.
         /// </summary>
         public string Execute(string line)
         {
@@ -647,7 +662,7 @@ namespace DeviceStandIn
             var space = line.IndexOf(' ');
             var verb = (space < 0 ? line : line.Substring(0, space)).ToLowerInvariant();
             var rest = space < 0 ? string.Empty : line.Substring(space + 1).Trim();
-            string error;
+            string error = null;
             switch (verb)
             {
                 case "":
@@ -668,8 +683,32 @@ namespace DeviceStandIn
                 case "back":
                     error = Back();
                     break;
+                case "scan":
+                    error = Scan(rest);
+                    break;
+                case "sign":
+                    error = Sign(rest);
+                    break;
+                case "camera":
+                case "file":
+                    if (!File.Exists(rest))
+                        error = "no file \"" + rest + "\"";
+                    else if (verb == "camera")
+                        _photo = Path.GetFullPath(rest);
+                    else
+                        _file = Path.GetFullPath(rest);
+                    break;
+                case "location":
+                    var fix = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                    if (fix.Length == 2 && double.TryParse(fix[0], NumberStyles.Float, CultureInfo.InvariantCulture, out var latitude)
+                        && double.TryParse(fix[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var longitude))
+                        Xamarin.Essentials.Geolocation.LastKnownLocation = new Xamarin.Essentials.Location(latitude, longitude);
+                    else
+                        error = "location LAT LON";
+                    break;
                 default:
-                    return "commands: show | tap N|name|text | type N|name text | pick N|name item | answer button|text | back | quit" + Environment.NewLine;
+                    return "commands: show | tap N|name|text | type N|name text | pick N|name item | answer button|text | back"
+                        + " | scan text|FILE.png | sign N | camera FILE | file FILE | location LAT LON | quit" + Environment.NewLine;
             }
             if (error != null)
                 return error + Environment.NewLine;
@@ -747,6 +786,32 @@ namespace DeviceStandIn
             {
                 return e.Message;
             }
+            return null;
+        });
+
+        /// <summary>The scanner on screen sees a code: this text, or the one ZXing.Net reads in this picture file.</summary>
+        public string Scan(string code) => MainLoop.Invoke(() =>
+        {
+            if (code.Length == 0)
+                return "scan text|FILE.png";
+            if (File.Exists(code))
+                return ZXingScannerView.Decode(code) == null ? "no code in \"" + code + "\"" : ZXingScannerView.ScanImage(code) ? null : "no scanner is scanning";
+            return ZXingScannerView.Scan(code) ? null : "no scanner is scanning";
+        });
+
+        /// <summary>A finger draws a stroke across the signature pad.</summary>
+        public string Sign(string target) => MainLoop.Invoke(() =>
+        {
+            var blocked = Blocked();
+            if (blocked != null)
+                return blocked;
+            Render();
+            var item = Find(target, i => i.Element is SignaturePadView, "sign on");
+            if (item.error != null)
+                return item.error;
+            if (item.found.Covered)
+                return item.found.Number + " is under a popup";
+            ((SignaturePadView)item.found.Element).AddStroke(new[] { new Point(10, 40), new Point(60, 10), new Point(120, 50) });
             return null;
         });
 
