@@ -85,6 +85,8 @@ namespace Android.App
             lock (Running) Running.Add(this);
         }
 
+        protected virtual void OnRestart() { }
+
         protected virtual void OnStart() { }
 
         protected virtual void OnResume() { }
@@ -108,6 +110,7 @@ namespace Android.App
 
         // The system side of the lifecycle (what ActivityThread does on Android); the device calls these.
         public void PerformCreate(Bundle savedInstanceState) => OnCreate(savedInstanceState);
+        public void PerformRestart() => OnRestart();
         public void PerformStart() => OnStart();
         public void PerformResume() => OnResume();
         public void PerformPause() => OnPause();

@@ -1,6 +1,7 @@
 // Stand-in for Android.Net, Android.Bluetooth, Android.Print, Android.Media, Android.Telephony and Android.Provider
-// of Mono.Android: the members 001 calls. The devices are plain: connectivity is the machine's; a paired Bluetooth
-// printer is a file that receives the bytes; the print manager writes the document to a file.
+// of Mono.Android: the members 001 calls. The devices are plain: connectivity is the machine's, unless the device
+// stand-in turns the phone's network off (airplane mode); a paired Bluetooth printer is a file that receives the
+// bytes; the print manager writes the document to a file.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -49,10 +50,13 @@ namespace Android.Net
         Ethernet = 3,
     }
 
-    /// <summary>The machine's network, as the phone's default network.</summary>
+    /// <summary>The machine's network, as the phone's default network; once lost, it resolves no more names.</summary>
     public class Network : Java.Lang.Object
     {
-        public Java.Net.InetAddress GetByName(string host) => Java.Net.InetAddress.GetByName(host);
+        internal bool Lost;
+
+        public Java.Net.InetAddress GetByName(string host) =>
+            Lost ? throw new Java.Net.UnknownHostException("Unable to resolve host \"" + host + "\": the network is gone") : Java.Net.InetAddress.GetByName(host);
     }
 
     public class NetworkCapabilities : Java.Lang.Object
@@ -72,20 +76,23 @@ namespace Android.Net
     }
 
     /// <summary>
-    /// Connectivity is the machine's: there is an active network while one of the machine's interfaces is up, and
-    /// registered callbacks hear when that changes (on a background thread, as Android's ConnectivityThread).
+    /// Connectivity is the machine's: there is an active network while one of the machine's interfaces is up and
+    /// airplane mode is off, and registered callbacks hear when that changes (on a background thread, as Android's
+    /// ConnectivityThread). In airplane mode no connection leaves the phone: the process's default proxy refuses them.
     /// </summary>
     public class ConnectivityManager : Java.Lang.Object
     {
+        static volatile bool _airplaneMode;
         readonly List<NetworkCallback> _callbacks = new List<NetworkCallback>();
         Network _network;
 
         public ConnectivityManager()
         {
             NetworkChange.NetworkAvailabilityChanged += (s, e) => Update();
+            System.Net.Http.HttpClient.DefaultProxy = new PhoneProxy(System.Net.Http.HttpClient.DefaultProxy);
         }
 
-        static bool MachineIsConnected() => NetworkInterface.GetIsNetworkAvailable();
+        static bool MachineIsConnected() => !_airplaneMode && NetworkInterface.GetIsNetworkAvailable();
 
         public Network ActiveNetwork
         {
@@ -95,9 +102,33 @@ namespace Android.Net
                 {
                     if (MachineIsConnected())
                         return _network ??= new Network();
+                    if (_network != null)
+                        _network.Lost = true;
                     return _network = null;
                 }
             }
+        }
+
+        /// <summary>The system's airplane-mode switch (the device stand-in's network off|on); the callbacks hear the change on the caller's thread.</summary>
+        public void SetAirplaneMode(bool enable)
+        {
+            _airplaneMode = enable;
+            Update();
+        }
+
+        /// <summary>The machine's proxy while the phone has a network; in airplane mode every connection goes to a closed port.</summary>
+        sealed class PhoneProxy : System.Net.IWebProxy
+        {
+            static readonly System.Uri Nowhere = new System.Uri("http://127.0.0.1:0");
+            readonly System.Net.IWebProxy _machine;
+
+            public PhoneProxy(System.Net.IWebProxy machine) => _machine = machine;
+
+            public System.Net.ICredentials Credentials { get => _machine.Credentials; set => _machine.Credentials = value; }
+
+            public System.Uri GetProxy(System.Uri destination) => _airplaneMode ? Nowhere : _machine.GetProxy(destination);
+
+            public bool IsBypassed(System.Uri host) => !_airplaneMode && _machine.IsBypassed(host);
         }
 
         public void RegisterDefaultNetworkCallback(NetworkCallback networkCallback) => Register(networkCallback);

@@ -501,7 +501,13 @@ namespace Xamarin.Forms.Platform.Android
                 _started = true;
                 _application?.SendStart();
             }
-            else if (_stopped)
+        }
+
+        /// <summary>Back from the background (stopped, then restarted): the app resumes.</summary>
+        protected override void OnRestart()
+        {
+            base.OnRestart();
+            if (_stopped)
             {
                 _stopped = false;
                 _application?.SendResume();

@@ -1,6 +1,7 @@
 // The device stand-in (stubs/Device): plays the phone for 001_RalriVioDroid. It starts MainActivity as Android
 // does, shows the screen as text and takes commands from stdin (one a line) until quit or the app closes:
-//   show | tap N|name|text | type N|name text | pick N|name item | answer button|text | back | quit
+//   show | tap N|name|text | type N|name text | pick N|name item | answer button|text | back | home | open |
+//   network off|on | quit
 using System;
 using Android.Runtime;
 

@@ -1,5 +1,6 @@
 // Stand-in for Xamarin.Essentials' Connectivity (package Xamarin.Essentials): the network access of
-// this machine, read from its network interfaces.
+// this machine, read from its network interfaces, or none while the phone is in airplane mode (set by the
+// device stand-in).
 using System.Linq;
 using System.Net.NetworkInformation;
 
@@ -16,11 +17,16 @@ namespace Xamarin.Essentials
 
     public static class Connectivity
     {
-        /// <summary>Internet when an interface that is up has a gateway, Local when one is up without, else None.</summary>
+        /// <summary>The phone's airplane mode (the device stand-in's network off|on): no network at all.</summary>
+        public static bool AirplaneMode { get; set; }
+
+        /// <summary>None in airplane mode; else Internet when an interface that is up has a gateway, Local when one is up without, else None.</summary>
         public static NetworkAccess NetworkAccess
         {
             get
             {
+                if (AirplaneMode)
+                    return NetworkAccess.None;
                 try
                 {
                     var up = NetworkInterface.GetAllNetworkInterfaces()

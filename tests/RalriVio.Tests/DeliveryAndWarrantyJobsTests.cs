@@ -309,11 +309,10 @@ namespace RalriVio.Tests
             AppSession.Do(host, "tap Menu", "tap Warranty", "tap Add");
             Assert.True(host.Screen.WaitForText("== WarrantyEntryPage", AppSession.Wait), host.Screen.Show());
             AppSession.Do(host, "tap " + After(host, "Customer", "StackLayout"), "tap Daw Mya", "tap Item", "tap Widget", "tap Item", "tap Gadget");
-            // the server goes away; the phone's network service notices it (an On-Premise business, whose probe asks the server itself)
-            servers.Stop();
-            Assert.True(MainLoop.Invoke(() => Xamarin.Forms.DependencyService.Get<Services.INetworkService>().UpdateIsConnectedWithServer(null)).Wait(AppSession.Wait));
             var ref_id = host.Screen.Items.First(i => i.Kind == "Entry" && i.Text.StartsWith("WDC1-")).Text;
-            AppSession.Do(host, "tap Save");
+            // saved with the phone's network off (airplane mode)
+            try { AppSession.Do(host, "network off", "tap Save"); }
+            finally { host.Screen.Execute("network on"); }
 
             var claim = AppSession.Local<Models.Warranty>().Single(w => w.warranty_ref_id == ref_id);
             Assert.True(claim.dirty);
@@ -324,9 +323,8 @@ namespace RalriVio.Tests
 
             AppSession.Do(host, "tap Back");
             Assert.True(host.Screen.WaitForText("CollectionView item \"" + ref_id, AppSession.Wait), host.Screen.Show());
-            // the phone keeps nothing unsynced for the next test, and the servers are back
+            // the phone keeps nothing unsynced for the next test
             MainLoop.Invoke(async () => { await DataAccess.WarrantyDetail.Delete(claim.warrantyid); await DataAccess.Warranty.DeleteAsync(claim.warrantyid); }).Wait(AppSession.Wait);
-            servers.Start(null);
         });
     }
 }

@@ -53,12 +53,10 @@ namespace RalriVio.Tests
 
 
 
-        /// <summary>The server goes away; the phone's network service notices it (as on a network change; an
-        /// On-Premise business, whose probe asks the server itself).</summary>
-        void GoOffline()
+        /// <summary>The phone's network goes off (airplane mode) and the phone's network service hears it; the test turns it on again in a finally.</summary>
+        static void GoOffline(DeviceHost host)
         {
-            servers.Stop();
-            Assert.True(MainLoop.Invoke(() => Xamarin.Forms.DependencyService.Get<Services.INetworkService>().UpdateIsConnectedWithServer(null)).Wait(AppSession.Wait));
+            AppSession.Do(host, "network off");
             Assert.False(Variables.IsConnectedWithServer);
         }
 
@@ -131,9 +129,9 @@ namespace RalriVio.Tests
         public void InvoiceSavedWithoutTheServerIsKeptLocallyAsDirtyAndListed()
         {
             using var host = OpenVoucherWithTwoLines("Invoice", "On-Premise");
-            GoOffline();
             var before = AppSession.Local<SaleVoucherSync>().Select(v => v.voucherid).ToList();
-            AppSession.Do(host, "tap Save");
+            try { GoOffline(host); AppSession.Do(host, "tap Save"); }
+            finally { host.Screen.Execute("network on"); }
 
             var voucher = AppSession.Local<SaleVoucherSync>().Single(v => !before.Contains(v.voucherid));
             Assert.True(voucher.dirty);
@@ -410,9 +408,9 @@ namespace RalriVio.Tests
         public void J49_ReceiptsTakenWithoutTheServerAreKeptAndListed()
         {
             using var host = AppSession.LoginBehindGate(servers, SaleSeed("On-Premise"));
-            GoOffline();
             try
             {
+                GoOffline(host);
                 foreach (var amount in new[] { "2000", "500" })
                 {
                     OpenNewReceipt(host);
@@ -436,6 +434,7 @@ namespace RalriVio.Tests
             }
             finally
             {
+                host.Screen.Execute("network on");
                 // unsynced receipts would keep the next test's login from choosing its business
                 foreach (var receipt in AppSession.Local<SaleCashReceive>())
                     MainLoop.Invoke(() => RalriVio.DataAccess.SaleCashReceive.DeleteAsync(receipt.cash_receive_id)).Wait();

@@ -214,7 +214,7 @@ namespace RalriVio.Tests
             using var host = AppSession.LoginBehindGate(servers, AppSession.Seed(null, null, replies));
 
             // the user leaves the app and comes back
-            MainLoop.Invoke(() => { host.Activity.PerformPause(); host.Activity.PerformStop(); host.Activity.PerformStart(); host.Activity.PerformResume(); });
+            AppSession.Do(host, "home", "open");
             Assert.True(host.Screen.WaitForText("New version 2.0 is available.", AppSession.Wait), AppSession.Why(host, servers));
             Assert.Null(host.Screen.Tap("Cancel"));
             Assert.True(host.Screen.WaitForText("(the app has closed)", AppSession.Wait), host.Screen.Show());

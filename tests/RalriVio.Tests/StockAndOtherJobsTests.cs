@@ -77,18 +77,20 @@ namespace RalriVio.Tests
         }
 
 
-        /// <summary>The phone loses (or gets back) its way to the ERP server: the app's requests go to a closed port.</summary>
-        static void ServerReachable(bool reachable)
+        /// <summary>With the phone's network off (airplane mode), the commands save a record: it is kept on the phone. The network comes back after.</summary>
+        static void SaveWithoutNetwork(DeviceHost host, params string[] commands)
         {
-            if (!reachable)
+            AppSession.Do(host, "network off");
+            try
             {
-                offlineSavedUrl = APIAccess.Shared.HttpClientService.AbsoluteUrl;
-                APIAccess.Shared.HttpClientService.AbsoluteUrl = "https://127.0.0.1:9";
+                AppSession.Do(host, commands);
+                Assert.True(host.Screen.WaitForText("ToolbarItem \"Lock\"", AppSession.Wait), host.Screen.Show());
             }
-            else
-                APIAccess.Shared.HttpClientService.AbsoluteUrl = offlineSavedUrl;
+            finally
+            {
+                host.Screen.Execute("network on");
+            }
         }
-        static string offlineSavedUrl;
 
         /// <summary>What the office adds on the server meanwhile (a POST to the ERP stand-in, as the desktop does).</summary>
         void ServerSave(string route, object row)
@@ -104,11 +106,8 @@ namespace RalriVio.Tests
             var replies = new System.Collections.Generic.Dictionary<string, object> { ["program_option/GetPleaseSync"] = DateTime.Now.AddDays(1) };
             using var host = AppSession.LoginBehindGate(servers, AppSession.Seed(new[] { "cmdStockAdjustment", "cmdItems" }, Catalogue(), replies));
 
-            // saved while the server cannot be reached: kept on the phone only
-            ServerReachable(false);
-            AppSession.Do(host, "tap Menu", "tap Stock Adjustment", "tap Add", "tap slItemGesture", "tap Rice/bag | R-01", "type 15 4", "tap Save");
-            Assert.True(host.Screen.WaitForText("ToolbarItem \"Lock\"", AppSession.Wait), host.Screen.Show());
-            ServerReachable(true);
+            // saved while the phone has no network: kept on the phone only
+            SaveWithoutNetwork(host, "tap Menu", "tap Stock Adjustment", "tap Add", "tap slItemGesture", "tap Rice/bag | R-01", "type 15 4", "tap Save");
             Assert.Empty(servers.Rows("stock_adjustment"));
             // meanwhile the office adds an item on the server
             ServerSave("item/Save", new { itemid = Guid.NewGuid(), item_name = "Tea", item_code = "T-01", unit = "box", branchid = AppSession.BranchId });
@@ -326,10 +325,7 @@ namespace RalriVio.Tests
         public void J101_LogoutWithOfflineExpenseLeadsToOfflineDataAndItsSync()
         {
             using var host = AppSession.LoginBehindGate(servers, AppSession.Seed(new[] { "cmdExpenseAndOthersIncome" }, ExpenseGroups()));
-            ServerReachable(false);
-            AppSession.Do(host, "tap Menu", "tap Expense", "tap Add", "type 19 1200", "tap Save");
-            Assert.True(host.Screen.WaitForText("ToolbarItem \"Lock\"", AppSession.Wait), host.Screen.Show());
-            ServerReachable(true);
+            SaveWithoutNetwork(host, "tap Menu", "tap Expense", "tap Add", "type 19 1200", "tap Save");
             Assert.Empty(servers.Rows("expense"));
 
             // logout is held back by the unsynced expense and offers the offline data hub
@@ -374,10 +370,7 @@ namespace RalriVio.Tests
                 ["stock_adjustment/Save"] = 0,
             };
             using var host = AppSession.LoginBehindGate(servers, AppSession.Seed(new[] { "cmdStockAdjustment", "cmdItems" }, Catalogue(), replies));
-            ServerReachable(false);
-            AppSession.Do(host, "tap Menu", "tap Stock Adjustment", "tap Add", "tap slItemGesture", "tap Soap/pcs | S-01", "type 15 2", "tap Save");
-            Assert.True(host.Screen.WaitForText("ToolbarItem \"Lock\"", AppSession.Wait), host.Screen.Show());
-            ServerReachable(true);
+            SaveWithoutNetwork(host, "tap Menu", "tap Stock Adjustment", "tap Add", "tap slItemGesture", "tap Soap/pcs | S-01", "type 15 2", "tap Save");
 
             AppSession.Do(host, "back", "tap Menu", "tap Item List");
             Assert.True(host.Screen.WaitForText("MyButton \"Go To Offline Data\"", AppSession.Wait), AppSession.Why(host, servers));
@@ -420,10 +413,7 @@ namespace RalriVio.Tests
             var cache = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), RalriVio.Globals.Variables.LocalItemImageUrlFolderName);
 
             // an expense kept on the phone holds logout back; the prompt leads to the offline data hub
-            ServerReachable(false);
-            AppSession.Do(host, "tap Menu", "tap Expense", "tap Add", "type 19 1200", "tap Save");
-            Assert.True(host.Screen.WaitForText("ToolbarItem \"Lock\"", AppSession.Wait), host.Screen.Show());
-            ServerReachable(true);
+            SaveWithoutNetwork(host, "tap Menu", "tap Expense", "tap Add", "type 19 1200", "tap Save");
             void OpenImagePopup()
             {
                 AppSession.Do(host, "back", "tap Menu", "tap Logout");

@@ -2,7 +2,8 @@
 // The screen shows the current page (title, app bar, tabs, then each visible view numbered with its type, name,
 // text or value and state), the popups above it (Rg.Plugins.Popup's stack), and the alert, action sheet or prompt
 // on top (as Xamarin.Forms sends them on MessagingCenter). Commands: show, tap N|name|text, type N|name text,
-// pick N|name item, answer button|text, back.
+// pick N|name item, answer button|text, back, home and open (the user leaves the app and comes back to it),
+// network off|on (the phone's network, as airplane mode turns it off and on).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -61,6 +62,7 @@ namespace DeviceStandIn
         readonly List<object> _dialogs = new List<object>();
         readonly ConditionalWeakTable<ItemsView, Dictionary<object, View>> _itemViews = new ConditionalWeakTable<ItemsView, Dictionary<object, View>>();
         List<ScreenItem> _items = new List<ScreenItem>();
+        bool _away;
         Dictionary<object, string> _names = new Dictionary<object, string>();
 
         public DeviceScreen(Activity activity)
@@ -114,6 +116,10 @@ namespace DeviceStandIn
             if (_activity.IsFinishing)
             {
                 sb.AppendLine("(the app has closed)");
+            }
+            else if (_away)
+            {
+                sb.AppendLine("== home screen (the app is in the background)");
             }
             else if (app?.MainPage == null)
             {
@@ -638,7 +644,7 @@ namespace DeviceStandIn
         // ---------------------------------------------------------------- commands
 
         /// <summary>
-        /// Runs one command line (show, tap, type, pick, answer, back) and returns what the screen shows then, or why
+        /// Runs one command line (show, tap, type, pick, answer, back, home, open, network) and returns what the screen shows then, or why
         /// the command could not be done.
         /// </summary>
         public string Execute(string line)
@@ -668,8 +674,17 @@ namespace DeviceStandIn
                 case "back":
                     error = Back();
                     break;
+                case "home":
+                    error = Home();
+                    break;
+                case "open":
+                    error = OpenApp();
+                    break;
+                case "network":
+                    error = rest == "on" || rest == "off" ? SetNetwork(rest == "on") : "network on|off";
+                    break;
                 default:
-                    return "commands: show | tap N|name|text | type N|name text | pick N|name item | answer button|text | back | quit" + Environment.NewLine;
+                    return "commands: show | tap N|name|text | type N|name text | pick N|name item | answer button|text | back | home | open | network on|off | quit" + Environment.NewLine;
             }
             if (error != null)
                 return error + Environment.NewLine;
@@ -753,6 +768,8 @@ namespace DeviceStandIn
         /// <summary>Answers the alert, action sheet or prompt on top with a button (or, for a prompt, the text typed and OK).</summary>
         public string Answer(string answer)
         {
+            if (_away)
+                return "the app is in the background: open it";
             var native = AlertDialog.Showing;
             var dialog = Dialog;
             if (dialog == null && native == null)
@@ -792,6 +809,8 @@ namespace DeviceStandIn
         /// <summary>The hardware back button: an open dialog is dismissed, else the activity gets it.</summary>
         public string Back()
         {
+            if (_away)
+                return "the app is in the background: open it";
             var dialog = Dialog;
             switch (dialog)
             {
@@ -814,10 +833,47 @@ namespace DeviceStandIn
             return null;
         }
 
+        /// <summary>The home button: the app goes to the background (OnPause, OnStop: the app sleeps).</summary>
+        public string Home() => MainLoop.Invoke(() =>
+        {
+            if (_activity.IsFinishing)
+                return "the app has closed";
+            if (_away)
+                return "the app is in the background already";
+            _away = true;
+            _activity.PerformPause();
+            _activity.PerformStop();
+            return null;
+        });
+
+        /// <summary>The app's icon on the home screen: the app comes back (OnRestart, OnStart, OnResume: the app resumes).</summary>
+        public string OpenApp() => MainLoop.Invoke(() =>
+        {
+            if (_activity.IsFinishing)
+                return "the app has closed";
+            if (!_away)
+                return "the app is open already";
+            _away = false;
+            _activity.PerformRestart();
+            _activity.PerformStart();
+            _activity.PerformResume();
+            return null;
+        });
+
+        /// <summary>The phone's network on or off, as airplane mode turns it: network access, the connectivity callbacks and connections follow.</summary>
+        public string SetNetwork(bool on)
+        {
+            Xamarin.Essentials.Connectivity.AirplaneMode = !on;
+            ((Android.Net.ConnectivityManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.ConnectivityService)).SetAirplaneMode(!on);
+            return null;
+        }
+
         string Blocked()
         {
             if (_activity.IsFinishing)
                 return "the app has closed";
+            if (_away)
+                return "the app is in the background: open it";
             if (Dialog != null || AlertDialog.Showing != null)
                 return "a dialog is open: answer it";
             return null;
