@@ -1,5 +1,6 @@
 // The device stand-in (stubs/Device): plays the phone for 001_RalriVioDroid. It starts MainActivity as Android
-// does, shows the screen as text and takes commands from stdin (one a line) until quit or the app closes:
+// does on a phone's 411 x 731 screen, shows the screen as text and takes commands from stdin (one a line) until
+// quit or the app closes:
 //   show | tap N|name|text | type N|name text | pick N|name item | answer button|text | back | quit
 using System;
 using Android.Runtime;
@@ -11,6 +12,8 @@ namespace DeviceStandIn
         static int Main(string[] args)
         {
             Console.WriteLine("[device] storage " + DeviceStorage.ExternalStorage + ", device output " + DeviceStorage.DeviceOutput);
+            // a phone held upright: pages are laid out at its size from the start (their OnSizeAllocated runs)
+            Xamarin.Forms.Platform.Android.Platform.ScreenBounds = new Xamarin.Forms.Rectangle(0, 0, 411, 731);
             var host = DeviceHost.Launch(() => new RalriVio.Droid.MainActivity());
             Console.Write(host.Screen.Show());
             string line;

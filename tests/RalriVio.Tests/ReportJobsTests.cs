@@ -44,7 +44,7 @@ namespace RalriVio.Tests
 
         /// <summary>
         /// Sizes the shell and the page on it as a phone's screen does (411 x 731): the pages set their columns in
-        /// OnSizeAllocated, which the device stand-in, drawing no views, does not call. A tablet is 1024 wide.
+        /// OnSizeAllocated, which the device stand-in calls only with Platform.ScreenBounds set (tests leave it unset). A tablet is 1024 wide.
         /// </summary>
         static void LayOut(DeviceHost host, double width = 411, double height = 731)
         {
@@ -394,17 +394,10 @@ namespace RalriVio.Tests
                     new { customerid = Cust2, customer_ref_id = "C002", name = "U Ba", dob = DateTime.Today.AddYears(-40).AddDays(1), branches = new[] { AppSession.BranchId } }
                 }
             }, "CustomerToolStripMenuItem");
-            // the flyout header's gift badge (AppShell's header template, which the device stand-in does not draw): the
-            // login counted today's birthdays into it; then its tap (AppShell.BirthdayCustomer_Tapped)
-            static IEnumerable<Element> Within(Element e) => new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(Within));
-            MainLoop.Invoke(() =>
-            {
-                var badge = Within(((IShellController)Shell.Current).FlyoutHeader).OfType<StackLayout>()
-                    .Single(l => l.Children.OfType<Image>().Any(i => (i.Source as FileImageSource)?.File == "giftbox.png"));
-                Assert.True(badge.IsVisible);
-                Assert.Equal("1", Within(badge).OfType<Label>().Single().Text);
-                ((TapGestureRecognizer)badge.GestureRecognizers.Single()).SendTapped(badge);
-            });
+            // the flyout header's gift badge: the login counted today's birthdays into it; its tap lists them
+            AppSession.Do(host, "tap Menu");
+            Assert.Matches("StackLayout \"1\"\\s+\\d+ Image \"giftbox.png\"", host.Screen.Show());
+            AppSession.Do(host, "tap giftbox.png");
             See(host, "== BirthdaySaleCustomerListPage", "Daw Mya");
             Assert.DoesNotContain("U Ba", host.Screen.Show());
         }

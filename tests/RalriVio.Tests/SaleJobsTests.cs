@@ -333,7 +333,7 @@ namespace RalriVio.Tests
         }
 
         [Fact]
-        public void J42_EditedLineChangesTheTotalShownAndSaved()
+        public void J42_EditedAndDeletedLinesChangeTheTotalShownAndSaved()
         {
             using var host = OpenVoucherWithTwoLines("Invoice");
             AppSession.Do(host, "tap Widget/pcs | 3,000 | 2");
@@ -348,12 +348,18 @@ namespace RalriVio.Tests
             Assert.True(host.Screen.WaitForText("\"Widget/pcs | 4,500 | 3 |  x 1,500 MMK\"", AppSession.Wait), host.Screen.Show());
             Assert.Contains("Description (Qty: 4)", host.Screen.Show());
             Assert.Contains("Label \"7,000\"", host.Screen.Show());
+            // the Gadget line swiped away: its delete item, listed under its row
+            var gadget = host.Screen.Items.First(i => i.Text?.StartsWith("Gadget/pcs") == true).Number;
+            AppSession.Do(host, "tap " + host.Screen.Items.First(i => i.Kind == "SwipeItemView" && i.Number > gadget).Number);
+            Assert.DoesNotContain("\"Gadget/pcs | 2,500", host.Screen.Show());
+            Assert.Contains("Description (Qty: 3)", host.Screen.Show());
+            Assert.Contains("Label \"4,500\"", host.Screen.Show());
             AppSession.Do(host, "tap Save");
 
             var voucher = servers.Rows("sale_voucher").Single();
-            Assert.Equal(7000m, (decimal)voucher["total"]);
-            Assert.Equal(new[] { ("Gadget", 1m, 2500m), ("Widget", 3m, 4500m) }, voucher["sale_vouchers_details"].AsArray()
-                .Select(d => ((string)d["item_name"], (decimal)d["qty"], (decimal)d["lineamount"])).OrderBy(l => l.Item1).ToArray());
+            Assert.Equal(4500m, (decimal)voucher["total"]);
+            Assert.Equal(new[] { ("Widget", 3m, 4500m) }, voucher["sale_vouchers_details"].AsArray()
+                .Select(d => ((string)d["item_name"], (decimal)d["qty"], (decimal)d["lineamount"])).ToArray());
         }
 
         /// <summary>A photo as the phone's camera leaves it: a 300x200 JPEG, red on its left half.</summary>

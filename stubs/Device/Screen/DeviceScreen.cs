@@ -1,8 +1,10 @@
 // Part of the device stand-in (stubs/Device): the phone's screen as text and the user's touches as commands.
 // The screen shows the current page (title, app bar, tabs, then each visible view numbered with its type, name,
 // text or value and state), the popups above it (Rg.Plugins.Popup's stack), and the alert, action sheet or prompt
-// on top (as Xamarin.Forms sends them on MessagingCenter). Commands: show, tap N|name|text, type N|name text,
-// pick N|name item, answer button|text, back.
+// on top (as Xamarin.Forms sends them on MessagingCenter). An open flyout shows its header above its items; a swipe
+// view's side items are listed under its row; a picture inside a tappable view without a name shows by its file name
+// (the header's badges). Commands: show, tap N|name|text (these too), type N|name text, pick N|name item,
+// answer button|text, back.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -186,10 +188,11 @@ namespace DeviceStandIn
                     tap: toolbarItem.IsEnabled ? () => ((IMenuItemController)toolbarItem).Activate() : null);
             }
 
-            // flyout open: its items cover the page
+            // flyout open: its header and items cover the page
             if (shellRoot != null && shellRoot.FlyoutIsPresented)
             {
                 sb.AppendLine("-- flyout");
+                Walk(((IShellController)shellRoot).FlyoutHeader, sb, items, layer, new HashSet<Element>());
                 foreach (var group in ((IShellController)shellRoot).GenerateFlyoutGrouping())
                 {
                     foreach (var element in group)
@@ -245,6 +248,7 @@ namespace DeviceStandIn
 
         int _flushed;
         string _customName;
+        Action _around;
 
         void FlushItems(StringBuilder sb, List<ScreenItem> items)
         {
@@ -358,8 +362,9 @@ namespace DeviceStandIn
                     Add(items, layer, element.GetType().Name, name, progress.Progress.ToString("P0", CultureInfo.InvariantCulture), null, progress);
                     break;
                 case Image image:
-                    if (gestureTap != null || !string.IsNullOrEmpty(name))
-                        Add(items, layer, element.GetType().Name, name, SourceName(image.Source), disabled, image, tap: gestureTap);
+                    // a picture inside a tappable view without a name shows too, and a touch on it is a touch on that view
+                    if (gestureTap != null || _around != null || !string.IsNullOrEmpty(name))
+                        Add(items, layer, element.GetType().Name, name, SourceName(image.Source), disabled, image, tap: gestureTap ?? _around);
                     break;
                 case WebView web:
                     var source = web.Source is UrlWebViewSource url ? url.Url : web.Source is HtmlWebViewSource html ? Short(html.Html) : null;
@@ -383,12 +388,39 @@ namespace DeviceStandIn
                         Add(items, layer, element.GetType().Name, name, null, disabled, element);
                     }
                     var outerName = _customName;
+                    var outerTap = _around;
                     if (!string.IsNullOrEmpty(name) && gestureTap == null && element.GetType().Assembly != typeof(View).Assembly)
                         _customName = name;
+                    if (gestureTap != null)
+                        _around = string.IsNullOrEmpty(name) ? gestureTap : null;
                     foreach (var child in element.LogicalChildren.ToList())
                         Walk(child, sb, items, layer, seen, inTappable);
                     _customName = outerName;
+                    _around = outerTap;
+                    if (element is SwipeView swipeView)
+                        RenderSwipeItems(swipeView, sb, items, layer, gestureTap);
                     break;
+            }
+            FlushItems(sb, items);
+        }
+
+        /// <summary>A swipe view's side items, under its row. A tap invokes the item, and the touch lands on the row too
+        /// (the swipe view's own tap gestures get it after the item, as on Android).</summary>
+        void RenderSwipeItems(SwipeView swipeView, StringBuilder sb, List<ScreenItem> items, int layer, Action rowTap)
+        {
+            foreach (var side in new[] { swipeView.LeftItems, swipeView.RightItems, swipeView.TopItems, swipeView.BottomItems })
+            {
+                foreach (var swipeItem in side?.ToList() ?? new List<ISwipeItem>())
+                {
+                    var element = (Element)swipeItem;
+                    if (element is SwipeItem { IsVisible: false } || element is VisualElement { IsVisible: false })
+                        continue;
+                    var text = swipeItem is SwipeItem menuItem ? menuItem.Text ?? SourceName(menuItem.IconImageSource)
+                        : Join(Summary(element), string.Join(" ", element.Descendants().OfType<Image>().Select(i => SourceName(i.Source))));
+                    var swipeEnabled = swipeView.IsEnabled && (element is MenuItem m ? m.IsEnabled : ((VisualElement)element).IsEnabled);
+                    Add(items, layer, element.GetType().Name, NameOf(element), Short(text), swipeEnabled ? null : "disabled", element,
+                        tap: swipeEnabled ? () => { swipeItem.OnInvoked(); rowTap?.Invoke(); } : null);
+                }
             }
             FlushItems(sb, items);
         }
@@ -685,7 +717,7 @@ namespace DeviceStandIn
             return target.Length > 0;
         }
 
-        /// <summary>Taps a button, image button, tap gesture, toolbar, flyout or tab item, list or collection item, switch, check box. Null when done, else why not.</summary>
+        /// <summary>Taps a button, image button, tap gesture, toolbar, flyout or tab item, list or collection item, swipe item, switch, check box. Null when done, else why not.</summary>
         public string Tap(string target) => MainLoop.Invoke(() =>
         {
             var blocked = Blocked();
