@@ -60,10 +60,10 @@ namespace RalriVio.Tests
             Assert.False(Variables.IsConnectedWithServer);
         }
 
-        /// <summary>Logs in, opens a sale voucher page from the menu for Daw Mya and taps Widget twice and Gadget once.</summary>
-        DeviceHost OpenVoucherWithTwoLines(string menu, string hosting = "Cloud", bool cloudStorage = false)
+        /// <summary>Logs in with the seed; with cloud storage the business is picked first.</summary>
+        DeviceHost LogIn(string seed, bool cloudStorage)
         {
-            var host = AppSession.OpenLoginPage(servers, SaleSeed(hosting, cloudStorage));
+            var host = AppSession.OpenLoginPage(servers, seed);
             // the app reads the business's settings (cloud storage use) when the business is picked in the login page
             if (cloudStorage && !host.Screen.Show().Contains("\"Click Set Up Business\""))
             {
@@ -71,6 +71,13 @@ namespace RalriVio.Tests
                 Assert.True(host.Screen.WaitFor(s => !s.Contains("-- popup"), AppSession.Wait), host.Screen.Show());
             }
             AppSession.LogIn(host, servers);
+            return host;
+        }
+
+        /// <summary>Logs in, opens a sale voucher page from the menu for Daw Mya and taps Widget twice and Gadget once.</summary>
+        DeviceHost OpenVoucherWithTwoLines(string menu, string hosting = "Cloud", bool cloudStorage = false)
+        {
+            var host = LogIn(SaleSeed(hosting, cloudStorage), cloudStorage);
             AppSession.Do(host, "tap Menu", "tap " + menu, "tap Daw Mya");
             Assert.True(host.Screen.WaitForText("Customer : C-001, Daw Mya", AppSession.Wait), host.Screen.Show());
             AppSession.Do(host, "tap Widget/pcs | W1 | 1,500 MMK", "tap Widget/pcs | W1 | 1,500 MMK", "tap Gadget/pcs | G1 | 2,500 MMK");
@@ -193,16 +200,20 @@ namespace RalriVio.Tests
         [Fact]
         public void FullPaymentIsSavedWithTheInvoice()
         {
-            // the business uses SmartPay (J44), and the server asks the phone to sync: the sync brings it down
-            var seed = With(SaleSeed(), new { smart_pay = new[] { new { rowid = Guid.NewGuid(), payname = "MSP" } } },
+            // the business uses SmartPay (J44), and the server asks the phone to sync: the sync brings it down;
+            // the business stores files in the cloud and wants the sale person's and the customer's signatures
+            var options = new[] { new { optionid = "EBSHM", value = "Cloud" }, new { optionid = "MSSPS", value = "true" }, new { optionid = "MSCS", value = "true" } };
+            var seed = With(SaleSeed(cloudStorage: true), new { smart_pay = new[] { new { rowid = Guid.NewGuid(), payname = "MSP" } }, program_option = options },
                 new Dictionary<string, object> { ["program_option/GetPleaseSync"] = DateTime.Now.AddDays(1) });
-            using var host = AppSession.LoginBehindGate(servers, seed);
+            using var host = LogIn(seed, cloudStorage: true);
             AppSession.Do(host, "tap Menu", "tap Invoice", "tap Go To Offline Data");
             Assert.True(host.Screen.WaitForText("MyButton \"Close\"", AppSession.Wait), AppSession.Why(host, servers));
             AppSession.Do(host, "tap Close", "tap Daw Mya", "tap Widget/pcs | W1 | 1,500 MMK", "tap Widget/pcs | W1 | 1,500 MMK", "tap Gadget/pcs | G1 | 2,500 MMK", "tap Payment");
             Assert.True(host.Screen.WaitForText("MyButton \"Smart Pay\"", AppSession.Wait), host.Screen.Show());
             AppSession.Do(host, "tap Full Payment");
-            AppSession.Do(host, "tap Save");
+            AppSession.Do(host, "tap Sign Print", "sign SignaturePadView", "tap Signature Next", "sign SignaturePadView", "tap Save");
+            ChooseAndroidPrintService(host);
+            Assert.True(host.Screen.WaitFor(_ => (int?)servers.Rows("sale_voucher").SingleOrDefault()?["printed_count"] == 1, AppSession.Wait), host.Screen.Show());
 
             var voucher = servers.Rows("sale_voucher").Single();
             var receipt = voucher["sale_vouchers_cashreceives"].AsArray().Single();
