@@ -24,6 +24,8 @@ namespace RalriVio.Tests
         [Fact]
         public void StartStopsAtTheLicenceGate()
         {
+            // a new start: an earlier test's session may still hold hub connections, which reconnect when the servers restart
+            MainLoop.Invoke(async () => { await Helpers.Signalr.Stop(); await Helpers.MessagingSignalr.Stop(); }).Wait(Wait);
             servers.Start(null);  // an earlier test may have left the servers stopped
             using var host = DeviceHost.Launch(() => new RalriVio.Droid.MainActivity());
 
