@@ -91,16 +91,6 @@ namespace RalriVio.Tests
             return text;
         }
 
-        /// <summary>Picks the Android print service in the printer settings popup that the run's first print opens, and closes it.</summary>
-        static void ChooseAndroidPrintService(DeviceHost host)
-        {
-            if (!host.Screen.WaitForText("-- popup PrinterSettingsPage", TimeSpan.FromSeconds(5)))
-                return;
-            var items = host.Screen.Items.ToList();
-            var radio = items.Last(i => i.Kind == "RadioButton" && i.Number < items.First(l => l.Text == "Android Print Service").Number);
-            AppSession.Do(host, "tap " + radio.Number, "tap OK");
-        }
-
         /// <summary>The newest PDF the print service received, as text.</summary>
         static string PrintedText(DeviceHost host, DateTime since)
         {
@@ -143,7 +133,7 @@ namespace RalriVio.Tests
             AppSession.Do(host, "tap Sign Print");
             Assert.True(host.Screen.WaitForText("-- popup PopupSignaturePad", AppSession.Wait), host.Screen.Show());
             AppSession.Do(host, "sign SignaturePadView", "tap Next", "sign SignaturePadView", "tap Save");
-            ChooseAndroidPrintService(host);
+            AppSession.ChooseAndroidPrintService(host);
             var text = PrintedText(host, since);
             Assert.Contains("Daw Mya", text);
             Assert.Contains("Widget", text);
@@ -184,7 +174,7 @@ namespace RalriVio.Tests
 
             var since = DateTime.UtcNow;
             AppSession.Do(host, "tap Print");
-            ChooseAndroidPrintService(host);
+            AppSession.ChooseAndroidPrintService(host);
             var text = PrintedText(host, since);
             Assert.Contains((string)order["stocktransfer_ref_id"], text);
             Assert.Matches(@"Widget.* 2\b", text);

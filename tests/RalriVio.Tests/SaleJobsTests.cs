@@ -168,21 +168,12 @@ namespace RalriVio.Tests
             Assert.Matches(@"Total Amount +5,500", text);
         }
 
-        /// <summary>Picks the Android print service in the printer settings popup the first print opens, and closes it.</summary>
-        static void ChooseAndroidPrintService(DeviceHost host)
-        {
-            Assert.True(host.Screen.WaitForText("-- popup PrinterSettingsPage", AppSession.Wait), host.Screen.Show());
-            var items = host.Screen.Items.ToList();
-            var radio = items.Last(i => i.Kind == "RadioButton" && i.Number < items.First(l => l.Text == "Android Print Service").Number);
-            AppSession.Do(host, "tap " + radio.Number, "tap OK");
-        }
-
         [Fact]
         public void PrintedInvoiceReachesThePrinterAndTheBlobStoreAndIsLocked()
         {
             using var host = OpenVoucherWithTwoLines("Invoice", cloudStorage: true);
             AppSession.Do(host, "tap Save", "tap Print");
-            ChooseAndroidPrintService(host);
+            AppSession.ChooseAndroidPrintService(host);
             var printed = Path.Combine(Android.Runtime.DeviceStorage.DeviceOutput, "print");
             Assert.True(host.Screen.WaitFor(_ => Directory.Exists(printed) && Directory.GetFiles(printed, "*.pdf").Length > 0, AppSession.Wait), host.Screen.Show());
             AssertVoucherText(PdfText(Directory.GetFiles(printed, "*.pdf").OrderBy(File.GetLastWriteTimeUtc).Last()));
@@ -212,7 +203,7 @@ namespace RalriVio.Tests
             Assert.True(host.Screen.WaitForText("MyButton \"Smart Pay\"", AppSession.Wait), host.Screen.Show());
             AppSession.Do(host, "tap Full Payment");
             AppSession.Do(host, "tap Sign Print", "sign SignaturePadView", "tap Signature Next", "sign SignaturePadView", "tap Save");
-            ChooseAndroidPrintService(host);
+            AppSession.ChooseAndroidPrintService(host);
             Assert.True(host.Screen.WaitFor(_ => (int?)servers.Rows("sale_voucher").SingleOrDefault()?["printed_count"] == 1, AppSession.Wait), host.Screen.Show());
 
             var voucher = servers.Rows("sale_voucher").Single();
