@@ -1,6 +1,7 @@
 // Part of the server stand-in (see Program.cs): the ERP web API at /api/{controller}/{action}/{values}.
 // A generic JSON store: a POST write keeps its body in the table named by the controller, keyed by the
-// body's id field, and answers the rows affected (-2 when its dirtyat is older than the stored one);
+// body's id field, and answers the rows affected (a voucher's write whose dirtyat is older than the
+// stored one answers -2: only the voucher and order callers handle that refusal);
 // a delete removes the row; reads answer from the stored rows, in the form the 005 wrapper of the
 // route expects. login, login/refreshtoken, version/getdate and common/GenerateNewStringId do what their names say.
 using System;
@@ -28,6 +29,9 @@ namespace Servers
         }
 
         public static string Now() => DateTime.Now.ToString("o");
+
+        // the tables whose callers read the stored dirtyat back after a save and handle a refusal (-2)
+        static readonly string[] Guarded = { "sale_voucher", "purchase_voucher" };
 
         public async Task Handle(HttpContext ctx)
         {
@@ -105,11 +109,13 @@ namespace Servers
             var rows = body is JsonArray array ? array.OfType<JsonObject>().ToList() : body is JsonObject one ? new List<JsonObject> { one } : new List<JsonObject>();
             if (kind != Kind.Number)
             {
-                // sends and requests (email/send, payment/RequestClaimPayment...) are recorded; their
-                // answer is the one a test seeds for the route
+                // sends and requests (email/send, payment/RequestClaimPayment...) are recorded; a send
+                // answers as a message that was sent (ResponseData), a request the answer a test seeds
                 rows.ForEach(r => store.Put(table, r));
-                return null;
+                return action.Equals("send", StringComparison.OrdinalIgnoreCase) ? new JsonObject { ["ResponseCode"] = 1, ["ResponseMessage"] = "Sent" } : null;
             }
+            if (action.Equals("SaveMobile", StringComparison.OrdinalIgnoreCase) && body is JsonObject post)
+                rows = Payments(table, post);
             int count = 0;
             foreach (var row in rows)
             {
@@ -121,7 +127,7 @@ namespace Servers
                 var ids = store.KeyFields(table, row).Length == 0 ? row["ids"] as JsonArray : null;
                 var targets = ids != null ? ids.Select(id => store.Get(table, Store.Text(id))).Where(r => r != null).ToList() : new List<JsonObject> { store.Get(table, store.KeyOf(table, row)) };
                 var sentDirtyAt = ids != null ? row["date"] : row[Store.Field(row, "dirtyat") ?? "dirtyat"];
-                if (targets.Any(t => Older(sentDirtyAt, t?[Store.Field(t, "dirtyat") ?? "dirtyat"]))) return -2;
+                if (Guarded.Contains(table, StringComparer.OrdinalIgnoreCase) && targets.Any(t => Older(sentDirtyAt, t?[Store.Field(t, "dirtyat") ?? "dirtyat"]))) return -2;
                 foreach (var target in targets)
                 {
                     var stored = target ?? new JsonObject(Store.Options);
@@ -134,6 +140,21 @@ namespace Servers
                 }
             }
             return count;
+        }
+
+        /// <summary>A mobile payment (post_sale_payment, post_purchase_payment): each payment (payments,
+        /// or the one payment) is a row of its own, with the voucher payments that name it beside it.</summary>
+        List<JsonObject> Payments(string table, JsonObject post)
+        {
+            var payments = post["payments"] as JsonArray ?? new JsonArray(post["payment"]?.DeepClone());
+            var lines = (post["voucher_payments"] as JsonArray)?.OfType<JsonObject>().ToList() ?? new List<JsonObject>();
+            return payments.OfType<JsonObject>().Select(p =>
+            {
+                var row = (JsonObject)p.DeepClone();
+                var key = store.KeyFields(table, row).FirstOrDefault();
+                row["voucher_payments"] = new JsonArray(lines.Where(l => key != null && Store.Text(l[key]) == Store.Text(row[key])).Select(l => l.DeepClone()).ToArray());
+                return row;
+            }).ToList();
         }
 
         /// <summary>GET common/GenerateNewStringId/{prefix}/{table}/{column}: the next reference id of the day,
@@ -159,6 +180,14 @@ namespace Servers
             var rows = store.Rows(table).Where(r => values.All(v => Store.Matches(r, v))).ToList();
             if (body is JsonArray ids)
                 rows = rows.Where(r => ids.Any(id => Store.Text(id) == store.KeyOf(table, r))).ToList();
+            if (action.Equals("GetPurchaseRequestItems", StringComparison.OrdinalIgnoreCase))
+                // purchase_request_item: each request's detail lines with the request's branch, date, ref and requester
+                rows = rows.SelectMany(r => (r["detail"] as JsonArray ?? new JsonArray()).OfType<JsonObject>().Select(d =>
+                {
+                    var line = (JsonObject)d.DeepClone();
+                    foreach (var name in new[] { "branchid", "prdate", "refid", "requ_by" }) line[name] = r[Store.Field(r, name) ?? name]?.DeepClone();
+                    return line;
+                })).ToList();
             if (kind == Kind.List) return new JsonArray(rows.ToArray());
             if (kind == Kind.Row) return (values.Length > 0 ? store.Get(table, values[0]) : null) ?? rows.FirstOrDefault();
             var name = action.StartsWith("Get", StringComparison.OrdinalIgnoreCase) ? action.Substring(3) : action;

@@ -262,10 +262,13 @@ namespace RalriVio.Tests
             host.Screen.Tap("Visit");
             host.Screen.Settle(TimeSpan.FromSeconds(1));
             host.Screen.Type("eDescription", "Showed the new price list");
-            host.Screen.Tap("Save");
+            AppSession.Do(host, "tap ppUsedMedia", "tap SMS", "tap Save", "tap Yes");
             Assert.True(host.Screen.WaitFor(t => !t.Contains("ToolbarItem \"Save\""), AppSession.Wait), host.Screen.Show());
             var saved = servers.Rows("sale_customer_activity").Single();
             Assert.Equal("visit", (string)saved["atype"]);
+            // the text went to the customer's phone and the activity says so
+            Assert.Equal("0911111111", (string)servers.Rows("sms").Single()["PhoneNos"][0]);
+            Assert.True((bool)saved["issent"]);
             Assert.Equal(Mya.ToString(), (string)saved["customerid"]);
             host.Screen.Back();
             Assert.True(host.Screen.WaitForText("Visit", AppSession.Wait), host.Screen.Show());
@@ -294,7 +297,7 @@ namespace RalriVio.Tests
             host.Screen.Tap("Yes");
             Assert.True(host.Screen.WaitFor(_ => servers.Rows("purchase_cash_paid").Count > 0, AppSession.Wait), AppSession.Why(host, servers));
             // a payment with no credit vouchers to settle is kept as an advance ("o")
-            var saved = servers.Rows("purchase_cash_paid").Single()["payment"];
+            var saved = servers.Rows("purchase_cash_paid").Single();
             Assert.Equal(5000m, (decimal)saved["paid_amount"]);
             Assert.Equal("o", (string)saved["invtype"]);
             Assert.Equal(Alpha.ToString(), (string)saved["supplierid"]);
@@ -324,6 +327,10 @@ namespace RalriVio.Tests
             Assert.True(saved.ToJsonString().Contains(Bolt.ToString()), saved.ToJsonString());
             host.Screen.Back();
             Assert.True(host.Screen.WaitForText("PQC1-", AppSession.Wait), host.Screen.Show());
+            Assert.Contains("Label \": 1\"", host.Screen.Show());
+            // by item: the request's line, from the server
+            AppSession.Do(host, "tap slItemView");
+            Assert.True(host.Screen.WaitForText("Bolt", AppSession.Wait), host.Screen.Show());
             Assert.Contains("Label \": 1\"", host.Screen.Show());
         }
 

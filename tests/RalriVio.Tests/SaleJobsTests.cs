@@ -287,14 +287,13 @@ namespace RalriVio.Tests
             Assert.Contains("Payment : 2,500⏎Number Of Vouchers : 2", host.Screen.Show());
             AppSession.Do(host, "tap Yes");
 
-            var saved = servers.Rows("sale_cash_receive").Single();
-            var receipt = saved["payments"].AsArray().Single();
+            var receipt = servers.Rows("sale_cash_receive").Single();
             Assert.Equal(2500m, (decimal)receipt["receive_amount"]);
             Assert.Equal("s", (string)receipt["invtype"]);
             Assert.Equal(AppSession.AccountId.ToString(), (string)receipt["accid"]);
-            Assert.Equal(new[] { ("SVC1-0001", 2000m), ("SVC1-0002", 500m) }, saved["voucher_payments"].AsArray()
+            Assert.Equal(new[] { ("SVC1-0001", 2000m), ("SVC1-0002", 500m) }, receipt["voucher_payments"].AsArray()
                 .Select(l => ((Guid)l["voucherid"] == OldInvoice ? "SVC1-0001" : "SVC1-0002", (decimal)l["receive"])).OrderBy(l => l.Item1).ToArray());
-            Assert.All(saved["voucher_payments"].AsArray(), l => Assert.Equal((string)receipt["cash_receive_id"], (string)l["cash_receive_id"]));
+            Assert.All(receipt["voucher_payments"].AsArray(), l => Assert.Equal((string)receipt["cash_receive_id"], (string)l["cash_receive_id"]));
         }
 
         static readonly Guid Order1 = Guid.Parse("22222222-0000-0000-0000-000000000031"), Order2 = Guid.Parse("22222222-0000-0000-0000-000000000032");
@@ -477,11 +476,17 @@ namespace RalriVio.Tests
             Assert.Contains("Payment : 7,000⏎Do you want to save data?", host.Screen.Show());
             AppSession.Do(host, "tap Yes");
 
-            var saved = servers.Rows("sale_cash_receive").Single();
-            var receipt = saved["payments"].AsArray().Single();
+            var receipt = servers.Rows("sale_cash_receive").Single();
             Assert.Equal(("t", 7000m, Customer), ((string)receipt["invtype"], (decimal)receipt["receive_amount"], (Guid)receipt["customerid"]));
-            Assert.StartsWith("OTC1-", (string)receipt["cash_receive_ref_id"]);
-            Assert.Empty(saved["voucher_payments"].AsArray());
+            Assert.Empty(receipt["voucher_payments"].AsArray());
+            // the day's next receipt takes the next number
+            AppSession.Do(host, "back", "tap Add", "tap Other Transaction");
+            Assert.True(host.Screen.WaitForText("== CreditPaymentEntryPage \"Other Transaction\"", AppSession.Wait), host.Screen.Show());
+            AppSession.Do(host, $"type {ReceiveEntry(host).Number} 300", "tap Save", "tap Yes");
+            Assert.True(host.Screen.WaitFor(_ => servers.Rows("sale_cash_receive").Count == 2, AppSession.Wait), AppSession.Why(host, servers));
+            var numbers = servers.Rows("sale_cash_receive").OrderBy(r => (decimal)r["receive_amount"]).Select(r => (string)r["cash_receive_ref_id"]).ToArray();
+            Assert.Matches(@"^OTC1-\d{6}00002$", numbers[0]);
+            Assert.Matches(@"^OTC1-\d{6}00001$", numbers[1]);
         }
 
         [Fact]

@@ -277,6 +277,9 @@ namespace RalriVio.Tests
             Assert.Equal(Fares.ToString(), (string)row["expensesubid"]);
             Assert.Equal("EX-CP", (string)row["journaltype"]);
             Assert.Equal(AppSession.AccountId.ToString(), (string)row["accid"]);
+            // saved again from the same page (it holds the dirtyat it sent): the server takes the change
+            AppSession.Do(host, $"type {host.Screen.Items.First(i => i.Kind == "NumericEntry").Number} 3000", "tap Save");
+            Assert.True(host.Screen.WaitFor(s => (decimal?)servers.Rows("expense").Single()["payment"] == 3000m, AppSession.Wait), AppSession.Why(host, servers));
         }
 
         [Fact]
