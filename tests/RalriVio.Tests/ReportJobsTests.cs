@@ -99,12 +99,13 @@ namespace RalriVio.Tests
         {
             using var host = Login(new Dictionary<string, object>
             {
-                ["sale_voucher/GetMobileDashboard"] = new { NumberOfVouchers = 0, CreditVouchers = 3, Receivable = 700m },
+                ["sale_voucher/GetMobileDashboard"] = new { NumberOfVouchers = 0, CreditVouchers = 3, Receivable = 700m, OrderCount = 2, TotalOrderQty = 7 },
                 ["sale_voucher/GetCreditVoucherDetail"] = new[]
                 {
                     Voucher("SV-0001", "s", Cust1, "MMK", 1000, 100, -45), Voucher("SV-0002", "s", Cust2, "MMK", 500, 40, 10),
                     Voucher("SV-0003", "s", Cust1, "USD", 20, 12.75m, -100)
-                }
+                },
+                ["sale_voucher/GetOrderVoucherDetail"] = new[] { Voucher("SO-0001", "o", Cust1, "MMK", 300, 300, 5), Voucher("SO-0002", "o", Cust2, "MMK", 670, 670, 5) }
             });
             AppSession.Do(host, "tap Credit Vouchers");
             LayOut(host);
@@ -112,6 +113,11 @@ namespace RalriVio.Tests
             Assert.Equal(Color.Orange, RowColour(host, "SV-0001"));
             Assert.Equal(Color.White, RowColour(host, "SV-0002"));
             Assert.Equal(Color.Red, RowColour(host, "SV-0003"));
+            // the branch's open sale orders: their count and quantity on the dashboard, and their own list
+            AppSession.Do(host, "back");
+            See(host, "Saler Order | 2 | 7");
+            AppSession.Do(host, "tap Saler Order");
+            See(host, "== SaleCustomerDashboardDetailPage \"Saler Order\"", "SO-0001", "SO-0002", "U Ba");
         }
     
         /// <summary>
