@@ -268,13 +268,18 @@ namespace RalriVio.Tests
             var tables = Stock();
             tables["purchase_supplier"] = ((object[])tables["purchase_supplier"])
                 .Append(new { supplierid = Guid.NewGuid(), supplier_ref_id = "S002", name = "Silver Oil", branches = new[] { AppSession.BranchId } }).ToArray();
-            using var host = Login(SupplierDashboard("purchase_voucher/GetCreditVouchersOfSupplier", new[]
+            var replies = SupplierDashboard("purchase_voucher/GetCreditVouchersOfSupplier", new[]
             {
                 PurchaseVoucher("PV-0001", "p", "MMK", 700, 600), PurchaseVoucher("PV-0002", "p", "MMK", 300, 200),
                 PurchaseVoucher("PV-0003", "p", "USD", 10, 7.25m), PurchaseVoucher("PR-0001", "r", "MMK", 50, 50)
-            }), tables, "SupplierToolStripMenuItem");
+            });
+            // a balance of thousands, as the server sends it ("3980.0"), is shown grouped
+            var figures = System.Text.Json.JsonSerializer.SerializeToNode(replies["purchase_voucher/GetSupplierDashboard"]);
+            figures["credit_amount"] = 3980.0m;
+            replies["purchase_voucher/GetSupplierDashboard"] = figures;
+            using var host = Login(replies, tables, "SupplierToolStripMenuItem");
             Menu(host, "Supplier Dashboard");
-            See(host, "Golden Mill", "900");
+            See(host, "Golden Mill", "Label \"3,980\"");
             AppSession.Do(host, "tap Credit Purchase Voucher");
             LayOut(host);
             See(host, "PV-0001", "group footer \"1,000 | 800\"", "group footer \"10 | 7.25\"", "Golden Mill");

@@ -49,6 +49,7 @@ namespace RalriVio.Tests
             var tables = System.Text.Json.JsonSerializer.SerializeToNode(Catalogue());
             var grains = Guid.NewGuid();
             tables["item"][1]["groupid"] = grains.ToString();
+            tables["item"][1]["description"] = "Long grain";
             tables["item_group"] = System.Text.Json.JsonSerializer.SerializeToNode(new[] { new { groupid = grains, group_name = "Grains", branchid = AppSession.BranchId } });
             using var host = AppSession.LoginBehindGate(servers, AppSession.Seed(new[] { "cmdItems" }, tables));
             AppSession.Do(host, "tap Menu", "tap Item List");
@@ -70,6 +71,9 @@ namespace RalriVio.Tests
             Assert.True(host.Screen.WaitForText("== ItemDetailPage", AppSession.Wait), host.Screen.Show());
             Assert.Contains("\"R-01\"", host.Screen.Show());
             Assert.Contains("\"bag\"", host.Screen.Show());
+            // the item's name, its price in the chosen price type and its description
+            foreach (var text in new[] { "Label \"Rice\"", "Label \"42,000 MMK\"", "Label \"Long grain\"" })
+                Assert.True(host.Screen.WaitForText(text, AppSession.Wait), host.Screen.Show());
         }
 
         [Fact]
