@@ -116,6 +116,13 @@ namespace Servers
             }
             if (action.Equals("SaveMobile", StringComparison.OrdinalIgnoreCase) && body is JsonObject post)
                 rows = Payments(table, post);
+            if (action.Equals("SaveVoucherAndPayment", StringComparison.OrdinalIgnoreCase) && body is JsonObject both)
+            {
+                // post_sale_voucher_payment: the voucher is saved as sale_voucher/SaveFromDesktop saves it, then its payment
+                var saved = Save("sale_voucher", "SaveFromDesktop", both["voucher"], kind);
+                if ((int)saved <= 0) return saved;
+                rows = both["payment"] is JsonObject payment ? Payments(table, payment) : new List<JsonObject>();
+            }
             int count = 0;
             foreach (var row in rows)
             {

@@ -256,6 +256,27 @@ namespace RalriVio.Tests
             }
         });
 
+        [Fact]
+        public void ReturnOffsetAgainstOpenInvoicesIsSavedWithItsReceipt()
+        {
+            // J39/J44: a return of 1,500 offsets the customer's open invoices, oldest first
+            using var host = LogIn(SeedWithCreditInvoices(), false);
+            AppSession.Do(host, "tap Menu", "tap Return", "tap Daw Mya");
+            Assert.True(host.Screen.WaitForText("Customer : C-001, Daw Mya", AppSession.Wait), host.Screen.Show());
+            AppSession.Do(host, "tap Widget/pcs | W1 | 1,500 MMK", "tap Payment", "tap Offset", "tap Continue");
+            Assert.True(host.Screen.WaitForText("Choose Invoice To Offset", AppSession.Wait), host.Screen.Show());
+            AppSession.Do(host, "tap " + host.Screen.Items.Last(i => i.Text == "Save").Number);
+            Assert.True(host.Screen.WaitFor(_ => servers.Rows("sale_cash_receive").Count == 1, AppSession.Wait), AppSession.Why(host, servers));
+
+            var voucher = servers.Rows("sale_voucher").Single(v => (string)v["invtype"] == "r");
+            Assert.Equal(1500m, (decimal)voucher["total"]);
+            var receipt = servers.Rows("sale_cash_receive").Single();
+            Assert.Equal(("f", 1500m, (string)voucher["voucherid"]), ((string)receipt["invtype"], (decimal)receipt["receive_amount"], (string)receipt["offsetid"]));
+            Assert.Matches(@"^CRC1-\d{6}00001$", (string)receipt["cash_receive_ref_id"]);
+            var line = receipt["voucher_payments"].AsArray().Single();
+            Assert.Equal((OldInvoice, 1500m), ((Guid)line["voucherid"], (decimal)line["receive"]));
+        }
+
         /// <summary>J49 "+" with Daw Mya: the receipt entry page.</summary>
         static void OpenNewReceipt(DeviceHost host)
         {
