@@ -49,7 +49,8 @@ namespace RalriVio.Tests
                 {
                     new { customerid = Mya, customer_ref_id = "C-001", name = "Daw Mya", mobile = "0911111111", priceid = 1, branches = new[] { branch } },
                     new { customerid = Hla, customer_ref_id = "C-002", name = "U Hla", mobile = "0944444444", priceid = 1, branches = new[] { branch } }
-                }
+                },
+                price_type = new[] { new { priceid = 1, price_name = "Retail", show_in_pos = true, public_price = true, currid = "MMK", rowid = Guid.NewGuid(), branches = new[] { branch } } }
             }, replies);
         }
 
@@ -237,6 +238,7 @@ namespace RalriVio.Tests
             host.Screen.Tap("U Hla");
             Assert.True(host.Screen.WaitForText("== SaleCustomerDetailPage \" U Hla\"", AppSession.Wait), host.Screen.Show());
             Assert.Contains("Label \"0944444444\"", host.Screen.Show());
+            Assert.True(host.Screen.WaitForText("Label \"Retail\"", AppSession.Wait), host.Screen.Show());
 
             // J61: the phone's position fix is saved as the customer's location
             AppSession.Do(host, "location 16.8 96.15", "tap imgBlackLocation");
@@ -278,7 +280,13 @@ namespace RalriVio.Tests
         [Fact]
         public void J72_J73_SupplierPaymentIsSavedOnTheServer()
         {
-            using var host = AppSession.LoginBehindGate(servers, PurchaseSeed());
+            // Alpha owes 2,000 on one credit invoice
+            var invoice = Guid.NewGuid();
+            using var host = AppSession.LoginBehindGate(servers, PurchaseSeed(new Dictionary<string, object>
+            {
+                ["purchase_voucher/GetCreditVouchersOfSupplier"] = new[] { new { voucherid = invoice, voucher_ref_id = "PV-0001", invtype = "p", supplierid = Alpha, currid = "MMK", curr_rate = 1m,
+                    total_lineamount = 2000m, total = 2000m, total_payment = 0m, total_balance = 2000m, invdate = DateTime.Today.AddDays(-10), branchid = AppSession.BranchId } }
+            }));
             host.Screen.Tap("Menu");
             host.Screen.Tap("scOfflinePurchasePaymentList");
             Assert.True(host.Screen.WaitForText("== OfflinePurchasePaymentListPage", AppSession.Wait), host.Screen.Show());
@@ -293,18 +301,56 @@ namespace RalriVio.Tests
             host.Screen.Settle(TimeSpan.FromSeconds(2));
             host.Screen.Type(host.Screen.Items.First(i => i.Kind == "NumericEntry").Number.ToString(), "5000");
             host.Screen.Tap("Save");
-            Assert.True(host.Screen.WaitForText("Paid In Advance : 5,000", AppSession.Wait), host.Screen.Show());
+            Assert.True(host.Screen.WaitForText("Paid In Advance : 3,000", AppSession.Wait), host.Screen.Show());
             host.Screen.Tap("Yes");
             Assert.True(host.Screen.WaitFor(_ => servers.Rows("purchase_cash_paid").Count > 0, AppSession.Wait), AppSession.Why(host, servers));
-            // a payment with no credit vouchers to settle is kept as an advance ("o")
+            // a payment beyond the credit invoices is kept as an advance ("o")
             var saved = servers.Rows("purchase_cash_paid").Single();
             Assert.Equal(5000m, (decimal)saved["paid_amount"]);
             Assert.Equal("o", (string)saved["invtype"]);
             Assert.Equal(Alpha.ToString(), (string)saved["supplierid"]);
-            // the supplier dashboard offers an "other transaction" for the supplier too
+
+            // J72: a payment kept on the device without the server goes up through Cash Receive, by a user with
+            // supplier payment rights (CashPaymentToolStripMenuItem) only
+            try
+            {
+                AppSession.Do(host, "back", "network off", "tap Add");
+                Assert.True(host.Screen.WaitFor(s => s.Contains("== PurchasePaymentEntryPage") && s.Contains("NumericEntry"), AppSession.Wait), host.Screen.Show());
+                host.Screen.Settle(TimeSpan.FromSeconds(2));
+                AppSession.Do(host, $"type {host.Screen.Items.First(i => i.Kind == "NumericEntry").Number} 1500", "tap Save");
+                Assert.True(host.Screen.WaitFor(_ => AppSession.Local<RalriVio.Models.PurchaseCashPaid>().Count == 1, AppSession.Wait), host.Screen.Show());
+                Assert.True(host.Screen.WaitForText("\"Cash Receive\"", AppSession.Wait), host.Screen.Show());
+                Assert.Contains("ToolbarItem \"Delete\"", host.Screen.Show());
+                AppSession.Do(host, "network on", "tap Cash Receive");
+                // the invoice takes the whole payment and still owes 500
+                Assert.True(host.Screen.WaitForText("\"0 | 1,500 | 500\"", AppSession.Wait), host.Screen.Show());
+                AppSession.Do(host, "tap Save", "tap Yes");
+                Assert.True(host.Screen.WaitFor(_ => servers.Rows("purchase_cash_paid").Count == 2, AppSession.Wait), AppSession.Why(host, servers));
+                var paid = servers.Rows("purchase_cash_paid").Single(r => (decimal)r["paid_amount"] == 1500m);
+                Assert.Equal(("p", Alpha.ToString()), ((string)paid["invtype"], (string)paid["supplierid"]));
+                var line = paid["voucher_payments"].AsArray().Single();
+                Assert.Equal((invoice, 1500m), ((Guid)line["voucherid"], (decimal)line["receive"]));
+                Assert.Empty(AppSession.Local<RalriVio.Models.PurchaseCashPaid>());
+            }
+            finally
+            {
+                host.Screen.Execute("network on");
+                foreach (var payment in AppSession.Local<RalriVio.Models.PurchaseCashPaid>())
+                    MainLoop.Invoke(() => RalriVio.DataAccess.PurchaseCashPaid.DeleteAsync(payment.cash_paid_id)).Wait();
+            }
+
+            // J73: the supplier dashboard offers an "other transaction" for the supplier too, saved with its remark
             AppSession.Do(host, "back", "tap Menu", "tap Supplier Dashboard", "tap Add", "tap Other Transaction");
             Assert.True(host.Screen.WaitForText("== PurchasePaymentEntryPage \"Other Transaction\"", AppSession.Wait), host.Screen.Show());
             Assert.Contains("\"Alpha Trading\"", host.Screen.Show());
+            host.Screen.Settle(TimeSpan.FromSeconds(2));
+            AppSession.Do(host, $"type {host.Screen.Items.First(i => i.Kind == "NumericEntry").Number} 750",
+                $"type {host.Screen.Items.First(i => i.Kind == "MyEditor").Number} Rent of the yard", "tap Save");
+            Assert.Contains("Purchase Payment : 750⏎Do you want to save data?", host.Screen.Show());
+            AppSession.Do(host, "tap Yes");
+            Assert.True(host.Screen.WaitFor(_ => servers.Rows("purchase_cash_paid").Count == 3, AppSession.Wait), AppSession.Why(host, servers));
+            var other = servers.Rows("purchase_cash_paid").Single(r => (string)r["invtype"] == "t");
+            Assert.Equal((750m, "Rent of the yard", Alpha.ToString()), ((decimal)other["paid_amount"], (string)other["remark"], (string)other["supplierid"]));
         }
 
         [Fact]

@@ -367,17 +367,17 @@ namespace RalriVio.Views
             if (!ppAccount.Validate())
                 return;
 
-            // Type "p" goes through full validation and a confirmation summary. Type "o" only
-            // checks that the currencies match. Any other invtype makes Save do nothing.
-            if (PurchaseCashPaid.invtype == "p")
+            // Types "p" and "t" go through full validation and a confirmation summary ("t" without
+            // the vouchers). Type "o" only checks that the currencies match.
+            if (PurchaseCashPaid.invtype == "p" || PurchaseCashPaid.invtype == "t")
             {
                 var isValid = await CheckValidation();
                 if (isValid)
                 {
                     decimal extraPayment = GetExtraPayment(PurchaseCashPaid);
                     if (!await AlertDialog.ShowConfirmationDialog(AppResources.PurchasePayment + " : " + String.Format(DecFormatBySelectedCurr, PurchaseCashPaid.paid_amount) + "\n" +
-                               AppResources.NumberOfVouchers + " : " + PurchaseVoucherCashReceiveList.Count.ToString() + "\n" +
-                               (extraPayment > 0 ? AppResources.PaidInAdvance + " : " + String.Format(DecFormatBySelectedCurr, extraPayment) + "\n" : "") +
+                               (PurchaseCashPaid.invtype == "t" ? "" : AppResources.NumberOfVouchers + " : " + PurchaseVoucherCashReceiveList.Count.ToString() + "\n" +
+                               (extraPayment > 0 ? AppResources.PaidInAdvance + " : " + String.Format(DecFormatBySelectedCurr, extraPayment) + "\n" : "")) +
                                "Do you want to save data?"))
                     {
                         return;

@@ -144,11 +144,11 @@ namespace RalriVio.Views
             IsShowPrint = (!IsNewCashPayment && !IsClickedCashReceiveBtn);
             IsShowSave = (IsNewCashPayment && !PurchaseCashPaid.@lock) || IsClickedCashReceiveBtn;
             IsShowDelete = !IsNewCashPayment && !IsClickedCashReceiveBtn && !PurchaseCashPaid.@lock 
-                && Functions.IsAccessPermission("CashReceiveToolStripMenuItem1", PermissionStatus.Delete, null);
+                && Functions.IsAccessPermission("CashPaymentToolStripMenuItem", PermissionStatus.Delete, null);
             // Paying against credit invoices is offered only for a saved, local "o" record and
             // only with Add permission.
             btnCashReceive.IsVisible = !PurchaseCashPaid.is_serverdata && PurchaseCashPaid.invtype == "o" && !IsNewCashPayment
-                && Functions.IsAccessPermission("CashReceiveToolStripMenuItem1", PermissionStatus.Add, null);
+                && Functions.IsAccessPermission("CashPaymentToolStripMenuItem", PermissionStatus.Add, null);
             slBalanceUpdate.IsVisible = PurchaseCashPaid.invtype == "p";
             Title = (PurchaseCashPaid.@lock ? Variables.LockIcon : "") +
                 (PurchaseCashPaid.invtype == "p" || PurchaseCashPaid.invtype == "o" ? AppResources.CashPayment :

@@ -201,6 +201,8 @@ namespace RalriVio.Views
 
                 if (SaleCustomer.cityid != null)
                     SaleCustomer.city = (await ObjectDataManager.GetCity(SaleCustomer.cityid.Value));
+                // Both are filled in after SaleCustomer was set, so its labels are read again.
+                OnPropertyChanged(nameof(SaleCustomer));
 
                 // Control properties are set on the main thread because the awaits above may
                 // resume elsewhere.
