@@ -2,8 +2,9 @@
 // A generic JSON store: a POST write keeps its body in the table named by the controller, keyed by the
 // body's id field, and answers the rows affected (a voucher's write whose dirtyat is older than the
 // stored one answers -2: only the voucher and order callers handle that refusal);
-// a delete removes the row; reads answer from the stored rows, in the form the 005 wrapper of the
-// route expects. login, login/refreshtoken, version/getdate and common/GenerateNewStringId do what their names say.
+// a delete removes the row (a purchase attachment is kept in, and taken out of, its voucher); reads
+// answer from the stored rows, in the form the 005 wrapper of the route expects. login, login/refreshtoken,
+// version/getdate and common/GenerateNewStringId do what their names say.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -123,6 +124,20 @@ namespace Servers
                 if ((int)saved <= 0) return saved;
                 rows = both["payment"] is JsonObject payment ? Payments(table, payment) : new List<JsonObject>();
             }
+            if (action.EndsWith("PurchaseAttachment", StringComparison.OrdinalIgnoreCase) && body is JsonObject attachment)
+            {
+                // Save/DeletePurchaseAttachment: the attachment is kept in its voucher's purchase_attachments (the same aid
+                // replaced), where the app reads it back; a delete takes out only that one. The voucher is then written back.
+                var voucher = store.Get(table, Store.Text(attachment["voucherid"]));
+                var stored = voucher?["purchase_attachments"] as JsonArray ?? new JsonArray();
+                var kept = stored.Where(a => Store.Text(a?["aid"]) != Store.Text(attachment["aid"])).Select(a => a.DeepClone()).ToList();
+                var delete = action.StartsWith("Delete", StringComparison.OrdinalIgnoreCase);
+                if (voucher == null || (delete && kept.Count == stored.Count)) return 0;
+                if (!delete) kept.Add(attachment.DeepClone());
+                voucher["purchase_attachments"] = new JsonArray(kept.ToArray());
+                rows = new List<JsonObject> { voucher };
+                action = "Save";
+            }
             int count = 0;
             foreach (var row in rows)
             {
@@ -195,6 +210,9 @@ namespace Servers
                     foreach (var name in new[] { "branchid", "prdate", "refid", "requ_by" }) line[name] = r[Store.Field(r, name) ?? name]?.DeepClone();
                     return line;
                 })).ToList();
+            if (action.Equals("GetUnfinished", StringComparison.OrdinalIgnoreCase))
+                // task: the tasks whose status is not an end status of the app's (variables._task_end_status: E, F, H)
+                rows = rows.Where(r => !new[] { "E", "F", "H" }.Contains(Store.Text(r["status"]))).ToList();
             if (kind == Kind.List) return new JsonArray(rows.ToArray());
             if (kind == Kind.Row) return (values.Length > 0 ? store.Get(table, values[0]) : null) ?? rows.FirstOrDefault();
             var name = action.StartsWith("Get", StringComparison.OrdinalIgnoreCase) ? action.Substring(3) : action;

@@ -163,6 +163,7 @@ namespace RalriVio.Tests
             // the phone's file picker answers with the file the user picks: a scanned delivery note
             var file = Path.Combine(Path.GetTempPath(), "delivery-note-" + Guid.NewGuid().ToString("N") + ".pdf");
             File.WriteAllText(file, "%PDF-1.4 delivery note of Alpha Trading");
+            var photo = Path.ChangeExtension(file, ".png");
             try
             {
                 using var host = VoucherWithLines("scCreatePurchaseVoucher", save: true, cloudStorage: true);
@@ -178,11 +179,30 @@ namespace RalriVio.Tests
                 var blob = new BlobContainerClient(AzureBlobHelper.BlobStorage.ConnectionString, AzureBlobHelper.BlobStorage.ContainerName).GetBlobClient("APP1/p/p/" + (string)attachment["aid"] + ".pdf");
                 Assert.EndsWith(blob.Name, (string)attachment["url_att"]);
                 Assert.Equal(File.ReadAllText(file), blob.DownloadContent().Value.Content.ToString());
+
+                // a photo of the goods as well: both are shown and kept with the invoice
+                File.WriteAllBytes(photo, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg=="));
+                AppSession.Do(host, "tap Frame", "file " + photo, "tap File");
+                Assert.True(host.Screen.WaitFor(_ => host.Screen.Items.Count(i => i.Kind == "FilePickerFrame") == 2, AppSession.Wait), host.Screen.Show());
+                Assert.True(host.Screen.WaitFor(_ => servers.Rows("purchase_voucher").Single()["purchase_attachments"].AsArray().Count == 2, AppSession.Wait), AppSession.Why(host, servers));
+                // the photo deleted again (the delete strip of its frame, then Yes): the invoice keeps the delivery note
+                AppSession.Do(host, "tap " + (host.Screen.Items.Last(i => i.Kind == "IconView").Number - 1), "tap Yes");
+                Assert.True(host.Screen.WaitFor(_ => servers.Rows("purchase_voucher").Single()["purchase_attachments"].AsArray().Count == 1, AppSession.Wait), AppSession.Why(host, servers));
+                Assert.Equal(attachment.ToJsonString(), servers.Rows("purchase_voucher").Single()["purchase_attachments"][0].ToJsonString());
+                // the invoice opened again from the server, as Edit in a list of the server's invoices opens it
+                var voucherid = (string)servers.Rows("purchase_voucher").Single()["voucherid"];
+                AppSession.Do(host, "tap Menu", "tap scSupplierlist");
+                MainLoop.Invoke(() => Xamarin.Forms.Shell.Current.GoToAsync("PurchaseVoucherEntryPage?From=list&ServerDataVoucherId=" + voucherid));
+                Assert.True(host.Screen.WaitForText("Supplier : S-001, Alpha Trading", AppSession.Wait), AppSession.Why(host, servers));
+                AppSession.Do(host, "tap " + (host.Screen.Items.Single(i => i.Name == "imgAttachment").Number - 1));
+                Assert.True(host.Screen.WaitForText("pdf.png", AppSession.Wait), AppSession.Why(host, servers));
+                Assert.Single(host.Screen.Items, i => i.Kind == "FilePickerFrame");
             }
             finally
             {
                 // the business's cloud storage off again, as the other tests expect
                 File.Delete(file);
+                File.Delete(photo);
                 RalriVio.Globals.Variables.IsCloudStorageUse = false;
                 MainLoop.Invoke(() => RalriVio.DataAccess.DataStore.SaveAsync(new RalriVio.Models.DataStore { dataId = "CloudStorageUse", data = false.ToString() })).Wait();
             }

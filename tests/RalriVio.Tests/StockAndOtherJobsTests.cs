@@ -498,7 +498,9 @@ namespace RalriVio.Tests
             });
             Func<string, Guid, object> task = (text, customer) => new { taskid = Guid.NewGuid(), description = text, status = "A", schedule_date = DateTime.Today.AddDays(1), create_date = DateTime.Today,
                 userid = AppSession.UserId, assign_userid = AppSession.UserId, customerid = customer, branchid = b, manualid = "T-" + text.Length };
-            tables["task"] = System.Text.Json.JsonSerializer.SerializeToNode(new[] { task("Measure the shop", Customer), task("Fit the shelves", Customer), task("Call back", OtherCustomer) });
+            tables["task"] = System.Text.Json.JsonSerializer.SerializeToNode(new[] { task("Measure the shop", Customer), task("Fit the shelves", Customer), task("Call back", OtherCustomer), task("Deliver the sample", Customer) });
+            // the customer's task already closed (F) is not offered
+            tables["task"][3]["status"] = "F";
             using var host = AppSession.LoginBehindGate(servers, AppSession.Seed(new[] { "MnuSaleToolStripMenuItem", "TaskList" }, tables));
             AppSession.Do(host, "tap Menu", "tap Invoice", "tap Daw Mya");
             Assert.True(host.Screen.WaitForText("Customer : C-001, Daw Mya", AppSession.Wait), AppSession.Why(host, servers));
@@ -514,6 +516,7 @@ namespace RalriVio.Tests
                 Assert.True(host.Screen.WaitForText("Choose Task", AppSession.Wait), AppSession.Why(host, servers));
                 Assert.True(host.Screen.WaitForText(text, AppSession.Wait), AppSession.Why(host, servers));
                 Assert.DoesNotContain("Call back", host.Screen.Show());
+                Assert.DoesNotContain("Deliver the sample", host.Screen.Show());
                 AppSession.Do(host, "tap " + text);
                 Assert.True(host.Screen.WaitFor(s => !s.Contains("Choose Task"), AppSession.Wait), AppSession.Why(host, servers));
             }
