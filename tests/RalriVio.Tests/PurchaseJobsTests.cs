@@ -33,7 +33,7 @@ namespace RalriVio.Tests
             var branch = AppSession.BranchId;
             return AppSession.Seed(new[] { "MnuPurchaseToolStripMenuItem", "MnuPurchaseOrderToolStripMenuItem", "MnuPurchaseReturnToolStripMenuItem", "SupplierToolStripMenuItem",
                 "PurchaseListToolStripMenuItem", "CashPaymentToolStripMenuItem", "PurchaseRequisition", "CustomerToolStripMenuItem", "lblTitleOfSaleCustomerActivity",
-                "cmdExpenseAndOthersIncome", "allowToSeeCustomerFixedDiscount" }, new
+                "cmdExpenseAndOthersIncome", "allowToSeeCustomerFixedDiscount", "TaskList" }, new
             {
                 item = new[]
                 {
@@ -192,8 +192,14 @@ namespace RalriVio.Tests
         public void J71_APurchaseSavedOfflineIsListedOnTheDevice()
         {
             using var host = VoucherWithLines("scCreatePurchaseVoucher", save: false);
-            servers.Stop();
-            Save(host);
+            AppSession.Do(host, "network off");
+            try
+            {
+                Save(host);
+                // a task kept on the phone too: it holds logout back for the sync below, as a purchase alone does not
+                AppSession.Do(host, "tap Menu", "tap Task", "tap Add", "type veDescription Count the bolts", "tap Save", "back");
+            }
+            finally { host.Screen.Execute("network on"); }
             host.Screen.Tap("Menu");
             host.Screen.Tap("scPurchaseVoucherList");
             Assert.True(host.Screen.WaitForText("Label \": 1\"", AppSession.Wait), host.Screen.Show());
@@ -206,6 +212,14 @@ namespace RalriVio.Tests
             Assert.True(host.Screen.WaitForText("Nut/pcs | 350 | 1 |  x  | 350 MMK", AppSession.Wait), host.Screen.Show());
             Assert.Contains("Supplier : S-001, Alpha Trading", host.Screen.Show());
             Assert.Contains("Label \"2,750\"", host.Screen.Show());
+
+            // the sync (J102) sends it up, and the list lets it go
+            AppSession.Do(host, "back");
+            AppSession.SyncOfflineData(host, servers);
+            Assert.Single(servers.Rows("purchase_voucher"));
+            host.Screen.Tap("Menu");
+            host.Screen.Tap("scPurchaseVoucherList");
+            Assert.True(host.Screen.WaitFor(s => !s.Contains("2,750"), AppSession.Wait), host.Screen.Show());
         }
 
         [Fact]

@@ -147,10 +147,20 @@ namespace RalriVio.Tests
 
             // J47: the local invoice list shows it
             AppSession.Do(host, "tap Menu", "tap Invoice List", "tap Sale");
-            var listed = host.Screen.WaitForText(voucher.voucher_ref_id, AppSession.Wait);
-            // an unsynced invoice would keep the next test's login from choosing its business
-            MainLoop.Invoke(() => RalriVio.DataAccess.SaleVoucher.DeleteAsync(voucher.voucherid)).Wait();
-            Assert.True(listed, host.Screen.Show());
+            try
+            {
+                Assert.True(host.Screen.WaitForText(voucher.voucher_ref_id, AppSession.Wait), host.Screen.Show());
+                // the sync (J102) sends it up, and the list lets it go
+                AppSession.SyncOfflineData(host, servers);
+                Assert.Single(servers.Rows("sale_voucher"));
+                AppSession.Do(host, "tap Menu", "tap Invoice List");
+                Assert.True(host.Screen.WaitFor(s => !s.Contains(voucher.voucher_ref_id), AppSession.Wait), host.Screen.Show());
+            }
+            finally
+            {
+                // an unsynced invoice would keep the next test's login from choosing its business
+                MainLoop.Invoke(() => RalriVio.DataAccess.SaleVoucher.DeleteAsync(voucher.voucherid)).Wait();
+            }
         }
 
         static string PdfText(string path)
@@ -447,7 +457,9 @@ namespace RalriVio.Tests
         [Fact]
         public void J49_ReceiptsTakenWithoutTheServerAreKeptAndListed()
         {
-            using var host = AppSession.LoginBehindGate(servers, SaleSeed("On-Premise"));
+            // a receipt taken online holds the day's first number on the server
+            var online = new { cash_receive_id = Guid.NewGuid(), cash_receive_ref_id = "CRC1-" + DateTime.Now.ToString("yyMMdd") + "00001", invtype = "s", customerid = Customer, receive_amount = 1000m };
+            using var host = AppSession.LoginBehindGate(servers, With(SaleSeed("On-Premise"), new { sale_cash_receive = new[] { online } }));
             try
             {
                 GoOffline(host);
@@ -471,6 +483,15 @@ namespace RalriVio.Tests
                 Assert.True(host.Screen.WaitForText("== CreditPaymentEntryPage", AppSession.Wait), host.Screen.Show());
                 Assert.Contains($"Entry \"{kept[1].cash_receive_ref_id}\"", host.Screen.Show());
                 Assert.Contains("NumericEntry \"500\"", host.Screen.Show());
+
+                // with the network back, the sync (J102) sends them under numbers no other receipt has, and the list lets them go
+                host.Screen.Execute("network on");
+                AppSession.Do(host, "back");
+                AppSession.SyncOfflineData(host, servers);
+                var numbers = servers.Rows("sale_cash_receive").Select(r => (string)r["cash_receive_ref_id"]).ToList();
+                Assert.Equal(3, numbers.Distinct().Count());
+                AppSession.Do(host, "tap Menu", "tap Credit/Payment");
+                Assert.True(host.Screen.WaitFor(s => !s.Contains($"\"{kept[0].cash_receive_ref_id} | "), AppSession.Wait), host.Screen.Show());
             }
             finally
             {

@@ -120,13 +120,17 @@ namespace RalriVio.Tests
         public void J102_J103_PleaseSyncUploadsOfflineRecordsAndReloadsMasters()
         {
             var replies = new System.Collections.Generic.Dictionary<string, object> { ["program_option/GetPleaseSync"] = DateTime.Now.AddDays(1) };
-            using var host = AppSession.LoginBehindGate(servers, AppSession.Seed(new[] { "cmdStockAdjustment", "cmdItems" }, Catalogue(), replies));
+            using var host = AppSession.LoginBehindGate(servers, AppSession.Seed(new[] { "cmdStockAdjustment", "cmdItems", "TaskList" }, Catalogue(), replies));
 
             // saved while the phone has no network: kept on the phone only
             SaveWithoutNetwork(host, "tap Menu", "tap Stock Adjustment", "tap Add", "tap slItemGesture", "tap Rice/bag | R-01", "type 15 4", "tap Save");
+            SaveWithoutNetwork(host, "back", "tap Menu", "tap Task", "tap Add", "type veDescription Count the shelves", "tap Save");
             Assert.Empty(servers.Rows("stock_adjustment"));
-            // meanwhile the office adds an item on the server
+            Assert.Empty(servers.Rows("task"));
+            // meanwhile the office adds an item and a task on the server
             ServerSave("item/Save", new { itemid = Guid.NewGuid(), item_name = "Tea", item_code = "T-01", unit = "box", branchid = AppSession.BranchId });
+            var today = DateTime.Now.ToString("yyMMdd");
+            ServerSave("task/Save", new { taskid = Guid.NewGuid(), manualid = "C1-" + today + "00001", description = "Price the tea" });
 
             // the server asks for a sync (J103): opening the item list leads to the sync popup (J102)
             AppSession.Do(host, "back", "tap Menu", "tap Item List");
@@ -134,14 +138,26 @@ namespace RalriVio.Tests
             AppSession.Do(host, "tap Go To Offline Data");
             Assert.True(host.Screen.WaitForText("-- popup DataSyncPage", AppSession.Wait), host.Screen.Show());
             Assert.True(host.Screen.WaitForText("MyButton \"Close\"", AppSession.Wait), AppSession.Why(host, servers));
+            // each of the 35 rows is named, and no row's spinner still turns
+            var rows = host.Screen.Items.Where(i => !i.Covered && i.Kind == "SyncFrame").Select(i => i.Text).ToList();
+            Assert.Equal(35, rows.Count);
+            Assert.All(rows, r => Assert.Matches(@"^[A-Z][A-Za-z0-9 ]+( \| [0-9/]+ to sync)?$", r));
+            Assert.Contains("Stock Adjustment | 1/1 to sync", rows);
+            Assert.Contains("Task | 1/1 to sync", rows);
+            Assert.Contains("Item | 3 to sync", rows);
+            Assert.DoesNotContain(host.Screen.Items, i => !i.Covered && i.Kind == "ActivityIndicator");
             AppSession.Do(host, "tap Close");
             Assert.True(host.Screen.WaitFor(s => !s.Contains("-- popup DataSyncPage"), AppSession.Wait), host.Screen.Show());
 
             var row = Assert.Single(servers.Rows("stock_adjustment"));
             Assert.Equal(Rice.ToString(), (string)row["itemid"]);
             Assert.Equal(4m, (decimal)row["qty"]);
-            // the reloaded items offer the new one
-            AppSession.Do(host, "tap Menu", "tap Stock Adjustment", "tap Add", "tap slItemGesture");
+            // the task takes the server's next number
+            Assert.Equal("C1-" + today + "00002", (string)servers.Rows("task").Single(t => (string)t["description"] == "Count the shelves")["manualid"]);
+            // the adjustment list no longer shows the uploaded adjustment, and the reloaded items offer the new one
+            AppSession.Do(host, "tap Menu", "tap Stock Adjustment");
+            Assert.True(host.Screen.WaitFor(s => !s.Contains("CollectionView item \"AJC1-"), AppSession.Wait), host.Screen.Show());
+            AppSession.Do(host, "tap Add", "tap slItemGesture");
             Assert.True(host.Screen.WaitForText("Tea/box | T-01", AppSession.Wait), host.Screen.Show());
         }
 
@@ -402,7 +418,7 @@ namespace RalriVio.Tests
             AppSession.Do(host, "tap Go To Offline Data");
             Assert.True(host.Screen.WaitForText("MyButton \"Close\"", AppSession.Wait), AppSession.Why(host, servers));
             // none of the one adjustment went through, and it stays on the phone for the next sync
-            Assert.Contains("SyncFrame \"0/1 to sync\"", host.Screen.Show());
+            Assert.Contains("SyncFrame \"Stock Adjustment | 0/1 to sync\"", host.Screen.Show());
             AppSession.Do(host, "tap Close", "tap Menu", "tap Stock Adjustment");
             Assert.True(host.Screen.WaitForText("CollectionView item \"AJC1-", AppSession.Wait), host.Screen.Show());
         }

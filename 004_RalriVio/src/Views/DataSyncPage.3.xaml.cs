@@ -12,8 +12,9 @@ namespace RalriVio.Views
     /// <summary>
     /// The steps of SyncData: each upload sends the unsynced local records of one kind to the
     /// server and, for every record the server takes, clears its dirty flag and then removes the
-    /// synced rows; LoadLatestDataFromServer then downloads the master data again. Each step shows
-    /// its progress on its row (done/total, running, success or fail).
+    /// synced rows, and raises the refresh flag of the list that showed them; LoadLatestDataFromServer
+    /// then downloads the master data again. Each step shows its progress on its row (done/total,
+    /// running, success or fail).
     /// </summary>
     public partial class DataSyncPage
     {
@@ -50,6 +51,7 @@ namespace RalriVio.Views
                 await DataAccess.SaleVoucher.DeleteAsync(v.voucherid);
                 return true;
             });
+            ShouldRefresh.IsShouldRefreshDataInSaleVoucherList = true;
         }
 
         private async Task StartSyncForPurchaseVoucher()
@@ -68,6 +70,7 @@ namespace RalriVio.Views
                 await DataAccess.PurchaseVoucher.DeleteAsync(v.voucherid);
                 return true;
             });
+            ShouldRefresh.IsShouldRefreshDataInPurchaseVoucherList = true;
         }
 
         /// <summary>
@@ -92,17 +95,21 @@ namespace RalriVio.Views
                 await DataAccess.WarrantyDetail.DeleteSyncWarrantyDetail();
                 await DataAccess.Warranty.DeleteSyncWarranty();
             });
+            ShouldRefresh.IsShouldRefreshWarranty = true;
         }
 
         private async Task StartSyncTaskInfo()
         {
             await Upload(fTaskInfo, TaskInfos, async t =>
             {
+                // a task not yet on the server takes its manual id from the server when first sent, as the online save does
+                if (!t.is_serverdata) t.manualid = APIAccess.Shared.Helper.GenerateNewStringId(Variables.CounterId, "task", "manualid");
                 if (await APIAccess.task.Save(t) <= 0) return false;
                 t.dirty = false;
                 await DataAccess.TaskInfo.UpdateAsync(t);
                 return true;
             }, DataAccess.TaskInfo.DeleteSyncStockAdjustment);
+            ShouldRefresh.IsShouldRefreshTaskInfo = true;
         }
 
         private async Task StartSyncPurchaseRequest()
@@ -114,17 +121,22 @@ namespace RalriVio.Views
                 await DataAccess.PurchaseRequest.UpdateAsync(r);
                 return true;
             }, DataAccess.PurchaseRequest.DeleteSyncPurchaseRequest);
+            ShouldRefresh.IsShouldRefreshPurchaseRequest = true;
         }
 
         private async Task StartSyncForCreditPayment()
         {
             await Upload(fCreditPayment, CreditPayments, async c =>
             {
+                // a receipt not yet on the server takes a new number from the server, as SaveCreditPayment does
+                if (!c.is_serverdata)
+                    c.cash_receive_ref_id = APIAccess.Shared.Helper.GenerateNewStringId(Functions.GetCashReceivePrefixByInvtype(c.invtype) + Variables.CounterId, "sale_cash_receive", "cash_receive_ref_id");
                 if (await APIAccess.sale_cash_receive.Save(c) <= 0) return false;
                 c.dirty = false;
                 await DataAccess.SaleCashReceive.UpdateAsync(c);
                 return true;
             }, DataAccess.SaleCashReceive.DeleteSyncSaleCashReceive);
+            ShouldRefresh.IsShouldRefreshOfflineCreditPayment = true;
         }
 
         private async Task StartSyncForAccountTransfer()
@@ -136,6 +148,7 @@ namespace RalriVio.Views
                 await DataAccess.AccountTransfer.UpdateAsync(a);
                 return true;
             }, DataAccess.AccountTransfer.DeleteSyncAccountTransfer);
+            ShouldRefresh.IsShouldRefreshAccountTransfer = true;
         }
 
         private async Task StartSyncForExpense()
@@ -147,6 +160,7 @@ namespace RalriVio.Views
                 await DataAccess.Expense.UpdateAsync(e);
                 return true;
             }, DataAccess.Expense.DeleteSyncExpense);
+            ShouldRefresh.IsShouldRefreshExpense = true;
         }
 
         private async Task StartSyncForOtherIncome()
@@ -158,6 +172,7 @@ namespace RalriVio.Views
                 await DataAccess.StockAdjustment.UpdateAsync(s);
                 return true;
             }, DataAccess.StockAdjustment.DeleteSyncStockAdjustment);
+            ShouldRefresh.IsShouldRefreshStockAdjustment = true;
         }
 
         /// <summary>
@@ -192,6 +207,8 @@ namespace RalriVio.Views
                 error = Logger.GetInnerMessage(ex);
             }
             frame.Error = error;
+            // Success and Fail only show their icon: the spinner is stopped first
+            frame.Status = Status.NotRunning;
             frame.Status = error == null ? Status.Success : Status.Fail;
             if (error != null) IsFail = true;
         }
@@ -242,11 +259,13 @@ namespace RalriVio.Views
             try
             {
                 await DataManager.GetSaleCustomerItemDiscountsFromCloud();
+                fFixedDiscount.Status = Status.NotRunning;
                 fFixedDiscount.Status = Status.Success;
             }
             catch (Exception ex)
             {
                 fFixedDiscount.Error = Logger.GetInnerMessage(ex);
+                fFixedDiscount.Status = Status.NotRunning;
                 fFixedDiscount.Status = Status.Fail;
                 failed = true;
             }
@@ -270,12 +289,14 @@ namespace RalriVio.Views
                 cache.Clear();
                 cache.AddRange(list);
                 frame.SyncCount = list.Count.ToString();
+                frame.Status = Status.NotRunning;
                 frame.Status = Status.Success;
                 return true;
             }
             catch (Exception ex)
             {
                 frame.Error = Logger.GetInnerMessage(ex);
+                frame.Status = Status.NotRunning;
                 frame.Status = Status.Fail;
                 Logger.Log(ex, nameof(DataSyncPage) + "." + typeof(TLocal).Name);
                 return false;
