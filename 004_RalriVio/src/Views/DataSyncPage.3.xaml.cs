@@ -207,10 +207,15 @@ namespace RalriVio.Views
                 error = Logger.GetInnerMessage(ex);
             }
             frame.Error = error;
-            // Success and Fail only show their icon: the spinner is stopped first
-            frame.Status = Status.NotRunning;
-            frame.Status = error == null ? Status.Success : Status.Fail;
+            ShowResult(frame, error == null);
             if (error != null) IsFail = true;
+        }
+
+        /// <summary>Success and Fail only show their icon, so the row's spinner is stopped first.</summary>
+        private static void ShowResult(SyncFrame frame, bool success)
+        {
+            frame.Status = Status.NotRunning;
+            frame.Status = success ? Status.Success : Status.Fail;
         }
 
         #endregion
@@ -259,14 +264,12 @@ namespace RalriVio.Views
             try
             {
                 await DataManager.GetSaleCustomerItemDiscountsFromCloud();
-                fFixedDiscount.Status = Status.NotRunning;
-                fFixedDiscount.Status = Status.Success;
+                ShowResult(fFixedDiscount, true);
             }
             catch (Exception ex)
             {
                 fFixedDiscount.Error = Logger.GetInnerMessage(ex);
-                fFixedDiscount.Status = Status.NotRunning;
-                fFixedDiscount.Status = Status.Fail;
+                ShowResult(fFixedDiscount, false);
                 failed = true;
             }
 
@@ -289,15 +292,13 @@ namespace RalriVio.Views
                 cache.Clear();
                 cache.AddRange(list);
                 frame.SyncCount = list.Count.ToString();
-                frame.Status = Status.NotRunning;
-                frame.Status = Status.Success;
+                ShowResult(frame, true);
                 return true;
             }
             catch (Exception ex)
             {
                 frame.Error = Logger.GetInnerMessage(ex);
-                frame.Status = Status.NotRunning;
-                frame.Status = Status.Fail;
+                ShowResult(frame, false);
                 Logger.Log(ex, nameof(DataSyncPage) + "." + typeof(TLocal).Name);
                 return false;
             }
