@@ -371,6 +371,8 @@ namespace Android.Print
 
             public virtual void OnWriteFailed(Java.Lang.ICharSequence error) { }
 
+            public void OnWriteFailed(string error) => OnWriteFailed(new Java.Lang.String(error));
+
             public virtual void OnWriteCancelled() { }
         }
     }

@@ -58,11 +58,13 @@ namespace RalriVio.Droid.Helpers
                 callback.OnWriteFinished(new Android.Print.PageRange[] { Android.Print.PageRange.AllPages });
                 
             }
-            catch (Java.IO.FileNotFoundException)
+            catch (Java.IO.FileNotFoundException e)
             {
+                callback.OnWriteFailed(e.Message);
             }
-            catch (System.Exception)
+            catch (System.Exception e)
             {
+                callback.OnWriteFailed(e.Message);
             }
             finally
             {
