@@ -97,7 +97,7 @@ namespace RalriVio.Droid.Helpers
                         int p2 = (int)(y / zoom);
 
                         var color = resized.GetPixel(p1, p2);
-                        var rgb = (int)(color.Red * 0.3 + color.Green * 0.16 + color.Blue * 0.114);
+                        var rgb = (int)(color.Red * 0.3 + color.Green * 0.587 + color.Blue * 0.114);
                         monoData[offset2] = rgb < 127;
                         offset2=offset2+1;
                     }
