@@ -140,7 +140,7 @@ namespace RalriVio.Droid.Helpers
         //打印字符串
         public void PrintString(string str)
         {
-            BT_Write(Encoding.Unicode.GetBytes(str));
+            BT_Write(Encoding.UTF8.GetBytes(str));
         }
 
         //打印图片
@@ -179,14 +179,14 @@ namespace RalriVio.Droid.Helpers
                     byte[] data = { 0x1d, 0x76, 0x30, 0x00, nL, nH, mheight, mheight2 };
 
                     BT_Write(data);                    
-                    byte[] temp = Java.Util.Arrays.CopyOfRange(mbyteBuffer, widthBytes * k * nbmpHight, widthBytes * nbmpHight * (k + 1) - 1);
+                    byte[] temp = Java.Util.Arrays.CopyOfRange(mbyteBuffer, widthBytes * k * nbmpHight, widthBytes * nbmpHight * (k + 1));
                     BT_Write(temp);                    
                     byte[] data2 = { 0x0a };
                     BT_Write(data2);
                 }
                 else
                 {
-                    byte mheight1 = (byte)(resultbmp.Height % nbmpHight);
+                    byte mheight1 = (byte)(resultbmp.Height - k * nbmpHight);
                     byte mheight21 = 0;
 
                     byte[] data = { 0x1d, 0x76, 0x30, 0x00, nL, nH, mheight1, mheight21 };
