@@ -85,9 +85,9 @@ namespace RalriVio.Droid.Renderers
 
             void OnActivityResult(int requestCode, Result resultCode, Intent data)
             {
-                if (data != null && requestCode == FILECHOOSER_RESULTCODE)
+                if (requestCode == FILECHOOSER_RESULTCODE)
                 {
-                    if (mUploadMessage == null || data == null)
+                    if (mUploadMessage == null)
                         return;
 
                     mUploadMessage.OnReceiveValue(FileChooserParams.ParseResult((int)resultCode, data));
