@@ -19,7 +19,7 @@ namespace RalriVio.Droid.Renderers
             if (e.NewElement != null)
             {
                 var pdfWebView = Element as PdfWebView;
-                Control.Settings.AllowUniversalAccessFromFileURLs = true;
+                Control.Settings.AllowUniversalAccessFromFileURLs = pdfWebView.IsPDF;
                 Control.Settings.JavaScriptEnabled = true;
                 Control.Settings.AllowFileAccess = true;
 
