@@ -36,15 +36,25 @@ namespace RalriVio.Droid.Services
 
                     // Drawn at a fixed 5,95 pixel offset whatever the image size.
                     canvas.DrawText(watermarkText, 5, 95, paint);
-                    if (File.Exists(filepath))
-                    {
-                        File.Delete(filepath);
-                    }
                     // The original file is replaced with the watermarked PNG at the same path.
-                    using (var fs = File.Create(filepath))
+                    string tempPath = filepath + ".tmp";
+                    bool compressed;
+                    using (var fs = File.Create(tempPath))
                     {
-                        bmp.Compress(Bitmap.CompressFormat.Png, 80, fs);
+                        compressed = bmp.Compress(Bitmap.CompressFormat.Png, 80, fs);
                         fs.Flush();
+                    }
+                    if (compressed)
+                    {
+                        if (File.Exists(filepath))
+                        {
+                            File.Delete(filepath);
+                        }
+                        File.Move(tempPath, filepath);
+                    }
+                    else
+                    {
+                        File.Delete(tempPath);
                     }
                     bmp.Recycle();
                 }
