@@ -78,8 +78,9 @@ namespace RalriVio.Droid.Services
                 CreateNotificationChannel();
 
                 // Only this action opens connections; any other intent just keeps the foreground
-                // notification. A null intent or action throws here and ends in the catch.
-                if (intent.Action.Equals("RalriVio.action.START_SERVICE"))
+                // notification. A null intent, sent when the system recreates the sticky service,
+                // opens them too.
+                if (intent == null || intent.Action == "RalriVio.action.START_SERVICE")
                 {
                     Logger.Log("Started", nameof(MainService) + ".OnStartCommand");
                     Variables.IsStartedForegroundService = true;
