@@ -297,8 +297,8 @@ namespace RalriVio.Droid.Services
                 customPrintDocument.finished = null;
                 customPrintDocument.finished += (res) =>
                 {
-                    // The task completes only when the adapter reports finished and the job is
-                    // then cancelled or completed; in any other state it stays pending.
+                    // The task completes when the adapter reports finished; a cancelled job gives
+                    // false, and any other state gives true unless the job has failed.
                     if (printJob.IsCancelled)
                     {
                         tcs.TrySetResult(false);
@@ -306,6 +306,10 @@ namespace RalriVio.Droid.Services
                     else if (printJob.IsCompleted)
                     {
                         tcs.TrySetResult(true);
+                    }
+                    else
+                    {
+                        tcs.TrySetResult(!printJob.IsFailed);
                     }
                 };
             }
