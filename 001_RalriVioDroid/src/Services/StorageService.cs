@@ -91,9 +91,10 @@ namespace RalriVio.Droid.Services
                 }
 
                 using Stream stream = context.ContentResolver.OpenInputStream(fileUri);
-                // The whole stream is read with one Read call into a buffer sized from Length.
-                var buffer = new byte[stream.Length];
-                stream.Read(buffer, 0, buffer.Length);
+                // The whole stream is copied into memory, since its length may not be known.
+                using var memoryStream = new MemoryStream();
+                stream.CopyTo(memoryStream);
+                var buffer = memoryStream.ToArray();
 
                 return buffer;
             }
