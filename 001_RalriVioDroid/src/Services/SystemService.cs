@@ -14,6 +14,7 @@ namespace RalriVio.Droid.Services
         {
             Intent bluetoothSetting = new Intent();
             bluetoothSetting.SetAction(Android.Provider.Settings.ActionBluetoothSettings);
+            bluetoothSetting.AddFlags(ActivityFlags.NewTask);
             Android.App.Application.Context.StartActivity(bluetoothSetting);
         }
 
