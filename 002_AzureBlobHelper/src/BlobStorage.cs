@@ -67,9 +67,9 @@ namespace AzureBlobHelper
             // Each raw storage host is swapped for its public custom domain, in table order.
             for (int i = 0; i < CustomDomain.GetLength(0); i++)
                 fileUrl = fileUrl.Replace(CustomDomain[i, 0], CustomDomain[i, 1]);
-            // The link is URL-decoded so names with spaces or non-ASCII characters come back
-            // readable rather than percent-encoded.
-            return HttpUtility.UrlDecode(fileUrl);
+            // The link is returned percent-encoded as the storage client built it, so it always
+            // points to the blob that was written.
+            return fileUrl;
         }
 
         //用SAS上傳
@@ -205,7 +205,7 @@ namespace AzureBlobHelper
             string fileUrl = blobClient.Uri.AbsoluteUri;
             for (int i = 0; i < CustomDomain.GetLength(0); i++)
                 fileUrl = fileUrl.Replace(CustomDomain[i, 0], CustomDomain[i, 1]);
-            return HttpUtility.UrlDecode(fileUrl);
+            return fileUrl;
         }
 
         public static string GetBlobUrlOffline(
