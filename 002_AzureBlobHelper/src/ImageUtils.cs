@@ -11,7 +11,7 @@ namespace AzureBlobHelper
             int quality
         )
         {
-            SKImage skImg = SKImage.FromEncodedData(imageStream);
+            using (SKImage skImg = SKImage.FromEncodedData(imageStream))
             return GetResizedImage(skImg, maxScale, quality);
         }
         public static Stream Resize(
@@ -20,7 +20,7 @@ namespace AzureBlobHelper
             int quality
         )
         {
-            SKImage skImg = SKImage.FromEncodedData(imageBytes);
+            using (SKImage skImg = SKImage.FromEncodedData(imageBytes))
             return GetResizedImage(skImg, maxScale, quality);
         }
         private static Stream GetResizedImage(SKImage skImg,int maxScale, int quality)
