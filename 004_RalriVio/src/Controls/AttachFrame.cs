@@ -253,11 +253,20 @@ namespace RalriVio.Controls
                  // time.
                  if (!IsEnableLayout || IsTappedEdit || IsTappedDelete) return;
                  IsTappedEdit = true;
-                 var res = await FileChooseDialog.ChooseFile(new System.Collections.Generic.List<string>() { "img" });
-                 Attached?.Invoke(res?.stream);
-                 // If the picker throws, this reset is skipped and the edit button stays blocked
-                 // for the life of the control.
-                 IsTappedEdit = false;
+                 try
+                 {
+                     var res = await FileChooseDialog.ChooseFile(new System.Collections.Generic.List<string>() { "img" });
+                     Attached?.Invoke(res?.stream);
+                 }
+                 catch (Exception e)
+                 {
+                     await AlertDialog.ShowErrorDialog(e.Message);
+                 }
+                 finally
+                 {
+                     // The reset runs even if the picker or the callback throws.
+                     IsTappedEdit = false;
+                 }
              };
             editAttachmentImage.GestureRecognizers.Add(editAttachmentImageTap);
 
@@ -284,8 +293,9 @@ namespace RalriVio.Controls
                 }
                 catch (Exception e)
                 {
-                    // When the dialog or the callback throws, IsTappedDelete stays true, so later
-                    // delete and edit taps are ignored.
+                    // When the dialog or the callback throws, IsTappedDelete is cleared so later
+                    // delete and edit taps still work.
+                    IsTappedDelete = false;
                     await AlertDialog.ShowErrorDialog(e.Message);
                 }
             };
