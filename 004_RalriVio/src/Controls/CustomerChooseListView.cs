@@ -65,6 +65,7 @@ namespace RalriVio.Controls
                 OnPropertyChanged(nameof(SaleCustomer));
             }
         }
+        private bool isLoading;
         private bool isBusy;
         public bool IsBusy
         {
@@ -178,21 +179,22 @@ namespace RalriVio.Controls
         }
 
         /// <summary>
-        /// IsBusy guards against overlapping reloads. The refresh control's two-way binding to
-        /// IsBusy also sets it, which can make this return early.
+        /// isLoading guards against overlapping reloads. The refresh control's two-way binding to
+        /// IsBusy also sets IsBusy, so IsBusy itself is not used as the guard.
         /// </summary>
         async Task ExecuteLoadItemsCommand()
         {
-            if (IsBusy)
+            if (isLoading)
                 return;
+            isLoading = true;
             IsBusy = true;
             try
             {
                 AllDataList.Clear();
                 var list = await DataManager.GetSaleCustomers(true);
                 AllDataList.AddRange(list, NotifyCollectionChangedAction.Add);
-                // ToDictionary throws on a repeated customerid, and the empty catch below then
-                // swallows it, leaving AllDataList filled but the dictionary and Cities from
+                // ToDictionary throws on a repeated customerid, and the catch below then
+                // reports it, leaving AllDataList filled but the dictionary and Cities from
                 // before and no filtering applied.
                 SaleCustomerDict = AllDataList.ToDictionary(d => d.customerid, d => d);
                 Cities.Clear();
@@ -203,11 +205,13 @@ namespace RalriVio.Controls
                 Cities.Insert(0, new City { cityid = Guid.Empty, name = "None" });
                 FilterData();
             }
-            catch (Exception)
+            catch (Exception er)
             {
+                await AlertDialog.ShowErrorDialog(er.Message);
             }
             finally
             {
+                isLoading = false;
                 IsBusy = false;
             }
         }
@@ -354,7 +358,7 @@ namespace RalriVio.Controls
                 },
                 ColumnDefinitions = {
                     new ColumnDefinition { Width = GridLength.Star },
-                    cold_add
+                    new ColumnDefinition { Width = 50 }
                 }
 
             };
@@ -641,6 +645,13 @@ namespace RalriVio.Controls
         {
             if (result == null)
                 return;
+
+            // Scanner results arrive off the UI thread; the lookup and its UI updates run on it.
+            if (Xamarin.Forms.Device.IsInvokeRequired)
+            {
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() => Handle_OnScanResult(result));
+                return;
+            }
 
             // The scanner can raise several results for one code in quick succession; this flag
             // drops the repeats until the current lookup finishes. It also stops the SearchText
