@@ -15,7 +15,7 @@ namespace RalriVio.Controls
         /// Both the label and the entry are updated so that switching IsJustLabel needs no
         /// reformatting. Null clears both.
         /// </summary>
-        public static readonly BindableProperty DateProperty = BindableProperty.Create(nameof(Date), typeof(DateTime), typeof(DateTimeView), null, BindingMode.OneWay, propertyChanged: (bindable, oldValue, newValue) =>
+        public static readonly BindableProperty DateProperty = BindableProperty.Create(nameof(Date), typeof(DateTime?), typeof(DateTimeView), null, BindingMode.OneWay, propertyChanged: (bindable, oldValue, newValue) =>
         {
             var dateTimeView = bindable as DateTimeView;
             if (newValue != null)
@@ -95,8 +95,8 @@ namespace RalriVio.Controls
 
         public DateTime? Date
         {
-            // The getter casts the stored value to DateTime before returning it as DateTime?.
-            get => (DateTime)GetValue(DateProperty);
+            // The getter returns the stored value as DateTime?.
+            get => (DateTime?)GetValue(DateProperty);
             set => SetValue(DateProperty, value);
         }
 
