@@ -144,6 +144,7 @@ namespace RalriVio.Controls
                 catch (Exception ex)
                 {
                     await AlertDialog.ShowErrorDialog(ex.Message);
+                    tcs.TrySetResult(null);
                 }
                 finally
                 {
@@ -238,7 +239,7 @@ namespace RalriVio.Controls
                         }
                         Stream stream = await result.OpenReadAsync();
                         // filter image
-                        if (result.FileName.EndsWith("jpg", StringComparison.Ordinal) || result.FileName.EndsWith("png", StringComparison.Ordinal))
+                        if (result.FileName.EndsWith("jpg", StringComparison.OrdinalIgnoreCase) || result.FileName.EndsWith("jpeg", StringComparison.OrdinalIgnoreCase) || result.FileName.EndsWith("png", StringComparison.OrdinalIgnoreCase))
                         {
                             // Only images are resized. PDF and xlsx streams are passed through
                             // unchanged and left open for the caller.
@@ -265,6 +266,7 @@ namespace RalriVio.Controls
                     catch (Exception ex)
                     {
                         await AlertDialog.ShowErrorDialog(ex.Message);
+                        tcs.TrySetResult(null);
                     }
 
                 }
