@@ -27,8 +27,8 @@ namespace RalriVio.Controls
         #region Properties
         /// <summary>
         /// Two-way, so a host binding sees Source changes. The callback picks which preview shows
-        /// from the file ending alone, compared ordinally, so "photo.JPG" matches none of the
-        /// image, PDF or Excel checks.
+        /// from the file ending alone, compared ordinally ignoring case, so "photo.JPG" counts
+        /// as an image.
         /// </summary>
         public static readonly BindableProperty SourceProperty =
            BindableProperty.Create(nameof(Source), typeof(string), typeof(FilePickerFrame), null, BindingMode.TwoWay, null, (bindable, oldValue, newValue) =>
@@ -55,15 +55,15 @@ namespace RalriVio.Controls
                    {
                        // Any ending in jpeg, jpg or png counts as an image. For example "a.png"
                        // shows the image grid and hides the PDF and Excel icons.
-                       control.attachImage.IsVisible = control.attachimage_Grid.IsVisible =  newValue.ToString().EndsWith("jpeg", StringComparison.Ordinal) || newValue.ToString().EndsWith("jpg", StringComparison.Ordinal) || newValue.ToString().EndsWith("png", StringComparison.Ordinal);
+                       control.attachImage.IsVisible = control.attachimage_Grid.IsVisible =  newValue.ToString().EndsWith("jpeg", StringComparison.OrdinalIgnoreCase) || newValue.ToString().EndsWith("jpg", StringComparison.OrdinalIgnoreCase) || newValue.ToString().EndsWith("png", StringComparison.OrdinalIgnoreCase);
                    }
                    if (control.attachPdf != null)
                    {
-                       control.attachPdf.IsVisible = newValue.ToString().EndsWith("pdf", StringComparison.Ordinal);
+                       control.attachPdf.IsVisible = newValue.ToString().EndsWith("pdf", StringComparison.OrdinalIgnoreCase);
                    }
                    if (control.attachExcel != null)
                    {
-                       control.attachExcel.IsVisible = newValue.ToString().EndsWith("xlsx", StringComparison.Ordinal);
+                       control.attachExcel.IsVisible = newValue.ToString().EndsWith("xlsx", StringComparison.OrdinalIgnoreCase);
                    }
                }
            });
@@ -146,7 +146,7 @@ namespace RalriVio.Controls
                     // Spreadsheets are handed to the system launcher rather than previewed. A blob
                     // URL opens only if some app reports it can handle it, and any other value is
                     // opened as a local file path.
-                    if (Source.EndsWith("xlsx", StringComparison.Ordinal))
+                    if (Source.EndsWith("xlsx", StringComparison.OrdinalIgnoreCase))
                     {
                         if(Functions.IsBlobUrl(Source))
                         {
@@ -225,9 +225,8 @@ namespace RalriVio.Controls
                         return;
                     IsTappedDelete = true;
 
-                    // The delete flag is cleared only on this path. If the dialog or UnAttached
-                    // throws, the catch leaves IsTappedDelete set, and later delete taps are
-                    // ignored.
+                    // The delete flag is cleared on this path and in the catch, so a throwing
+                    // dialog or UnAttached handler does not block later delete taps.
                     if (await AlertDialog.ShowConfirmationDialog(AppResources.DeleteData) == true)
                     {
                         // Hides the preview right away. Source itself stays unchanged until the
@@ -239,6 +238,7 @@ namespace RalriVio.Controls
                 }
                 catch (Exception ex)
                 {
+                    IsTappedDelete = false;
                     await AlertDialog.ShowErrorDialog(ex.Message);
                     return;
                 }
@@ -292,13 +292,13 @@ namespace RalriVio.Controls
             btnBackButton.GestureRecognizers.Add(tapGestureRecognizer);
             // Uses the same ending rule as the Source callback, so whichever preview the frame
             // shows decides what the popup shows.
-            if (Source.EndsWith("jpeg", StringComparison.Ordinal) || Source.EndsWith("jpg", StringComparison.Ordinal) || Source.EndsWith("png", StringComparison.Ordinal))
+            if (Source.EndsWith("jpeg", StringComparison.OrdinalIgnoreCase) || Source.EndsWith("jpg", StringComparison.OrdinalIgnoreCase) || Source.EndsWith("png", StringComparison.OrdinalIgnoreCase))
             {
                 var image = new Image { Aspect = Aspect.AspectFit, Source = Source };
                 var innerLayout = new PinchToZoomContainer { Content = image };
                 container.Children.Add(innerLayout);
             }
-            else if (Source.EndsWith("pdf", StringComparison.Ordinal))
+            else if (Source.EndsWith("pdf", StringComparison.OrdinalIgnoreCase))
             {
                 var webView = new PdfWebView { IsPDF = true, HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.FillAndExpand, HeightRequest = 800, Margin = new Thickness(0, 5, 0, 5) };
                 var webViewLayout = new StackLayout
