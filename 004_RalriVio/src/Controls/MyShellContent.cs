@@ -20,6 +20,7 @@ namespace RalriVio.Controls
                 declaringType: typeof(MyShellContent),
                 defaultValue: false,
                 defaultBindingMode: BindingMode.OneWay);
+        public static readonly BindableProperty IsShowBadgeProperty = IsShowDashProperty;
         public bool IsShowBadge
         {
             get { return (bool)GetValue(IsShowDashProperty); }
