@@ -133,9 +133,9 @@ namespace RalriVio.Controls
 
         private void NumericEntry_Focused(object sender, FocusEventArgs e)
         {
-            // Parses the formatted text back to a bare number for editing. If parsing fails the
-            // text becomes "0".
-            decimal.TryParse(this.Text, out var number);
+            // Shows the stored NumberValue as a bare number for editing, rather than re-reading
+            // the formatted text, which may be rounded or carry symbols.
+            var number = this.NumberValue;
             this.Text = number.ToString();
         }
     }
