@@ -367,10 +367,10 @@ namespace RalriVio.Controls {
                 })
             };
 
-            // The element type comes from the first generic type argument of ItemsSource, so
-            // ItemsSource is expected to be a generic list such as List<T>. If ItemsSource is
-            // null, the search does nothing.
-            var itemType = ItemsSource?.GetType().GetGenericArguments()[0];
+            // The element type comes from the array element type or the first generic type
+            // argument of ItemsSource. If neither exists, or ItemsSource is null, the search does
+            // nothing.
+            var itemType = ItemsSource?.GetType().GetElementType() ?? ItemsSource?.GetType().GetGenericArguments().FirstOrDefault();
             
             // Order matters here. Setting SelectedItem first raises SelectedItemChanged and fills
             // Text, then SelectionChanged is raised, then the popup closes.
@@ -412,7 +412,7 @@ namespace RalriVio.Controls {
                         // on the item's ToString().
                         var first = ((DisplayMember == "." && prop == null)
                             ? i.ToString()
-                            : prop.GetValue(i)?.ToString())?.ToLower().Contains(text) ?? false;
+                            : prop?.GetValue(i)?.ToString())?.ToLower().Contains(text) ?? false;
 
                         // When ExtraDisplayMember is set, an item matches if either field contains
                         // the text.
