@@ -144,9 +144,8 @@ namespace RalriVio.Controls
                     }
                     else
                     {
-                        // Other platforms load Source from online_url, which is null when only a
-                        // local path was given.
-                        pdfViewer.Source = online_url;
+                        // Other platforms load Source from the local path.
+                        pdfViewer.Source = local_path;
                     }
                 }
             }else if(online_url != null)
