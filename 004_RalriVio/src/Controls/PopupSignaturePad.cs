@@ -143,7 +143,7 @@ namespace RalriVio.Controls
             {
                 Style = (Style)Application.Current.Resources["SaveButton"],
                 HorizontalOptions = LayoutOptions.End,
-                IsVisible = signatures.Count == 1
+                IsVisible = signatures?.Count == 1
             };
 
             btnSave.SetBinding(IsEnabledProperty, new Binding("IsSigned", mode: BindingMode.Default, source: this));
@@ -186,7 +186,7 @@ namespace RalriVio.Controls
                 Style = (Style)Application.Current.Resources["CustomButton"],
                 Text = AppResources.SignatureNext,
                 HorizontalOptions = LayoutOptions.End,
-                IsVisible = signatures.Count > 1
+                IsVisible = signatures?.Count > 1
             };
             btnNext.SetBinding(IsEnabledProperty, new Binding("IsSigned", mode: BindingMode.Default, source: this));
 
