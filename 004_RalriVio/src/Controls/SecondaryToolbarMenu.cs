@@ -48,6 +48,8 @@ namespace RalriVio.Controls
         private async void ToolClicked()
         {
             // popupPage exists only after a non-null SecondaryItems has been assigned.
+            if (popupPage == null)
+                return;
             await PopupNavigation.Instance.PushAsync(popupPage, true);
         }
         
