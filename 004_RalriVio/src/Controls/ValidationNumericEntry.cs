@@ -274,12 +274,12 @@ namespace RalriVio.Controls
         }
 
         /// <summary>
-        /// Strips formatting for editing: "1,234" becomes "1234" under a culture that accepts the
-        /// group separator. Text that does not parse becomes "0".
+        /// Strips formatting for editing: "1,234" becomes "1234", shown from NumberValue rather
+        /// than re-read from the displayed text.
         /// </summary>
         void NumericEntry_Focused(object sender, FocusEventArgs e)
         {
-            decimal.TryParse(entry.Text, out decimal result);
+            decimal result = NumberValue;
 
             entry.Text = result.ToString();
             NumericEntryFocused?.Invoke(sender, e);
