@@ -101,13 +101,13 @@ namespace RalriVio.DataAccess
                     AND (sv.is_serverdata = 0)
 	                AND (sv.is_remainingstock = 0)
 	                AND (sd.warehouseid = '{warehouseid}') 
-	                AND (sv.invdate < '{date}')
+	                AND (sv.invdate < ?)
 	                UNION ALL
 	                SELECT itemid, qty
 	                FROM StockAdjustment 
 	                WHERE is_serverdata = 0
                     AND warehouseid = '{warehouseid}' 
-	                AND (StockAdjustment.stock_adjust_date < '{date}')
+	                AND (StockAdjustment.stock_adjust_date < ?)
 	                UNION ALL
 	                SELECT wd.itemid, wd.qty
 	                FROM WarrantyDetail AS wd
@@ -115,7 +115,7 @@ namespace RalriVio.DataAccess
 	                WHERE wt.is_serverdata = 0
                     AND (wd.warehouseid = '{warehouseid}') 
 	                AND (wd.returned_cus = 0)
-	                AND (wt.wdate < '{date}')
+	                AND (wt.wdate < ?)
 	                UNION ALL
 	                SELECT wd.itemid, -wd.qty
 	                FROM WarrantyDetail AS wd
@@ -123,9 +123,9 @@ namespace RalriVio.DataAccess
 	                WHERE wt.is_serverdata = 0
                     AND (wd.warehouseid = '{warehouseid}') 
 	                AND (wd.returned_cus = 1)
-	                AND (wd.returned_cus_date < '{date}')
+	                AND (wd.returned_cus_date < ?)
                 ) t
-                GROUP BY itemid");
+                GROUP BY itemid", date, date, date, date);
         }
 
         public static async Task InsertAsync(IEnumerable<ItemSync> items)
