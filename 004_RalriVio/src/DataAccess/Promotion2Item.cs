@@ -52,12 +52,11 @@ namespace RalriVio.DataAccess
         }
 
         /// <summary>
-        /// SQLite-net DeleteAsync deletes by primary key, so this only removes a row whose key
-        /// equals the id passed in.
+        /// Removes every item row whose promotion2id equals the id passed in.
         /// </summary>
         public static async Task DeleteAsync(Guid promotion2id)
         {
-            await Variables.SQLiteConn.DeleteAsync<Models.Promotion2Item>(promotion2id);
+            await Variables.SQLiteConn.ExecuteAsync("DELETE FROM Promotion2Item WHERE promotion2id=?", promotion2id);
         }
     }
 }
