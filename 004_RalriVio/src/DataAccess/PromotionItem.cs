@@ -48,7 +48,7 @@ namespace RalriVio.DataAccess
         /// </summary>
         public static async Task DeleteAsync(Guid promotionid)
         {
-            await Variables.SQLiteConn.DeleteAsync<Models.PromotionItem>(promotionid);
+            await Variables.SQLiteConn.ExecuteAsync("DELETE FROM PromotionItem WHERE promotionid=?", promotionid);
         }
     }
 }
