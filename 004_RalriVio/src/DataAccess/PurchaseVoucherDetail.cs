@@ -116,7 +116,7 @@ namespace RalriVio.DataAccess
 
         /// <summary>
         /// Saves voucher lines, then replaces the voucher's product codes and expiry entries. Any
-        /// exception is swallowed, so a caller cannot tell a partial save from a full one.
+        /// exception is passed on to the caller.
         /// </summary>
         public static async Task Insert(IEnumerable<Models.PurchaseVoucherDetail> details)
         {
@@ -159,6 +159,7 @@ namespace RalriVio.DataAccess
             }
             catch
             {
+                throw;
             }
         }
 
