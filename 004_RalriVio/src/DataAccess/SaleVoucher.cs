@@ -453,8 +453,8 @@ namespace RalriVio.DataAccess
         public static async Task<decimal> GetCreditVoucherBalanceByCustomerBranch(Guid? customerid, Guid branchid)
         {
             var sql = "SELECT IFNULL(SUM(total_balance),0) FROM SaleVoucherSync WHERE customerid=? AND branchid=? AND dirty=1";
-            var result = await Variables.SQLiteConn.QueryAsync<decimal>(sql, customerid, branchid);
-            return result.FirstOrDefault();
+            var result = await Variables.SQLiteConn.ExecuteScalarAsync<decimal>(sql, customerid, branchid);
+            return result;
         }
 
         /// <summary>
@@ -481,8 +481,8 @@ namespace RalriVio.DataAccess
         public static async Task<decimal> GetPointsByCustomer(Guid? customerid)
         {
             var sql = "SELECT IFNULL(SUM(point_amount),0) FROM SaleVoucherSync WHERE customerid=? AND dirty=1";
-            var result = await Variables.SQLiteConn.QueryAsync<decimal>(sql, customerid);
-            return result.FirstOrDefault();
+            var result = await Variables.SQLiteConn.ExecuteScalarAsync<decimal>(sql, customerid);
+            return result;
         }
     }
 }
