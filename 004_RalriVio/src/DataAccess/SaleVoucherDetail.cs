@@ -98,7 +98,7 @@ namespace RalriVio.DataAccess
             }
             catch (Exception ex)
             {
-
+                throw;
             }
         }
 
