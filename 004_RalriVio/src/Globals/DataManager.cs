@@ -102,9 +102,9 @@ namespace RalriVio.Globals
         }
         public static async Task<List<Account>> GetAccountsByBranchAndPermission()
         {
-            // Reloads only when the branch dictionary is empty. Once Accounts is non-empty,
-            // GetAccounts does not rebuild it.
-            if (Account_By_Branch_Dict == null || Account_By_Branch_Dict.Count < 1)
+            // Reloads when the account list or the branch dictionary is empty. Once Accounts is
+            // non-empty, GetAccounts does not rebuild it.
+            if (Accounts == null || Accounts.Count < 1 || Account_By_Branch_Dict == null || Account_By_Branch_Dict.Count < 1)
                 await GetAccounts();
             var accounts = new List<Account>();
             // A user with no account list gets an empty result, not every account.
@@ -425,7 +425,7 @@ namespace RalriVio.Globals
             List<string> image_url_list = new List<string>();
             try
             {
-                if (Items == null || Items.Count < 1) { Items = await DataAccess.Item.GetAsync(); }
+                if (Items == null || Items.Count < 1) { await GetItems(); }
                 var image_urls = Items.FindAll(i => !string.IsNullOrWhiteSpace(i.imgurl)).Select(d => d.imgurl);
                 image_url_list.AddRange(image_urls);
             }
@@ -575,10 +575,11 @@ namespace RalriVio.Globals
         }
         public static async Task<List<Warehouse>> GetWarehousesByBranchAndPermission()
         {
-            // Reloads when either dictionary is empty. Once Warehouses is non-empty, GetWarehouses
-            // does not rebuild them.
+            // Reloads when the warehouse list or either dictionary is empty. Once Warehouses is
+            // non-empty, GetWarehouses does not rebuild them.
             if (Warehouse_By_Current_Branch_Dict == null || Warehouse_By_Current_Branch_Dict.Count < 1
-                || Warehouse_By_Other_Branch_Dict == null || Warehouse_By_Other_Branch_Dict.Count < 1)
+                || Warehouse_By_Other_Branch_Dict == null || Warehouse_By_Other_Branch_Dict.Count < 1
+                || Warehouses == null || Warehouses.Count < 1)
                 await GetWarehouses();
             var warehouses = new List<Warehouse>();
             if (Variables.CurrentUser.warehouses != null && Variables.CurrentUser.warehouses.Length > 0)
