@@ -940,12 +940,15 @@ namespace RalriVio.Globals
 				if (string.IsNullOrWhiteSpace(url)) return;
 
 				var downloader = DependencyService.Get<IDownloader>();
-				downloader.OnDataDownloaded += (sd, result) =>
+				EventHandler<byte[]> handler = null;
+				handler = (sd, result) =>
 				{
+					downloader.OnDataDownloaded -= handler;
 					byte[] data = new byte[result.Length];
 					data = result;
 					SaveFileToLocal(Variables.LocalLogoFolderName, Path.GetFileName(url), new MemoryStream(data));
 				};
+				downloader.OnDataDownloaded += handler;
 				downloader.DownloadFile(url);
 			}
 			catch (Exception ex)
@@ -960,8 +963,10 @@ namespace RalriVio.Globals
 			try
 			{
 				var downloader = DependencyService.Get<IDownloader>();
-				downloader.OnDataDownloaded += (sd, result) =>
+				EventHandler<byte[]> handler = null;
+				handler = (sd, result) =>
 				{
+					downloader.OnDataDownloaded -= handler;
 					byte[] data = new byte[result.Length];
 					data = result;
 					SaveFileToLocal(GetFolderNameByFileExtension(filename), filename, new MemoryStream(data));
@@ -969,6 +974,7 @@ namespace RalriVio.Globals
 					// fires, the task never completes.
 					tcs.TrySetResult(true);
 				};
+				downloader.OnDataDownloaded += handler;
 				downloader.DownloadFile(url);
 			}
 			catch (Exception)
@@ -1100,9 +1106,9 @@ namespace RalriVio.Globals
 				{
 					DependencyService.Get<IToast>().LongAlert(AppResources.SaveUnsuccess);
 				}
-				// The result is true whenever no exception occurred, even when the server returned
-				// zero rows and the unsuccessful toast was shown.
-				isSuccess = true;
+				// The result is true only when the server saved at least one row and no exception
+				// occurred.
+				isSuccess = result > 0;
 			}
 			catch (Exception ex)
 			{
