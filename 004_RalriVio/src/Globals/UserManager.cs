@@ -780,7 +780,17 @@ namespace RalriVio.Globals
                         IsTappedOkButton = false;
                         return;
                     }
-                    Model.user_level model = await APIAccess.user_level.GetAsync(user.userlevelid);
+                    Model.user_level model;
+                    try
+                    {
+                        model = await APIAccess.user_level.GetAsync(user.userlevelid);
+                    }
+                    catch (Exception ex)
+                    {
+                        IsTappedOkButton = false;
+                        await AlertDialog.ShowErrorDialog(ex.Message);
+                        return;
+                    }
                     var userLevel = model?.ToDerived<Model.user_level, Models.UserLevel>();
                     user_level_permission desiredPermission = userLevel?.permissions.FirstOrDefault(p => p.formid == "mobileLogout");
                     if (desiredPermission == null || !desiredPermission.allow_to_read)
