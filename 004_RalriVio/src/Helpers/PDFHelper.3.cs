@@ -275,8 +275,9 @@ namespace RalriVio.Helpers
                 return pdfPath;
             }
 
-            // A printing service matching neither name reaches this line with the write lock still
-            // held and returns no path.
+            // A printing service matching neither name reaches this line, releases the write lock
+            // and returns no path.
+            locker.ExitWriteLock();
             return null;
         }
 
