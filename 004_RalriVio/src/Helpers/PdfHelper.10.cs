@@ -56,6 +56,10 @@ namespace RalriVio.Helpers
 
             // May be null when the paper size is none of the handled sizes.
             warrantyPdf = InitializePDFViewForWarranty();
+            if (warrantyPdf == null)
+            {
+                return null;
+            }
 
             //save pdf to local file
             locker.EnterWriteLock();
@@ -98,6 +102,7 @@ namespace RalriVio.Helpers
             }
             else
             {
+                locker.ExitWriteLock();
                 return null;
             }
 
