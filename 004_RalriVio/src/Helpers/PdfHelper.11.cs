@@ -277,6 +277,10 @@ namespace RalriVio.Helpers
             string imgPath = System.IO.Path.Combine(appDataPath, "taskinfo.png");
 
             taskInfoPdf = InitializePDFViewForTask();
+            if (taskInfoPdf == null)
+            {
+                return null;
+            }
 
             // The write lock covers the whole sequence: saving the fixed-name file, rendering it
             // to an image, and copying it. Each service branch releases the lock itself.
@@ -318,6 +322,7 @@ namespace RalriVio.Helpers
                 return pdfPath;
             }
             // Any other print service name produces a saved taskinfo.pdf but returns null.
+            locker.ExitWriteLock();
             return null;
         }
 
