@@ -138,7 +138,7 @@ namespace RalriVio.Helpers
 
             // The write lock is taken before the PDF file is created and is held until the file
             // has been read back; each printing-service branch releases it itself. When the
-            // service is neither known one, the method returns null without releasing it.
+            // service is neither known one, it is released before the method returns null.
             locker.EnterWriteLock();
 
             var pdfStreamToSave = File.Open(pdfPath, FileMode.Create);
@@ -184,6 +184,7 @@ namespace RalriVio.Helpers
 
                 return pdfPath;
             }
+            locker.ExitWriteLock();
             return null;
         }
 
