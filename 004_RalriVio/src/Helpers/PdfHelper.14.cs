@@ -87,7 +87,7 @@ namespace RalriVio.Helpers
                 }
                 );
                 SetPdfFontPlus1(rowRefVehicle);
-                rowRefVehicle.Cells[1].ColSpan = 3;
+                rowRefVehicle.Cells[1].ColSpan = 1;
 
                 SetPdfFontPlus1(saleVoucherInfoTable.Rows.AddRowWithCells(new object[]{
                     ConvertUniToZg(AppResources.Customer),
@@ -128,7 +128,7 @@ namespace RalriVio.Helpers
                 }
                 );
                 SetPdfFontPlus1(rowRefVehicle);
-                rowRefVehicle.Cells[1].ColSpan = 3;
+                rowRefVehicle.Cells[1].ColSpan = 1;
 
                 SetPdfFontPlus1(saleVoucherInfoTable.Rows.AddRowWithCells(new object[]{
                     ConvertUniToZg(AppResources.Customer),
