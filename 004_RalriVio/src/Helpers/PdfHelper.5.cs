@@ -317,7 +317,7 @@ namespace RalriVio.Helpers
 
             // Only two print services are handled: the image path is returned for "VALNOTEC Print
             // Service" and the PDF path for "Android Print Service". Any other value falls through
-            // and returns null, after the write lock was taken and never released.
+            // and returns null; the write lock is released before that return.
             if (Globals.Variables.PrinterSettings.printing_service == "VALNOTEC Print Service")
             {
                 // The PDF is reopened read-only after the save so the image conversion reads the
@@ -346,6 +346,7 @@ namespace RalriVio.Helpers
                 return pdfPath;
             }
 
+            locker.ExitWriteLock();
             return null;
         }
 
