@@ -47,9 +47,9 @@ namespace RalriVio.Helpers
             { Table.Rows.AddRowWithCells(new object[] { ConvertUniToZg(Resources.AppResources.ServiceCharge), string.Format(Functions.GetDecFormat(SaleVoucher.currid), SaleVoucher.service) }); }
             // Total and cash payment rows are always added, whatever their values.
             Table.Rows.AddRowWithCells(new object[] { ConvertUniToZg(Resources.AppResources.PrintTotalAmount), string.Format(Functions.GetDecFormat(SaleVoucher.currid), SaleVoucher.total) });
-            // The payment row sums every cash receipt on the voucher; the null and empty check
-            // below does not guard this line.
-            Table.Rows.AddRowWithCells(new object[] { ConvertUniToZg(Resources.AppResources.CashPayment), string.Format(Functions.GetDecFormat(SaleVoucher.currid), SaleVoucher.sale_vouchers_cashreceives.Sum(d => d.receive)) });
+            // The payment row sums every cash receipt on the voucher; with no receipt list it
+            // shows 0.
+            Table.Rows.AddRowWithCells(new object[] { ConvertUniToZg(Resources.AppResources.CashPayment), string.Format(Functions.GetDecFormat(SaleVoucher.currid), SaleVoucher.sale_vouchers_cashreceives?.Sum(d => d.receive) ?? 0m) });
             // Discount on payment and change given are totals over all cash receipts, and each
             // prints only when that total is above zero.
             if (SaleVoucher?.sale_vouchers_cashreceives != null && SaleVoucher.sale_vouchers_cashreceives.Length > 0)
@@ -141,8 +141,8 @@ namespace RalriVio.Helpers
                     SaleVoucher.adjustment,
                     SaleVoucher.service,
                     SaleVoucher.total,
-                    SaleVoucher.sale_vouchers_cashreceives.Sum(d => d.receive),
-                    SaleVoucher.sale_vouchers_cashreceives.Sum(d => d.change_given),
+                    SaleVoucher.sale_vouchers_cashreceives?.Sum(d => d.receive) ?? 0m,
+                    SaleVoucher.sale_vouchers_cashreceives?.Sum(d => d.change_given) ?? 0m,
                     SaleVoucher.total_balance
                 }.Max().ToString(), pdfBoldFont).Width + 30;
         }
