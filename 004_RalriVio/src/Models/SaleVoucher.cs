@@ -182,11 +182,10 @@ namespace RalriVio.Models
         }
 
         /// <summary>
-        /// Sums qty over sale_vouchers_details on every read, which fails when the details are
-        /// null. Callers must load the details first. Example: three lines of 2, 5 and 1.5 give
-        /// 8.5.
+        /// Sums qty over sale_vouchers_details on every read, and gives 0 when the details are
+        /// null. Example: three lines of 2, 5 and 1.5 give 8.5.
         /// </summary>
-        public decimal total_qty { get => sale_vouchers_details.Sum(d => d.qty); set {; } }
+        public decimal total_qty { get => sale_vouchers_details?.Sum(d => d.qty) ?? 0m; set {; } }
         /// <summary>
         /// All header amounts use the decimal places of the voucher's currid. None of these strings
         /// raise change events of their own.
