@@ -25,6 +25,11 @@ namespace RalriVio.ViewModels
         /// </summary>
         private readonly Dictionary<int, Dictionary<Guid, decimal>> ItemPrices;
 
+        /// <summary>
+        /// Counts filter runs; only the latest run replaces the bound list.
+        /// </summary>
+        private int filterRun;
+
         #endregion
         #region Properties
         public ObservableRangeCollection<Item> AllData { get; set; }
@@ -136,7 +141,13 @@ namespace RalriVio.ViewModels
                 ItemPrices.Clear();
                 AllData.ReplaceRange(items);
 
-                await FilterData();
+                string filteredText;
+                do
+                {
+                    filteredText = searchText;
+                    await FilterData();
+                }
+                while(filteredText != searchText);
             }
             catch (Exception ex)
             {
@@ -227,7 +238,7 @@ namespace RalriVio.ViewModels
             // ToDictionary throws if one item appears twice in a price list, and the error reaches
             // the dialog in the calling load.
             var prices = raw.ToDictionary(d => d.itemid, d => d.price);
-            ItemPrices.Add(ptype, prices);
+            ItemPrices[ptype] = prices;
 
             return prices;
         }
@@ -238,6 +249,7 @@ namespace RalriVio.ViewModels
         /// </summary>
         public async Task FilterData()
         {
+            var run = ++filterRun;
             if(SelectedItemGroup == null && DataItemGroupList.Count > 0)
             {
                 SelectedItemGroup = DataItemGroupList.First();
@@ -366,6 +378,10 @@ namespace RalriVio.ViewModels
 
             // Rows are sorted by name before one bulk replace, so the bound list changes once per
             // filter.
+            if(run != filterRun)
+            {
+                return;
+            }
             DataItemList.ReplaceRange(toBindList.OrderBy(l => l.item_name));
         }
 
