@@ -257,11 +257,9 @@ namespace RalriVio.ViewModels
 
                     if (!string.IsNullOrWhiteSpace(pr.requ_by))
                     {
-                        // If the requester is not in UserDict, TryGetValue leaves user as its
-                        // default value, and reading its fields then depends on UserSync being a
-                        // class or a struct.
-                        UserDict.TryGetValue(pr.requ_by, out var user);
-                        pr.requestby_name = user.userid + "," + user.username;
+                        // The requester name is set only when the requester is found in UserDict.
+                        if (UserDict.TryGetValue(pr.requ_by, out var user) && user != null)
+                            pr.requestby_name = user.userid + "," + user.username;
                     }
 
                 }
@@ -276,8 +274,8 @@ namespace RalriVio.ViewModels
                 {
                     if (!string.IsNullOrWhiteSpace(prItem.requ_by))
                     {
-                        UserDict.TryGetValue(prItem.requ_by, out var user);
-                        prItem.requestby_name = user.userid + "," + user.username;
+                        if (UserDict.TryGetValue(prItem.requ_by, out var user) && user != null)
+                            prItem.requestby_name = user.userid + "," + user.username;
                     }
 
                     if (prItem.itemid != null)
