@@ -114,7 +114,7 @@ namespace RalriVio.ViewModels
             var filterList = AllDataList.AsEnumerable();
 
             if (!string.IsNullOrWhiteSpace(search))
-                filterList = filterList.Where(d => d.supplier_ref_id.ToLower().Contains(search) || d.name.ToLower().Contains(search) || d.phone.ToLower().Contains(search));
+                filterList = filterList.Where(d => (d.supplier_ref_id?.ToLower().Contains(search) ?? false) || (d.name?.ToLower().Contains(search) ?? false) || (d.phone?.ToLower().Contains(search) ?? false));
 
             foreach (var sup in filterList)
             {
