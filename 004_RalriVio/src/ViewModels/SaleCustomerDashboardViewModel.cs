@@ -369,15 +369,14 @@ namespace RalriVio.ViewModels
         }
 
         /// <summary>
-        /// New collection instances are assigned, but these properties raise no change
-        /// notification.
+        /// The existing collection instances are cleared, so bound views see the change.
         /// </summary>
         void AssignDefaultValues()
         {
             WarrantyCount = 0;
             CustomerActivityCount = 0;
-            DataWarrantyList = new ObservableRangeCollection<Warranty>();
-            DataCustomerActivityList = new ObservableRangeCollection<SaleCustomerActivity>();
+            DataWarrantyList.Clear();
+            DataCustomerActivityList.Clear();
         }
         /// <summary>
         /// Turns a period label into a date range. An unrecognized label loads nothing and leaves
