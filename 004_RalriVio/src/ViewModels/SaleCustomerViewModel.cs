@@ -168,8 +168,8 @@ namespace RalriVio.ViewModels
         public void FilterData()
         {
             // A null selection, or a selection no longer in DataCityList, falls back to the "All"
-            // entry. DataCityList must be non-empty at this point.
-            if (SelectedCity == null || DataCityList.FirstOrDefault(d => d.cityid == SelectedCity.cityid) == null)
+            // entry. While DataCityList is empty, the current selection is kept.
+            if (DataCityList.Count > 0 && (SelectedCity == null || DataCityList.FirstOrDefault(d => d.cityid == SelectedCity.cityid) == null))
                 SelectedCity = DataCityList.First();
 
             var searchValue = searchText?.ToLower();
@@ -180,7 +180,7 @@ namespace RalriVio.ViewModels
                                         txt.name.ToLower().Contains(searchValue) ||
                                         txt.mobile.ToLower().Contains(searchValue)));
 
-            result = SelectedCity.cityid != Guid.Empty ? result.Where(c => c.cityid == SelectedCity.cityid) : result;
+            result = SelectedCity != null && SelectedCity.cityid != Guid.Empty ? result.Where(c => c.cityid == SelectedCity.cityid) : result;
 
             // Values are written straight into the shared AllDataList items, so every filter pass
             // recomputes them.
