@@ -50,8 +50,8 @@ namespace RalriVio.ViewModels
             set
             {
                 searchText = value;
-                // Setting the search text refilters straight away, but FilterData never reads the
-                // search text, so it only re-applies the type and date filters.
+                // Setting the search text refilters straight away, applying the search text along
+                // with the type and date filters.
                 FilterData();
             }
         }
@@ -153,7 +153,8 @@ namespace RalriVio.ViewModels
 
             // The start date is used as it is. If the stored start date carries a time of day,
             // rows earlier that same day are left out.
-            var dateFilteredData = typeFilteredData.Where(date => date.stock_adjust_date >= SelectedsDate && date.stock_adjust_date <= SelectedeDate);
+            var dateFilteredData = typeFilteredData.Where(date => date.stock_adjust_date >= SelectedsDate && date.stock_adjust_date <= SelectedeDate
+                && (string.IsNullOrEmpty(textLower) || (date.stock_adjust_ref_id?.ToLower().Contains(textLower) ?? false) || (date.item?.item_name?.ToLower().Contains(textLower) ?? false)));
 
             foreach (var item in dateFilteredData)
             {
