@@ -166,9 +166,10 @@ namespace RalriVio.ViewModels
                             SelectedsDate,
                             SelectedeDate))?.ToDerived<task, TaskInfo>();
 
-                            // If the server returns null, data stays null and this AddRange
-                            // receives null.
-                            AllDataList.AddRange(data, NotifyCollectionChangedAction.Add);
+                            // If the server returns null, data stays null and nothing is
+                            // added.
+                            if (data != null)
+                                AllDataList.AddRange(data, NotifyCollectionChangedAction.Add);
                         }
 
                         var localdata = await DataAccess.TaskInfo.GetLocalDataAsync();
@@ -182,7 +183,8 @@ namespace RalriVio.ViewModels
                             var data = (await APIAccess.task.GetByStatusUserAssigneeAsync(
                             SelectedTaskStatus.id, Variables.CurrentUser.userid, Variables.CurrentUser.userid))?.ToDerived<task, TaskInfo>();
 
-                            AllDataList.AddRange(data, NotifyCollectionChangedAction.Add);
+                            if (data != null)
+                                AllDataList.AddRange(data, NotifyCollectionChangedAction.Add);
                         }
 
                         var localdata = await DataAccess.TaskInfo.GetLocalDataAsync();
