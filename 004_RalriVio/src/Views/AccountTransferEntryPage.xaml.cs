@@ -19,6 +19,7 @@ namespace RalriVio.Views
     {
         private AttachFrame attachFrame;
         string OldAttachmentFileName;
+        string PendingDeleteUrl;
 
         private string transferId;
         public string TransferId
@@ -464,6 +465,8 @@ namespace RalriVio.Views
                     // Choosing "No" discards the pending local attachment, so the record keeps its
                     // previous attachment state.
                     Functions.DeleteAttachmentFromLocal(AccountTransfer.tranid.ToString(), OldAttachmentFileName);
+                    AccountTransfer.url_attach = PendingDeleteUrl ?? AccountTransfer.url_attach;
+                    PendingDeleteUrl = null;
                     IsAttachmentDataChange = false;
                     return true; //do not cancel backbutton
                 }
@@ -519,6 +522,9 @@ namespace RalriVio.Views
 
                     if (Variables.IsCloudStorageUse)
                     {
+                        if (!string.IsNullOrWhiteSpace(PendingDeleteUrl) && await AzureBlobHelper.BlobStorage.DeleteFileAsync(PendingDeleteUrl))
+                            PendingDeleteUrl = null;
+
                         //Save the attachment to be temporarily saved until save is executed in the database
                         var attachStream = Functions.GetAttachmentFromLocal(AccountTransfer.tranid.ToString(), OldAttachmentFileName);
 
@@ -593,7 +599,8 @@ namespace RalriVio.Views
             // The lock flag is persisted through Save, and the toolbar visibility is then
             // recomputed from the stored flag.
             AccountTransfer.@lock = IsShowSave = _lock;
-            await Save();
+            if (!await Save())
+                AccountTransfer.@lock = !_lock;
             UpdateLockUnlockDelete();
         }
 
@@ -687,16 +694,14 @@ namespace RalriVio.Views
 
             attachFrame.UnAttached += async (stream) =>
             {
-                // The cloud blob is deleted only when online, and the URL is cleared only if that
-                // delete succeeded. The local file is removed either way, and the change is marked
-                // for the save prompt.
+                // When online, the cloud blob is marked for deletion at the next save and the URL
+                // is cleared. The local file is removed either way, and the change is marked for
+                // the save prompt.
                 if (!string.IsNullOrWhiteSpace(AccountTransfer.url_attach) && Functions.IsInternetAvailable())
                 {
                     //Delete old attachment if exist
-                    if (await AzureBlobHelper.BlobStorage.DeleteFileAsync(AccountTransfer.url_attach))
-                    {
-                        AccountTransfer.url_attach = "";
-                    }
+                    PendingDeleteUrl = AccountTransfer.url_attach;
+                    AccountTransfer.url_attach = "";
                 }
 
                 Functions.DeleteAttachmentFromLocal(AccountTransfer.tranid.ToString(), OldAttachmentFileName);
