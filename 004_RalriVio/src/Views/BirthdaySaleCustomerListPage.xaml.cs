@@ -205,6 +205,8 @@ namespace RalriVio.Views
                     grid.Children.Add(lbCusRefId, 0, 0);
                     grid.Children.Add(lbCusName, 1, 0);
                     grid.Children.Add(lbCusAddress, 2, 0);
+                    grid.Children.Add(lbCusMobile0, 3, 0);
+                    grid.Children.Add(lbCusMobile, 0, 2, 1, 2);
 
                     BoxView line = new BoxView { Style = (Style)Application.Current.Resources["SeparatorLine"] };
 
