@@ -723,6 +723,13 @@ namespace RalriVio.Views
             if (result == null)
                 return;
 
+            // Results arrive on a camera thread; all handling and the scanning flag run on the main thread.
+            if (Xamarin.Forms.Device.IsInvokeRequired)
+            {
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() => Handle_OnScanResult(result));
+                return;
+            }
+
             // The scanner keeps raising results while a frame is processed or a dialog is up. This
             // flag drops them until the current one finishes.
             if (scanning)
