@@ -86,7 +86,7 @@ public partial class CreditPaymentEntryPage
                 List<SaleVoucherSync> _SaleVouchers = sale_voucher?.ToDerived<sale_voucher, SaleVoucherSync>();
 
                 SaleVouchers.Clear();
-                SaleVouchers.AddRange(_SaleVouchers);
+                if (_SaleVouchers != null) SaleVouchers.AddRange(_SaleVouchers);
 
                 this.FilterData();
             }
