@@ -186,7 +186,9 @@ namespace RalriVio.Views
         {
             // isBusy is checked first so that a double tap returns before any server round trip.
             // Validate runs only after connectivity succeeds.
-            if (isBusy || !await Functions.IsConnectedWithServerAndShowAlert() || !veMobile.Validate()) return;
+            if (isBusy) return;
+            isBusy = true;
+            if (!await Functions.IsConnectedWithServerAndShowAlert() || !veMobile.Validate()) { isBusy = false; return; }
             // This query is deferred. It is evaluated again at Count() and again wherever
             // voucher_ref_ids is enumerated later, so it always reflects the row selection at that
             // moment.
@@ -196,6 +198,7 @@ namespace RalriVio.Views
             if(selected_list.Count() > 10)
             {
                 await AlertDialog.ShowWarningDialog(AppResources.PaymentInvoiceCountWarning);
+                isBusy = false;
                 return;
             }
             isBusy = true;
