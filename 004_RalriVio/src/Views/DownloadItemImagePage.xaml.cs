@@ -113,10 +113,10 @@ namespace RalriVio.Views
             }
             try
             {
-                // InitializeItemImageUrl is async void, so it is not awaited. Its failures escape
-                // this catch, and IsInitialized is set before the lists are filled.
-                InitializeItemImageUrl();
+                // InitializeItemImageUrl is async void, so it is not awaited. It handles its own
+                // failures and clears IsInitialized so the lists load again on the next appearance.
                 IsInitialized = true;
+                InitializeItemImageUrl();
             }
             catch (Exception exception)
             {
@@ -214,6 +214,7 @@ namespace RalriVio.Views
                         return;
                     }
                     IsDownloading = true;
+                    ErrorItemIdList.Clear();
                     slProgress.IsVisible = true;
                     // ResetUI reads ImageUrlList.Count, so it must run after the list is filled to
                     // show the right total.
@@ -277,23 +278,28 @@ namespace RalriVio.Views
                 {
                     await AlertDialog.ShowLoading("Cache Clearing...");
 
-                    foreach (var g in imglist)
+                    try
                     {
-                        if (File.Exists(g))
+                        foreach (var g in imglist)
                         {
-                            File.Delete(g);
+                            if (File.Exists(g))
+                            {
+                                File.Delete(g);
+                            }
                         }
+
+                        // The downloader's failed-URL list is cleared too, so a later retry does not
+                        // fetch images that were deleted here.
+                        FileDownloader.ClearErrorImageUrlList();
+                        ErrorItemList.Clear();
+                        ResetUI();
+                        slProgress.IsVisible = false;
+                        slErrorItemList.IsVisible = false;
                     }
-
-                    // The downloader's failed-URL list is cleared too, so a later retry does not
-                    // fetch images that were deleted here.
-                    FileDownloader.ClearErrorImageUrlList();
-                    ErrorItemList.Clear();
-                    ResetUI();
-                    slProgress.IsVisible = false;
-                    slErrorItemList.IsVisible = false;
-
-                    await AlertDialog.HideLoading();
+                    finally
+                    {
+                        await AlertDialog.HideLoading();
+                    }
 
                     if (!imgDownloadItem.IsVisible)
                     {
@@ -341,13 +347,21 @@ namespace RalriVio.Views
 
         async void InitializeItemImageUrl()
         {
-            AllImageUrlList.Clear();
-            var url_list = await DataManager.GetItemImageUrls();
-            AllImageUrlList.AddRange(url_list);
+            try
+            {
+                AllImageUrlList.Clear();
+                var url_list = await DataManager.GetItemImageUrls();
+                AllImageUrlList.AddRange(url_list);
 
-            AllItemList.Clear();
-            var items = await DataManager.GetItems();
-            AllItemList.AddRange(items);
+                AllItemList.Clear();
+                var items = await DataManager.GetItems();
+                AllItemList.AddRange(items);
+            }
+            catch (Exception exception)
+            {
+                IsInitialized = false;
+                await AlertDialog.ShowErrorDialog(exception.Message);
+            }
         }
 
         void ResetUI()
@@ -416,6 +430,7 @@ namespace RalriVio.Views
                     // This is cleared before the downloads start, so only failures from this retry
                     // collect for the next prompt.
                     FileDownloader.ClearErrorImageUrlList();
+                    ErrorItemIdList.Clear();
 
                     if (ImageUrlList.Count > 0)
                     {
@@ -483,6 +498,7 @@ namespace RalriVio.Views
         {
             try
             {
+                var batchComplete = (SuccessCount + ErrorCount) == ImageUrlList.Count;
                 if (fileSaved && fileUrl != null)
                 {
                     // The preview shows a file whose name has "_t" before the extension, e.g.
@@ -511,7 +527,7 @@ namespace RalriVio.Views
                 // The batch is finished when every URL in ImageUrlList has reported success or
                 // failure. Equality matters: a retry or a new tap resets the counters and the list
                 // together.
-                if ((SuccessCount + ErrorCount) == ImageUrlList.Count)
+                if (batchComplete)
                 {
                     if (ErrorCount > 0)
                     {
