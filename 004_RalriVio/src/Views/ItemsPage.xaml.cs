@@ -44,7 +44,7 @@ namespace RalriVio.Views
         readonly RowDefinition rowd = new RowDefinition() { Height = 35 };
         readonly RowDefinition subgroup_rowd = new RowDefinition() { Height = 35 };
         /// <summary>
-        /// Promotion row height; only ever set, never placed in a grid on this page.
+        /// Promotion row height; placed as the last stacked row of each item template grid.
         /// </summary>
         readonly RowDefinition dis_rowd = new RowDefinition() { Height = 35 };
 
@@ -175,8 +175,8 @@ namespace RalriVio.Views
                 return;
 
             // Passes the item's own price and promotion along with the selected price list id;
-            // this needs SelectedPriceType to be non-null when an item is tapped.
-            await Shell.Current.GoToAsync($"ItemDetailPage?ItemId={obj.itemid}&Price={obj.price}&PriceId={viewModel.SelectedPriceType.priceid}&Promo={obj.promo_value}");
+            // with no price list selected the id is left empty.
+            await Shell.Current.GoToAsync($"ItemDetailPage?ItemId={obj.itemid}&Price={obj.price}&PriceId={viewModel.SelectedPriceType?.priceid}&Promo={obj.promo_value}");
 
             // Clearing the selection lets the same item be tapped again after coming back.
             collectionView.SelectedItem = null;
@@ -341,7 +341,7 @@ namespace RalriVio.Views
                         TextColor = Color.FromHex("#F76707")
                     };
                     dis.SetBinding(Label.TextProperty, "promo_value");
-                    dis.SetBinding(IsVisibleProperty, new Binding("BindingContext.IsVisibleTabletLabel", source: collectionView));
+                    dis.SetBinding(IsVisibleProperty, new Binding("BindingContext.IsVisibleMobileLabel", source: collectionView));
 
                     var priceLabel = new Label
                     {
@@ -371,10 +371,7 @@ namespace RalriVio.Views
                                     },
                                     subgroup_rowd,
                                     rowd,
-                                    new RowDefinition()
-                                    {
-                                        Height = GridLength.Auto
-                                    }
+                                    dis_rowd
                                 },
                                 ColumnDefinitions = {
                                     new ColumnDefinition
