@@ -173,12 +173,19 @@ namespace RalriVio.Views
             // When no currency is found, the rate falls back to 1.
             SaleCashReceive.curr_rate = SaleCashReceive.currency?.rate ?? 1;
             await GetCreditVouchersByCustomer();
+            if (!creditVouchersLoaded)
+            {
+                return;
+            }
             CalculateCreditAmtOnVoucherByReceive();
             await OpenCreditVoucherPopup();
         }
 
+        private bool creditVouchersLoaded;
+
         private async Task GetCreditVouchersByCustomer()
         {
+            creditVouchersLoaded = false;
             try
             {
                 await AlertDialog.ShowLoading(AppResources.Loading);
@@ -194,9 +201,11 @@ namespace RalriVio.Views
                     FilterData();
                 }
                 await AlertDialog.HideLoading();
+                creditVouchersLoaded = true;
             }
             catch (Exception ex)
             {
+                await AlertDialog.HideLoading();
                 await AlertDialog.ShowErrorDialog(ex.Message);
             }
         }
@@ -268,8 +277,10 @@ namespace RalriVio.Views
                     // still left to allocate, rounded to the currency's decimal places. Example:
                     // 150 against balances of 100 then 80 with no discount gives receives of 100
                     // and then 50.
-                    sch.receive = Math.Round((totalCreditAmt + cv.current_discount) > cv.total_balance ? cv.total_balance - cv.current_discount : totalCreditAmt,
-                        SaleCashReceive.currency.dec_place, MidpointRounding.AwayFromZero);
+                    decimal allocAmt = (totalCreditAmt + cv.current_discount) > cv.total_balance ? cv.total_balance - cv.current_discount : totalCreditAmt;
+                    sch.receive = SaleCashReceive.currency != null
+                        ? Math.Round(allocAmt, SaleCashReceive.currency.dec_place, MidpointRounding.AwayFromZero)
+                        : allocAmt;
 
                     cv.current_receive = sch.receive;
                     cv.current_balance = cv.total_balance - cv.current_discount - cv.current_receive;
