@@ -355,7 +355,7 @@ namespace RalriVio.Views
 		{
 			neDiscountAmount.Rules.Add(new ValidationRule
 			{
-				Rule = r => CalculateReceivable(0) >= 0,
+				Rule = r => Voucher.total - Payment.totalreceived - Payment.totaldiscount - Payment.change_given - Payment.discount_amount >= 0,
 				ErrMsg = AppResources.PaymentDiscountWarning + " -" 
 				+ string.Format(Options.options.DcDecFormat, Variables.CurrentUser.userLevel?.sale_adjustment) + " " 
 				+ AppResources.AdjustmentWarning1 + " " + string.Format(Options.options.DcDecFormat, Variables.CurrentUser.userLevel?.sale_adjustment) + " "
