@@ -158,22 +158,23 @@ namespace RalriVio.Views
             }
         }
         /// <summary>
-        /// The paper list is filled in place. The picker sees the new items only through its own
-        /// binding to PaperSizes.
+        /// The paper list is built as a new list and assigned to PaperSizes. The picker sees the
+        /// new items only through its own binding to PaperSizes.
         /// </summary>
         public void FilterPaperSize()
         {
-            PaperSizes.Clear();
+            var sizes = new List<string>();
             if (PrinterSettings.printing_service == "VALNOTEC Print Service")
             {
                 // The app's own service leaves out A4 and A5. Those sizes are offered only with
                 // the system print service.
-                PaperSizes.AddRange(AllPaperSizes.FindAll(d => d != "A4" && d != "A5"));
+                sizes.AddRange(AllPaperSizes.FindAll(d => d != "A4" && d != "A5"));
             }
             else if (PrinterSettings.printing_service == "Android Print Service")
             {
-                PaperSizes.AddRange(AllPaperSizes);
+                sizes.AddRange(AllPaperSizes);
             }
+            PaperSizes = sizes;
             // If the saved size is not valid for the chosen service, the first size allowed is
             // used. For example, "A4" saved with the app's own service becomes the first non-A4/A5
             // entry. If the list is empty, the size becomes null.
