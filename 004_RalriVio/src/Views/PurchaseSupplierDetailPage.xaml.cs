@@ -82,6 +82,8 @@ namespace RalriVio.Views
                     // Runs only after a load with no exception: on failure the catch shows the
                     // error first, so Title is set only for a loaded supplier; the lock icon and a
                     // space go before the name.
+                    if (Supplier == null)
+                        return;
                     Title = ((Supplier.@lock ? Variables.LockIcon : "") + " " + Supplier.name);
                 });
             }
