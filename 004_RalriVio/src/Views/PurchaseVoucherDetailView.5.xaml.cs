@@ -418,6 +418,7 @@ namespace RalriVio.Views
             }
             catch (Exception ex)
             {
+                await AlertDialog.HideLoading();
                 await AlertDialog.ShowErrorDialog(ex.Message);
             }
             finally
