@@ -396,10 +396,10 @@ namespace RalriVio.Views
                 remove_img.Effects.Add(new TintImageEffect() { TintColor = Color.White });
 
                 var img_gest = new TapGestureRecognizer() { Command = null };
-                // The command is read through flTag's BindingContext because each item's own
-                // BindingContext is the tag itself. This relies on the FlexLayout inheriting the
-                // page's BindingContext.
-                img_gest.SetBinding(TapGestureRecognizer.CommandProperty, new Binding { Source = flTag, Path = "BindingContext.RemoveTagTappedCommand" });
+                // The command is read from the page itself because each item's own
+                // BindingContext is the tag itself, and the inherited BindingContext is the
+                // view model, which does not hold this command.
+                img_gest.SetBinding(TapGestureRecognizer.CommandProperty, new Binding { Source = this, Path = "RemoveTagTappedCommand" });
                 // The tapped tag object is passed as the command parameter, so the remove handler
                 // knows which tag to drop.
                 img_gest.SetBinding(TapGestureRecognizer.CommandParameterProperty, ".");
