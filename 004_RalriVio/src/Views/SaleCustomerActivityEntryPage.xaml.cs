@@ -189,7 +189,7 @@ namespace RalriVio.Views
                 customerid = Guid.Parse(CustomerId),
                 issent = false,
                 sendto = string.Empty,
-                customer = SaleCustomerList.Find(s => s.customerid == Guid.Parse(CustomerId)) ?? SaleCustomerList.First(),
+                customer = SaleCustomerList.Find(s => s.customerid == Guid.Parse(CustomerId)),
             };
 
             return obj;
@@ -234,7 +234,7 @@ namespace RalriVio.Views
                     SaleCustomerActivity.branchid = Variables.CurrentUser.branchid;
                     // The stored customerid follows the picked customer, which may differ from the
                     // CustomerId the page was opened with.
-                    SaleCustomerActivity.customerid = SaleCustomerActivity.customer.customerid;
+                    SaleCustomerActivity.customerid = SaleCustomerActivity.customer?.customerid ?? SaleCustomerActivity.customerid;
                     SaleCustomerActivity.usedmedia = SelectedMedia?.id;
                     SaleCustomerActivity.atype = SelectedActivity?.id;
                     SaleCustomerActivity.sendto = sendTo;
