@@ -260,11 +260,13 @@ namespace RalriVio.Views
             try
             {
                 // The server check decides the storage target. When the server update returns zero
-                // or less, dirty stays true but nothing is written locally on this path.
+                // or less, dirty stays true and the record is written locally.
                 if (await Functions.IsConnectedWithServer())
                 {
                     if (await APIAccess.sale_customer.UpdateLatLng(saleCustomer) > 0)
                         saleCustomer.dirty = false;
+                    else
+                        await DataAccess.SaleCustomer.UpdateAsync(saleCustomer);
                 }
                 else
                     await DataAccess.SaleCustomer.UpdateAsync(saleCustomer);
