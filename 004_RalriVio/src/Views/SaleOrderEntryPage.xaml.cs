@@ -215,10 +215,9 @@ namespace RalriVio.Views
 
                 if (SaleVoucher.sale_vouchers_details != null && SaleVoucher.sale_vouchers_details.Any())
                 {
-                    // Every detail must carry an itemid; a line with a null itemid throws here and
-                    // the catch below reports it, even though the loop further down allows for a
-                    // null item.
-                    IEnumerable<Guid> ids = SaleVoucher.sale_vouchers_details.Select(d => d.itemid.Value);
+                    // Lines without an itemid are left out of the balance query; the loop further
+                    // down allows for a null item.
+                    IEnumerable<Guid> ids = SaleVoucher.sale_vouchers_details.Where(d => d.itemid != null).Select(d => d.itemid.Value);
                     var param = new Model.Query1DateIdsParameter
                     {
                         date = DateTime.Now,
@@ -227,7 +226,7 @@ namespace RalriVio.Views
 
                     // The balance cutoff is 23:59:59 today, so postings made later today still
                     // count toward the user's warehouse stock.
-                    var qres = await APIAccess.item.GetItemsBalanceByWarehouseAsync(ids, Variables.CurrentUser.default_warehouseid.Value, new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, 23, 59, 59));
+                    var qres = Variables.CurrentUser.default_warehouseid == null ? null : await APIAccess.item.GetItemsBalanceByWarehouseAsync(ids, Variables.CurrentUser.default_warehouseid.Value, new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, 23, 59, 59));
 
                     var current_warehouse_itembalances = qres?.ToDerived<Model.item_balance, ItemBalance>();
 
