@@ -101,12 +101,11 @@ namespace RalriVio.Views
                         svd.lineamount = Math.Round(lineAmount, Voucher_CurrDecplace, MidpointRounding.AwayFromZero);
 
                         orderVoucherDetialsForInv = orderVoucherDetialsForInv.Add(svd);
-
-                        // This runs inside the loop, so the FOC details are appended once for
-                        // every ordered line, not once per order.
-                        if (OrderQtyConfirm_FOC_Details != null && OrderQtyConfirm_FOC_Details.Length > 0)
-                            orderVoucherDetialsForInv = orderVoucherDetialsForInv.Add(OrderQtyConfirm_FOC_Details);
                     }
+
+                    // This runs after the loop, so the FOC details are appended once per order.
+                    if (OrderQtyConfirm_FOC_Details != null && OrderQtyConfirm_FOC_Details.Length > 0)
+                        orderVoucherDetialsForInv = orderVoucherDetialsForInv.Add(OrderQtyConfirm_FOC_Details);
 
                     var newOrder = Functions.CloneObj<SaleVoucherSync>(Data);
                     newOrder.sale_vouchers_details = await SaleManager.ConvertModelToMobileVoucherDetail(orderVoucherDetialsForInv);
@@ -151,9 +150,8 @@ namespace RalriVio.Views
                 // The entered qty must be at least the available qty. Whatever is above that
                 // becomes order_qty.
                 neVoucherQty.IsValid = (svd.qty >= svd.available_qty);
-                // The flag is combined with AND, so once one entry is invalid it stays false, even
-                // if that entry is corrected later.
-                IsValidVoucherQty = IsValidVoucherQty && neVoucherQty.IsValid;
+                // The flag follows the latest entry, so a corrected entry makes it valid again.
+                IsValidVoucherQty = neVoucherQty.IsValid;
 
                 svd.order_qty = (svd.qty - svd.available_qty);
                 svd.lineamount = Math.Round(Amount, Voucher_CurrDecplace, MidpointRounding.AwayFromZero);
