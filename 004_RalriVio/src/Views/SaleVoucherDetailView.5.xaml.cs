@@ -63,9 +63,12 @@ namespace RalriVio.Views
             catch (Exception ex)
             {
 
-                // After an error the popup still opens. The list then keeps whatever
-                // ExchangeVoucherList held before, which may be null.
+                // After an error the popup does not open. The earlier list is dropped and the
+                // flag is released so a later tap can try again.
+                this.ExchangeVoucherList = null;
                 await AlertDialog.ShowErrorDialog(ex.Message);
+                this.IsTappedExchange = false;
+                return;
             }
 
 
