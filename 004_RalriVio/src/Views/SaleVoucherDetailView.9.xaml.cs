@@ -126,10 +126,10 @@ namespace RalriVio.Views
                         {
                             if (await AlertDialog.ShowConfirmationDialog(AppResources.ConfirmLowStock) && IsValidVoucherQty)
                             {
-                                // Here only values strictly below available_qty are stored. For
-                                // example, with available 5 and order 8, entering 4 stores 4 but
-                                // entering 5 is not stored.
-                                if (neVoucherQty.NumberValue < context.available_qty)
+                                // Here only values up to available_qty are stored. For
+                                // example, with available 5 and order 8, entering 5 stores 5 but
+                                // entering 6 is not stored.
+                                if (neVoucherQty.NumberValue <= context.available_qty)
                                 {
                                     context.qty = neVoucherQty.NumberValue;
                                 }
