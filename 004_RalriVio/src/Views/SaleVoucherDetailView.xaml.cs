@@ -78,8 +78,8 @@ namespace RalriVio.Views
                     SaleVoucherDetailList.ReplaceRange(Data.sale_vouchers_details);
                 }
 
-                // This runs whether or not the new value is null.
-                InitializeRequiredData();
+                // This runs only when the new value is not null.
+                if (data != null) InitializeRequiredData();
                 OnPropertyChanged();
             }
         }
