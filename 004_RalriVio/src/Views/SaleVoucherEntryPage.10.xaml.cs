@@ -86,12 +86,21 @@ namespace RalriVio.Views
             addButton.Clicked += async (sd, er) =>
             {
                 // The flag blocks a second tap while the automatic assignment is still awaiting
-                // the server; it is only cleared after the call, so an exception inside would
-                // leave both add buttons blocked.
+                // the server; it is cleared once the call ends, whether or not it succeeds.
                 if (IsTappedAddBtn || !await Functions.IsConnectedWithServer()) { return; }
                 IsTappedAddBtn = true;
-                await AddAutoExpireDates();
-                IsTappedAddBtn = false;
+                try
+                {
+                    await AddAutoExpireDates();
+                }
+                catch (Exception ex)
+                {
+                    await AlertDialog.ShowErrorDialog(ex.Message);
+                }
+                finally
+                {
+                    IsTappedAddBtn = false;
+                }
             };
             var addManualButton = new MyButton { Style = (Style)Application.Current.Resources["CustomButton"], Text = AppResources.AddExpireDate };
             addManualButton.Clicked += (sd, er) =>
