@@ -60,8 +60,8 @@ namespace RalriVio.Views
                     }
                     // This reads sale_person from VoucherObj, not from the picker. It relies on
                     // the binding having written the new item before this event runs, and it
-                    // throws if sale_person is null.
-                    this.VoucherObj.salepersonid = this.VoucherObj.sale_person.salepersonid;
+                    // clears the id if sale_person is null.
+                    this.VoucherObj.salepersonid = this.VoucherObj.sale_person?.salepersonid;
                 };
             var saleInformation = new StackLayout
             {
