@@ -195,9 +195,8 @@ namespace RalriVio.Views
 
                 var vobject = GetNewObj();
                 vobject.priceid = vobject.sale_customer.priceid;
-                // VoucherObj still holds the previous voucher at this point, so the transport fee
-                // uses that voucher's invtype.
-                vobject.transport_fee = await SaleManager.GetTownshipDeliveryByCity(Customer.cityid, VoucherObj.invtype);
+                // The transport fee uses the new voucher's invtype.
+                vobject.transport_fee = await SaleManager.GetTownshipDeliveryByCity(Customer.cityid, vobject.invtype);
 
                 AssignVoucherObj(vobject);
                 DoRequirementsAfterObjectChanged();
@@ -272,7 +271,12 @@ namespace RalriVio.Views
                     if (IsDeliverVoucher) { IsDeliverVoucher = false; }
 
                     viewModel.IsNewVoucher = false;
+                    viewModel.Item_Expire_Balance_Dict.Clear();
                     AssignVoucherObj(tempVoucher);
+                    InvType = VoucherObj.invtype;
+                    DoRequirementsAfterObjectChanged();
+                    viewModel.SaleCustomer = VoucherObj.sale_customer;
+                    UpdateLockDeletePrintToolbarItemVisible(VoucherObj);
                     await AlertDialog.ShowLoading(AppResources.Loading);
                     await AlertDialog.HideLoading();
                 }
@@ -495,7 +499,7 @@ namespace RalriVio.Views
         /// <summary>
         /// Online with cloud storage, any previous blob is deleted, the new image is uploaded under
         /// a random jpeg name, and the local copy is removed. Offline, the image is saved locally
-        /// as attach_&lt;voucherid&gt;.jpeg and the voucher is saved before url_attach is set to
+        /// as attach_&lt;voucherid&gt;.jpeg and the voucher is saved after url_attach is set to
         /// that local path.
         /// </summary>
         async Task SaveAttachmentFile(Stream stream)
@@ -546,10 +550,10 @@ namespace RalriVio.Views
                         Functions.SaveAttachmentToLocal(VoucherObj.voucherid.ToString(), "attach_" + VoucherObj.voucherid.ToString() + ".jpeg", stream);
                     }
 
-                    await SaveVoucher(VoucherObj);
-
                     VoucherObj.url_attach = Functions.GetAttachmentPathFromLocal(VoucherObj.voucherid.ToString(), "attach_" + VoucherObj.voucherid.ToString() + ".jpeg");
                     url_attach = VoucherObj.url_attach;
+
+                    await SaveVoucher(VoucherObj);
 
                     DependencyService.Get<IToast>().LongAlert("Attach image saved.");
                 }
