@@ -409,6 +409,7 @@ namespace RalriVio.Views
                 }
                 catch (Exception ex)
                 {
+                    await Controls.AlertDialog.HideLoading();
                     await Controls.AlertDialog.ShowErrorDialog(ex.Message);
                 }
             };
