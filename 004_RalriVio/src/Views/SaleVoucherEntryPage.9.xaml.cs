@@ -164,15 +164,17 @@ namespace RalriVio.Views
             {
                 Device.BeginInvokeOnMainThread(async () =>
                 {
+                    if (!scanView.IsScanning) return;
+                    scanView.IsScanning = false;
                     entry.Text = result.Text;
                     // Closes the scanner popup after the first result is written into the row's
                     // entry.
                     await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAsync();
                 });
             };
-            // The overlay also wraps the scanner view, and both go into the same grid so the
-            // overlay draws over the camera.
-            var scanOverlay = new ZXingDefaultOverlay { Children = { scanView } };
+            // The scanner view and the overlay go into the same grid so the overlay draws over
+            // the camera.
+            var scanOverlay = new ZXingDefaultOverlay();
             var scanPageGrid = new Grid
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
