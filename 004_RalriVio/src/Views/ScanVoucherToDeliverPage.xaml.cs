@@ -106,14 +106,15 @@ namespace RalriVio.Views
             // The scanner keeps raising results while the camera sees the code. This flag drops
             // repeats until the current one has been handled.
             if (isHandlingOnResult) { return; }
+            isHandlingOnResult = true;
             // Null results are ignored, and so are scans taken while the server cannot be reached.
-            // Neither of these sets the busy flag.
-            if (result is null || result.Text is null || !await Functions.IsConnectedWithServerAndShowAlert()) { return; }
+            // Both of these clear the busy flag again.
+            if (result is null || result.Text is null || !await Functions.IsConnectedWithServerAndShowAlert()) { isHandlingOnResult = false; return; }
 
             try
             {
-                // The busy flag is set only after awaiting the connectivity check. A second result
-                // that arrives during that await can still get past the guard.
+                // The busy flag is set before the connectivity check is awaited, so a second result
+                // that arrives during that await is dropped by the guard.
                 await ChangeCurrentState(isWorking: true);
 
                 // The code may hold a URL-encoded link, so it is decoded before it is parsed.
