@@ -184,6 +184,7 @@ namespace RalriVio.Views
                 SelectedRoute = Previous_SelectedRoute.CloneObj<Models.Route>();
                 return;
             }
+            bool isDataRestored = false;
             try
             {
                 await AlertDialog.ShowLoading("Synchronizing customer data...");
@@ -202,7 +203,7 @@ namespace RalriVio.Views
                         customers.ForEach(c => c.dirty = false);
                         // The store is flagged as damaged before the customer tables are emptied.
                         // If the work stops between the delete and the insert, the flag stays set.
-                        // The finally block clears it on every path that set it.
+                        // The finally block clears it only once both tables are refilled.
                         await DbAccess.SetDataDamageAsync(true);
                         IsDataDamage = true;
                         await Variables.SQLiteConn.DeleteAllAsync<SaleCustomerSync>();
@@ -217,6 +218,7 @@ namespace RalriVio.Views
                         }));
                         await Variables.SQLiteConn.DeleteAllAsync<Models.SaleCustomerBranch>();
                         await DataAccess.SaleCustomerBranch.InsertAsync(customerBranches);
+                        isDataRestored = true;
                         DataManager.Sale_Customers.Clear();
                         DataManager.Sale_Customers.AddRange(customers.FindAll(d => d.branches.Contains(Variables.CurrentUser.branchid)));
                         await DataManager.AssignSaleCustomerChildObject();
@@ -252,7 +254,7 @@ namespace RalriVio.Views
             }
             finally
             {
-                if (IsDataDamage)
+                if (IsDataDamage && isDataRestored)
                 {
                     await DbAccess.SetDataDamageAsync(false);
                     IsDataDamage = false;
