@@ -51,7 +51,10 @@ namespace RalriVio.Views
             if (this.PrinterSettings == null || this.PrinterSettings.selected_printer == null || DeviceList.Count < 1)
             {
                 DeviceList.Insert(0, new BDevice { Name = "None" });
-                PrinterSettings.selected_printer = DeviceList.FirstOrDefault();
+                if (this.PrinterSettings != null)
+                {
+                    PrinterSettings.selected_printer = DeviceList.FirstOrDefault();
+                }
             }
             else
             {
