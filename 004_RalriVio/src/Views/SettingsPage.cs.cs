@@ -191,10 +191,9 @@ namespace RalriVio.Views
                 if (branches.Count > 0)
                 {
                     AllBranchList.Clear();
-                    // The user's branches are read without a null check. If the server refresh
-                    // above was skipped because there was no connection, or it returned nothing, a
-                    // null list throws here and the catch block shows the error.
-                    AllBranchList.AddRange(branches.FindAll(b => Variables.CurrentUser.branches.Contains(b.branchid)));
+                    // If the server refresh above was skipped because there was no connection, or
+                    // it returned nothing, a null list of user branches matches no branch.
+                    AllBranchList.AddRange(branches.FindAll(b => Variables.CurrentUser.branches != null && Variables.CurrentUser.branches.Contains(b.branchid)));
                     if (AllBranchList.Count > 0)
                     {
                         // The user's current branch is taken only from the branches that are both
