@@ -21,6 +21,7 @@ namespace RalriVio.Views {
         /// </summary>
         async Task SynchronizeDataAsyncByBranch()
         {
+            bool isSyncCompleted = false;
             try
             {
 
@@ -73,8 +74,8 @@ namespace RalriVio.Views {
 
                     // The damage flag is set before the first delete, so from here until the
                     // finally block the local tables may be empty or half filled. The flag is only
-                    // cleared in finally if it was set here, so a failure during download never
-                    // touches it.
+                    // cleared in finally if it was set here and the sync completed, so a failure
+                    // never clears it.
                     await DataAccess.DbAccess.SetDataDamageAsync(value: true);
                     IsDataDamage = true;
 
@@ -339,6 +340,7 @@ namespace RalriVio.Views {
                     ShouldRefresh.IsShouldRefreshExpense = true;
                     ShouldRefresh.IsShouldRefreshPromotion = true;
                     ShouldRefresh.IsShouldRefreshPromotion2 = true;
+                    isSyncCompleted = true;
                 }
             }
             catch (Exception ex)
@@ -349,9 +351,9 @@ namespace RalriVio.Views {
             }
             finally
             {
-                // This runs whether the inserts and linking succeeded or threw, so the damage flag
-                // is always cleared once it was set in this call.
-                if (IsDataDamage)
+                // The damage flag is cleared only when it was set in this call and the inserts
+                // and linking all succeeded.
+                if (IsDataDamage && isSyncCompleted)
                 {
                     await DataAccess.DbAccess.SetDataDamageAsync(value: false);
                     IsDataDamage = false;
