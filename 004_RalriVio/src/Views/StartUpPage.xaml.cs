@@ -565,20 +565,19 @@ namespace RalriVio.Views
                 };
 
                 //Apply style to widgets in every pages without defining style for each controls.
-                Xamarin.Forms.Application.Current.Resources.Add(style_lbl_font);
-                // Styles added without a key become implicit styles, so every Label, Entry,
-                // Picker, SearchBar and DatePicker picks them up. ResourceDictionary.Add throws if
-                // a style for the same target type or key is already present, so running this
-                // method a second time fails and the exception reaches the catch in DoProcess.
-                Xamarin.Forms.Application.Current.Resources.Add(style_entry_font);
-                Xamarin.Forms.Application.Current.Resources.Add(style_picker_font);
-                Xamarin.Forms.Application.Current.Resources.Add(style_search_font);
-                Xamarin.Forms.Application.Current.Resources.Add(style_dp_font);
+                Xamarin.Forms.Application.Current.Resources[style_lbl_font.TargetType.FullName] = style_lbl_font;
+                // Styles stored under their target type name become implicit styles, so every Label, Entry,
+                // Picker, SearchBar and DatePicker picks them up. Assigning by key replaces any
+                // style already present, so running this method a second time updates them.
+                Xamarin.Forms.Application.Current.Resources[style_entry_font.TargetType.FullName] = style_entry_font;
+                Xamarin.Forms.Application.Current.Resources[style_picker_font.TargetType.FullName] = style_picker_font;
+                Xamarin.Forms.Application.Current.Resources[style_search_font.TargetType.FullName] = style_search_font;
+                Xamarin.Forms.Application.Current.Resources[style_dp_font.TargetType.FullName] = style_dp_font;
                 // These keyed styles only apply where a page references them by key, so they can
                 // differ from the implicit styles without conflict.
-                Xamarin.Forms.Application.Current.Resources.Add("CustomEditorFont", style_editor_font);
-                Xamarin.Forms.Application.Current.Resources.Add("CustomEntryFont", style_custom_entry_font);
-                Xamarin.Forms.Application.Current.Resources.Add("CustomLabelFont", style_custom_lbl_font);
+                Xamarin.Forms.Application.Current.Resources["CustomEditorFont"] = style_editor_font;
+                Xamarin.Forms.Application.Current.Resources["CustomEntryFont"] = style_custom_entry_font;
+                Xamarin.Forms.Application.Current.Resources["CustomLabelFont"] = style_custom_lbl_font;
 
                 Xamarin.Forms.Application.Current.Resources["Close"] = AppResources.Close;
                 Xamarin.Forms.Application.Current.Resources["Cancel"] = AppResources.Cancel;
