@@ -233,7 +233,7 @@ namespace RalriVio.Views
                 stock_adjust_date = DateTime.Now,
                 stock_adjust_ref_id = await StockAdjustmentDataAccess.GetNewAdjustmentId(),
                 note = "",
-                warehouseid = Variables.CurrentUser.default_warehouseid.Value,
+                warehouseid = Variables.CurrentUser.default_warehouseid.GetValueOrDefault(),
                 warehouse = Variables.CurrentUser?.default_warehouseid == null ? null : await ObjectDataManager.GetWarehouse(Variables.CurrentUser.default_warehouseid.Value),
                 stock_adjustment_expires = new Model.stock_adjustment_expire[0],
                 stock_adjustment_product_codes = new Model.stock_adjustment_product_code[0],
