@@ -734,9 +734,9 @@ namespace RalriVio.Views
                 Content = collectionView
             };
             // Pull-to-refresh runs the same load command as OnAppearing; IsRefreshing follows
-            // IsBusy one way so the spinner stops when loading finishes.
+            // IsBusy both ways so the spinner stops when loading finishes.
             rv.SetBinding(RefreshView.CommandProperty, nameof(viewModel.LoadItemsCommand));
-            rv.SetBinding(RefreshView.IsRefreshingProperty, nameof(viewModel.IsBusy), BindingMode.OneWay);
+            rv.SetBinding(RefreshView.IsRefreshingProperty, nameof(viewModel.IsBusy), BindingMode.TwoWay);
 
 
             mainLayout.Children.Add(rv);
