@@ -114,8 +114,7 @@ namespace RalriVio.Views
             {
                 await AlertDialog.ShowLoading(AppResources.Loading);
                 // The warehouse is only loaded when the user has a default warehouse; the server
-                // branch below reads its warehouseid for serial or expiry items, so a missing
-                // warehouse ends in the catch handler with the error dialog.
+                // branch below fetches codes and expiry rows only when a warehouse is loaded.
                 if(Variables.CurrentUser.default_warehouseid!= null)
                 {
                     // The ?? fallback only satisfies the non-nullable parameter; the null check
@@ -147,17 +146,16 @@ namespace RalriVio.Views
                             item.item_prices = item_prices.ToArray();
                         }
                     }
-                    if(Item != null && Item.serial)
+                    if(Item != null && Item.serial && Current_Warehouse != null)
                     {
                         var item_product_codes = await APIAccess.report.Get_Product_Code_By_Item_Warehouse(Item.itemid, Current_Warehouse.warehouseid);
-                        // A null reply would make the Count check below throw; the catch handler
-                        // then shows the error and the detail section stays hidden.
-                        Item_Product_Codes = item_product_codes != null ? item_product_codes.ToList() : null;
+                        // A null reply is stored as an empty list so the Count checks stay valid.
+                        Item_Product_Codes = item_product_codes != null ? item_product_codes.ToList() : new List<string>();
                     }
-                    if(Item != null && Item.expire)
+                    if(Item != null && Item.expire && Current_Warehouse != null)
                     {
                         var item_expires = await APIAccess.report.Get_Item_Expire_By_Item_Warehouse(Item.itemid, Current_Warehouse.warehouseid);
-                        Item_Expire_Balances = item_expires != null ? item_expires.ToList() : null;
+                        Item_Expire_Balances = item_expires != null ? item_expires.ToList() : new List<Model.report.item_expire_balance>();
                     }
                     // The section is shown only when there is at least one code or expiry row;
                     // with no rows the empty header stays hidden.
@@ -182,7 +180,17 @@ namespace RalriVio.Views
                 }
                 slItemInfoView.Item = Item;
                 // Header and body are built on every load; OnAppearing runs again each time the
-                // page reappears, so the frame and list are added again each time.
+                // page reappears, so the previous frame and list are removed first.
+                if (headerGrid != null)
+                {
+                    headerLayout.Children.Remove((View)headerGrid.Parent.Parent);
+                    headerGrid = null;
+                }
+                if (collectionView != null)
+                {
+                    bodyLayout.Children.Remove(collectionView);
+                    collectionView = null;
+                }
                 if (Item.serial || Item.expire)
                 {
                     InitializeHeader();
@@ -213,7 +221,7 @@ namespace RalriVio.Views
                 Padding = new Thickness(10, 10, 10, 5)
             };
 
-            if (Item.serial)
+            if (Item.serial && !Item.expire)
             {
                 Label lbl_ProCode = new Label()
                 {
@@ -225,9 +233,8 @@ namespace RalriVio.Views
                 headerGrid.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(1, GridUnitType.Star) });
                 headerGrid.Children.Add(lbl_ProCode, 0, 0);
             }
-            // When an item is both serial and expiry-tracked, this adds a second row definition
-            // and more columns, and its labels are placed at the same cell as the product code
-            // label.
+            // When an item is both serial and expiry-tracked, only this expiry header is built,
+            // matching the body list.
             if (Item.expire)
             {
                 Label lbl_Expire = new Label()
