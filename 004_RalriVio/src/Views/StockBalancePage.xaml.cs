@@ -27,6 +27,8 @@ namespace RalriVio.Views
         bool isTappedScanner;
         bool isDataInitialized;
         bool IsTappedListView;
+        bool isFilteringGroup;
+        int isScanRunning;
         ColumnDefinition cold = new ColumnDefinition();
         ColumnDefinition item_cold = new ColumnDefinition();
         ColumnDefinition multi_cold = new ColumnDefinition();
@@ -433,10 +435,11 @@ namespace RalriVio.Views
         private async void pmpGroup_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // IsBusy is also the refresh flag, so a group change is ignored while a load or
-            // refresh is running. It is cleared in finally even if filtering fails.
-            if (viewModel.IsBusy) return;
+            // refresh is running, or while an earlier group filter runs. The page flag is
+            // cleared in finally even if filtering fails.
+            if (viewModel.IsBusy || isFilteringGroup) return;
 
-            viewModel.IsBusy = true;
+            isFilteringGroup = true;
 
             try
             {
@@ -448,7 +451,7 @@ namespace RalriVio.Views
             }
             finally
             {
-                viewModel.IsBusy = false;
+                isFilteringGroup = false;
             }
         }
 
@@ -484,6 +487,9 @@ namespace RalriVio.Views
             {
                 return;
             }
+
+            // Detections that arrive while an earlier scan is still being handled are skipped.
+            if (System.Threading.Interlocked.CompareExchange(ref isScanRunning, 1, 0) != 0) return;
 
             try
             {
@@ -632,6 +638,10 @@ namespace RalriVio.Views
                 // Any failure, from matching or from the server call, is shown in a dialog. Lines
                 // already added to the popup stay in place.
                 await AlertDialog.ShowErrorDialog(ex.Message);
+            }
+            finally
+            {
+                System.Threading.Interlocked.Exchange(ref isScanRunning, 0);
             }
         }
     }
