@@ -616,6 +616,8 @@ public partial class TaskInfoListView : ContentView
             return false;
         }
 
+        var semaphoreTaken = false;
+
         try
         {
             if (!string.IsNullOrWhiteSpace(viewModel.VoucherId))
@@ -641,6 +643,7 @@ public partial class TaskInfoListView : ContentView
             }
 
             await Variables.semaphore.WaitAsync();
+            semaphoreTaken = true;
 
             var resultTask = await RalriVio.DataAccess.TaskInfo.GetAsync(SelectedTaskInfo.taskid);
 
@@ -700,7 +703,10 @@ public partial class TaskInfoListView : ContentView
         }
         finally
         {
-            Variables.semaphore.Release();
+            if (semaphoreTaken)
+            {
+                Variables.semaphore.Release();
+            }
         }
     }
 
