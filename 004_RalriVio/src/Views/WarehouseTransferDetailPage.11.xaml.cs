@@ -348,6 +348,7 @@ namespace RalriVio.Views
             slRight.Children.Add(remarkLayout);
 
             slVehicleNo = new StackLayout { Spacing = 0, Padding = new Thickness(0, 10, 0, 0) };
+            Grid.SetRow(slVehicleNo, 3);
             slVehicleNo.Children.Add(new Label { Text = Translate("VehicleNo"), Style = GetStyle("fLabel") });
             var vehicleNoEntry = new Entry();
             vehicleNoEntry.SetBinding(Entry.TextProperty, "WarehouseTransfer.carno");
