@@ -268,10 +268,9 @@ namespace RalriVio.Views
                             }
                         }
 
-                        // Only a line that has an itemid reaches this lookup without throwing; a
-                        // line with a null itemid fails on .Value here, and the error is shown by
-                        // the catch below.
-                        Model.stock_adjustment stockadjustment = await APIAccess.stock_adjustment.Get(WarehouseTransfer.stocktransferid, wtd.itemid.Value);
+                        // Only a line that has an itemid is looked up; a line with a null itemid
+                        // has no adjustment and its received quantity equals qty.
+                        Model.stock_adjustment stockadjustment = wtd.itemid != null ? await APIAccess.stock_adjustment.Get(WarehouseTransfer.stocktransferid, wtd.itemid.Value) : null;
                         if (stockadjustment != null)
                         {
                             wtd.stock_adjustment = stockadjustment.ToDerived<Model.stock_adjustment, StockAdjustment>();
