@@ -245,6 +245,7 @@ namespace RalriVio.Views
 
         public async Task<bool> Save(WarehouseTransferDetailPage.scheck_type? type = null)
         {
+            bool semaphoreTaken = false;
             try
             {
                 if (WarehouseTransfer is null || !(await IsValidProductCodesAndExpire()) || !await Functions.IsValidSystemDateTimeAndShowAlert()) return false;
@@ -322,6 +323,7 @@ namespace RalriVio.Views
                 // releases it once, either after the save or in the catch. An early return added
                 // below this line would leave it held.
                 await Variables.semaphore.WaitAsync();
+                semaphoreTaken = true;
 
                 // A new document gets its reference number once, before its first successful save.
                 // After that is_serverdata is true and the number is kept.
@@ -401,7 +403,7 @@ namespace RalriVio.Views
             catch (Exception ex)
             {
                 await AlertDialog.ShowErrorDialog(ex.Message);
-                Variables.semaphore.Release();
+                if (semaphoreTaken) Variables.semaphore.Release();
                 return false;
             }
         }
