@@ -186,6 +186,8 @@ namespace RalriVio.Views
             // navigation must be touched on the UI thread.
             zxing.OnScanResult += (result) => Xamarin.Forms.Device.BeginInvokeOnMainThread(async () =>
             {
+                if (!zxing.IsScanning) return;
+                zxing.IsScanning = false;
                 entry.Text = result.Text;
                 // The scanner popup closes after the first result so that later reads do not
                 // overwrite the entry.
@@ -352,7 +354,7 @@ namespace RalriVio.Views
 
             // Hides codes already entered on other lines of the same item, plus this line's own
             // entries, from the pick list. When nothing is excluded, the full list is used as is.
-            Item_Product_Codes = alreadySelected_product_codes.Count > 0 ? All_Item_Product_Codes.FindAll(d => !alreadySelected_product_codes.Contains(d)) : All_Item_Product_Codes;
+            Item_Product_Codes = alreadySelected_product_codes.Count > 0 ? All_Item_Product_Codes?.FindAll(d => !alreadySelected_product_codes.Contains(d)) : All_Item_Product_Codes;
         }
 
         #region New Expire Function..
