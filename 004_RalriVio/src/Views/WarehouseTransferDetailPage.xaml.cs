@@ -503,6 +503,21 @@ namespace RalriVio.Views
         protected override void OnSizeAllocated(double width, double height)
         {
             base.OnSizeAllocated(width, height);
+            // A view already in its panel is only moved to its cell; it is added (and taken out
+            // of its other panel) only when it is not there yet, so no panel lists it twice.
+            void Place(Grid panel, View view, int column, int row)
+            {
+                if (view.Parent != panel)
+                {
+                    (view.Parent as Grid)?.Children.Remove(view);
+                    panel.Children.Add(view, column, row);
+                }
+                else
+                {
+                    Grid.SetColumn(view, column);
+                    Grid.SetRow(view, row);
+                }
+            }
             // Phone layout: the compact "plane" row and the wide tablet columns collapse to zero.
             // The multi-line cells (pi_multi_cold, expdate_remark_cold) take their place.
             if (Variables.isPhone)
@@ -515,11 +530,11 @@ namespace RalriVio.Views
                 expdate_remark_cold.Width = new GridLength(1, GridUnitType.Star);
 
                 // On a phone the left and right panels stack in column 0, rows 0 and 1. The tablet
-                // branch places them side by side in row 0, columns 0 and 1. Both branches add
+                // branch places them side by side in row 0, columns 0 and 1. Both branches place
                 // them again on every size change.
-                UpperLayout.Children.Add(slLeft, 0, 0);
-                UpperLayout.Children.Add(slRight, 0, 1);
-                slRight.Children.Add(slVehicleNo, 0, 3);
+                Place(UpperLayout, slLeft, 0, 0);
+                Place(UpperLayout, slRight, 0, 1);
+                Place(slRight, slVehicleNo, 0, 3);
                 slRight.Padding = new Thickness(0, 10, 0, 0);
                 slLeft.Padding = new Thickness(0);
 
@@ -546,14 +561,14 @@ namespace RalriVio.Views
                 expdate_remark_cold.Width = pi_multi_cold.Width = 0;
                 itemunit_cold.Width = new GridLength(1.5, GridUnitType.Star);
 
-                UpperLayout.Children.Add(slLeft, 0, 0);
-                UpperLayout.Children.Add(slRight, 1, 0);
+                Place(UpperLayout, slLeft, 0, 0);
+                Place(UpperLayout, slRight, 1, 0);
 
                 // On a tablet the vehicle number block sits in the left panel at row 4 for
                 // stock-in, and in the right panel at row 3 for other types.
                 if (Type == "in")
                 {
-                    slLeft.Children.Add(slVehicleNo, 0, 4);
+                    Place(slLeft, slVehicleNo, 0, 4);
                     // This is a fixed 100-unit width on tablets, while the multi-line quantity
                     // column is collapsed.
                     stockin_qty_cold.Width = 100;
@@ -561,7 +576,7 @@ namespace RalriVio.Views
                 }
                 else
                 {
-                    slRight.Children.Add(slVehicleNo, 0, 3);
+                    Place(slRight, slVehicleNo, 0, 3);
                 }
 
 
