@@ -299,6 +299,7 @@ namespace RalriVio.Views
                 {
                     Warranty.dirty = false;
                     Warranty.is_serverdata = true;
+                }
                     if (WarrantyDetailList.Count > 0)
                     {
                         foreach (var item in WarrantyDetailList)
@@ -308,7 +309,7 @@ namespace RalriVio.Views
                             // Each detail is set dirty before upload and cleared only if the
                             // server accepts it, so a failed detail is kept for a later retry.
                             warrantyDetail.dirty = true;
-                            int detailResult = await APIAccess.warranty_detail.Save(warrantyDetail);
+                            int detailResult = iresult_count > 0 ? await APIAccess.warranty_detail.Save(warrantyDetail) : 0;
                             if (detailResult > 0)
                             {
                                 warrantyDetail.dirty = false;
@@ -327,7 +328,6 @@ namespace RalriVio.Views
                             }
                         }
                     }
-                }
             }
             else
             {
