@@ -195,15 +195,16 @@ namespace RalriVio.Views
                 if (existDetails.Any())
                     alreadySelected_product_codes.AddRange(existDetails.SelectMany(d => d.warranty_detail_product_codes.Select(pc => pc.product_code)));
 
-                // The passed codes are only excluded when WarrantyDetailList has entries. With an
-                // empty list, every fetched code stays selectable.
-                alreadySelected_product_codes.AddRange(custom_product_codes.Select(d => d.product_code));
             }
 
+            // The passed codes are excluded whether or not WarrantyDetailList has entries.
+            if (custom_product_codes != null)
+                alreadySelected_product_codes.AddRange(custom_product_codes.Select(d => d.product_code));
+
             Item_Product_Codes.Clear();
-            // When nothing needs excluding, Item_Product_Codes becomes the same list instance as
-            // All_Item_Product_Codes rather than a filtered copy.
-            Item_Product_Codes = alreadySelected_product_codes.Count > 0 ? All_Item_Product_Codes.FindAll(d => !alreadySelected_product_codes.Contains(d)) : All_Item_Product_Codes;
+            // When nothing needs excluding, Item_Product_Codes becomes an unfiltered copy of
+            // All_Item_Product_Codes rather than the same list instance.
+            Item_Product_Codes = alreadySelected_product_codes.Count > 0 ? All_Item_Product_Codes.FindAll(d => !alreadySelected_product_codes.Contains(d)) : All_Item_Product_Codes?.ToList();
         }
         #endregion
 
