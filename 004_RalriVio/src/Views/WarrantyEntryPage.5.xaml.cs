@@ -17,12 +17,12 @@ namespace RalriVio.Views
     public partial class WarrantyEntryPage : ContentPage
     {
         /// <summary>
-        /// Items not marked for expiry pass without a check. Items with no loaded item also go on
-        /// to the expiry check, which fails when Expires is null.
+        /// Items not marked for expiry pass without a check. Items with no loaded item also pass
+        /// without a check.
         /// </summary>
         private async Task<bool> IsExpireValid(decimal qty)
         {
-            if (SelectedDetail.item != null && !SelectedDetail.item.expire)
+            if (SelectedDetail.item == null || !SelectedDetail.item.expire)
             {
                 return true;
             }
@@ -450,11 +450,11 @@ namespace RalriVio.Views
                 CloseWhenBackgroundIsClicked = false
             };
             // Stock data for serial or expiry items is loaded each time the popup appears. The
-            // call reads default_warehouseid.Value, so it expects the current user to have a
+            // call reads default_warehouseid.Value, so it is skipped when the current user has no
             // default warehouse.
             popupPage.Appearing += async (sd, er) =>
             {
-                if (SelectedDetail.item != null && SelectedDetail.itemid.HasValue)
+                if (SelectedDetail.item != null && SelectedDetail.itemid.HasValue && Variables.CurrentUser.default_warehouseid.HasValue)
                 {
                     if (SelectedDetail.item.serial)
                     {
