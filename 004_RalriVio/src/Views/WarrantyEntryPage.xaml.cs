@@ -569,9 +569,8 @@ namespace RalriVio.Views
                 currid = Variables.DefaultCurrencyId
             };
             warrantyDetail.dirty = true;
-            // Uses the page's Qty field, not the detail's qty of 1, so the line cost follows
-            // whatever Qty holds when the line is created.
-            warrantyDetail.linecost = item.price * qty;
+            // Uses the detail's own qty of 1, so the line cost starts at the item price.
+            warrantyDetail.linecost = item.price * warrantyDetail.qty;
             warrantyDetail.returned_cus = false;
             warrantyDetail.returned_cus_date = null;
             warrantyDetail.warehouseid = null;
