@@ -79,7 +79,7 @@ namespace APIAccess
                 return await Shared.HttpClientService.Patch<IEnumerable<Model.expense>>($"expense/GetByBranchTitleJournalTypeCurrencyDateByGroupId/" + _branchid + "/" + _expensegroupid + "/" + journaltype + "/" + currid, q);
 
             }
-            else if (expensegroupid != null && expensesubid != null)
+            else if (expensesubid != null)
             {
                 return await Shared.HttpClientService.Patch<IEnumerable<Model.expense>>($"expense/GetByBranchTitleJournalTypeCurrencyDate/" + _branchid + "/" + _expensesubid + "/" + journaltype + "/" + currid, q);
 
