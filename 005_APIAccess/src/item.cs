@@ -228,23 +228,22 @@ namespace APIAccess
         }
 
         /// <summary>
-        /// This branch overload posts to the warehouse balance route with the branch id in the
-        /// warehouse position, unlike the overload taking Query2DateParameter, which uses the
-        /// branch route.
+        /// This branch overload posts to the branch balance route with an end date, defaulting to
+        /// now, like the overload taking Query2DateParameter.
         /// </summary>
         public static item_balance GetItemBalanceByBranch(Guid itemid, Guid branchid, DateTime? d = null)
         {
             if (d == null) d = DateTime.Now;
-            return HttpClientService.PatchSync<item_balance>(string.Format("item/GetItemBalanceByWarehouse/{0}/{1}", itemid, branchid), new Query2DateParameter { endDate = d.Value });
+            return HttpClientService.PatchSync<item_balance>(string.Format("item/GetItemBalanceByBranch/{0}/{1}", itemid, branchid), new Query2DateParameter { endDate = d.Value });
         }
 
         /// <summary>
-        /// Asynchronous counterpart that also posts the branch id to the warehouse balance route.
+        /// Asynchronous counterpart that also posts the branch id to the branch balance route.
         /// </summary>
         public async static Task<item_balance> GetItemBalanceByBranchAsync(Guid itemid, Guid branchid, DateTime? d = null)
         {
             if (d == null) d = DateTime.Now;
-            return await HttpClientService.Patch<item_balance>(string.Format("item/GetItemBalanceByWarehouse/{0}/{1}", itemid, branchid), new Query2DateParameter { endDate = d.Value });
+            return await HttpClientService.Patch<item_balance>(string.Format("item/GetItemBalanceByBranch/{0}/{1}", itemid, branchid), new Query2DateParameter { endDate = d.Value });
         }
 
         /// <summary>
