@@ -120,8 +120,8 @@ namespace Model
         public virtual assembly_division_detail_expire[] assembly_division_detail_expires { get; set; } = new assembly_division_detail_expire[] { };
     }
     /// <summary>
-    /// Product codes for one component line. Because the key stops at detailno, each line holds
-    /// only one code row.
+    /// Product codes for one component line, keyed by header, detailno and code so a code cannot
+    /// repeat within one line.
     /// </summary>
     public class assembly_division_detail_product_code
     {
@@ -130,6 +130,7 @@ namespace Model
         public virtual Guid assembly_division_id { get; set; }
         [PrimaryKey()]
         public int detailno { get; set; } = 0;
+        [PrimaryKey()]
         public string product_code { get; set; } = "";
     }
     /// <summary>
