@@ -231,7 +231,7 @@ namespace Model
                     {
                         // Only the first qualifying "P" promotion sets the percent or the amount.
                         // Later "P" promotions are ignored.
-                        if (discount_per == 0)
+                        if (discount_per == 0 && percourt_per == 0)
                         {
                             if (promotion.promotion_items.Length != 0)
                             {
@@ -239,6 +239,7 @@ namespace Model
                                 .Where(vd => vd.itemid.HasValue && promotion.promotion_items.Contains(Guid.Parse(vd.itemid?.ToString()))) //multiple items
                                 .Sum(d => d.lineamount);
                             }
+                            else total_amt = voucher.sale_vouchers_details.Sum(d => d.lineamount);
 
                             if (total_amt >= promotion.pro_limit)
                             {
@@ -262,7 +263,7 @@ namespace Model
                     {
                         // Lines already used by an earlier promotion are excluded, so a line
                         // counts toward at most one non-"P" promotion.
-                        decimal pro_total = det.FindAll(d1 => !d1.pro_calculated && promotion.promotion_items.Contains(d1.itemid.Value))
+                        decimal pro_total = det.FindAll(d1 => !d1.pro_calculated && d1.itemid.HasValue && promotion.promotion_items.Contains(d1.itemid.Value))
                                                     .Sum(d2 => d2.lineamount);
 
                         if (pro_total > 0 && pro_total >= promotion.pro_limit)
@@ -293,7 +294,7 @@ namespace Model
                             {
                                 // The matched lines are marked so later promotions in the order
                                 // cannot reuse them.
-                                foreach (sale_voucher_detail d3 in det.FindAll(d1 => !d1.pro_calculated && promotion.promotion_items.Contains(d1.itemid.Value))) d3.pro_calculated = true;
+                                foreach (sale_voucher_detail d3 in det.FindAll(d1 => !d1.pro_calculated && d1.itemid.HasValue && promotion.promotion_items.Contains(d1.itemid.Value))) d3.pro_calculated = true;
                             }
                         }
                     }
