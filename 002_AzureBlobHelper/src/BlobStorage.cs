@@ -104,7 +104,7 @@ namespace AzureBlobHelper
             string resultUrl = blobUri.AbsoluteUri;
             for (int i = 0; i < CustomDomain.GetLength(0); i++)
                 resultUrl = resultUrl.Replace(CustomDomain[i, 0], CustomDomain[i, 1]);
-            return HttpUtility.UrlDecode(resultUrl);
+            return resultUrl;
         }
 
         // 刪除
@@ -221,7 +221,7 @@ namespace AzureBlobHelper
             string blobName = GetBlobName(appId, mediaType, folderName, fileName);
             string urlPrefix = GetUrlPrefix(containerName);
             string fileUrl = urlPrefix + "/" + blobName;
-            return HttpUtility.UrlDecode(fileUrl);
+            return fileUrl;
         }
 
         public static string GetSubDomain(string url)
