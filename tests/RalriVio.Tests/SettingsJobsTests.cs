@@ -166,6 +166,7 @@ namespace RalriVio.Tests
             AppSession.Do(host, "tap " + Num(host, "StackLayout \"Printer"), "tap Bluetooth Printer");
             AppSession.Do(host, "tap " + Num(host, "StackLayout \"Printer\""), "tap " + Num(host, "MyButton \"OK\""), "tap Print Test");
             Assert.True(new FileInfo(file).Length > before, host.Screen.Show());
+            Assert.StartsWith("Print Test\n", System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(file).Skip((int)before).ToArray()), StringComparison.Ordinal);
 
             AppSession.Do(host, "tap Printer | Printer", "tap Wifi Printer");
             AppSession.Do(host, "type " + Num(host, "Label \"IP Address\"", 1) + " ", "tap " + Num(host, "MyButton \"OK\""), "tap Print Test");
@@ -175,7 +176,10 @@ namespace RalriVio.Tests
             AppSession.Do(host, "type " + Num(host, "Label \"IP Address\"", 1) + " " + ip, "tap " + Num(host, "MyButton \"OK\""), "tap Print Test");
             using var client = printer.AcceptTcpClient();
             client.ReceiveTimeout = 5000;
-            Assert.True(client.GetStream().Read(new byte[4096], 0, 4096) > 0);
+            var received = new byte[4096];
+            int count = client.GetStream().Read(received, 0, 4096);
+            Assert.True(count > 0);
+            Assert.StartsWith("Print Test", System.Text.Encoding.ASCII.GetString(received, 0, count), StringComparison.Ordinal);
             printer.Stop();
             RestorePrinter(saved);
         }
