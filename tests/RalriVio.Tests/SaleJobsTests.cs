@@ -199,6 +199,35 @@ namespace RalriVio.Tests
         }
 
         [Fact]
+        public void InvoicePrintedOnTheBluetoothPrinterReachesItInWholeStrips()
+        {
+            var file = Path.Combine(Android.Runtime.DeviceStorage.DeviceOutput, "bluetooth", "00-00-00-00-00-01.bin");
+            var before = File.Exists(file) ? new System.IO.FileInfo(file).Length : 0;
+            using var host = OpenVoucherWithTwoLines("Invoice");
+            var printer = Variables.PrinterSettings;
+            Variables.PrinterSettings = new PrinterSettings { printing_service = "VALNOTEC Print Service", printer_type = "Bluetooth", selected_printer = new BDevice { Name = "Printer", Address = "00:00:00:00:00:01" }, paper_size = "58 mm", copy_count = 1, invoice_footer_style = "None" };
+            try
+            {
+                AppSession.Do(host, "tap Save", "tap Print");
+                Assert.True(host.Screen.WaitFor(_ => (bool?)servers.Rows("sale_voucher").Single()["lock"] == true, AppSession.Wait), host.Screen.Show());
+                var sent = File.ReadAllBytes(file).Skip((int)before).ToArray();
+                // each strip is GS v 0, its width in bytes and its rows, that many rows of dots, then a line feed
+                int i = Array.IndexOf(sent, (byte)0x1d), strips = 0;
+                while (i >= 0 && i + 8 <= sent.Length && sent[i] == 0x1d && sent[i + 1] == 0x76)
+                {
+                    i += 8 + (sent[i + 4] + 256 * sent[i + 5]) * sent[i + 6];
+                    Assert.Equal(0x0a, sent[i++]);
+                    strips++;
+                }
+                Assert.True(strips > 1, strips.ToString());
+            }
+            finally
+            {
+                Variables.PrinterSettings = printer;
+            }
+        }
+
+        [Fact]
         public void FullPaymentIsSavedWithTheInvoice()
         {
             // the business uses SmartPay (J44), and the server asks the phone to sync: the sync brings it down;
