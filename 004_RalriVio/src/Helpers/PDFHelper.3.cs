@@ -233,6 +233,10 @@ namespace RalriVio.Helpers
             string pdfPath = Path.Combine(path, "purchasevoucher.pdf");
             string imgPath = Path.Combine(path, "purchasevoucher.png");
             pdf = InitializePurchaseVoucherPDFView();
+            if (pdf == null)
+            {
+                return null;
+            }
 
             if (File.Exists(pdfPath))
             {
