@@ -187,9 +187,13 @@ namespace RalriVio.Helpers
             string pdfPath = Path.Combine(directory, "purchasepayment.pdf");
             string imgPath = Path.Combine(directory, "purchasepayment.png");
             purchasePaymentPdf = InitializePDFViewForPurchasePayment();
+            if (purchasePaymentPdf == null)
+            {
+                return null;
+            }
             // The write lock is taken before the PDF file is created. Each branch below releases
-            // it itself, and if neither printing service matches, the method returns null while
-            // still holding the lock.
+            // it itself, and if neither printing service matches, it is released before the
+            // method returns null.
             locker.EnterWriteLock();
             FileStream fs = File.Open(pdfPath, FileMode.Create);
             purchasePaymentPdf.Save(fs);
@@ -222,6 +226,7 @@ namespace RalriVio.Helpers
                 locker.ExitWriteLock();
                 return pdfPath;
             }
+            locker.ExitWriteLock();
             return null;
         }
         private static PdfFlowDocument InitializePDFViewForPurchasePayment()
@@ -310,7 +315,7 @@ namespace RalriVio.Helpers
                 return document;
             }
             // Only A4, A5, 100 mm, 80 mm and 58 mm are recognised; any other paper size returns
-            // null, and Save is then called on null by the caller.
+            // null, and the caller then returns null without saving.
             return null;
         }
         private static PdfFlowContent BuildPurchasePaymentBody()
