@@ -223,6 +223,9 @@ namespace RalriVio.Helpers {
             string pdfPath = Path.Combine(path, "creditpayment.pdf");
             string imgPath = Path.Combine(path, "creditpayment.png");
             creditPaymentPdf = InitializePDFViewForCreditPayment();
+            if (creditPaymentPdf == null) {
+                return null;
+            }
             // The write lock covers both writing the PDF and reading it back, so another print
             // cannot overwrite the shared file paths in between. Each branch below releases it
             // exactly once.
