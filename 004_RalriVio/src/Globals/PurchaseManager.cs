@@ -112,19 +112,19 @@ namespace RalriVio.Globals
             var mediaType = MediaType.Image;
             var fileName = "";
 
-            // The match is on the ending of avalue and is case-sensitive, so "JPG" falls through.
+            // The match is on the ending of avalue, ignoring case, so "JPG" counts as an image.
             // An unmatched type keeps Image with an empty file name.
-            if (purchase_attachment.avalue.EndsWith("jpg", StringComparison.Ordinal) || purchase_attachment.avalue.EndsWith("png", StringComparison.Ordinal))
+            if (purchase_attachment.avalue.EndsWith("jpg", StringComparison.OrdinalIgnoreCase) || purchase_attachment.avalue.EndsWith("jpeg", StringComparison.OrdinalIgnoreCase) || purchase_attachment.avalue.EndsWith("png", StringComparison.OrdinalIgnoreCase))
             {
                 mediaType = MediaType.Image;
                 fileName = purchase_attachment.aid.ToString() + ".jpeg";
             }
-            else if (purchase_attachment.avalue.EndsWith("pdf", StringComparison.Ordinal))
+            else if (purchase_attachment.avalue.EndsWith("pdf", StringComparison.OrdinalIgnoreCase))
             {
                 mediaType = MediaType.PDF;
                 fileName = purchase_attachment.aid.ToString() + ".pdf";
             }
-            else if (purchase_attachment.avalue.EndsWith("xlsx", StringComparison.Ordinal))
+            else if (purchase_attachment.avalue.EndsWith("xlsx", StringComparison.OrdinalIgnoreCase))
             {
                 mediaType = MediaType.Excel;
                 fileName = purchase_attachment.aid.ToString() + ".xlsx";
