@@ -115,5 +115,38 @@ namespace RalriVio.Tests
             Assert.Equal(voucher.voucherid, stored.voucherid);
             Assert.Equal(2, Assert.Single(stored.sale_vouchers_details).qty);
         }
+
+        [Fact]
+        public async Task OfflineStockBalanceCountsOnlySalesBeforeTheDate()
+        {
+            Variables.SQLiteConn = new SQLiteAsyncConnection(Path.Combine(dir, DataAccess.DbAccess.DatabaseFilename), DataAccess.DbAccess.Flags, true);
+            await DataAccess.DbAccess.CreateRequiredTablesAsync();
+            Guid warehouse = Guid.NewGuid(), item = Guid.NewGuid();
+            foreach (var (day, qty) in new[] { (-2, 3m), (1, 5m) })
+            {
+                var voucher = new SaleVoucherSync { voucherid = Guid.NewGuid(), invtype = "s", invdate = DateTime.Today.AddDays(day) };
+                await Variables.SQLiteConn.InsertAsync(voucher);
+                await Variables.SQLiteConn.InsertAsync(new SaleVoucherDetail { voucherid = voucher.voucherid, detailno = 1, itemid = item, qty = qty, warehouseid = warehouse });
+            }
+
+            var balance = Assert.Single(await DataAccess.Item.GetItemBalancesAsync(warehouse, DateTime.Today));
+            Assert.Equal(-3m, balance.stock_balance);
+        }
+
+        [Fact]
+        public async Task CustomerCreditAndPointsAddUpTheirUnsyncedInvoices()
+        {
+            Variables.SQLiteConn = new SQLiteAsyncConnection(Path.Combine(dir, DataAccess.DbAccess.DatabaseFilename), DataAccess.DbAccess.Flags, true);
+            await DataAccess.DbAccess.CreateRequiredTablesAsync();
+            Guid customer = Guid.NewGuid(), branch = Guid.NewGuid();
+            await Variables.SQLiteConn.InsertAllAsync(new[]
+            {
+                new SaleVoucherSync { voucherid = Guid.NewGuid(), invtype = "s", customerid = customer, branchid = branch, dirty = true, total_balance = 1500, point_amount = 2 },
+                new SaleVoucherSync { voucherid = Guid.NewGuid(), invtype = "s", customerid = customer, branchid = branch, dirty = true, total_balance = 2500, point_amount = 3 }
+            });
+
+            Assert.Equal(4000m, await DataAccess.SaleVoucher.GetCreditVoucherBalanceByCustomerBranch(customer, branch));
+            Assert.Equal(5m, await DataAccess.SaleVoucher.GetPointsByCustomer(customer));
+        }
     }
 }
