@@ -95,5 +95,16 @@ namespace RalriVio.Tests
             Assert.True(pages > 1);
             Assert.Contains($"Page {pages} of {pages}", text);
         }
+
+        [Fact]
+        public async Task PrintWithNoPrintingServiceChosenLeavesTheNextPrintWorking()
+        {
+            await SetUp("80 mm", null);
+
+            Assert.Null(await OnMainThread(() => PdfHelper.InitPrintImageForPurchaseVoucher(new PurchaseVoucher { voucherid = Guid.NewGuid(), voucher_ref_id = "PV-0007", invdate = DateTime.Today, currid = "MMK" })));
+
+            Variables.PrinterSettings.printing_service = "Android Print Service";
+            Assert.True(File.Exists(await OnMainThread(() => PdfHelper.InitPrintImage(Voucher(1), 0))));
+        }
     }
 }
