@@ -148,5 +148,23 @@ namespace RalriVio.Tests
             Assert.Equal(4000m, await DataAccess.SaleVoucher.GetCreditVoucherBalanceByCustomerBranch(customer, branch));
             Assert.Equal(5m, await DataAccess.SaleVoucher.GetPointsByCustomer(customer));
         }
+
+        [Fact]
+        public async Task AccountsFollowTheBranchOfTheUserWhoLogsInNext()
+        {
+            Variables.SQLiteConn = new SQLiteAsyncConnection(Path.Combine(dir, DataAccess.DbAccess.DatabaseFilename), DataAccess.DbAccess.Flags, true);
+            await DataAccess.DbAccess.CreateRequiredTablesAsync();
+            Guid cash1 = Guid.NewGuid(), cash2 = Guid.NewGuid(), branch1 = Guid.NewGuid(), branch2 = Guid.NewGuid();
+            await Variables.SQLiteConn.InsertAllAsync(new[] { new Account { accid = cash1 }, new Account { accid = cash2 } });
+            await Variables.SQLiteConn.InsertAllAsync(new[] { new AccountBranch { accid = cash1, branchid = branch1 }, new AccountBranch { accid = cash2, branchid = branch2 } });
+            DataManager.ClearAllDataList();
+
+            Variables.CurrentUser = new UserSync { rowid = Guid.NewGuid(), branchid = branch1, accounts = new[] { cash1, cash2 } };
+            Assert.Equal(cash1, Assert.Single(await DataManager.GetAccountsByBranchAndPermission()).accid);
+
+            DataManager.ClearAllDataList();
+            Variables.CurrentUser = new UserSync { rowid = Guid.NewGuid(), branchid = branch2, accounts = new[] { cash1, cash2 } };
+            Assert.Equal(cash2, Assert.Single(await DataManager.GetAccountsByBranchAndPermission()).accid);
+        }
     }
 }
