@@ -135,6 +135,10 @@ namespace RalriVio.Helpers
             string imgPath = Path.Combine(folder, "warehousetransfer.png");
 
             warehouseTransferPdf = InitializeWarehouseTransferPDFView();
+            if (warehouseTransferPdf == null)
+            {
+                return null;
+            }
 
             // The write lock is taken before the PDF file is created and is held until the file
             // has been read back; each printing-service branch releases it itself. When the
