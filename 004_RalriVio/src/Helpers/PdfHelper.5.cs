@@ -294,6 +294,10 @@ namespace RalriVio.Helpers
             string imgPath = Path.Combine(path, "voucher.png");
 
             pdf = InitializeVoucherPDFView();
+            if (pdf == null)
+            {
+                return null;
+            }
 
             // Both fixed file names are reused for every voucher, so the previous output is
             // deleted first and a failed render cannot return a stale file.
