@@ -173,12 +173,12 @@ namespace RalriVio.ViewModels
                 SelectedCity = DataCityList.First();
 
             var searchValue = searchText?.ToLower();
-            // The search is a case-insensitive substring match. It expects customer_ref_id, name
-            // and mobile to be non-null.
+            // The search is a case-insensitive substring match. It expects customer_ref_id and
+            // name to be non-null.
             var result = string.IsNullOrWhiteSpace(searchValue) ? AllDataList : (AllDataList.Where(txt =>
                                         txt.customer_ref_id.ToLower().Contains(searchValue) ||
                                         txt.name.ToLower().Contains(searchValue) ||
-                                        txt.mobile.ToLower().Contains(searchValue)));
+                                        txt.mobile?.ToLower().Contains(searchValue) == true));
 
             result = SelectedCity != null && SelectedCity.cityid != Guid.Empty ? result.Where(c => c.cityid == SelectedCity.cityid) : result;
 
