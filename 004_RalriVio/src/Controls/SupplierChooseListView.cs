@@ -163,7 +163,7 @@ namespace RalriVio.Controls
             string txtSearch = SearchText?.ToLower();
             var data = AllDataList as System.Collections.Generic.IEnumerable<PurchaseSupplier>;
             if (!string.IsNullOrWhiteSpace(txtSearch))
-                data = data.Where(d => d.name.ToLower().Contains(txtSearch) || d.supplier_ref_id.ToLower().Contains(txtSearch)).AsEnumerable();
+                data = data.Where(d => (d.name?.ToLower().Contains(txtSearch) ?? false) || (d.supplier_ref_id?.ToLower().Contains(txtSearch) ?? false)).AsEnumerable();
             DataList.ReplaceRange(data.OrderBy(d => d.supplier_ref_id));
 
             // The "All" pseudo-entry uses Guid.Empty as its id, so listeners of SupplierSelected
