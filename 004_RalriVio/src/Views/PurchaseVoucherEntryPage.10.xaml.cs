@@ -161,6 +161,11 @@ namespace RalriVio.Views
         {
             if (result == null)
                 return;
+            if (Xamarin.Forms.Device.IsInvokeRequired)
+            {
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() => Handle_OnScanResult(result));
+                return;
+            }
             viewModel.SearchText = result.Text;
             // Closes the scanner popup once a code has been read into the search text.
             await PopupNavigation.Instance.PopAsync();
