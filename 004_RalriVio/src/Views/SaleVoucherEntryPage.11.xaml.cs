@@ -473,6 +473,11 @@ namespace RalriVio.Views
         async void Handle_OnScanResult(Result result)
         {
             if (result == null) return;
+            if (Xamarin.Forms.Device.IsInvokeRequired)
+            {
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() => Handle_OnScanResult(result));
+                return;
+            }
 
             // The scanned text goes into the search text, which can trigger the barcode search in
             // sbSearch_TextChanged.
