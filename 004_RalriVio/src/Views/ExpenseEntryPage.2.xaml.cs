@@ -210,13 +210,14 @@ namespace RalriVio.Views
             }
         }
         /// <summary>
-        /// Locking goes through a full save, so a failed validation or a failed save leaves the
-        /// flag changed only in memory.
+        /// Locking goes through a full save; a failed validation or a failed save puts the flag
+        /// back.
         /// </summary>
         private async Task LockUnlockData(bool _lock)
         {
             Expense.@lock = _lock;
-            await Save();
+            if (!await Save())
+                Expense.@lock = !_lock;
 
             UpdateLockUnlockDelete();
         }
