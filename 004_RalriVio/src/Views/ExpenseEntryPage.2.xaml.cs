@@ -45,6 +45,8 @@ namespace RalriVio.Views
                 else
                 {
                     Functions.DeleteAttachmentFromLocal(Expense.expenseid.ToString(), OldAttachmentFileName);
+                    Expense.imgurl = PendingDeleteUrl ?? Expense.imgurl;
+                    PendingDeleteUrl = null;
                     IsAttachmentDataChange = false;
                     return true;
                 }
@@ -125,6 +127,9 @@ namespace RalriVio.Views
                     #region SaveToCloud
                     if (Variables.IsCloudStorageUse)
                     {
+                        if (!string.IsNullOrWhiteSpace(PendingDeleteUrl) && await BlobStorage.DeleteFileAsync(PendingDeleteUrl))
+                            PendingDeleteUrl = null;
+
                         // The upload only runs when a local attachment exists. Any earlier blob is
                         // deleted first so the entry points to one image only.
                         var attachStream = Functions.GetAttachmentFromLocal(Expense.expenseid.ToString(), OldAttachmentFileName);
@@ -338,18 +343,16 @@ namespace RalriVio.Views
 
             };
 
-            // The blob url is cleared only when the cloud delete reports success. Offline, the url
-            // is kept while the local file is still removed.
+            // Online, the blob is marked for deletion at the next save and the url is cleared.
+            // Offline, the url is kept while the local file is still removed.
             attachFrame.UnAttached += async (stream) =>
             {
                 //Delete from cloud and mark in Expense
                 if (!string.IsNullOrWhiteSpace(Expense.imgurl) &&
                               Functions.IsInternetAvailable())
                 {
-                    if (await BlobStorage.DeleteFileAsync(Expense.imgurl))
-                    {
-                        Expense.imgurl = "";
-                    }
+                    PendingDeleteUrl = Expense.imgurl;
+                    Expense.imgurl = "";
                 }
                 Functions.DeleteAttachmentFromLocal(Expense.expenseid.ToString(), OldAttachmentFileName);
 

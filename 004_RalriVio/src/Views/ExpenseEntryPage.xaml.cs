@@ -26,6 +26,7 @@ namespace RalriVio.Views
 
         bool isBusy;
         string OldAttachmentFileName;
+        string PendingDeleteUrl;
 
         public List<ExpenseSubGroup> AllDataExpenseSubGroupList { get; set; }
         public List<ExpenseSubGroup> DataExpenseSubGroupList { get; set; }
