@@ -436,7 +436,7 @@ namespace RalriVio.Tests
         }
 
         /// <summary>A photo as the phone's camera leaves it: a 300x200 JPEG, red on its left half.</summary>
-        static string TakePhoto()
+        internal static string TakePhoto()
         {
             var path = Path.Combine(Path.GetTempPath(), "IMG_" + Guid.NewGuid().ToString("N") + ".jpg");
             using var bitmap = new SkiaSharp.SKBitmap(300, 200);

@@ -340,6 +340,52 @@ namespace RalriVio.Tests
         }
 
         [Fact]
+        public void J95_PictureRemovedFromATransferButNotSavedStaysInTheBlobStore()
+        {
+            var tables = new
+            {
+                account = new[] { new { accid = Bank, acc_name = "Bank", acc_no = "1002", currid = "MMK", branches = new[] { AppSession.BranchId } } },
+                program_option = new[] { new { optionid = "EBSHM", value = "Cloud" } }
+            };
+            var replies = new { version = new { App = new { appid = "APP1", bname = "Acme Trading", cloudstorage_use = true }, Version = new { app_mobile = 1.0m } } };
+            var seed = System.Text.Json.Nodes.JsonNode.Parse(AppSession.Seed(new[] { "cmdAccountTransfer" }, tables, replies));
+            seed["tables"]["user_tbl"][0]["accounts"].AsArray().Add(Bank.ToString());
+            var photo = SaleJobsTests.TakePhoto();
+            try
+            {
+                using var host = AppSession.OpenLoginPage(servers, seed.ToJsonString());
+                // the app reads the business's settings (cloud storage use) when the business is picked in the login page
+                if (!host.Screen.Show().Contains("\"Click Set Up Business\""))
+                {
+                    AppSession.Do(host, "tap slServerIp", "tap Acme");
+                    Assert.True(host.Screen.WaitFor(s => !s.Contains("-- popup"), AppSession.Wait), host.Screen.Show());
+                }
+                AppSession.LogIn(host, servers);
+                AppSession.Do(host, "tap Menu", "tap Account Transfer", "tap Add", "tap ppAccount");
+                AppSession.Do(host, "tap Bank", "type 13 To the bank", "type 15 50000");
+                AppSession.Do(host, "tap " + host.Screen.Items.Single(i => i.Kind == "AttachFrame").Number, "camera " + photo, "tap Camera", "tap Save");
+                Assert.True(host.Screen.WaitFor(s => servers.Rows("account_transfer").Count == 1, AppSession.Wait), AppSession.Why(host, servers));
+
+                var url = (string)servers.Rows("account_transfer").Single()["url_attach"];
+                Assert.Matches("/APP1/i/at/[0-9a-f-]{36}\\.jpeg$", url);
+                var container = new Azure.Storage.Blobs.BlobContainerClient(AzureBlobHelper.BlobStorage.ConnectionString, AzureBlobHelper.BlobStorage.ContainerName);
+                Assert.Single(container.GetBlobs(), b => url.EndsWith(b.Name));
+
+                // the picture removed, then the page left without saving: the transfer keeps its picture
+                AppSession.Do(host, "tap " + host.Screen.Items.Single(i => i.Element is RalriVio.Controls.IconView icon && icon.Source == "trash.png").Number, "tap Yes", "back", "tap No");
+                Assert.Equal(url, (string)servers.Rows("account_transfer").Single()["url_attach"]);
+                Assert.Single(container.GetBlobs(), b => url.EndsWith(b.Name));
+            }
+            finally
+            {
+                // the business's cloud storage off again, as the other tests expect
+                File.Delete(photo);
+                RalriVio.Globals.Variables.IsCloudStorageUse = false;
+                Xamarin.Forms.Platform.Android.MainLoop.Invoke(() => RalriVio.DataAccess.DataStore.SaveAsync(new RalriVio.Models.DataStore { dataId = "CloudStorageUse", data = false.ToString() })).Wait();
+            }
+        }
+
+        [Fact]
         public void J96_J97_TaskCreatedOnlineReachesServerAndTaskList()
         {
             using var host = AppSession.LoginBehindGate(servers, AppSession.Seed(new[] { "TaskList" }));
