@@ -71,7 +71,7 @@ namespace RalriVio.Views
                     // FilterData runs only after both lists have been refilled.
                     var purchase_voucher_list = (await APIAccess.purchase_voucher.Gets(PurchaseVoucherCashReceiveList.Select(c => c.voucherid).ToArray()))?.ToDerived<Model.purchase_voucher, PurchaseVoucher>();
                     PurchaseVouchers.Clear();
-                    PurchaseVouchers.AddRange(purchase_voucher_list);
+                    if (purchase_voucher_list != null) PurchaseVouchers.AddRange(purchase_voucher_list);
                     FilterData();
                 }
 
