@@ -185,12 +185,14 @@ namespace RalriVio.ViewModels
                     if (SelectedView == View.list)
                     {
                         var requestList = (await APIAccess.purchase_request.GetByBranchDate(Globals.Variables.CurrentUser.branchid, SelectedsDate, SelectedeDate))?.ToDerived<Model.purchase_request, PurchaseRequest>();
-                        AllDataList.AddRange(requestList);
+                        if (requestList != null)
+                            AllDataList.AddRange(requestList);
                     }
                     else
                     {
                         var requestDetailList = (await APIAccess.purchase_request.GetPurchaseRequestItems(Variables.CurrentUser.branchid, SelectedsDate, SelectedeDate))?.ToDerived<Model.purchase_request_item, PurchaseRequestItem>();
-                        AllDetailDataList.AddRange(requestDetailList);
+                        if (requestDetailList != null)
+                            AllDetailDataList.AddRange(requestDetailList);
                     }
                 }
 
