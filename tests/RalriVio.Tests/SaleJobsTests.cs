@@ -252,6 +252,20 @@ namespace RalriVio.Tests
         }
 
         [Fact]
+        public void PaymentDiscountAboveWhatIsOwedIsRefused()
+        {
+            using var host = OpenVoucherWithTwoLines("Invoice");
+            AppSession.Do(host, "tap Payment");
+            Assert.True(host.Screen.WaitForText("Full Payment", AppSession.Wait), host.Screen.Show());
+            // a discount of 6,000 on an invoice of 5,500
+            var discount = host.Screen.Items.First(i => i.Kind == "EntryValid" && i.Number > host.Screen.Items.First(l => l.Text == "Discount" && l.Kind == "Label").Number);
+            AppSession.Do(host, $"type {discount.Number} 6000");
+            AppSession.Do(host, "tap " + host.Screen.Items.Last(i => i.Text == "Save" && i.Kind == "MyButton").Number);
+            Assert.True(host.Screen.WaitForText(AppResources.PaymentDiscountWarning, AppSession.Wait), host.Screen.Show());
+            Assert.Empty(servers.Rows("sale_voucher"));
+        }
+
+        [Fact]
         public void VoucherDiscountLowersTheTotalShownAndSaved()
         {
             using var host = OpenVoucherWithTwoLines("Invoice");
