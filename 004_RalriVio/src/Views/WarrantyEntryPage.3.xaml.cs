@@ -388,14 +388,13 @@ namespace RalriVio.Views
             zxing.OnScanResult += (result) =>
                 Xamarin.Forms.Device.BeginInvokeOnMainThread(async () =>
                 {
+                    if (!zxing.IsScanning) return;
+                    zxing.IsScanning = false;
                     // Setting the entry text updates product_code through the entry's binding.
                     entry.Text = result.Text;
                     await PopupNavigation.Instance.PopAsync();
                 });
-            var zoverlay = new ZXingDefaultOverlay
-            {
-                Children = { zxing }
-            };
+            var zoverlay = new ZXingDefaultOverlay();
             // Children added later are drawn on top, so the overlay covers the camera view in the
             // same cell.
             var grid = new Grid
