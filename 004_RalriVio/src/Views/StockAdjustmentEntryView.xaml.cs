@@ -354,12 +354,13 @@ namespace RalriVio.Views
             zxing.OnScanResult += (result) =>
                 Xamarin.Forms.Device.BeginInvokeOnMainThread(async () =>
                 {
+                    if (!zxing.IsScanning) return;
+                    zxing.IsScanning = false;
                     entry.Text = result.Text;
                     await PopupNavigation.Instance.PopAsync();
                 });
 
             var overlay = new ZXingDefaultOverlay();
-            overlay.Children.Add(zxing);
 
             var grid = new Grid
             {
