@@ -689,6 +689,8 @@ namespace RalriVio.Views
          zing.OnScanResult += (result) =>
              Xamarin.Forms.Device.BeginInvokeOnMainThread(async () =>
              {
+                if (!zing.IsScanning) return;
+                zing.IsScanning = false;
                 entry.Text = result.Text;
                 await PopupNavigation.Instance.PopAsync(true);
              });
@@ -697,7 +699,7 @@ namespace RalriVio.Views
          {
             Children = {
                         zing,
-                        new ZXingDefaultOverlay { Children = { zing } }
+                        new ZXingDefaultOverlay()
                     },
             HorizontalOptions = LayoutOptions.FillAndExpand,
             VerticalOptions = LayoutOptions.FillAndExpand
