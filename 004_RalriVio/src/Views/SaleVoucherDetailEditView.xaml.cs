@@ -952,6 +952,8 @@ namespace RalriVio.Views
                 // on the main thread.
                 Xamarin.Forms.Device.BeginInvokeOnMainThread(async () =>
                 {
+                    if (!zxingScannerView.IsScanning) return;
+                    zxingScannerView.IsScanning = false;
                     entry.Text = result.Text;
                     await PopupNavigation.Instance.PopAsync(true);
                 });
@@ -959,7 +961,6 @@ namespace RalriVio.Views
 
 
             ZXingDefaultOverlay pZXingOverlay = new ZXing.Net.Mobile.Forms.ZXingDefaultOverlay();
-            pZXingOverlay.Children.Add(zxingScannerView);
 
             Grid grdPopup = new Grid { HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.FillAndExpand };
             grdPopup.Children.Add(zxingScannerView);
