@@ -180,8 +180,8 @@ namespace RalriVio.Views
             {
                 // An entry is valid only when the entered qty covers at least the available stock.
                 neVoucherQty.IsValid = detail.qty >= detail.available_qty;
-                // Once any entry is invalid, the flag stays false for later entries.
-                IsValidVoucherQty = IsValidVoucherQty && neVoucherQty.IsValid;
+                // The flag follows the latest entry, so a corrected entry makes it valid again.
+                IsValidVoucherQty = neVoucherQty.IsValid;
                 // The rest beyond stock goes on order, e.g. qty 10 with available 4 gives
                 // order_qty 6.
                 detail.order_qty = detail.qty - detail.available_qty;
