@@ -93,8 +93,8 @@ namespace RalriVio.Views
                     // An empty detail list gives a total quantity of 0.
                     TotalQty = PurchaseVoucherDetailList.Sum(d => d.qty);
                 }
-                // This runs even when the voucher is null, and it reads PurchaseVoucher.
-                InitializeRequiredData();
+                // This runs only when the voucher is not null, as it reads PurchaseVoucher.
+                if (purchaseVoucher != null) InitializeRequiredData();
                 OnPropertyChanged("PurchaseVoucher");
             }
         }
