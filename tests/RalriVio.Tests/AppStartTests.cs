@@ -42,6 +42,20 @@ namespace RalriVio.Tests
         }
 
         [Fact]
+        public void StartPageShownAgainStopsAtTheLicenceGateAgain()
+        {
+            MainLoop.Invoke(async () => { await Helpers.Signalr.Stop(); await Helpers.MessagingSignalr.Stop(); }).Wait(Wait);
+            servers.Start(null);
+            using var host = DeviceHost.Launch(() => new RalriVio.Droid.MainActivity());
+            Assert.True(host.Screen.WaitForText("#btnRegister", Wait), host.Screen.Show());
+
+            // the start page runs its steps again, fonts and styles included
+            MainLoop.Invoke(() => Application.Current.MainPage = new Views.StartUpPage());
+            Assert.True(host.Screen.WaitForText("#btnRegister", Wait), host.Screen.Show());
+            Assert.DoesNotContain("-- popup", host.Screen.Show());
+        }
+
+        [Fact]
         public void ShellMenuItemsOpenTheirPages()
         {
             using var host = DeviceHost.Launch(() => new RalriVio.Droid.MainActivity());
