@@ -391,6 +391,23 @@ namespace RalriVio.Tests
         }
 
         [Fact]
+        public void J34_StockBalanceDetailOfASerialItemTheServerListsNoCodesFor()
+        {
+            var tables = Stock();
+            tables["item"] = new object[] { new { itemid = Item1, item_code = "I001", item_name = "Rice 50kg", unit = "bag", groupid = Group1, item_type = 0, serial = true, branchid = AppSession.BranchId } };
+            using var host = Login(new Dictionary<string, object>
+            {
+                ["item/GetItemBalanceByBranchWarehouseAndGroup"] = new object[] { new { itemid = Item1, stock_balance = 12m } },
+                ["report/Get_Product_Code_By_Item_Warehouse"] = null
+            }, tables, "cmdItems");
+            Menu(host, "Stock Balance");
+            See(host, "== StockBalancePage", "Rice 50kg");
+            AppSession.Do(host, "tap Rice 50kg");
+            See(host, "== StockBalanceDetailPage", "I001");
+            Assert.DoesNotContain("-- popup", host.Screen.Show());
+        }
+
+        [Fact]
         public void J35_SaleTargetsAndTheirDetail()
         {
             var target = Guid.NewGuid();
