@@ -201,10 +201,10 @@ namespace RalriVio.Views
             if (custom_product_codes != null)
                 alreadySelected_product_codes.AddRange(custom_product_codes.Select(d => d.product_code));
 
-            Item_Product_Codes.Clear();
+            Item_Product_Codes?.Clear();
             // When nothing needs excluding, Item_Product_Codes becomes an unfiltered copy of
             // All_Item_Product_Codes rather than the same list instance.
-            Item_Product_Codes = alreadySelected_product_codes.Count > 0 ? All_Item_Product_Codes.FindAll(d => !alreadySelected_product_codes.Contains(d)) : All_Item_Product_Codes?.ToList();
+            Item_Product_Codes = alreadySelected_product_codes.Count > 0 ? All_Item_Product_Codes?.FindAll(d => !alreadySelected_product_codes.Contains(d)) : All_Item_Product_Codes?.ToList();
         }
         #endregion
 
