@@ -508,7 +508,7 @@ namespace RalriVio.Views
             // If nothing is selected yet, the full server list is shared by reference rather than
             // copied.
             Item_Product_Codes = alreadySelected_product_codes.Any() ?
-                                            All_Item_Product_Codes.FindAll(d => !alreadySelected_product_codes.Contains(d)) :
+                                            All_Item_Product_Codes?.FindAll(d => !alreadySelected_product_codes.Contains(d)) :
                                             All_Item_Product_Codes;
         }
         #endregion
