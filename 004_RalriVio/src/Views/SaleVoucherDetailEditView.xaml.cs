@@ -1095,6 +1095,7 @@ namespace RalriVio.Views
             var existingProCodeDetail = ex_productcodes.Concat(ProductCodes.Select(c => c.product_code)).ToArray();
 
             Item_Product_Codes.Clear();
+            if (All_Item_Product_Codes == null) return;
 
             if(existingProCodeDetail.Length != 0)
                 Item_Product_Codes.ReplaceRange(All_Item_Product_Codes.FindAll(d => Array.IndexOf(existingProCodeDetail, d) < 0));
