@@ -34,6 +34,26 @@ namespace RalriVio.Tests
         }
 
         [Fact]
+        public void FocPromotion_KeepsMultipliedPercentAndSkipsLineWithoutItem()
+        {
+            Guid branch = Guid.NewGuid(), widget = Guid.NewGuid();
+            var voucher = new sale_voucher { branchid = branch, invtype = "c" };
+            voucher.sale_vouchers_details = new[] { new sale_voucher_detail { itemid = widget, qty = 2, lineamount = 200 }, new sale_voucher_detail { remark = "note" } };
+            var promotions = new[]
+            {
+                new promotion { pro_type = "P", pro_limit = 100, discount = 10, multiply = true, promotion_branches = new[] { branch } },
+                new promotion { pro_type = "P", pro_limit = 50, discount = 5, promotion_branches = new[] { branch } },
+                new promotion { pro_type = "A", pro_limit = 1000, discount = 1, promotion_items = new[] { widget }, promotion_branches = new[] { branch } },
+            };
+
+            functions.Calculate_Foc_Promotion(voucher, new item[0], promotions, null, false, false, false);
+
+            // 10 % of 200 from the highest promotion met; the lower one does not replace it.
+            Assert.Equal(20m, voucher.discount_amount);
+            Assert.Equal(0m, voucher.discount_percent);
+        }
+
+        [Fact]
         public void FormatsAndAccessHours()
         {
             Assert.Equal("#,##0", functions.GetCurrencyFormat(0));
