@@ -25,7 +25,7 @@ namespace RalriVio.Tests
         readonly ServerFixture servers;
         public DeliveryAndWarrantyJobsTests(ServerFixture servers) => this.servers = servers;
 
-        static string Seed(string[] rights, object extra = null, bool cloudStorage = false, string hosting = "Cloud")
+        static string Seed(string[] rights, object extra = null, bool cloudStorage = false, string hosting = "Cloud", Dictionary<string, object> replies = null)
         {
             var branch = AppSession.BranchId;
             var tables = JsonNode.Parse(System.Text.Json.JsonSerializer.Serialize(new
@@ -48,7 +48,9 @@ namespace RalriVio.Tests
             if (extra != null)
                 foreach (var t in JsonNode.Parse(System.Text.Json.JsonSerializer.Serialize(extra)).AsObject().ToList())
                     tables[t.Key] = t.Value?.DeepClone();
-            return AppSession.Seed(rights, tables, new { version = new { App = new { appid = "APP1", bname = "Acme Trading", cloudstorage_use = cloudStorage }, Version = new { app_mobile = 1.0m } } });
+            var answers = new Dictionary<string, object> { ["version"] = new { App = new { appid = "APP1", bname = "Acme Trading", cloudstorage_use = cloudStorage }, Version = new { app_mobile = 1.0m } } };
+            foreach (var r in replies ?? new Dictionary<string, object>()) answers[r.Key] = r.Value;
+            return AppSession.Seed(rights, tables, answers);
         }
 
 
@@ -274,6 +276,20 @@ namespace RalriVio.Tests
             }
             Assert.False((bool)servers.Rows("sale_voucher").Single()["isdelivered"]);
         }
+
+        [Fact]
+        public void J59_WarrantyClaimRefusedByTheServerKeepsItsLinesOnTheDevice() => OnPhoneScreen(() =>
+        {
+            using var host = LogIn(Seed(new[] { "lblTitleOfWarranty" }, hosting: "On-Premise", replies: new Dictionary<string, object> { ["warranty/Save"] = 0 }), false);
+            AppSession.Do(host, "tap Menu", "tap Warranty", "tap Add");
+            Assert.True(host.Screen.WaitForText("== WarrantyEntryPage", AppSession.Wait), host.Screen.Show());
+            AppSession.Do(host, "tap " + After(host, "Customer", "StackLayout"), "tap Daw Mya", "tap Item", "tap Widget", "tap Save");
+
+            var claim = AppSession.Local<Models.Warranty>().Single(w => w.dirty);
+            var line = AppSession.Local<Models.WarrantyDetail>().Single(d => d.warrantyid == claim.warrantyid);
+            Assert.Equal(("Widget", 1m, true), (line.item_name, line.qty, line.dirty));
+            MainLoop.Invoke(async () => { await DataAccess.WarrantyDetail.Delete(claim.warrantyid); await DataAccess.Warranty.DeleteAsync(claim.warrantyid); }).Wait(AppSession.Wait);
+        });
 
         [Fact]
         public void J59_WarrantyClaimSavedWithoutTheServerIsKeptOnTheDeviceAsDirtyAndListed() => OnPhoneScreen(() =>
