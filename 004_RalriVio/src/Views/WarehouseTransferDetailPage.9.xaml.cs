@@ -193,13 +193,7 @@ namespace RalriVio.Views
                 // overwrite the entry.
                 await PopupNavigation.Instance.PopAsync();
             });
-            ZXing.Net.Mobile.Forms.ZXingDefaultOverlay scanOverLay = new ZXing.Net.Mobile.Forms.ZXingDefaultOverlay
-            {
-                Children =
-                {
-                    zxing
-                }
-            };
+            ZXing.Net.Mobile.Forms.ZXingDefaultOverlay scanOverLay = new ZXing.Net.Mobile.Forms.ZXingDefaultOverlay();
 
             var zxingMaster = new Grid
             {
