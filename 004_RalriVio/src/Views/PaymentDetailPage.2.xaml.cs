@@ -78,19 +78,19 @@ namespace RalriVio.Views
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.FillAndExpand
             };
-            zview.OnScanResult += async (result) =>
+            zview.OnScanResult += (result) => Xamarin.Forms.Device.BeginInvokeOnMainThread(async () =>
             {
                 // Scanning is turned off before the popup closes, so no further results fire
                 // during the pop.
+                if (!zview.IsScanning) return;
                 zview.IsScanning = false;
                 await PopupNavigation.Instance.PopAsync(true);
                 await AlertDialog.ShowLoading($"{AppResources.Loading}...");
                 await AlertDialog.HideLoading();
                 return;
-            };
+            });
 
             var overlay = new ZXingDefaultOverlay();
-            overlay.Children.Add(zview);
 
             var grd = new Grid
             {
