@@ -352,6 +352,7 @@ namespace RalriVio.Views
             // Cleared first so codes from a previous item or an earlier open never linger in the
             // popup.
             Item_Product_Codes.Clear();
+            if (All_Item_Product_Codes == null) return;
             // With nothing to exclude the full list is copied as is. With exclusions, a stock list
             // of A, B, C and used codes B and X leaves A and C.
             if(existing_product_codes.Length!=0) Item_Product_Codes.ReplaceRange(All_Item_Product_Codes.FindAll(d => !existing_product_codes.Contains(d)));
