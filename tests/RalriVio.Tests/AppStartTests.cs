@@ -11,7 +11,7 @@ using Xunit;
 namespace RalriVio.Tests
 {
     /// <summary>
-    /// The app's start (J01) on the device stand-in, against the licence stand-in that refuses every
+    /// The app's start on the device stand-in, against the licence stand-in that refuses every
     /// request, and the shell's menu. The app keeps its state in statics, so these run one at a time.
     /// </summary>
     [Collection("RalriVio core statics")]

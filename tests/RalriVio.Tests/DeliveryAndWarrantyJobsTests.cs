@@ -1,4 +1,4 @@
-// Delivery and warranty jobs (issue 15, J54-J59) on the device stand-in, against the server stand-ins and Azurite.
+// Delivery and warranty jobs on the device stand-in, against the server stand-ins and Azurite.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -13,7 +13,7 @@ using Xunit;
 
 namespace RalriVio.Tests
 {
-    /// <summary>Sale delivery orders and returns, QR scans at the gate and warranty claims (J54-J59) on the device stand-in.</summary>
+    /// <summary>Sale delivery orders and returns, QR scans at the gate and warranty claims on the device stand-in.</summary>
     [Collection("RalriVio core statics")]
     public class DeliveryAndWarrantyJobsTests
     {
@@ -110,7 +110,7 @@ namespace RalriVio.Tests
         }
 
         [Fact]
-        public void J58_J59_WarrantyClaimOfTwoItemsIsSavedListedAndPrinted() => OnPhoneScreen(() =>
+        public void WarrantyClaimOfTwoItemsIsSavedListedAndPrinted() => OnPhoneScreen(() =>
         {
             // the sale person and the customer sign before the claim prints (the first print also asks for the printer)
             var options = new { program_option = new[] { new { optionid = "EBSHM", value = "Cloud" }, new { optionid = "MSSPS", value = "true" }, new { optionid = "MSCS", value = "true" } } };
@@ -142,16 +142,16 @@ namespace RalriVio.Tests
             Assert.True(host.Screen.WaitFor(_ => File.ReadAllText(servers.Log).Contains("POST /api/warranty/UpdateUrlPdf"), AppSession.Wait), AppSession.Why(host, servers));
             Assert.Contains("Gadget", BlobText("w/" + (string)claim["warrantyid"] + ".pdf"));
 
-            // J58: back in the list, the claim is there
+            // back in the list, the claim is there
             AppSession.Do(host, "tap Back");
             Assert.True(host.Screen.WaitForText("CollectionView item \"" + (string)claim["warranty_ref_id"], AppSession.Wait), host.Screen.Show());
             Assert.Contains("\": 1\"", host.Screen.Show());
         });
 
         [Theory]
-        [InlineData("Delivery Order(Sale)", "B", "to_warehouseid", "from_warehouseid")]   // J56
-        [InlineData("Return(Sale)", "D", "from_warehouseid", "to_warehouseid")]           // J57
-        public void J56_J57_SaleDeliveryOfTwoItemsIsSavedPrintedAndListed(string menu, string sttype, string customerSide, string warehouseSide) => OnPhoneScreen(() =>
+        [InlineData("Delivery Order(Sale)", "B", "to_warehouseid", "from_warehouseid")]
+        [InlineData("Return(Sale)", "D", "from_warehouseid", "to_warehouseid")]
+        public void SaleDeliveryOfTwoItemsIsSavedPrintedAndListed(string menu, string sttype, string customerSide, string warehouseSide) => OnPhoneScreen(() =>
         {
             using var host = LogIn(Seed(new[] { "cmdSaleDeliveryOrderList" }), false);
             AppSession.Do(host, "tap Menu", "tap " + menu, "tap Add");
@@ -198,9 +198,9 @@ namespace RalriVio.Tests
         };
 
         [Theory]
-        [InlineData("fSalesStockIssue", "tbiDeliver", "isdelivered")]          // J54, take out stock
-        [InlineData("fDeliverToGate", "tbiDeliverToGate", "isdelivered2")]     // J54, deliver at the gate
-        public void J54_ScannedInvoiceIsDeliveredWithTheStockCheckersSignature(string mode, string deliver, string flag)
+        [InlineData("fSalesStockIssue", "tbiDeliver", "isdelivered")]          // take out stock
+        [InlineData("fDeliverToGate", "tbiDeliverToGate", "isdelivered2")]     // deliver at the gate
+        public void ScannedInvoiceIsDeliveredWithTheStockCheckersSignature(string mode, string deliver, string flag)
         {
             var invoiceId = Guid.NewGuid();
             using var host = LogIn(Seed(new[] { "mobileScanQrToIssueStock", "mobileScanQrToDeliver", "MnuSaleToolStripMenuItem" }, new { sale_voucher = new[] { Invoice(invoiceId) } }, cloudStorage: true), cloudStorage: true);
@@ -223,7 +223,7 @@ namespace RalriVio.Tests
         }
 
         [Fact]
-        public void J55_ScannedDeliveryOrderIsIssuedWithTheIssuersSignature() => OnPhoneScreen(() =>
+        public void ScannedDeliveryOrderIsIssuedWithTheIssuersSignature() => OnPhoneScreen(() =>
         {
             var orderId = Guid.NewGuid();
             var order = new
@@ -256,7 +256,7 @@ namespace RalriVio.Tests
         });
 
         [Fact]
-        public void J54_ACodeThatIsNoInvoiceOrAProformaIsNotDelivered()
+        public void ACodeThatIsNoInvoiceOrAProformaIsNotDelivered()
         {
             var proformaId = Guid.NewGuid();
             var proforma = JsonNode.Parse(System.Text.Json.JsonSerializer.Serialize(Invoice(proformaId)));
@@ -276,7 +276,7 @@ namespace RalriVio.Tests
         }
 
         [Fact]
-        public void J59_WarrantyClaimSavedWithoutTheServerIsKeptOnTheDeviceAsDirtyAndListed() => OnPhoneScreen(() =>
+        public void WarrantyClaimSavedWithoutTheServerIsKeptOnTheDeviceAsDirtyAndListed() => OnPhoneScreen(() =>
         {
             using var host = LogIn(Seed(new[] { "lblTitleOfWarranty" }, hosting: "On-Premise"), false);
             AppSession.Do(host, "tap Menu", "tap Warranty", "tap Add");

@@ -10,7 +10,7 @@ using Xunit;
 namespace RalriVio.Tests
 {
     /// <summary>
-    /// The licence jobs (J02, J04-J08) against the licence stand-in, which refuses every request: each ends in the
+    /// The licence jobs against the licence stand-in, which refuses every request: each ends in the
     /// app's own refusal. Behind the gate, a test writes a licence file the way Licensing does only to reach
     /// LicenseInfoPage, and only one that has run out (it never passes the start's check).
     /// </summary>

@@ -1,4 +1,4 @@
-// PdfHelper (issue 6): vouchers printed through PdfHelper's own entry point, read back with pdftotext (poppler-utils).
+// PdfHelper: vouchers printed through PdfHelper's own entry point, read back with pdftotext (poppler-utils).
 using System;
 using System.Diagnostics;
 using System.IO;

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace RalriVio.Tests
 {
-    /// <summary>Customer, purchase and supplier jobs J60–J79 on the device stand-in.</summary>
+    /// <summary>Customer, purchase and supplier jobs on the device stand-in.</summary>
     [Collection("RalriVio core statics")]
     public class PurchaseJobsTests
     {
@@ -97,7 +97,7 @@ namespace RalriVio.Tests
         }
 
         [Fact]
-        public void J65_PurchaseInvoiceIsSavedToTheServerWithItsTotal()
+        public void PurchaseInvoiceIsSavedToTheServerWithItsTotal()
         {
             using var host = VoucherWithLines("scCreatePurchaseVoucher", save: false);
             var screen = host.Screen.Show();
@@ -116,7 +116,7 @@ namespace RalriVio.Tests
         [Theory]
         [InlineData("scCreatePurchaseOrderVoucher", "o", "POC1-")]
         [InlineData("scCreatePurchaseReturnVoucher", "r", "PRC1-")]
-        public void J66_J67_PurchaseOrdersAndReturnsAreSavedWithTheirOwnType(string menu, string invtype, string prefix)
+        public void PurchaseOrdersAndReturnsAreSavedWithTheirOwnType(string menu, string invtype, string prefix)
         {
             using var host = VoucherWithLines(menu, save: true);
             Assert.Contains(prefix, host.Screen.Show());
@@ -127,7 +127,7 @@ namespace RalriVio.Tests
         }
 
         [Fact]
-        public void J68_PaymentOfAPurchaseInvoiceIsSavedWithIt()
+        public void PaymentOfAPurchaseInvoiceIsSavedWithIt()
         {
             using var host = VoucherWithLines("scCreatePurchaseVoucher", save: false);
             host.Screen.Tap("Payment");
@@ -143,7 +143,7 @@ namespace RalriVio.Tests
         }
 
         [Fact]
-        public void J69_EditingALineQuantityChangesTheTotalShownAndSaved()
+        public void EditingALineQuantityChangesTheTotalShownAndSaved()
         {
             using var host = VoucherWithLines("scCreatePurchaseVoucher", save: false);
             host.Screen.Tap("Nut/pcs | 350 | 1 |  x  | 350 MMK");
@@ -159,7 +159,7 @@ namespace RalriVio.Tests
         }
 
         [Fact]
-        public void J70_AttachmentOfASavedPurchaseGoesToTheBlobStoreAndTheVoucher()
+        public void AttachmentOfASavedPurchaseGoesToTheBlobStoreAndTheVoucher()
         {
             // the phone's file picker answers with the file the user picks: a scanned delivery note
             var file = Path.Combine(Path.GetTempPath(), "delivery-note-" + Guid.NewGuid().ToString("N") + ".pdf");
@@ -210,7 +210,7 @@ namespace RalriVio.Tests
         }
 
         [Fact]
-        public void J71_APurchaseSavedOfflineIsListedOnTheDevice()
+        public void APurchaseSavedOfflineIsListedOnTheDevice()
         {
             using var host = VoucherWithLines("scCreatePurchaseVoucher", save: false);
             AppSession.Do(host, "network off");
@@ -234,7 +234,7 @@ namespace RalriVio.Tests
             Assert.Contains("Supplier : S-001, Alpha Trading", host.Screen.Show());
             Assert.Contains("Label \"2,750\"", host.Screen.Show());
 
-            // the sync (J102) sends it up, and the list lets it go
+            // the sync sends it up, and the list lets it go
             AppSession.Do(host, "back");
             AppSession.SyncOfflineData(host, servers);
             Assert.Single(servers.Rows("purchase_voucher"));
@@ -244,7 +244,7 @@ namespace RalriVio.Tests
         }
 
         [Fact]
-        public void J77_J78_SupplierListIsSearchedAndASupplierOpens()
+        public void SupplierListIsSearchedAndASupplierOpens()
         {
             using var host = AppSession.LoginBehindGate(servers, PurchaseSeed());
             host.Screen.Tap("Menu");
@@ -260,7 +260,7 @@ namespace RalriVio.Tests
         }
 
         [Fact]
-        public void J60_J61_CustomerListIsSearchedAndACustomerOpens()
+        public void CustomerListIsSearchedAndACustomerOpens()
         {
             using var host = AppSession.LoginBehindGate(servers, PurchaseSeed());
             host.Screen.Tap("Menu");
@@ -274,7 +274,7 @@ namespace RalriVio.Tests
             Assert.Contains("Label \"0944444444\"", host.Screen.Show());
             Assert.True(host.Screen.WaitForText("Label \"Retail\"", AppSession.Wait), host.Screen.Show());
 
-            // J61: the phone's position fix is saved as the customer's location
+            // the phone's position fix is saved as the customer's location
             AppSession.Do(host, "location 16.8 96.15", "tap imgBlackLocation");
             Assert.True(host.Screen.WaitFor(_ => servers.Rows("sale_customer").Single(r => (string)r["customerid"] == Hla.ToString())["lat"] != null, AppSession.Wait), AppSession.Why(host, servers));
             var located = servers.Rows("sale_customer").Single(r => (string)r["customerid"] == Hla.ToString());
@@ -284,7 +284,7 @@ namespace RalriVio.Tests
         }
 
         [Fact]
-        public void J63_J64_CustomerActivityIsRecordedAndListed()
+        public void CustomerActivityIsRecordedAndListed()
         {
             using var host = AppSession.LoginBehindGate(servers, PurchaseSeed());
             host.Screen.Tap("Menu");
@@ -312,7 +312,7 @@ namespace RalriVio.Tests
         }
 
         [Fact]
-        public void J72_J73_SupplierPaymentIsSavedOnTheServer()
+        public void SupplierPaymentIsSavedOnTheServer()
         {
             // Alpha owes 2,000 on one credit invoice
             var invoice = Guid.NewGuid();
@@ -344,7 +344,7 @@ namespace RalriVio.Tests
             Assert.Equal("o", (string)saved["invtype"]);
             Assert.Equal(Alpha.ToString(), (string)saved["supplierid"]);
 
-            // J72: a payment kept on the device without the server goes up through Cash Receive, by a user with
+            // a payment kept on the device without the server goes up through Cash Receive, by a user with
             // supplier payment rights (CashPaymentToolStripMenuItem) only
             try
             {
@@ -373,7 +373,7 @@ namespace RalriVio.Tests
                     MainLoop.Invoke(() => RalriVio.DataAccess.PurchaseCashPaid.DeleteAsync(payment.cash_paid_id)).Wait();
             }
 
-            // J73: the supplier dashboard offers an "other transaction" for the supplier too, saved with its remark
+            // the supplier dashboard offers an "other transaction" for the supplier too, saved with its remark
             AppSession.Do(host, "back", "tap Menu", "tap Supplier Dashboard", "tap Add", "tap Other Transaction");
             Assert.True(host.Screen.WaitForText("== PurchasePaymentEntryPage \"Other Transaction\"", AppSession.Wait), host.Screen.Show());
             Assert.Contains("\"Alpha Trading\"", host.Screen.Show());
@@ -388,7 +388,7 @@ namespace RalriVio.Tests
         }
 
         [Fact]
-        public void J74_J75_PurchaseRequestIsSavedAndListed()
+        public void PurchaseRequestIsSavedAndListed()
         {
             using var host = AppSession.LoginBehindGate(servers, PurchaseSeed());
             host.Screen.Tap("Menu");
@@ -415,7 +415,7 @@ namespace RalriVio.Tests
         }
 
         [Fact]
-        public void J62_NewCustomerFromThePickerIsSavedOnTheServer()
+        public void NewCustomerFromThePickerIsSavedOnTheServer()
         {
             using var host = AppSession.LoginBehindGate(servers, PurchaseSeed());
             host.Screen.Tap("Menu");
@@ -442,7 +442,7 @@ namespace RalriVio.Tests
         }
 
         [Fact]
-        public void J76_ExpenseOfASavedPurchaseIsLinkedToIt()
+        public void ExpenseOfASavedPurchaseIsLinkedToIt()
         {
             using var host = VoucherWithLines("scCreatePurchaseVoucher", save: true);
             host.Screen.Tap("slTabExpense");
@@ -469,7 +469,7 @@ namespace RalriVio.Tests
         }
 
         [Fact]
-        public void J79_NewSupplierIsSavedOnTheServerAndOpensTheInvoice()
+        public void NewSupplierIsSavedOnTheServerAndOpensTheInvoice()
         {
             using var host = AppSession.LoginBehindGate(servers, PurchaseSeed());
             FillNewSupplier(host, "S-003", "Gamma Tools");
@@ -481,7 +481,7 @@ namespace RalriVio.Tests
         }
 
         [Fact]
-        public void J79_SupplierIdsMustBeNewAndOfflineSuppliersStayOnTheDevice()
+        public void SupplierIdsMustBeNewAndOfflineSuppliersStayOnTheDevice()
         {
             using var host = AppSession.LoginBehindGate(servers, PurchaseSeed());
             FillNewSupplier(host, "S-001", "Copy Of Alpha");

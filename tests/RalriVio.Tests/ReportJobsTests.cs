@@ -12,7 +12,7 @@ using Xunit;
 namespace RalriVio.Tests
 {
     /// <summary>
-    /// Dashboards, customer and supplier reports, stock and account reports (J14–J36), on the device stand-in behind
+    /// Dashboards, customer and supplier reports, stock and account reports, on the device stand-in behind
     /// the licence gate, against the ERP stand-in seeded with each test's own rows and replies.
     /// </summary>
     [Collection("RalriVio core statics")]
@@ -82,7 +82,7 @@ namespace RalriVio.Tests
         });
 
         [Fact]
-        public void J14_SalesDashboardShowsServerFiguresAndOpensThePeriodsVouchers()
+        public void SalesDashboardShowsServerFiguresAndOpensThePeriodsVouchers()
         {
             using var host = Login(new Dictionary<string, object>
             {
@@ -95,7 +95,7 @@ namespace RalriVio.Tests
         }
 
         [Fact]
-        public void J15_BranchCreditVouchersTotalPerCurrencyAndColourByDueDate()
+        public void BranchCreditVouchersTotalPerCurrencyAndColourByDueDate()
         {
             using var host = Login(new Dictionary<string, object>
             {
@@ -148,7 +148,7 @@ namespace RalriVio.Tests
         }
 
         [Fact]
-        public void J16_CustomerDashboardShowsTheCustomersFigures()
+        public void CustomerDashboardShowsTheCustomersFigures()
         {
             // a branch with no customers yet: a tile tapped with no customer chosen says so
             using (var none = Login(CustomerDashboard(), new Dictionary<string, object>(), "CustomerToolStripMenuItem"))
@@ -163,7 +163,7 @@ namespace RalriVio.Tests
         }
 
         [Fact]
-        public void J17_CustomersCreditVouchersAndReturnsTotalPerCurrency()
+        public void CustomersCreditVouchersAndReturnsTotalPerCurrency()
         {
             using var host = Login(CustomerDashboard(new Dictionary<string, object>
             {
@@ -188,7 +188,7 @@ namespace RalriVio.Tests
         }
     
         [Fact]
-        public void J22_CustomerLedgerShowsTheRunningBalanceInLedgerOrder()
+        public void CustomerLedgerShowsTheRunningBalanceInLedgerOrder()
         {
             using var host = Login(CustomerDashboard(new Dictionary<string, object>
             {
@@ -212,7 +212,7 @@ namespace RalriVio.Tests
         }
 
         [Fact]
-        public void J24_CustomersRemainingStockListsUndeliveredItems()
+        public void CustomersRemainingStockListsUndeliveredItems()
         {
             using var host = Login(CustomerDashboard(new Dictionary<string, object>
             {
@@ -269,7 +269,7 @@ namespace RalriVio.Tests
         }
 
         [Fact]
-        public void J26_J27_SupplierDashboardAndItsCreditPurchasesPerCurrency()
+        public void SupplierDashboardAndItsCreditPurchasesPerCurrency()
         {
             var tables = Stock();
             tables["purchase_supplier"] = ((object[])tables["purchase_supplier"])
@@ -300,7 +300,7 @@ namespace RalriVio.Tests
         }
     
         [Fact]
-        public void J31_ReceivablesTotalPerCurrencyAndOpenTheCustomersDashboard()
+        public void ReceivablesTotalPerCurrencyAndOpenTheCustomersDashboard()
         {
             using var host = Login(CustomerDashboard(new Dictionary<string, object>
             {
@@ -323,7 +323,7 @@ namespace RalriVio.Tests
         }
 
         [Fact]
-        public void J32_CashBookListsTheAccountsMovements()
+        public void CashBookListsTheAccountsMovements()
         {
             using var host = Login(new Dictionary<string, object>
             {
@@ -340,7 +340,7 @@ namespace RalriVio.Tests
         }
 
         [Fact]
-        public void J33_StockLedgerAndTheItemsHistory()
+        public void StockLedgerAndTheItemsHistory()
         {
             using var host = Login(new Dictionary<string, object>
             {
@@ -364,7 +364,7 @@ namespace RalriVio.Tests
         }
 
         [Fact]
-        public void J34_StockBalanceIsKeptForOfflineUse()
+        public void StockBalanceIsKeptForOfflineUse()
         {
             using var host = Login(new Dictionary<string, object>
             {
@@ -391,7 +391,7 @@ namespace RalriVio.Tests
         }
 
         [Fact]
-        public void J35_SaleTargetsAndTheirDetail()
+        public void SaleTargetsAndTheirDetail()
         {
             var target = Guid.NewGuid();
             using var host = Login(new Dictionary<string, object>
@@ -412,7 +412,7 @@ namespace RalriVio.Tests
         }
 
         [Fact]
-        public void J36_TodaysBirthdayCustomers()
+        public void TodaysBirthdayCustomers()
         {
             using var host = Login(new Dictionary<string, object>(), new Dictionary<string, object>
             {
@@ -431,7 +431,7 @@ namespace RalriVio.Tests
         }
     
         [Fact]
-        public void J18_CustomersSaleOrdersAndConvertingOneToAnInvoice()
+        public void CustomersSaleOrdersAndConvertingOneToAnInvoice()
         {
             Guid order = Guid.NewGuid(), part = Guid.NewGuid();
             var tables = Stock();
@@ -499,7 +499,7 @@ namespace RalriVio.Tests
         }
 
         [Fact]
-        public void J19_CustomersUnusedCreditNotes()
+        public void CustomersUnusedCreditNotes()
         {
             using var host = Login(CustomerDashboard(new Dictionary<string, object>
             {
@@ -516,7 +516,7 @@ namespace RalriVio.Tests
         }
 
         [Fact]
-        public void J21_CustomersActivities()
+        public void CustomersActivities()
         {
             using var host = Login(CustomerDashboard(new Dictionary<string, object>
             {
@@ -537,7 +537,7 @@ namespace RalriVio.Tests
         }
 
         [Fact]
-        public void J29_SupplierLedger()
+        public void SupplierLedger()
         {
             var replies = SupplierDashboard("report/Get_Supplier_Ledger", new object[]
             {
@@ -555,7 +555,7 @@ namespace RalriVio.Tests
         }
 
         [Fact]
-        public void J30_SuppliersRemainingStock()
+        public void SuppliersRemainingStock()
         {
             using var host = Login(SupplierDashboard("item/GetRemainingStockSupplierByBranch", new object[]
             {
@@ -569,7 +569,7 @@ namespace RalriVio.Tests
         }
     
         [Fact]
-        public void J20_CustomersWarranties()
+        public void CustomersWarranties()
         {
             using var host = Login(CustomerDashboard(new Dictionary<string, object>
             {
@@ -589,7 +589,7 @@ namespace RalriVio.Tests
         }
 
         [Fact]
-        public void J25_DashboardsReturnTileListsThePeriodsReturns()
+        public void DashboardsReturnTileListsThePeriodsReturns()
         {
             using var host = Login(new Dictionary<string, object>
             {
@@ -603,7 +603,7 @@ namespace RalriVio.Tests
         }
 
         [Fact]
-        public void J28_SuppliersPurchaseOrdersAndConvertingOneToAnInvoice()
+        public void SuppliersPurchaseOrdersAndConvertingOneToAnInvoice()
         {
             var order = Guid.NewGuid();
             var tables = Stock();
@@ -641,7 +641,7 @@ namespace RalriVio.Tests
         }
 
         [Fact]
-        public void J23_ConsignmentLedgerClosingPerItem()
+        public void ConsignmentLedgerClosingPerItem()
         {
             var tables = Stock();
             tables["sale_customer"] = new object[]

@@ -1,4 +1,4 @@
-// Sale jobs (issue 15) on the device stand-in, against the server stand-ins and Azurite; printouts read back with pdftotext.
+// Sale jobs on the device stand-in, against the server stand-ins and Azurite; printouts read back with pdftotext.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -17,7 +17,7 @@ using Xunit;
 
 namespace RalriVio.Tests
 {
-    /// <summary>Sale jobs J37–J59 (invoices, payments, orders, delivery, warranty) on the device stand-in.</summary>
+    /// <summary>Sale jobs (invoices, payments, orders, delivery, warranty) on the device stand-in.</summary>
     [Collection("RalriVio core statics")]
     public class SaleJobsTests
     {
@@ -106,9 +106,9 @@ namespace RalriVio.Tests
         }
 
         [Theory]
-        [InlineData("Proforma Invoice", "s", "SP", true)]    // J38
-        [InlineData("Return", "r", "SR", false)]             // J39
-        [InlineData("Order", "o", "SO", false)]              // J40
+        [InlineData("Proforma Invoice", "s", "SP", true)]
+        [InlineData("Return", "r", "SR", false)]
+        [InlineData("Order", "o", "SO", false)]
         public void VoucherKindsFromTheMenuAreSavedWithTheirTypeAndPrefix(string menu, string invtype, string prefix, bool remainingStock)
         {
             using var host = OpenVoucherWithTwoLines(menu);
@@ -145,12 +145,12 @@ namespace RalriVio.Tests
             Assert.Equal(5500m, voucher.total);
             AssertTwoLines(AppSession.Local<Models.SaleVoucherDetail>().Where(d => d.voucherid == voucher.voucherid).Select(d => (d.item_name, d.qty, d.price, d.lineamount)));
 
-            // J47: the local invoice list shows it
+            // the local invoice list shows it
             AppSession.Do(host, "tap Menu", "tap Invoice List", "tap Sale");
             try
             {
                 Assert.True(host.Screen.WaitForText(voucher.voucher_ref_id, AppSession.Wait), host.Screen.Show());
-                // the sync (J102) sends it up, and the list lets it go
+                // the sync sends it up, and the list lets it go
                 AppSession.SyncOfflineData(host, servers);
                 Assert.Single(servers.Rows("sale_voucher"));
                 AppSession.Do(host, "tap Menu", "tap Invoice List");
@@ -201,7 +201,7 @@ namespace RalriVio.Tests
         [Fact]
         public void FullPaymentIsSavedWithTheInvoice()
         {
-            // the business uses SmartPay (J44), and the server asks the phone to sync: the sync brings it down;
+            // the business uses SmartPay, and the server asks the phone to sync: the sync brings it down;
             // the business stores files in the cloud and wants the sale person's and the customer's signatures
             var options = new[] { new { optionid = "EBSHM", value = "Cloud" }, new { optionid = "MSSPS", value = "true" }, new { optionid = "MSCS", value = "true" } };
             var seed = With(SaleSeed(cloudStorage: true), new { smart_pay = new[] { new { rowid = Guid.NewGuid(), payname = "MSP" } }, program_option = options },
@@ -269,7 +269,7 @@ namespace RalriVio.Tests
         [Fact]
         public void ReturnOffsetAgainstOpenInvoicesIsSavedWithItsReceipt()
         {
-            // J39/J44: a return of 1,500 offsets the customer's open invoices, oldest first
+            // a return of 1,500 offsets the customer's open invoices, oldest first
             using var host = LogIn(SeedWithCreditInvoices(), false);
             AppSession.Do(host, "tap Menu", "tap Return", "tap Daw Mya");
             Assert.True(host.Screen.WaitForText("Customer : C-001, Daw Mya", AppSession.Wait), host.Screen.Show());
@@ -287,7 +287,7 @@ namespace RalriVio.Tests
             Assert.Equal((OldInvoice, 1500m), ((Guid)line["voucherid"], (decimal)line["receive"]));
         }
 
-        /// <summary>J49 "+" with Daw Mya: the receipt entry page.</summary>
+        /// <summary>"+" with Daw Mya: the receipt entry page.</summary>
         static void OpenNewReceipt(DeviceHost host)
         {
             AppSession.Do(host, "tap Menu", "tap Credit/Payment", "tap Add");
@@ -300,7 +300,7 @@ namespace RalriVio.Tests
             host.Screen.Items.First(i => i.Kind == "NumericEntry" && i.Number > host.Screen.Items.First(l => l.Text == "Receive").Number);
 
         [Fact]
-        public void J50_ReceiptIsSpreadOverTheOldestInvoicesAndSaved()
+        public void ReceiptIsSpreadOverTheOldestInvoicesAndSaved()
         {
             using var host = AppSession.LoginBehindGate(servers, SeedWithCreditInvoices());
             OpenNewReceipt(host);
@@ -350,7 +350,7 @@ namespace RalriVio.Tests
         });
 
         [Fact]
-        public void J48_ConfirmedOrderIsSavedWithItsCheckAndLeavesTheList()
+        public void ConfirmedOrderIsSavedWithItsCheckAndLeavesTheList()
         {
             using var host = AppSession.LoginBehindGate(servers, SeedWithOrders());
             AppSession.Do(host, "tap Menu", "tap Sale Order Confirmation");
@@ -377,7 +377,7 @@ namespace RalriVio.Tests
         }
 
         [Fact]
-        public void J42_EditedAndDeletedLinesChangeTheTotalShownAndSaved()
+        public void EditedAndDeletedLinesChangeTheTotalShownAndSaved()
         {
             using var host = OpenVoucherWithTwoLines("Invoice");
             AppSession.Do(host, "tap Widget/pcs | 3,000 | 2");
@@ -422,7 +422,7 @@ namespace RalriVio.Tests
         }
 
         [Fact]
-        public void J46_PhotoTakenForASavedInvoiceReachesTheBlobStoreAndTheInvoice()
+        public void PhotoTakenForASavedInvoiceReachesTheBlobStoreAndTheInvoice()
         {
             using var host = OpenVoucherWithTwoLines("Invoice", cloudStorage: true);
             var photo = TakePhoto();
@@ -455,7 +455,7 @@ namespace RalriVio.Tests
         }
 
         [Fact]
-        public void J49_ReceiptsTakenWithoutTheServerAreKeptAndListed()
+        public void ReceiptsTakenWithoutTheServerAreKeptAndListed()
         {
             // a receipt taken online holds the day's first number on the server
             var online = new { cash_receive_id = Guid.NewGuid(), cash_receive_ref_id = "CRC1-" + DateTime.Now.ToString("yyMMdd") + "00001", invtype = "s", customerid = Customer, receive_amount = 1000m };
@@ -484,7 +484,7 @@ namespace RalriVio.Tests
                 Assert.Contains($"Entry \"{kept[1].cash_receive_ref_id}\"", host.Screen.Show());
                 Assert.Contains("NumericEntry \"500\"", host.Screen.Show());
 
-                // with the network back, the sync (J102) sends them under numbers no other receipt has, and the list lets them go
+                // with the network back, the sync sends them under numbers no other receipt has, and the list lets them go
                 host.Screen.Execute("network on");
                 AppSession.Do(host, "back");
                 AppSession.SyncOfflineData(host, servers);
@@ -503,7 +503,7 @@ namespace RalriVio.Tests
         }
 
         [Fact]
-        public void J51_OtherTransactionReceiptIsSavedWithoutInvoices()
+        public void OtherTransactionReceiptIsSavedWithoutInvoices()
         {
             using var host = AppSession.LoginBehindGate(servers, SeedWithCreditInvoices());
             AppSession.Do(host, "tap Menu", "tap Customer Dashboard");
@@ -532,7 +532,7 @@ namespace RalriVio.Tests
         }
 
         [Fact]
-        public void J52_DigitalPaymentClaimForTheChosenInvoicesEndsInSuccess()
+        public void DigitalPaymentClaimForTheChosenInvoicesEndsInSuccess()
         {
             var seed = With(SeedWithCreditInvoices(), null, new Dictionary<string, object> { ["payment/RequestClaimPayment"] = new { ResponseCode = 1, ResponseMessage = "" } });
             using var host = AppSession.LoginBehindGate(servers, seed);

@@ -9,8 +9,8 @@ using Xunit;
 namespace RalriVio.Tests
 {
     /// <summary>
-    /// Behind the licence gate: the business list and the business chosen (J09, J10), login (J11), logout (J12) and
-    /// the update check on resume (J13), against the ERP stand-in with the seeded user u1.
+    /// Behind the licence gate: the business list and the business chosen, login, logout and
+    /// the update check on resume, against the ERP stand-in with the seeded user u1.
     /// </summary>
     [Collection("RalriVio core statics")]
     public class SessionTests

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace RalriVio.Tests
 {
-    /// <summary>Settings and printing (J104–J112), behind the licence gate after login as the seeded user.</summary>
+    /// <summary>Settings and printing, behind the licence gate after login as the seeded user.</summary>
     [Collection("RalriVio core statics")]
     public class SettingsJobsTests
     {
@@ -63,7 +63,7 @@ namespace RalriVio.Tests
                 DataAccess.PrinterDataStore.SaveAsync(new Models.PrinterDataStore { dataId = "PrinterSettings", data = saved }).Wait();
         }
 
-        [Fact] // J104
+        [Fact]
         public void SettingsShowTheCurrentSetup()
         {
             using var host = OpenSettings("C1", ("EBSHM", "On-Premise"));
@@ -74,7 +74,7 @@ namespace RalriVio.Tests
             Assert.Contains("\"Server IP Address | " + servers.BusinessAddress + "\"", host.Screen.Show());
         }
 
-        [Fact] // J105, a user with no short code and a stock option that matches nothing; Cloud hosting hides the address
+        [Fact] // a user with no short code and a stock option that matches nothing; Cloud hosting hides the address
         public void SystemOptionsShowTheProgramOptions()
         {
             using var host = OpenSettings("", ("EBSHM", "Cloud"), ("TAXPS", "5"), ("SBOIS", "Z"));
@@ -88,7 +88,7 @@ namespace RalriVio.Tests
             Assert.Contains("\"Stock balance calculation in sales\"", screen);
         }
 
-        [Fact] // J106: the font is shown, not chosen (the app uses Pyidaungsu); the language applies at the next start
+        [Fact] // the font is shown, not chosen (the app uses Pyidaungsu); the language applies at the next start
         public void LanguageChoiceIsSavedAndTakesEffectAtTheNextStart()
         {
             using (var host = OpenSettings("C1"))
@@ -105,7 +105,7 @@ namespace RalriVio.Tests
             Assert.Equal(Globals.Variables.Lang.English, Globals.Variables.Language);
         }
 
-        [Fact] // J107
+        [Fact]
         public void SwitchingBranchMovesTheUserAndSyncsItsData()
         {
             using var host = OpenSettings("C1");
@@ -116,7 +116,7 @@ namespace RalriVio.Tests
             Assert.Equal(North, Globals.Variables.CurrentUser.branchid);
         }
 
-        [Fact] // J108
+        [Fact]
         public void DefaultRouteIsSavedWithItsCustomers()
         {
             using var host = OpenSettings("C1");
@@ -128,7 +128,7 @@ namespace RalriVio.Tests
             Assert.Contains("Ko Aung", Globals.DataManager.Sale_Customers.Select(c => c.name));
         }
 
-        [Fact] // J109
+        [Fact]
         public void ServerAddressChangeIsSavedAndSyncs()
         {
             using var host = OpenSettings("C1", ("EBSHM", "On-Premise"));
@@ -139,7 +139,7 @@ namespace RalriVio.Tests
             Assert.Contains("\"https://" + servers.BusinessAddress + "\"", Stored("CurrentBusiness"));
         }
 
-        [Fact] // J110
+        [Fact]
         public void WifiPrinterSetupIsSavedAndShown()
         {
             using var host = OpenSettings("C1");
@@ -154,7 +154,7 @@ namespace RalriVio.Tests
             RestorePrinter(before);
         }
 
-        [Fact] // J111: the paired Bluetooth printer gets the test page; a Wi-Fi printer without an address is refused, then gets it
+        [Fact] // the paired Bluetooth printer gets the test page; a Wi-Fi printer without an address is refused, then gets it
         public void TestPrintReachesTheBluetoothAndWifiPrinters()
         {
             var (printer, ip) = WifiPrinter();
@@ -193,7 +193,7 @@ namespace RalriVio.Tests
                 catch (SocketException) when (i < 60) { }
         }
 
-        [Fact] // J112
+        [Fact]
         public void InformTellsTheServerThisDeviceIsActive()
         {
             using var host = OpenSettings("C1");

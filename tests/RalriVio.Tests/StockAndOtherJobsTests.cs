@@ -8,7 +8,7 @@ using Xunit;
 namespace RalriVio.Tests
 {
     /// <summary>
-    /// Jobs J80–J103 (items, stock, promotions, expenses, accounts, tasks, chat, newsfeed, sync) on the device
+    /// Jobs (items, stock, promotions, expenses, accounts, tasks, chat, newsfeed, sync) on the device
     /// stand-in, behind the licence gate, against the server stand-ins seeded here.
     /// </summary>
     [Collection("RalriVio core statics")]
@@ -43,7 +43,7 @@ namespace RalriVio.Tests
         }
 
         [Fact]
-        public void J80_J81_ItemListShowsPricesFiltersAndOpensDetails()
+        public void ItemListShowsPricesFiltersAndOpensDetails()
         {
             // Rice in the item group Grains
             var tables = System.Text.Json.JsonSerializer.SerializeToNode(Catalogue());
@@ -77,7 +77,7 @@ namespace RalriVio.Tests
         }
 
         [Fact]
-        public void J82_J83_StockAdjustmentSavedOnlineReachesServerAndList()
+        public void StockAdjustmentSavedOnlineReachesServerAndList()
         {
             using var host = AppSession.LoginBehindGate(servers, AppSession.Seed(new[] { "cmdStockAdjustment" }, Catalogue()));
             AppSession.Do(host, "tap Menu", "tap Stock Adjustment", "tap Add", "tap slItemGesture", "tap Soap/pcs | S-01", "type 15 -3", "tap Save");
@@ -117,7 +117,7 @@ namespace RalriVio.Tests
         }
 
         [Fact]
-        public void J102_J103_PleaseSyncUploadsOfflineRecordsAndReloadsMasters()
+        public void PleaseSyncUploadsOfflineRecordsAndReloadsMasters()
         {
             var replies = new System.Collections.Generic.Dictionary<string, object> { ["program_option/GetPleaseSync"] = DateTime.Now.AddDays(1) };
             using var host = AppSession.LoginBehindGate(servers, AppSession.Seed(new[] { "cmdStockAdjustment", "cmdItems", "TaskList" }, Catalogue(), replies));
@@ -132,7 +132,7 @@ namespace RalriVio.Tests
             var today = DateTime.Now.ToString("yyMMdd");
             ServerSave("task/Save", new { taskid = Guid.NewGuid(), manualid = "C1-" + today + "00001", description = "Price the tea" });
 
-            // the server asks for a sync (J103): opening the item list leads to the sync popup (J102)
+            // the server asks for a sync: opening the item list leads to the sync popup
             AppSession.Do(host, "back", "tap Menu", "tap Item List");
             Assert.True(host.Screen.WaitForText("MyButton \"Go To Offline Data\"", AppSession.Wait), AppSession.Why(host, servers));
             AppSession.Do(host, "tap Go To Offline Data");
@@ -162,7 +162,7 @@ namespace RalriVio.Tests
         }
 
         [Fact]
-        public void J99_ChatOpensTheMessagingAppLoggedInAsTheUser()
+        public void ChatOpensTheMessagingAppLoggedInAsTheUser()
         {
             var replies = new System.Collections.Generic.Dictionary<string, object>
             {
@@ -186,7 +186,7 @@ namespace RalriVio.Tests
         }
 
         [Fact]
-        public void J100_NewsfeedOpensTheNewsPageWithTheUsersTokens()
+        public void NewsfeedOpensTheNewsPageWithTheUsersTokens()
         {
             using var host = AppSession.LoginBehindGate(servers, AppSession.Seed());
             AppSession.Do(host, "tap Menu", "tap Newsfeed");
@@ -227,7 +227,7 @@ namespace RalriVio.Tests
         }
 
         [Fact]
-        public void J87_PromotionListOpensThePromotionWithItsItems()
+        public void PromotionListOpensThePromotionWithItsItems()
         {
             using var host = AppSession.LoginBehindGate(servers, AppSession.Seed(SchemeForms, Schemes()));
             var row = OpenListRow(host, "Promotion", "Soap Week | ");
@@ -238,28 +238,28 @@ namespace RalriVio.Tests
         }
 
         [Fact]
-        public void J88_PromotionSetupV2ListsTheBranchsPromotions()
+        public void PromotionSetupV2ListsTheBranchsPromotions()
         {
             using var host = AppSession.LoginBehindGate(servers, AppSession.Seed(SchemeForms, Schemes()));
             OpenListRow(host, "Promotion Setup V2", "Buy Rice Get Soap | ");
         }
 
         [Fact]
-        public void J89_DemandDiscountsListTheQtySchemes()
+        public void DemandDiscountsListTheQtySchemes()
         {
             using var host = AppSession.LoginBehindGate(servers, AppSession.Seed(SchemeForms, Schemes()));
             OpenListRow(host, "Demand Discount", "Bulk Soap | ");
         }
 
         [Fact]
-        public void J90_DemandAmountsListTheAmountSchemes()
+        public void DemandAmountsListTheAmountSchemes()
         {
             using var host = AppSession.LoginBehindGate(servers, AppSession.Seed(SchemeForms, Schemes()));
             OpenListRow(host, "Demand Amount", "Big Basket | ");
         }
 
         [Fact]
-        public void J91_DiscountOnPaymentListsDaysAndPercent()
+        public void DiscountOnPaymentListsDaysAndPercent()
         {
             using var host = AppSession.LoginBehindGate(servers, AppSession.Seed(SchemeForms, Schemes()));
             OpenListRow(host, "Discount On Payment", "7 | 2%");
@@ -284,7 +284,7 @@ namespace RalriVio.Tests
         };
 
         [Fact]
-        public void J93_ExpenseSavedOnlineReachesServer()
+        public void ExpenseSavedOnlineReachesServer()
         {
             using var host = AppSession.LoginBehindGate(servers, AppSession.Seed(new[] { "cmdExpenseAndOthersIncome" }, ExpenseGroups()));
             AppSession.Do(host, "tap Menu", "tap Expense", "tap Add");
@@ -303,7 +303,7 @@ namespace RalriVio.Tests
         }
 
         [Fact]
-        public void J94_OtherIncomeSavedOnlineReachesServer()
+        public void OtherIncomeSavedOnlineReachesServer()
         {
             using var host = AppSession.LoginBehindGate(servers, AppSession.Seed(new[] { "cmdExpenseAndOthersIncome" }, ExpenseGroups()));
             AppSession.Do(host, "tap Menu", "tap Other Income", "tap Add");
@@ -321,7 +321,7 @@ namespace RalriVio.Tests
         static readonly Guid Bank = Guid.Parse("22222222-0000-0000-0000-000000000050");
 
         [Fact]
-        public void J95_AccountTransferSavedOnlineReachesServer()
+        public void AccountTransferSavedOnlineReachesServer()
         {
             var tables = new { account = new[] { new { accid = Bank, acc_name = "Bank", acc_no = "1002", currid = "MMK", branches = new[] { AppSession.BranchId } } } };
             // u1 may use the bank account too
@@ -340,7 +340,7 @@ namespace RalriVio.Tests
         }
 
         [Fact]
-        public void J96_J97_TaskCreatedOnlineReachesServerAndTaskList()
+        public void TaskCreatedOnlineReachesServerAndTaskList()
         {
             using var host = AppSession.LoginBehindGate(servers, AppSession.Seed(new[] { "TaskList" }));
             AppSession.Do(host, "tap Menu", "tap Task", "tap Add", "type veDescription Deliver the samples", "tap ppUser", "tap User One", "tap Save");
@@ -363,7 +363,7 @@ namespace RalriVio.Tests
         }
 
         [Fact]
-        public void J101_LogoutWithOfflineExpenseLeadsToOfflineDataAndItsSync()
+        public void LogoutWithOfflineExpenseLeadsToOfflineDataAndItsSync()
         {
             using var host = AppSession.LoginBehindGate(servers, AppSession.Seed(new[] { "cmdExpenseAndOthersIncome" }, ExpenseGroups()));
             SaveWithoutNetwork(host, "tap Menu", "tap Expense", "tap Add", "type 19 1200", "tap Save");
@@ -383,7 +383,7 @@ namespace RalriVio.Tests
         }
 
         [Fact]
-        public void J92_TownshipDeliveryChargesFromSettings()
+        public void TownshipDeliveryChargesFromSettings()
         {
             var tables = new
             {
@@ -442,7 +442,7 @@ namespace RalriVio.Tests
         }
 
         [Fact]
-        public void J86_ItemImagesDownloadedForOfflineUseAndTheCacheCleared()
+        public void ItemImagesDownloadedForOfflineUseAndTheCacheCleared()
         {
             var urls = ItemImagesInBlobStorage(Soap, Rice);
             var seed = System.Text.Json.Nodes.JsonNode.Parse(AppSession.Seed(new[] { "cmdExpenseAndOthersIncome", "cmdItems" }, Catalogue()));
@@ -502,7 +502,7 @@ namespace RalriVio.Tests
         static readonly Guid Customer = Guid.Parse("22222222-0000-0000-0000-000000000070"), OtherCustomer = Guid.Parse("22222222-0000-0000-0000-000000000071");
 
         [Fact]
-        public void J98_ExistingTasksLinkedToTheSavedInvoice()
+        public void ExistingTasksLinkedToTheSavedInvoice()
         {
             var b = AppSession.BranchId;
             var tables = System.Text.Json.Nodes.JsonNode.Parse(System.Text.Json.JsonSerializer.Serialize(Catalogue())).AsObject();
@@ -547,7 +547,7 @@ namespace RalriVio.Tests
         static readonly Guid Shop = Guid.Parse("22222222-0000-0000-0000-000000000060");
 
         [Fact]
-        public void J84_J85_WarehouseTransfersListedOutAndIn()
+        public void WarehouseTransfersListedOutAndIn()
         {
             var b = AppSession.BranchId;
             var tables = new
