@@ -626,7 +626,7 @@ namespace APIAccess
                 // current moves on before matching, so the stay keeps its own copy of the
                 // coordinates and time.
                 currentLocation = nextLocation;
-                // Candidates are customers within 25 of the unit CalculateDistance returns. Where
+                // Candidates are customers within NearestCustomerMeters metres. Where
                 // is lazy, so IsNearest runs again on each enumeration.
                 var nearestable = customers.Where(c => IsNearest((double)nearest.lat, (double)nearest.lon, c));
                 if (nearestable != null && nearestable.Any())
@@ -679,11 +679,11 @@ namespace APIAccess
         /// </summary>
         private static bool IsNearest(double originLatitude, double originLongitude, Model.report.sale_customer_location customer)
         {
-            var km = Model.functions.CalculateDistance(originLatitude, originLongitude, customer.lat, customer.lng, 0);
-            // 25 is inclusive. A customer exactly at that distance counts as near.
-            if (km <= 25)
+            var metres = Model.functions.CalculateDistance(originLatitude, originLongitude, customer.lat, customer.lng, 0);
+            // The limit is inclusive. A customer exactly at that distance counts as near.
+            if (metres <= APIAccess.Shared.Variables.NearestCustomerMeters)
             {
-                customer.dis = km;
+                customer.dis = metres;
                 return true;
             }
             else
