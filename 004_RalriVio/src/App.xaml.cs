@@ -51,7 +51,7 @@ namespace RalriVio
             };
 
             MessagingWebAPI.client = new HttpClient(temphandler);
-            MessagingWebAPI.client.Timeout = TimeSpan.FromMinutes(30);
+            MessagingWebAPI.client.Timeout = TimeSpan.FromMinutes(Variables.HttpTimeOutMinutes);
 
             InitializeComponent();
             BlobStorage.ConnectionString = Variables.BlobConnectionString;
