@@ -329,7 +329,7 @@ namespace RalriVio.Views
         /// </summary>
         private static string Localize(string key)
         {
-            return (string)((IMarkupExtension)new Helpers.TranslateExtension { Text = key }).ProvideValue(null);
+            return (string)new Helpers.TranslateExtension { Text = key }.ProvideValue(null);
         }
 
         private static Style ResourceStyle(string key)

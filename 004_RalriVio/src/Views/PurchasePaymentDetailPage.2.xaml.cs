@@ -416,7 +416,7 @@ namespace RalriVio.Views
         {
             // The extension is called directly with no service provider to get the localized
             // string for a key.
-            return (string)((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null);
+            return (string)new TranslateExtension { Text = key }.ProvideValue(null);
         }
     }
 }

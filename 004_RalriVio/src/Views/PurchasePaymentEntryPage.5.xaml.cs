@@ -312,7 +312,7 @@ namespace RalriVio.Views
         private static string Translate(string key)
         {
             // ProvideValue gets a null service provider, so the lookup must not depend on one.
-            return (string)((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null);
+            return (string)new TranslateExtension { Text = key }.ProvideValue(null);
         }
 
         private Style FindStyle(string key)

@@ -237,7 +237,7 @@ namespace RalriVio.Views
         {
             // The translate extension is called directly with no service provider to get a plain
             // string outside XAML.
-            return (string)((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null);
+            return (string)new TranslateExtension { Text = key }.ProvideValue(null);
         }
 
         private static Label CreateFieldLabel(string textKey)

@@ -182,7 +182,7 @@ namespace RalriVio.Views
         {
             // ProvideValue is given a null service provider, so this only works while
             // TranslateExtension ignores the provider argument.
-            return (string)((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null);
+            return (string)new TranslateExtension { Text = key }.ProvideValue(null);
         }
 
         private static object FindResource(string key)

@@ -30,7 +30,7 @@ namespace RalriVio.Views
         /// </summary>
         private void InitializeComponent()
         {
-            string Translate(string key) => (string)((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null);
+            string Translate(string key) => (string)new TranslateExtension { Text = key }.ProvideValue(null);
             T Resource<T>(string key) => (T)Application.Current.Resources[key];
 
             Label CaptionLabel(string caption) => new Label
