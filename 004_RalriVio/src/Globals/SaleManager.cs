@@ -537,7 +537,7 @@ namespace RalriVio.Globals
 
             // The discount is the caller's detail discount plus the best demand discount. The two
             // are added, not maxed.
-            vdetail.discount = detail_discount + SaleManager.CalculateDemandDiscount((Guid)tappeditem.itemid, vdetail.qty, demandDiscountList, price_type, saleCustomer.nodemanddis);
+            vdetail.discount = detail_discount + SaleManager.CalculateDemandDiscount(tappeditem.itemid, vdetail.qty, demandDiscountList, price_type, saleCustomer.nodemanddis);
 
             // The line amount is converted into voucher currency by the line rate divided by the
             // voucher rate. It is rounded half away from zero to the voucher's decimal places.
@@ -715,7 +715,7 @@ namespace RalriVio.Globals
                         && !string.IsNullOrWhiteSpace(promotion2Item.pro_type) && vdetail.qty >= promotion2Item.buyqty)
                     {
                         // pro_value is cast from a nullable. A null value throws here.
-                        applied_protypes = CheckPromoAlreadyApplyOrNotAndAssign(vdetail, promotion2Item.pro_type, (decimal)promotion2Item.pro_value, applied_protypes);
+                        applied_protypes = CheckPromoAlreadyApplyOrNotAndAssign(vdetail, promotion2Item.pro_type, promotion2Item.pro_value, applied_protypes);
                     }
                 }
             }
@@ -730,7 +730,7 @@ namespace RalriVio.Globals
             if (noipromotion || !item.has_pro)
                 return applied_protypes;
 
-            applied_protypes = CheckPromoAlreadyApplyOrNotAndAssign(vdetail, item.pro_type, (decimal)item.pro_value, applied_protypes);
+            applied_protypes = CheckPromoAlreadyApplyOrNotAndAssign(vdetail, item.pro_type, item.pro_value, applied_protypes);
             return applied_protypes;
         }
 

@@ -181,7 +181,7 @@ namespace RalriVio.Views
             PurchaseVoucherCashReceive newObj = new PurchaseVoucherCashReceive
             {
                 bank_info = "",
-                cash_paid_id = (Guid?)null,
+                cash_paid_id = null,
                 change_given = 0,
                 currid = PurchaseVoucher.currid,
                 date = DateTime.Now,

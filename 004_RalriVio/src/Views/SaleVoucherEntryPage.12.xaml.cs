@@ -64,7 +64,7 @@ namespace RalriVio.Views
 
             // A tapped item with mo above 1 starts at that quantity; mo of 1, 0 or below starts at
             // 1.
-            model_detail.qty = tappeditem.mo <= 1 ? 1 : (decimal)tappeditem.mo;
+            model_detail.qty = tappeditem.mo <= 1 ? 1 : tappeditem.mo;
             model_detail.discount = detail_discount;
             model_detail.discount_amount = 0;
             model_detail.tax = 0;

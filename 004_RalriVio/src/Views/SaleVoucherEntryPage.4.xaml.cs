@@ -208,7 +208,7 @@ namespace RalriVio.Views
             }
             if (layoutTablet != null)
             {
-                layoutTablet.BackgroundColor = (Xamarin.Forms.Color)Xamarin.Forms.Color.White;
+                layoutTablet.BackgroundColor = Xamarin.Forms.Color.White;
             }
             if (view != null)
             {
