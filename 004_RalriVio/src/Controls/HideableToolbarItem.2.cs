@@ -76,7 +76,7 @@ namespace RalriVio.Controls
                 return;
             }
 
-            var items = ((Xamarin.Forms.Page)item.FormParent).ToolbarItems;
+            var items = item.FormParent.ToolbarItems;
             // The Contains checks make repeated true or false values do nothing, so the item is
             // never listed twice.
             if (newvalue && !items.Contains(item))

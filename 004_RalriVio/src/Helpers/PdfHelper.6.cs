@@ -143,7 +143,7 @@ namespace RalriVio.Helpers
             PdfFlowTableRow headerRow = bodyTable.Rows.AddRowWithCells(ConvertUniToZg(Resources.AppResources.ItemName), ConvertUniToZg(Resources.AppResources.Price),
                 ConvertUniToZg(Resources.AppResources.PrintQty), Globals.Variables.PrinterSettings.paper_size == "100 mm" ? ConvertUniToZg(Resources.AppResources.Discount) : "",
                 ConvertUniToZg(Resources.AppResources.Amount));
-            (headerRow.Table as PdfFlowContent).OuterMargins = new PdfFlowContentMargins(0, 0, 8, 0);
+            headerRow.Table.OuterMargins = new PdfFlowContentMargins(0, 0, 8, 0);
 
             // Outer edges get 2-point pens and inner dividers 1-point, so the table reads as one
             // boxed block. The top line is also 2 points.

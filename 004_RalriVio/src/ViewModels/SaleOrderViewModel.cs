@@ -210,7 +210,7 @@ namespace RalriVio.ViewModels
                     total_balance = data.total_balance,
                     total = data.total,
                 };
-                ((Model.common_field)view).dirty = ((Model.common_field)data).dirty;
+                view.dirty = data.dirty;
                 // The flag is true when the voucher also exists in the local SaleVoucher store.
                 view.is_serverdata = local_voucher != null;
                 vou.Add(view);

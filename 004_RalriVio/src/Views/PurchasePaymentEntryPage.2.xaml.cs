@@ -525,7 +525,7 @@ namespace RalriVio.Views
 
                     // A successful server delete returns without touching the local store. A
                     // result of zero or less falls through to the local delete.
-                    var result = await APIAccess.purchase_cash_paid.Delete((Model.purchase_cash_paid)PurchaseCashPaid);
+                    var result = await APIAccess.purchase_cash_paid.Delete(PurchaseCashPaid);
                     if (result > 0)
                     {
                         PurchaseCashPaid.dirty = false;

@@ -94,7 +94,7 @@ namespace RalriVio.Views
                         // its offline copy so it is not resent.
                         if (await APIAccess.purchase_cash_paid.SaveMobile(post_purchase_payment) > 0)
                         {
-                            ((Model.common_field)purchase_cash_paid).dirty = false;
+                            purchase_cash_paid.dirty = false;
                             purchase_cash_paid.is_serverdata = true;
                             var ar_old = await DataAccess.PurchaseCashPaid.GetAsync(purchase_cash_paid.cash_paid_id);
                             if (ar_old != null)

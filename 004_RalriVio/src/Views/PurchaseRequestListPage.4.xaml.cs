@@ -151,7 +151,7 @@ namespace RalriVio.Views
                 await PopupNavigation.Instance.PopAsync(true);
                 // The cast assumes SelectedDetail is a purchase_request_detail; any other type
                 // throws here. The request id goes to the entry page as the PrId query parameter.
-                await Shell.Current.GoToAsync($"PurchaseRequestEntryPage?PrId={((purchase_request_detail)viewModel.SelectedDetail).prid}");
+                await Shell.Current.GoToAsync($"PurchaseRequestEntryPage?PrId={viewModel.SelectedDetail.prid}");
             };
 
             var footerLayout = new StackLayout

@@ -50,7 +50,7 @@ namespace RalriVio.Views
                         if (SelectedDetail.qty == 0)
                             PurchaseVoucherDetailList.RemoveAt(index);
                         else
-                            PurchaseVoucherDetailList[index] = (purchase_voucher_detail)SelectedDetail;
+                            PurchaseVoucherDetailList[index] = SelectedDetail;
                     }
                     // The detail array is rebuilt from the list on every save, so it follows any
                     // removal or replacement made just above.

@@ -22,49 +22,49 @@ namespace RalriVio.Views
             // Only the exchange popup also needs a live server connection, checked after the lock
             // and before IsEditable; the check may show its own alert, so it runs only when the
             // voucher is unlocked.
-            if (((common_field)Data).@lock || !await IsConnectedWithServerAndShowAlert(null) || !IsEditable)
+            if (Data.@lock || !await IsConnectedWithServerAndShowAlert(null) || !IsEditable)
                 return;
             await OpenExchangePopup();
         }
 
         private async void OnFreightChargeTapped(object sender, EventArgs e)
         {
-            if (((common_field)Data).@lock || !IsEditable)
+            if (Data.@lock || !IsEditable)
                 return;
             await OpenFreightChargePopup();
         }
 
         private async void OnServiceChargeTapped(object sender, EventArgs e)
         {
-            if (((common_field)Data).@lock || !IsEditable)
+            if (Data.@lock || !IsEditable)
                 return;
             await OpenServiceChargePopup();
         }
 
         private async void OnDiscountTapped(object sender, EventArgs e)
         {
-            if (((common_field)Data).@lock || !IsEditable)
+            if (Data.@lock || !IsEditable)
                 return;
             await OpenDiscountPopup();
         }
 
         private async void OnTaxTapped(object sender, EventArgs e)
         {
-            if (((common_field)Data).@lock || !IsEditable)
+            if (Data.@lock || !IsEditable)
                 return;
             await OpenTaxPopup();
         }
 
         private async void OnFreightChargeClicked(object sender, EventArgs e)
         {
-            if (((common_field)Data).@lock || !IsEditable)
+            if (Data.@lock || !IsEditable)
                 return;
             await OpenFreightChargePopup();
         }
 
         private async void OnServiceChargeClicked(object sender, EventArgs e)
         {
-            if (((common_field)Data).@lock || !IsEditable)
+            if (Data.@lock || !IsEditable)
                 return;
             await OpenServiceChargePopup();
         }
@@ -73,7 +73,7 @@ namespace RalriVio.Views
         {
             // Every tap and click handler checks the lock before IsEditable and silently does
             // nothing when either blocks it.
-            if (((common_field)Data).@lock || !IsEditable)
+            if (Data.@lock || !IsEditable)
                 return;
 
             // Permission needs sale_adjustment above zero; a null userLevel compares as false and
@@ -125,7 +125,7 @@ namespace RalriVio.Views
 
         private async void OnDiscountClicked(object sender, EventArgs e)
         {
-            if (((common_field)Data).@lock || !IsEditable)
+            if (Data.@lock || !IsEditable)
                 return;
             await OpenDiscountPopup();
         }

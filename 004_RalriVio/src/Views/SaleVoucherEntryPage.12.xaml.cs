@@ -26,7 +26,7 @@ namespace RalriVio.Views
         private async Task Item_Tapped(ItemListVir tappeditem)
         {
             if (tappeditem == null ||
-                ((common_field)VoucherObj).@lock ||
+                VoucherObj.@lock ||
                 VoucherObj.isdelivered ||
                 VoucherObj.isdelivered2 ||
                 VoucherObj.baddebt_date.HasValue ||

@@ -268,7 +268,7 @@ namespace RalriVio.Views
 				{
 					// A result above zero is treated as success; on zero or less no toast is
 					// shown, but the URL has still been replaced locally.
-					if (await APIAccess.warehouse_transfer.UpdateUrlAttach((Model.warehouse_transfer)WarehouseTransfer) > 0)
+					if (await APIAccess.warehouse_transfer.UpdateUrlAttach(WarehouseTransfer) > 0)
 					{
 						DependencyService.Get<Services.IToast>().LongAlert("Attached image.");
 					}
@@ -294,7 +294,7 @@ namespace RalriVio.Views
 
 				if (WarehouseTransfer.is_serverdata)
 				{
-					if (await APIAccess.warehouse_transfer.UpdateUrlAttach((Model.warehouse_transfer)WarehouseTransfer) > 0)
+					if (await APIAccess.warehouse_transfer.UpdateUrlAttach(WarehouseTransfer) > 0)
 					{
 						DependencyService.Get<Services.IToast>().LongAlert("Deleted image.");
 					}
