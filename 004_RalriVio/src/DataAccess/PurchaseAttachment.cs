@@ -19,8 +19,7 @@ namespace RalriVio.DataAccess
 
         public static async Task<List<Models.PurchaseAttachment>> GetAsync(Guid voucherid)
         {
-             var accesses = await Variables.SQLiteConn.QueryAsync<Models.PurchaseAttachment>("SELECT * FROM PurchaseAttachment WHERE voucherid=?", voucherid);
-             return accesses;
+             return await Variables.SQLiteConn.QueryAsync<Models.PurchaseAttachment>("SELECT * FROM PurchaseAttachment WHERE voucherid=?", voucherid);
         }
 
         /// <summary>

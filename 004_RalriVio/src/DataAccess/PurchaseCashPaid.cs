@@ -139,8 +139,7 @@ namespace RalriVio.DataAccess
 
         public static async Task<List<Models.PurchaseCashPaid>> GetUnsync()
         {
-            var purchaseCashPaids = await Variables.SQLiteConn.QueryAsync<Models.PurchaseCashPaid>(@"SELECT * FROM PurchaseCashPaid WHERE dirty=1");
-            return purchaseCashPaids;
+            return await Variables.SQLiteConn.QueryAsync<Models.PurchaseCashPaid>(@"SELECT * FROM PurchaseCashPaid WHERE dirty=1");
         }
 
         /// <summary>

@@ -12,8 +12,7 @@ namespace RalriVio.DataAccess
     public class TaskInfo
     {
         public static async Task<List<Models.TaskInfo>> GetAsync() {
-            var d = await RalriVio.Globals.Variables.SQLiteConn.Table<Models.TaskInfo>().ToListAsync();
-            return d;
+            return await RalriVio.Globals.Variables.SQLiteConn.Table<Models.TaskInfo>().ToListAsync();
         }
 
         /// <summary>

@@ -12,14 +12,11 @@ namespace RalriVio.DataAccess
     public class TaskOption
     {
         public static async Task<List<Models.TaskOption>> GetAsync() {
-            var d = await RalriVio.Globals.Variables.SQLiteConn.Table<Models.TaskOption>().ToListAsync();
-            return d;
+            return await RalriVio.Globals.Variables.SQLiteConn.Table<Models.TaskOption>().ToListAsync();
         }
 
         public static async Task<List<Models.TaskOption>> GetAsync(Guid taskid) {
-            var d = await RalriVio.Globals.Variables.SQLiteConn.QueryAsync<Models.TaskOption>("SELECT * FROM TaskOption WHERE taskid=?", taskid);
-
-            return d;
+            return await RalriVio.Globals.Variables.SQLiteConn.QueryAsync<Models.TaskOption>("SELECT * FROM TaskOption WHERE taskid=?", taskid);
         }
 
         public static async Task InsertAsync(Models.TaskOption taskOption) {

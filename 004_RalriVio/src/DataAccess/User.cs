@@ -15,8 +15,7 @@ namespace RalriVio.DataAccess {
         /// </summary>
         public static async Task<List<Models.UserSync>> GetAsync()
         {
-            var d = await Globals.Variables.SQLiteConn.Table<Models.UserSync>().ToListAsync();
-            return d;
+            return await Globals.Variables.SQLiteConn.Table<Models.UserSync>().ToListAsync();
         }
 
         /// <summary>
