@@ -571,8 +571,7 @@ namespace APIAccess
             // Points are sorted by rowid so that each user's points are consecutive. OrderBy is
             // stable, so within a user the points keep the order they came back in. ToDictionary
             // throws if user_tbls holds two users with the same rowid.
-            var result = NormalizeLocation(locations.OrderBy(o => o.rowid), customer_locations, user_tbls.ToDictionary(x => x.rowid, x => x));
-            return result;
+            return NormalizeLocation(locations.OrderBy(o => o.rowid), customer_locations, user_tbls.ToDictionary(x => x.rowid, x => x));
 
         }
         /// <summary>
