@@ -1,9 +1,0 @@
-using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
-
-namespace RalriVio.Views
-{
-    public partial class WarrantyEntryPage : ContentPage
-    {
-    }
-}
