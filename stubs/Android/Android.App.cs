@@ -1,4 +1,4 @@
-// Stand-in for Android.App of Mono.Android: the members 001 calls. Activities and services get their lifecycle
+// Stand-in for Android.App of Mono.Android: the members RalriVio.Droid calls. Activities and services get their lifecycle
 // calls on the main loop (Xamarin.Forms.Platform.Android.MainLoop) as Android delivers them; notifications and
 // dialogs of the system are printed.
 using System;

@@ -1,4 +1,4 @@
-// Stand-in for Android.Content (+ .PM, .Res) of Mono.Android: the members 001 calls. Contexts hand out the
+// Stand-in for Android.Content (+ .PM, .Res) of Mono.Android: the members RalriVio.Droid calls. Contexts hand out the
 // system services of this "phone"; intents for other apps are printed, as the phone would open them.
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 // Stand-in for Android.Net, Android.Bluetooth, Android.Print, Android.Media, Android.Telephony and Android.Provider
-// of Mono.Android: the members 001 calls. The devices are plain: connectivity is the machine's, unless the device
+// of Mono.Android: the members RalriVio.Droid calls. The devices are plain: connectivity is the machine's, unless the device
 // stand-in turns the phone's network off (airplane mode); a paired Bluetooth printer is a file that receives the
 // bytes; the print manager writes the document to a file.
 using System;

@@ -1,4 +1,4 @@
-// Stand-in for Android.Graphics of Mono.Android: the members 001 calls, drawing and coding images with SkiaSharp.
+// Stand-in for Android.Graphics of Mono.Android: the members RalriVio.Droid calls, drawing and coding images with SkiaSharp.
 using System;
 using System.IO;
 using System.Linq;

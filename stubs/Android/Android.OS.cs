@@ -1,4 +1,4 @@
-// Stand-in for Android.OS of Mono.Android: the members 001 calls. The "phone" is an Android 13 (API 33) device
+// Stand-in for Android.OS of Mono.Android: the members RalriVio.Droid calls. The "phone" is an Android 13 (API 33) device
 // whose shared storage is a folder of this machine (DeviceStorage).
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 // Stand-in for Android.Views, Android.Widget, Android.Webkit, Android.Annotation, Android.Manifest and AndroidX of
-// Mono.Android: the members 001 calls. Toasts print a line; native views keep the state set on them so the device
+// Mono.Android: the members RalriVio.Droid calls. Toasts print a line; native views keep the state set on them so the device
 // can show it.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Stand-in for the Java bindings of Mono.Android (Java.Lang, Java.IO, Java.Util, Java.Net): the members 001 calls,
+// Stand-in for the Java bindings of Mono.Android (Java.Lang, Java.IO, Java.Util, Java.Net): the members RalriVio.Droid calls,
 // backed by .NET streams, files and DNS.
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.Forms.Platform.Android (the Forms Android backend of the Xamarin.Forms package) and its
-// Forms.Init: what 001 calls (Forms.Init, FormsAppCompatActivity.LoadApplication, the entry and web view renderer
+// Forms.Init: what RalriVio.Droid calls (Forms.Init, FormsAppCompatActivity.LoadApplication, the entry and web view renderer
 // bases, ColorExtensions.ToAndroid), plus the platform under them: a main loop (the UI thread), the platform
 // services, and a pass after each batch of work that shows the current pages as Android's renderers would
 // (IsPlatformEnabled, Appearing/Disappearing, the screen's size, exported renderers created for their elements).

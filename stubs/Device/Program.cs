@@ -1,4 +1,4 @@
-// The device stand-in (stubs/Device): plays the phone for 001_RalriVioDroid. It starts MainActivity as Android
+// The device stand-in (stubs/Device): plays the phone for RalriVio.Droid. It starts MainActivity as Android
 // does on a phone's 411 x 731 screen, shows the screen as text and takes commands from stdin (one a line) until
 // quit or the app closes:
 //   show | tap N|name|text | type N|name text | pick N|name item | answer button|text | back | home | open |

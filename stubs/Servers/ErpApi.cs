@@ -3,7 +3,7 @@
 // body's id field, and answers the rows affected (a voucher's write whose dirtyat is older than the
 // stored one answers -2: only the voucher and order callers handle that refusal);
 // a delete removes the row (a purchase attachment is kept in, and taken out of, its voucher); reads
-// answer from the stored rows, in the form the 005 wrapper of the route expects. login, login/refreshtoken,
+// answer from the stored rows, in the form the APIAccess wrapper of the route expects. login, login/refreshtoken,
 // version/getdate and common/GenerateNewStringId do what their names say.
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,6 @@
 // Part of the server stand-in (see Program.cs). Reads the wire contract from the clients' own sources,
-// embedded at build time: each 005_APIAccess route template with its verb and the reply its wrapper
-// expects (a row, a list, a number, ...), and each 007_Model table's [PrimaryKey] fields.
+// embedded at build time: each APIAccess route template with its verb and the reply its wrapper
+// expects (a row, a list, a number, ...), and each Model table's [PrimaryKey] fields.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -101,7 +101,7 @@ namespace Servers
             }
         }
 
-        /// <summary>The route template of 005 that a request takes: same verb and segment count, the
+        /// <summary>The route template of APIAccess that a request takes: same verb and segment count, the
         /// most literal segments matching.</summary>
         public Route Find(string verb, string[] segments)
         {

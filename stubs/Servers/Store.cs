@@ -55,7 +55,7 @@ namespace Servers
             }
         }
 
-        /// <summary>The table's id field(s) as 007 declares them with [PrimaryKey]; else the first
+        /// <summary>The table's id field(s) as Model declares them with [PrimaryKey]; else the first
         /// field whose name ends in "id".</summary>
         public string[] KeyFields(string table, JsonObject row)
         {

@@ -12,7 +12,7 @@ using Xunit;
 namespace RalriVio.Tests
 {
     /// <summary>
-    /// Rules of the app's core (004 Globals, Helpers, DataAccess) that the jobs rest on. The app
+    /// Rules of the app's core (RalriVio Globals, Helpers, DataAccess) that the jobs rest on. The app
     /// keeps its state in statics (Variables, DataManager), so these run one at a time.
     /// </summary>
     [Collection("RalriVio core statics")]

@@ -5,7 +5,7 @@ using Xunit;
 namespace RalriVio.Tests
 {
     /// <summary>
-    /// Model.functions rules that 004's sale, purchase and user managers rest on.
+    /// Model.functions rules that RalriVio's sale, purchase and user managers rest on.
     /// </summary>
     public class ModelTests
     {
