@@ -61,7 +61,7 @@ namespace AzureBlobHelper
                 int resultWidth, resultHeight;
                 // Aspect ratio as width over height; division is done in float so that it is not
                 // truncated.
-                float scale = (float)originalWidth / (float)originalHeight;
+                float scale = (float)originalWidth / originalHeight;
                 if (originalWidth > originalHeight)
                 {
                     // For a landscape image the width is pinned, e.g. 4000x3000 with maxScale 1000

@@ -188,7 +188,7 @@ namespace RalriVio.Droid.Services
                                     // Forces logout only when the same user signs in from another,
                                     // identified device; a blank device id or a message for
                                     // another user is ignored.
-                                    if (!string.IsNullOrWhiteSpace(loginObj.DeviceId) && loginObj.DeviceId != Variables.DeviceId && loginObj.UserID == ((user_tbl)Variables.CurrentUser).userid)
+                                    if (!string.IsNullOrWhiteSpace(loginObj.DeviceId) && loginObj.DeviceId != Variables.DeviceId && loginObj.UserID == Variables.CurrentUser.userid)
                                     {
                                         Xamarin.Forms.Device.BeginInvokeOnMainThread(async () =>
                                         {
@@ -223,7 +223,7 @@ namespace RalriVio.Droid.Services
                                 }
                                 // Claim updates from other branches are ignored; CurrentUser is
                                 // cast without a null check here.
-                                if (hubMessage.BranchId == null || hubMessage.BranchId != ((user_tbl)Variables.CurrentUser).branchid)
+                                if (hubMessage.BranchId == null || hubMessage.BranchId != Variables.CurrentUser.branchid)
                                 {
                                     return;
                                 }
@@ -245,7 +245,7 @@ namespace RalriVio.Droid.Services
                             break;
                         case "task":
                             {
-                                if (hubMessage.BranchId == null || hubMessage.BranchId != ((user_tbl)Variables.CurrentUser).branchid)
+                                if (hubMessage.BranchId == null || hubMessage.BranchId != Variables.CurrentUser.branchid)
                                 {
                                     return;
                                 }

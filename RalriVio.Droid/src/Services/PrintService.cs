@@ -183,7 +183,7 @@ namespace RalriVio.Droid.Services
             }
 
             // An align mode of 1 is sent before the image.
-            bluetoothPrintDriver.SetAlignMode((byte)1);
+            bluetoothPrintDriver.SetAlignMode(1);
             // Print image
             if (bluetoothPrintDriver.PrintImage(bitmap))
             {
@@ -265,7 +265,7 @@ namespace RalriVio.Droid.Services
                 return true;
             }
 
-            wifiPrintDriver.SetAlignMode((byte)1);
+            wifiPrintDriver.SetAlignMode(1);
             // Print image
             if (wifiPrintDriver.PrintImage(bitmap))
             {
@@ -288,7 +288,7 @@ namespace RalriVio.Droid.Services
             var tcs = new TaskCompletionSource<bool>();
             try
             {
-                PrintManager printManager = (PrintManager)(CrossCurrentActivity.Current.Activity as Android.Content.Context).GetSystemService(Android.Content.Context.PrintService);
+                PrintManager printManager = (PrintManager)CrossCurrentActivity.Current.Activity.GetSystemService(Android.Content.Context.PrintService);
                 CustomPrintDocumentAdapter customPrintDocument = new CustomPrintDocumentAdapter(filePath);
                 // The job name gets a new GUID on every call, so each print job has a different
                 // name.

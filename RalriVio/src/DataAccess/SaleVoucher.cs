@@ -396,7 +396,7 @@ namespace RalriVio.DataAccess
         /// </summary>
         public static async Task UpdateAttachUrlDirtyAtAsync(SaleVoucherSync voucher)
         {
-            await Variables.SQLiteConn.ExecuteAsync("UPDATE SaleVoucherSync SET url_attach=?,dirtyat=? WHERE voucherid=?", voucher.url_attach, ((Model.common_field)voucher).dirtyat, voucher.voucherid);
+            await Variables.SQLiteConn.ExecuteAsync("UPDATE SaleVoucherSync SET url_attach=?,dirtyat=? WHERE voucherid=?", voucher.url_attach, voucher.dirtyat, voucher.voucherid);
         }
 
         /// <summary>
@@ -404,12 +404,12 @@ namespace RalriVio.DataAccess
         /// </summary>
         public static async Task UpdateLockUnLockAndPrintCount(SaleVoucherSync voucher)
         {
-            await Variables.SQLiteConn.ExecuteAsync("UPDATE SaleVoucherSync SET lock=?,printed_count=?,dirty=1 WHERE voucherid=?", ((Model.common_field)voucher).@lock, voucher.printed_count, voucher.voucherid);
+            await Variables.SQLiteConn.ExecuteAsync("UPDATE SaleVoucherSync SET lock=?,printed_count=?,dirty=1 WHERE voucherid=?", voucher.@lock, voucher.printed_count, voucher.voucherid);
         }
 
         public static async Task LockUnlockAsync(SaleVoucherSync voucher)
         {
-            await Variables.SQLiteConn.ExecuteAsync("UPDATE SaleVoucherSync SET lock=?,dirty=1 WHERE voucherid=?", ((Model.common_field)voucher).@lock, voucher.voucherid);
+            await Variables.SQLiteConn.ExecuteAsync("UPDATE SaleVoucherSync SET lock=?,dirty=1 WHERE voucherid=?", voucher.@lock, voucher.voucherid);
         }
 
         /// <summary>

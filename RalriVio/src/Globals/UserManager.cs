@@ -200,7 +200,7 @@ namespace RalriVio.Globals
 
             HttpClientService._token = new LoginResult
             {
-                VALNOTEC_User = (Model.user_tbl)Variables.CurrentUser,
+                VALNOTEC_User = Variables.CurrentUser,
                 RefreshToken = Variables.CurrentUserInfo?.refresh_token,
                 Token = Variables.CurrentUserInfo?.token
             };

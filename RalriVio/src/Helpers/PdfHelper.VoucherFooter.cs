@@ -179,7 +179,7 @@ namespace RalriVio.Helpers
                     Str.Font = pdfFontPlus1;
                     PdfFlowContentBorders Border = new PdfFlowContentBorders()
                     { Top = new PdfPen(PdfRgbColor.Black, 2) };
-                    ((PdfFlowTableCell)Str).Borders = Border;
+                    Str.Borders = Border;
                 }
             }
             return TempTable;

@@ -178,7 +178,7 @@ namespace RalriVio.ViewModels
 
             var search_criteria = searchText?.ToLower();
             var customer_list = string.IsNullOrWhiteSpace(search_criteria) ? AllDataList :
-                    (IEnumerable<SaleCustomerSync>)AllDataList.Where(txt => txt.customer_ref_id.ToLower().Contains(search_criteria) ||
+                    AllDataList.Where(txt => txt.customer_ref_id.ToLower().Contains(search_criteria) ||
                                                                         txt.name.ToLower().Contains(search_criteria) ||
                                                                         txt.mobile?.ToLower().Contains(search_criteria) == true);
             customer_list = SelectedCity.cityid != Guid.Empty ? customer_list.Where(c => c.cityid == SelectedCity.cityid) : customer_list;

@@ -163,7 +163,7 @@ namespace RalriVio.ViewModels
                 // empty name.
                 item.itemname = item.item?.item_name + (string.IsNullOrWhiteSpace(item.item?.unit) ? "" : "/" + item.item?.unit);
                 // Locked adjustments get the lock icon put in front of their reference number.
-                item.stockadjustment_no = ((Model.common_field)item).@lock ? Variables.LockIcon + item.stock_adjust_ref_id : item.stock_adjust_ref_id;
+                item.stockadjustment_no = item.@lock ? Variables.LockIcon + item.stock_adjust_ref_id : item.stock_adjust_ref_id;
             }
 
             // The query is lazy, so it is counted and grouped again on every pass through

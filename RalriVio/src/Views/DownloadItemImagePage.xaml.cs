@@ -134,7 +134,7 @@ namespace RalriVio.Views
 
                     // Progress counts successes only and is rounded to two places, e.g. 7 of 9
                     // gives 0.78.
-                    var progress = ImageUrlList.Count == 0 ? 0 : Math.Round((double)SuccessCount / (double)ImageUrlList.Count, 2);
+                    var progress = ImageUrlList.Count == 0 ? 0 : Math.Round((double)SuccessCount / ImageUrlList.Count, 2);
                     styledProgressBar.ProgressTo(progress, 500, Easing.Linear).SafeFireAndForget(false);
                     lblTotal.Text = SuccessCount.ToString() + " / " + ImageUrlList.Count.ToString();
                     // Integer division truncates the percentage, e.g. 7 * 100 / 9 = 77.

@@ -67,7 +67,7 @@ namespace RalriVio.Views
                             // amount 200 gives 400 and passes, while amount 300 gives 600 and
                             // fails. If userLevel is null, both comparisons are false, so every
                             // value fails.
-                            if (adj >= (decimal)percn * Variables.CurrentUser.userLevel?.sale_adjustment && adj <= Variables.CurrentUser.userLevel?.sale_adjustment)
+                            if (adj >= percn * Variables.CurrentUser.userLevel?.sale_adjustment && adj <= Variables.CurrentUser.userLevel?.sale_adjustment)
                                 return true;
                             else
                                 return false;

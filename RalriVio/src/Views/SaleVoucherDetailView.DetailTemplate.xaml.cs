@@ -12,7 +12,7 @@ namespace RalriVio.Views
     {
         private async void Tax_PopupOpened(object sender, EventArgs e)
         {
-            if (!((common_field)Data).@lock)
+            if (!Data.@lock)
             {
                 if (IsEditable)
                 {
@@ -23,7 +23,7 @@ namespace RalriVio.Views
 
         private async void Point_PopupOpened(object sender, EventArgs e)
         {
-            if (!((common_field)Data).@lock)
+            if (!Data.@lock)
             {
                 // The server check runs before IsEditable, so its alert can appear even when the
                 // view is read-only.
@@ -39,7 +39,7 @@ namespace RalriVio.Views
 
         private async void Adjustment_PopupOpened(object sender, EventArgs e)
         {
-            if (!((common_field)Data).@lock)
+            if (!Data.@lock)
             {
                 if (IsEditable)
                 {

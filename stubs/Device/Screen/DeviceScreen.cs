@@ -565,7 +565,7 @@ namespace DeviceStandIn
                             now.Add(data);
                         selectable.UpdateSelectedItems(now);
                     };
-                Add(items, layer, itemsView.GetType().Name + " item", name, Short(view == null ? data?.ToString() : Summary(view)), selected ? "selected" : null, view ?? (object)data,
+                Add(items, layer, itemsView.GetType().Name + " item", name, Short(view == null ? data?.ToString() : Summary(view)), selected ? "selected" : null, view ?? data,
                     tap: itemsView.IsEnabled ? tap : null);
                 if (view != null)
                 {
