@@ -222,7 +222,7 @@ namespace RalriVio.Droid.Services
                                     return;
                                 }
                                 // Claim updates from other branches are ignored; CurrentUser is
-                                // cast without a null check here.
+                                // read without a null check here.
                                 if (hubMessage.BranchId == null || hubMessage.BranchId != Variables.CurrentUser.branchid)
                                 {
                                     return;

@@ -714,7 +714,6 @@ namespace RalriVio.Globals
                     if (promotion2Item.buyitemid == vdetail.itemid
                         && !string.IsNullOrWhiteSpace(promotion2Item.pro_type) && vdetail.qty >= promotion2Item.buyqty)
                     {
-                        // pro_value is cast from a nullable. A null value throws here.
                         applied_protypes = CheckPromoAlreadyApplyOrNotAndAssign(vdetail, promotion2Item.pro_type, promotion2Item.pro_value, applied_protypes);
                     }
                 }
@@ -726,7 +725,6 @@ namespace RalriVio.Globals
         public static string[] CalculateItemDiscount(SaleVoucherDetail vdetail, Item item, bool noipromotion, string[] applied_protypes)
         {
             // has_pro gates item promotions. noipromotion on the customer suppresses them.
-            // pro_value is cast from a nullable and would throw if null.
             if (noipromotion || !item.has_pro)
                 return applied_protypes;
 
