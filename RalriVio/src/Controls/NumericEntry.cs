@@ -135,8 +135,7 @@ namespace RalriVio.Controls
         {
             // Shows the stored NumberValue as a bare number for editing, rather than re-reading
             // the formatted text, which may be rounded or carry symbols.
-            var number = this.NumberValue;
-            this.Text = number.ToString();
+            this.Text = this.NumberValue.ToString();
         }
     }
 }

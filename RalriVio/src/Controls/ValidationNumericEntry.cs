@@ -279,9 +279,7 @@ namespace RalriVio.Controls
         /// </summary>
         void NumericEntry_Focused(object sender, FocusEventArgs e)
         {
-            decimal result = NumberValue;
-
-            entry.Text = result.ToString();
+            entry.Text = NumberValue.ToString();
             NumericEntryFocused?.Invoke(sender, e);
         }
 

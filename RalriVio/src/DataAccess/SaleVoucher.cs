@@ -453,8 +453,7 @@ namespace RalriVio.DataAccess
         public static async Task<decimal> GetCreditVoucherBalanceByCustomerBranch(Guid? customerid, Guid branchid)
         {
             var sql = "SELECT IFNULL(SUM(total_balance),0) FROM SaleVoucherSync WHERE customerid=? AND branchid=? AND dirty=1";
-            var result = await Variables.SQLiteConn.ExecuteScalarAsync<decimal>(sql, customerid, branchid);
-            return result;
+            return await Variables.SQLiteConn.ExecuteScalarAsync<decimal>(sql, customerid, branchid);
         }
 
         /// <summary>
@@ -481,8 +480,7 @@ namespace RalriVio.DataAccess
         public static async Task<decimal> GetPointsByCustomer(Guid? customerid)
         {
             var sql = "SELECT IFNULL(SUM(point_amount),0) FROM SaleVoucherSync WHERE customerid=? AND dirty=1";
-            var result = await Variables.SQLiteConn.ExecuteScalarAsync<decimal>(sql, customerid);
-            return result;
+            return await Variables.SQLiteConn.ExecuteScalarAsync<decimal>(sql, customerid);
         }
     }
 }
