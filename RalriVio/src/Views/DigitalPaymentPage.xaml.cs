@@ -201,7 +201,6 @@ namespace RalriVio.Views
                 isBusy = false;
                 return;
             }
-            isBusy = true;
             try
             {
                 // The receipt amount is the live Total, which is the sum of total_balance over the
