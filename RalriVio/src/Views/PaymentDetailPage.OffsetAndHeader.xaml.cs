@@ -172,8 +172,7 @@ namespace RalriVio.Views
             SaleCashReceive.currency = await ObjectDataManager.GetCurrency(SaleCashReceive.currid);
             // When no currency is found, the rate falls back to 1.
             SaleCashReceive.curr_rate = SaleCashReceive.currency?.rate ?? 1;
-            await GetCreditVouchersByCustomer();
-            if (!creditVouchersLoaded)
+            if (!await GetCreditVouchersByCustomer())
             {
                 return;
             }
@@ -181,11 +180,8 @@ namespace RalriVio.Views
             await OpenCreditVoucherPopup();
         }
 
-        private bool creditVouchersLoaded;
-
-        private async Task GetCreditVouchersByCustomer()
+        private async Task<bool> GetCreditVouchersByCustomer()
         {
-            creditVouchersLoaded = false;
             try
             {
                 await AlertDialog.ShowLoading(AppResources.Loading);
@@ -201,12 +197,13 @@ namespace RalriVio.Views
                     FilterData();
                 }
                 await AlertDialog.HideLoading();
-                creditVouchersLoaded = true;
+                return true;
             }
             catch (Exception ex)
             {
                 await AlertDialog.HideLoading();
                 await AlertDialog.ShowErrorDialog(ex.Message);
+                return false;
             }
         }
 
