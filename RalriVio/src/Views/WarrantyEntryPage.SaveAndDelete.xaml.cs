@@ -300,34 +300,34 @@ namespace RalriVio.Views
                     Warranty.dirty = false;
                     Warranty.is_serverdata = true;
                 }
-                    if (WarrantyDetailList.Count > 0)
+                if (WarrantyDetailList.Count > 0)
+                {
+                    foreach (var item in WarrantyDetailList)
                     {
-                        foreach (var item in WarrantyDetailList)
+                        var warrantyDetail = item;
+                        warrantyDetail.userid = Variables.CurrentUser?.userid;
+                        // Each detail is set dirty before upload and cleared only if the
+                        // server accepts it, so a failed detail is kept for a later retry.
+                        warrantyDetail.dirty = true;
+                        int detailResult = iresult_count > 0 ? await APIAccess.warranty_detail.Save(warrantyDetail) : 0;
+                        if (detailResult > 0)
                         {
-                            var warrantyDetail = item;
-                            warrantyDetail.userid = Variables.CurrentUser?.userid;
-                            // Each detail is set dirty before upload and cleared only if the
-                            // server accepts it, so a failed detail is kept for a later retry.
-                            warrantyDetail.dirty = true;
-                            int detailResult = iresult_count > 0 ? await APIAccess.warranty_detail.Save(warrantyDetail) : 0;
-                            if (detailResult > 0)
-                            {
-                                warrantyDetail.dirty = false;
-                                warrantyDetail.is_serverdata = true;
-                            }
-                            // Upsert by detail id: existing rows are updated and new rows
-                            // inserted, whether or not the upload worked.
-                            var warrantyDetailInDb = await DataAccess.WarrantyDetail.GetDetailAsync(warrantyDetail.warrantydetailid);
-                            if (warrantyDetailInDb != null)
-                            {
-                                await DataAccess.WarrantyDetail.UpdateAsync(warrantyDetail);
-                            }
-                            else
-                            {
-                                await DataAccess.WarrantyDetail.InsertAsync(warrantyDetail);
-                            }
+                            warrantyDetail.dirty = false;
+                            warrantyDetail.is_serverdata = true;
+                        }
+                        // Upsert by detail id: existing rows are updated and new rows
+                        // inserted, whether or not the upload worked.
+                        var warrantyDetailInDb = await DataAccess.WarrantyDetail.GetDetailAsync(warrantyDetail.warrantydetailid);
+                        if (warrantyDetailInDb != null)
+                        {
+                            await DataAccess.WarrantyDetail.UpdateAsync(warrantyDetail);
+                        }
+                        else
+                        {
+                            await DataAccess.WarrantyDetail.InsertAsync(warrantyDetail);
                         }
                     }
+                }
             }
             else
             {
