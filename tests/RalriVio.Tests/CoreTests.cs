@@ -35,6 +35,13 @@ namespace RalriVio.Tests
             try { Directory.Delete(dir, true); } catch { }
         }
 
+        /// <summary>The app's local database, new in this test's folder, with its tables.</summary>
+        async Task OpenNewDatabase()
+        {
+            Variables.SQLiteConn = new SQLiteAsyncConnection(Path.Combine(dir, DataAccess.DbAccess.DatabaseFilename), DataAccess.DbAccess.Flags, true);
+            await DataAccess.DbAccess.CreateRequiredTablesAsync();
+        }
+
         static UserSync UserWith(params UserPermission[] permissions) => new UserSync
         {
             rowid = Guid.NewGuid(),
@@ -94,8 +101,7 @@ namespace RalriVio.Tests
         [Fact]
         public async Task LocalVouchersAreStoredAndNumberedPerDay()
         {
-            Variables.SQLiteConn = new SQLiteAsyncConnection(Path.Combine(dir, DataAccess.DbAccess.DatabaseFilename), DataAccess.DbAccess.Flags, true);
-            await DataAccess.DbAccess.CreateRequiredTablesAsync();
+            await OpenNewDatabase();
             Variables.CurrentUser = UserWith();
             Variables.CounterId = "C1";
             var prefix = "SVC1-" + DateTime.Now.ToString("yyMMdd");
@@ -119,8 +125,7 @@ namespace RalriVio.Tests
         [Fact]
         public async Task OfflineStockBalanceCountsOnlySalesBeforeTheDate()
         {
-            Variables.SQLiteConn = new SQLiteAsyncConnection(Path.Combine(dir, DataAccess.DbAccess.DatabaseFilename), DataAccess.DbAccess.Flags, true);
-            await DataAccess.DbAccess.CreateRequiredTablesAsync();
+            await OpenNewDatabase();
             Guid warehouse = Guid.NewGuid(), item = Guid.NewGuid();
             foreach (var (day, qty) in new[] { (-2, 3m), (1, 5m) })
             {
@@ -136,8 +141,7 @@ namespace RalriVio.Tests
         [Fact]
         public async Task CustomerCreditAndPointsAddUpTheirUnsyncedInvoices()
         {
-            Variables.SQLiteConn = new SQLiteAsyncConnection(Path.Combine(dir, DataAccess.DbAccess.DatabaseFilename), DataAccess.DbAccess.Flags, true);
-            await DataAccess.DbAccess.CreateRequiredTablesAsync();
+            await OpenNewDatabase();
             Guid customer = Guid.NewGuid(), branch = Guid.NewGuid();
             await Variables.SQLiteConn.InsertAllAsync(new[]
             {
@@ -152,8 +156,7 @@ namespace RalriVio.Tests
         [Fact]
         public async Task AccountsFollowTheBranchOfTheUserWhoLogsInNext()
         {
-            Variables.SQLiteConn = new SQLiteAsyncConnection(Path.Combine(dir, DataAccess.DbAccess.DatabaseFilename), DataAccess.DbAccess.Flags, true);
-            await DataAccess.DbAccess.CreateRequiredTablesAsync();
+            await OpenNewDatabase();
             Guid cash1 = Guid.NewGuid(), cash2 = Guid.NewGuid(), branch1 = Guid.NewGuid(), branch2 = Guid.NewGuid();
             await Variables.SQLiteConn.InsertAllAsync(new[] { new Account { accid = cash1 }, new Account { accid = cash2 } });
             await Variables.SQLiteConn.InsertAllAsync(new[] { new AccountBranch { accid = cash1, branchid = branch1 }, new AccountBranch { accid = cash2, branchid = branch2 } });
