@@ -548,7 +548,8 @@ namespace RalriVio.Tests
         [Fact]
         public void OtherTransactionReceiptIsSavedWithoutInvoices()
         {
-            using var host = AppSession.LoginBehindGate(servers, SeedWithCreditInvoices());
+            // the server refuses every receipt delete (0 rows)
+            using var host = AppSession.LoginBehindGate(servers, With(SeedWithCreditInvoices(), new { }, new Dictionary<string, object> { ["sale_cash_receive/Delete"] = 0 }));
             AppSession.Do(host, "tap Menu", "tap Customer Dashboard");
             host.Screen.Settle(TimeSpan.FromSeconds(3));
             AppSession.Do(host, "tap Add", "tap Other Transaction");
@@ -564,6 +565,9 @@ namespace RalriVio.Tests
             var receipt = servers.Rows("sale_cash_receive").Single();
             Assert.Equal(("t", 7000m, Customer), ((string)receipt["invtype"], (decimal)receipt["receive_amount"], (Guid)receipt["customerid"]));
             Assert.Empty(receipt["voucher_payments"].AsArray());
+            // a delete the server refused leaves the page open
+            AppSession.Do(host, "tap Delete", "tap Yes");
+            Assert.Contains("== CreditPaymentEntryPage \"Other Transaction\"", host.Screen.Show());
             // the day's next receipt takes the next number
             AppSession.Do(host, "back", "tap Add", "tap Other Transaction");
             Assert.True(host.Screen.WaitForText("== CreditPaymentEntryPage \"Other Transaction\"", AppSession.Wait), host.Screen.Show());

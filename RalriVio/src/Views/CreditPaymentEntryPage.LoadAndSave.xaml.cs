@@ -497,10 +497,10 @@ public partial class CreditPaymentEntryPage
 
                     return true;
                 }
+                return false;
             }
 
-            // This is reached for local payments, and also when the server delete reports zero
-            // rows.
+            // This is reached for local payments.
             await DeleteLocalData();
 
             Globals.ShouldRefresh.IsShouldRefreshOfflineCreditPayment = true;
