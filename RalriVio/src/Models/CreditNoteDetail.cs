@@ -6,17 +6,13 @@ using System.Runtime.CompilerServices;
 namespace RalriVio.Models
 {
     /// <summary>
-    /// Credit note line; its key is the same cnoteid as the header.
+    /// Credit note line, keyed by its own detailno; cnoteid names its header.
     /// </summary>
     public class CreditNoteDetail : Model.credit_note_detail , INotifyPropertyChanged
     {
-        /// <summary>
-        /// Because cnoteid is the primary key, only one detail per note fits in the table; detailno
-        /// is not part of the key.
-        /// </summary>
-        [SQLite.PrimaryKeyAttribute]
         public override Guid cnoteid { get => base.cnoteid; set => base.cnoteid = value; }
 
+        [SQLite.PrimaryKeyAttribute]
         public override Guid detailno { get => base.detailno; set => base.detailno = value; }
 
         /// <summary>
