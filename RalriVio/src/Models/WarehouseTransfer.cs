@@ -87,12 +87,11 @@ namespace RalriVio.Models
     }
 
     /// <summary>
-    /// Transfer line whose primary key is stocktransferid alone, so SQLite-net allows one row per
-    /// transfer unless detailno is also part of the key elsewhere.
+    /// Transfer line; like the voucher lines, its table has no primary key, so a transfer's lines
+    /// are the rows sharing its stocktransferid.
     /// </summary>
     public class WarehouseTransferDetail : warehouse_transfer_detail, INotifyPropertyChanged
     {
-        [PrimaryKey]
         public override Guid stocktransferid { get => base.stocktransferid; set => base.stocktransferid = value; }
 
 
