@@ -282,9 +282,9 @@ namespace AzureBlobHelper
         )
         {
             // Must match GetBlobName without the file part, so a listing by this prefix finds what
-            // uploads wrote; having no trailing slash, it also matches sibling folders whose names
-            // start with folderName.
-            return (string.IsNullOrWhiteSpace(appId) ? "" : appId + "/") + GetMediaTypeFolderName(mediaType) + "/" + folderName;
+            // uploads wrote; it ends in one "/", so it keeps to the folder and not to sibling
+            // folders whose names start with folderName.
+            return (string.IsNullOrWhiteSpace(appId) ? "" : appId + "/") + GetMediaTypeFolderName(mediaType) + "/" + folderName?.TrimEnd('/') + "/";
         }
         private static string GetMediaTypeFolderName(
             MediaType mediaType

@@ -169,5 +169,24 @@ namespace RalriVio.Tests
             Variables.CurrentUser = new UserSync { rowid = Guid.NewGuid(), branchid = branch2, accounts = new[] { cash1, cash2 } };
             Assert.Equal(cash2, Assert.Single(await DataManager.GetAccountsByBranchAndPermission()).accid);
         }
+
+        [Fact]
+        public async Task DeletingAllFilesOfABlobFolderKeepsFoldersWhoseNamesItBegins()
+        {
+            AzureBlobHelper.BlobStorage.ConnectionString = Environment.GetEnvironmentVariable("RALRIVIO_BLOB_CONNECTION_STRING");
+            AzureBlobHelper.BlobStorage.ContainerName = Variables.BlobContainerName;
+            string app = Guid.NewGuid().ToString("N");
+            var pdf = AzureBlobHelper.BlobStorage.MediaType.PDF;
+            await AzureBlobHelper.BlobStorage.UploadFileAsync(new MemoryStream(new byte[] { 1 }), app, pdf, "p", "attachment.pdf");
+            await AzureBlobHelper.BlobStorage.UploadFileAsync(new MemoryStream(new byte[] { 2 }), app, pdf, "pp", "receipt.pdf");
+            var container = new Azure.Storage.Blobs.BlobContainerClient(AzureBlobHelper.BlobStorage.ConnectionString, AzureBlobHelper.BlobStorage.ContainerName);
+            string[] Names() => container.GetBlobs().Select(b => b.Name).Where(n => n.StartsWith(app)).ToArray();
+
+            Assert.True(await AzureBlobHelper.BlobStorage.DeleteAllFilesAsync(app, pdf, "p"));
+            Assert.Equal(new[] { app + "/p/pp/receipt.pdf" }, Names());
+            // a folder given with its trailing slash is emptied too
+            Assert.True(await AzureBlobHelper.BlobStorage.DeleteAllFilesAsync(app, pdf, "pp/"));
+            Assert.Empty(Names());
+        }
     }
 }
