@@ -29,7 +29,7 @@ namespace RalriVio.Tests
             // EBSHM not Cloud: no QR code, which needs the phone's barcode service
             await Variables.SQLiteConn.InsertAsync(new ProgramOption { optionid = "EBSHM", value = "Local" });
             await Variables.SQLiteConn.InsertAsync(new Currency { currid = "MMK", dec_place = 0 });
-            await Variables.SQLiteConn.InsertAllAsync(new[] { new ItemSync { itemid = Coffee, currid = "MMK" }, new ItemSync { itemid = Tea, currid = "MMK" } });
+            await Variables.SQLiteConn.InsertAllAsync(new[] { new ItemSync { itemid = Coffee, currid = "MMK", unit = "bag" }, new ItemSync { itemid = Tea, currid = "MMK" } });
             DataManager.Program_Options.Clear(); DataManager.Currencies.Clear(); DataManager.Items.Clear(); DataManager.Item_Dict.Clear();
             Assert.True(await Functions.InitializeSystemOption());
 
@@ -94,6 +94,8 @@ namespace RalriVio.Tests
             int pages = int.Parse(Regex.Match(text, @"Page 1 of (\d+)").Groups[1].Value);
             Assert.True(pages > 1);
             Assert.Contains($"Page {pages} of {pages}", text);
+            // the Unit column holds the item's unit
+            Assert.Matches(@"Coffee beans\s+1\s+bag\s", text);
         }
 
         [Fact]

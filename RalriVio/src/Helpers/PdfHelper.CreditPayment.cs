@@ -110,7 +110,7 @@ namespace RalriVio.Helpers {
                     // itemid.Value throws when a detail has no item id, and the price and amount
                     // formats depend on that item.
                     PdfFlowTableRow detailRow = tableContent.Rows.AddRowWithCells(detail.detailno, ConvertUniToZg(itemName), string.Format(Options.options.QtDecFormat, detail.qty),
-                        ConvertUniToZg(detail.color), string.Format(GetDecFormatByItem(detail.itemid.Value), detail.price), ConvertUniToZg(discount), string.Format(GetDecFormatByItem(detail.itemid.Value), detail.lineamount));
+                        ConvertUniToZg(Item_Dict != null && Item_Dict.ContainsKey(detail.itemid.Value) ? Item_Dict[detail.itemid.Value].unit : ""), string.Format(GetDecFormatByItem(detail.itemid.Value), detail.price), ConvertUniToZg(discount), string.Format(GetDecFormatByItem(detail.itemid.Value), detail.lineamount));
 
                     for (int c = 0; c < detailRow.Cells.Count; c++) {
                         PdfFlowTableStringCell cell = detailRow.Cells[c] as PdfFlowTableStringCell;
