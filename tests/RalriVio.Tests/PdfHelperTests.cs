@@ -99,6 +99,17 @@ namespace RalriVio.Tests
         }
 
         [Fact]
+        public async Task A4PurchaseVoucherPrintsTheItemsUnit()
+        {
+            await SetUp("A4", "Android Print Service");
+
+            string pdf = await OnMainThread(() => PdfHelper.InitPrintImageForPurchaseVoucher(new PurchaseVoucher { voucherid = Guid.NewGuid(), voucher_ref_id = "PV-0008", invdate = DateTime.Today, currid = "MMK",
+                purchase_vouchers_details = new[] { new Model.purchase_voucher_detail { detailno = 1, itemid = Coffee, item_name = "Coffee beans", price = 9000, qty = 2, lineamount = 18000 } } }));
+
+            Assert.Matches(@"Coffee beans\s+2\s+bag\s", PdfText(pdf));
+        }
+
+        [Fact]
         public async Task PrintWithNoPrintingServiceChosenLeavesTheNextPrintWorking()
         {
             await SetUp("80 mm", null);

@@ -137,7 +137,7 @@ namespace RalriVio.Helpers
                     var row = table.Rows.AddRowWithCells(  detail.detailno,
                                                            ConvertUniToZg(item_name),
                                                            string.Format(Globals.Options.options.QtDecFormat, detail.qty),
-                                                           ConvertUniToZg(detail.color),
+                                                           ConvertUniToZg(Item_Dict != null && Item_Dict.ContainsKey(detail.itemid.Value) ? Item_Dict[detail.itemid.Value].unit : ""),
                                                            string.Format(GetDecFormatByItem(detail.itemid.Value), detail.price),
                                                            ConvertUniToZg(discount),
                                                            string.Format(GetDecFormatByItem(detail.itemid.Value), detail.lineamount)
