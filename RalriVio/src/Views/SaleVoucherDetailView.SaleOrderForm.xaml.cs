@@ -646,10 +646,13 @@ namespace RalriVio.Views
 		}
 		async Task<CheckedExchange> customizeBook()
 		{
-			// ExchangeResult is passed by ref into the popup's constructor. The value returned
-			// here is read right after the push completes.
+			// ExchangeResult is passed by ref into the popup's constructor. The push completes once the
+			// popup is shown, so the value is read only after the popup has closed.
 			CheckedExchange ExchangeModal = new CheckedExchange(ref ExchangeResult);
+			var closed = new TaskCompletionSource<bool>();
+			ExchangeModal.Disappearing += (sd, er) => closed.TrySetResult(true);
 			await Navigation.PushPopupAsync(ExchangeModal);
+			await closed.Task;
 			return ExchangeResult;
 		}
 		private void OnExchange()
