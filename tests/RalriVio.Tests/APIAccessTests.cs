@@ -125,6 +125,18 @@ namespace RalriVio.Tests
         }
 
         [Fact]
+        public void ConverterWritesTheRowsWithoutCallingItselfAgain()
+        {
+            Guid customer = Guid.NewGuid(), item = Guid.NewGuid();
+            var options = new System.Text.Json.JsonSerializerOptions();
+            options.Converters.Add(new ItemDiscountConverter());
+
+            string json = System.Text.Json.JsonSerializer.Serialize(new List<Model.sale_customer_item_discount> { new Model.sale_customer_item_discount { customerid = customer, itemid = item, discount = 1.5m, discount_amount = 20 } }, options);
+
+            Assert.Contains($"\"itemid\":\"{item}\"", json);
+        }
+
+        [Fact]
         public async Task UnauthorizedRequestsRefreshTheTokenOnceAndAreSentAgain()
         {
             Start((r, resp) =>

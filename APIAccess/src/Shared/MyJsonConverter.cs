@@ -125,9 +125,9 @@ namespace APIAccess.Shared
             List<T> value,
             JsonSerializerOptions options)
         {
-            // Writes with the default serializer for the runtime type, not as arrays, so output
-            // does not round-trip through Read.
-            JsonSerializer.Serialize(writer, value, value.GetType(), options);
+            // Writes with the default serializer, not as arrays, so output does not round-trip
+            // through Read; the rows go as an array, which this converter does not take again.
+            JsonSerializer.Serialize(writer, value.ToArray(), options);
         }
     }
 }
