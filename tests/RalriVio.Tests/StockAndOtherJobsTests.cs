@@ -92,6 +92,21 @@ namespace RalriVio.Tests
             Assert.True(host.Screen.WaitForText("CollectionView item \"" + (string)row["stock_adjust_ref_id"], AppSession.Wait), host.Screen.Show());
         }
 
+        [Fact]
+        public void NegativeAdjustmentTakesItsQuantityFromTheChosenExpiryLot()
+        {
+            // Soap is expiry tracked, with a lot of 10 in the store
+            var tables = System.Text.Json.JsonSerializer.SerializeToNode(Catalogue());
+            tables["item"][0]["expire"] = true;
+            var replies = new System.Collections.Generic.Dictionary<string, object> { ["report/Get_Item_Expire_By_Item_Warehouse"] = new[] { new { expire = DateTime.Today.AddMonths(6), balance = 10m } } };
+            using var host = AppSession.LoginBehindGate(servers, AppSession.Seed(new[] { "cmdStockAdjustment" }, tables, replies));
+            AppSession.Do(host, "tap Menu", "tap Stock Adjustment", "tap Add", "tap slItemGesture", "tap Soap/pcs | S-01", "type 15 -3", "tap Add Expire Date", "tap edit_options.png", "tap ( 10 )", "tap Save");
+            Assert.True(host.Screen.WaitForText("ToolbarItem \"Lock\"", AppSession.Wait), AppSession.Why(host, servers));
+
+            var expire = Assert.Single(Assert.Single(servers.Rows("stock_adjustment"))["stock_adjustment_expires"].AsArray());
+            Assert.Equal((DateTime.Today.AddMonths(6), 3m), ((DateTime)expire["expire"], (decimal)expire["qty"]));
+        }
+
 
         /// <summary>With the phone's network off (airplane mode), the commands save a record: it is kept on the phone. The network comes back after.</summary>
         static void SaveWithoutNetwork(DeviceHost host, params string[] commands)

@@ -632,11 +632,12 @@ namespace RalriVio.Views
                 decimal qty;
                 if (item.balance > 1)
                 {
-                    // This suggests the quantity still unassigned, with this row's current
-                    // quantity excluded from the sum so it is not counted twice. It is then capped
-                    // at the lot balance. For example, qty 10, rows summing to 7 with this row at
-                    // 3, gives 10 - (7 - 3) = 6, and a balance of 4 then caps it at 4.
-                    qty = StockAdjustment.qty - (StockAdjustment.stock_adjustment_expires.Sum(d => d.qty) - qtyEntry.NumberValue);
+                    // This suggests the quantity still unassigned of the absolute adjusted
+                    // quantity (rows are positive for a negative adjustment too), with this row's
+                    // current quantity excluded from the sum so it is not counted twice. It is then
+                    // capped at the lot balance. For example, qty 10 or -10, rows summing to 7 with
+                    // this row at 3, gives 10 - (7 - 3) = 6, and a balance of 4 then caps it at 4.
+                    qty = Math.Abs(StockAdjustment.qty) - (StockAdjustment.stock_adjustment_expires.Sum(d => d.qty) - qtyEntry.NumberValue);
                     qty = qty <= item.balance ? qty : item.balance;
                 }
                 else
