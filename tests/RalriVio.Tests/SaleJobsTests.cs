@@ -592,6 +592,11 @@ namespace RalriVio.Tests
             Assert.Contains("Please fill mobile.", host.Screen.Show());
             Assert.Empty(servers.Rows("sale_cash_receive"));
             AppSession.Do(host, "type veMobile 0922222222");
+            // no invoice chosen: refused
+            AppSession.Do(host, "tap Save");
+            Assert.Contains("Please select invoice.", host.Screen.Show());
+            Assert.Empty(servers.Rows("sale_cash_receive"));
+            AppSession.Do(host, "tap Error Dialog Ok");
             foreach (var invoice in new[] { "SVC1-0001", "SVC1-0002" })
                 AppSession.Do(host, "tap " + host.Screen.Items.First(i => i.Kind == "CheckBox" && i.Number > host.Screen.Items.First(l => l.Text == invoice).Number).Number);
             Assert.Contains("NumericEntry \"5,000\" [read-only", host.Screen.Show());

@@ -193,6 +193,13 @@ namespace RalriVio.Views
             // voucher_ref_ids is enumerated later, so it always reflects the row selection at that
             // moment.
             var selected_list = CreditSaleVoucherList.Where(d => d.isselectedrow);
+            // A claim covers at least one selected invoice; with none, nothing is saved.
+            if (!selected_list.Any())
+            {
+                await AlertDialog.ShowWarningDialog("Please select invoice.");
+                isBusy = false;
+                return;
+            }
             // A claim may cover at most 10 selected invoices. An 11th selection is rejected before
             // anything is saved.
             if(selected_list.Count() > 10)
@@ -204,7 +211,7 @@ namespace RalriVio.Views
             try
             {
                 // The receipt amount is the live Total, which is the sum of total_balance over the
-                // selected rows. If nothing is selected, this is 0.
+                // selected rows.
                 SaleCashReceive.receive_amount = Total;
                 // Mobile can hold several numbers separated by commas. Only the first non-blank
                 // one is sent. For "  ,0911,0922" that is "0911". If every part is blank, the
