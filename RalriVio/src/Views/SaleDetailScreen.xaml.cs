@@ -96,11 +96,14 @@ namespace RalriVio.Views
 
 					// Passing true skips recalculating promotions and totals, so a whole
 					// conversion keeps the order's existing amounts.
-					Data = await AssignTempSaleVoucherData(Data, true);
+					// On failure the helper returns null: Data keeps the order, and the save
+					// refuses the null.
+					var saleVoucher = await AssignTempSaleVoucherData(Data, true);
+					if (saleVoucher != null) Data = saleVoucher;
 
 					// The second argument true is passed only on the whole-conversion path. The
 					// partial save in the popup omits it.
-					if (await SaleManager.SaveTempVoucher(Data, true))
+					if (await SaleManager.SaveTempVoucher(saleVoucher, true))
 					{
 						// Every popup is closed before navigating, so none stays on top of the new
 						// invoice page.
@@ -543,11 +546,12 @@ namespace RalriVio.Views
 				foreach (SaleVoucherDetail svd in OrderQtyConfirm_Voucher.sale_vouchers_details)
 					svd.lineamount = Math.Round(functions.Calculate_Line_Amount(svd.qty, svd.price, svd.discount, svd.pro_type, svd.dis_plus, svd.discount_amount, Functions.GetCurrencyRate(svd.currid) / OrderQtyConfirm_Voucher.curr_rate), Voucher_CurrDecplace, MidpointRounding.AwayFromZero);
 
-				// Passing false recalculates promotions and totals from the entered quantities. If
-				// this returns null, the next lines read from it.
-				Data = await AssignTempSaleVoucherData(Data, false);
+				// Passing false recalculates promotions and totals from the entered quantities. On
+				// failure it returns null: Data keeps the order, and the save refuses the null.
+				var saleVoucher = await AssignTempSaleVoucherData(Data, false);
+				if (saleVoucher != null) Data = saleVoucher;
 
-				if (await SaleManager.SaveTempVoucher(Data))
+				if (await SaleManager.SaveTempVoucher(saleVoucher))
 				{
 					// the order's popup too, as on the whole-order path
 					await PopupNavigation.Instance.PopAllAsync();
