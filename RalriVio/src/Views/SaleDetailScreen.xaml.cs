@@ -404,8 +404,8 @@ namespace RalriVio.Views
 					entVoucherQty.Focus();
 
 					// The entry binds to the line's qty with a format string, so the typed quantity
-					// is the invoice line's. One instance is added to all three grids, so it can
-					// have only one parent at a time.
+					// is the invoice line's. One instance is added to all three grids; each add
+					// moves it, so it ends in the last, the voucher quantity column.
 					entVoucherQty.SetBinding(Entry.TextProperty, "qty", stringFormat: "{0:#,0.0}");
 
 					var stkFoc = new StackLayout
@@ -448,8 +448,8 @@ namespace RalriVio.Views
 										},
 										Children =
 										{
-											{ lblName,0,0 },
-											{	lblBarcode,0,1},
+											{ lblName,0,1 },
+											{	lblBarcode,0,3},
 											{ entVoucherQty,0,3}
 
 										}
@@ -496,7 +496,7 @@ namespace RalriVio.Views
 										Children =
 										{
 											stkFoc,
-											{ entVoucherQty,0,3}
+											{ entVoucherQty,0,4}
 										}
 									}
 
