@@ -449,6 +449,22 @@ namespace RalriVio.Tests
                 .Select(d => ((string)d["item_name"], (decimal)d["qty"], (decimal)d["lineamount"])).ToArray());
         }
 
+        [Fact]
+        public void LineOfAnInvoiceWithoutCustomerIsRepricedInTheEditor()
+        {
+            var id = Guid.NewGuid();
+            var seed = With(SaleSeed(), new { sale_voucher = new[] { new { voucherid = id, voucher_ref_id = "SVC1-0001", invtype = "s", invdate = DateTime.Now,
+                branchid = AppSession.BranchId, currid = "MMK", curr_rate = 1m, total = 3000m, sale_vouchers_details = new[] { OrderLine(id, 1, Widget, "Widget", 2, 1500m) } } } });
+            using var host = AppSession.LoginBehindGate(servers, seed);
+            AppSession.Do(host, "tap Menu", "tap PrintQR", "tap fDeliverToGate", "scan https://cdn.example/APP1/v/" + id + ".pdf");
+            Assert.True(host.Screen.WaitForText("\"Widget/pcs | 3,000 | 2 |  x 1,500 MMK\"", AppSession.Wait), AppSession.Why(host, servers));
+            Assert.Contains("Label \"Customer : \"", host.Screen.Show());
+            AppSession.Do(host, "tap Widget/pcs | 3,000 | 2");
+            Assert.True(host.Screen.WaitForText("Label \"Edit\"", AppSession.Wait), host.Screen.Show());
+            AppSession.Do(host, "tap +");
+            Assert.Contains("Entry \"4,500\" [read-only]", host.Screen.Show());
+        }
+
         /// <summary>A photo as the phone's camera leaves it: a 300x200 JPEG, red on its left half.</summary>
         internal static string TakePhoto()
         {

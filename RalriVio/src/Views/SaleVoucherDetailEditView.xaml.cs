@@ -153,10 +153,12 @@ namespace RalriVio.Views
             Warehouse_Dict = await DataManager.GetWarehouseDictionary();
             Item_Dict = await DataManager.GetItemDictionary();
 
-            // sale_customer stays null for a voucher without a customer, and AssignAmount then
-            // recalculates nothing.
+            // A voucher without a customer is priced as for a customer with no price type, type
+            // or flags, so AssignAmount still recalculates its lines.
             if (SaleVoucher.customerid.HasValue)
                 sale_customer = await ObjectDataManager.GetSaleCustomer(SaleVoucher.customerid.Value);
+            else
+                sale_customer = new SaleCustomer();
 
             if (!SaleVoucher.is_remainingstock)
             {
