@@ -454,11 +454,15 @@ namespace RalriVio.Tests
         {
             var id = Guid.NewGuid();
             var seed = With(SaleSeed(), new { sale_voucher = new[] { new { voucherid = id, voucher_ref_id = "SVC1-0001", invtype = "s", invdate = DateTime.Now,
-                branchid = AppSession.BranchId, currid = "MMK", curr_rate = 1m, total = 3000m, sale_vouchers_details = new[] { OrderLine(id, 1, Widget, "Widget", 2, 1500m) } } } });
+                branchid = AppSession.BranchId, currid = "MMK", curr_rate = 1m, total = 3000m, sale_vouchers_details = new[] { OrderLine(id, 1, Widget, "Widget", 2, 1500m), OrderLine(id, 2, Guid.NewGuid(), "Gizmo", 1, 500m) } } } });
             using var host = AppSession.LoginBehindGate(servers, seed);
             AppSession.Do(host, "tap Menu", "tap PrintQR", "tap fDeliverToGate", "scan https://cdn.example/APP1/v/" + id + ".pdf");
             Assert.True(host.Screen.WaitForText("\"Widget/pcs | 3,000 | 2 |  x 1,500 MMK\"", AppSession.Wait), AppSession.Why(host, servers));
             Assert.Contains("Label \"Customer : \"", host.Screen.Show());
+            // a line whose item is not on the phone opens too
+            AppSession.Do(host, "tap Gizmo");
+            Assert.True(host.Screen.WaitForText("Label \"Edit\"", AppSession.Wait), host.Screen.Show());
+            AppSession.Do(host, "tap " + host.Screen.Items.Last(i => i.Kind == "IconView" && i.Number < host.Screen.Items.First(l => l.Text == "Edit").Number).Number);  // back
             AppSession.Do(host, "tap Widget/pcs | 3,000 | 2");
             Assert.True(host.Screen.WaitForText("Label \"Edit\"", AppSession.Wait), host.Screen.Show());
             AppSession.Do(host, "tap +");

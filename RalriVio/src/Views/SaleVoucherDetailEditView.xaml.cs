@@ -463,7 +463,7 @@ namespace RalriVio.Views
             string itemImgPath = null;
             // Only the file name from the image URL is used, and it is looked up in the local
             // image folder. A null path hides the image section.
-            if (SelectedDetail.item.imgurl != null)
+            if (SelectedDetail.item?.imgurl != null)
                 itemImgPath = Functions.GetFilePathFromLocal(Variables.LocalItemImageUrlFolderName, Path.GetFileName(SelectedDetail.item.imgurl));
             Image imgItem = new Image() { Source = itemImgPath, Aspect = Aspect.AspectFit, HeightRequest = 200 };
             StackLayout slImage = new StackLayout() { Children = { lblItemImage, imgItem }, IsVisible = !string.IsNullOrWhiteSpace(itemImgPath) };
