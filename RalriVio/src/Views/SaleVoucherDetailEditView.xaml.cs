@@ -770,9 +770,9 @@ namespace RalriVio.Views
                     return true;
             }
 
-            // Stock is checked against the branch of the user's default warehouse. This assumes
-            // that default is set.
-            Warehouse current_warehouse = await ObjectDataManager.GetWarehouse(Variables.CurrentUser.default_warehouseid.Value);
+            // Stock is checked against the branch of the user's default warehouse, or the user's
+            // own branch when the user has no default warehouse.
+            Warehouse current_warehouse = Variables.CurrentUser.default_warehouseid == null ? null : await ObjectDataManager.GetWarehouse(Variables.CurrentUser.default_warehouseid.Value);
 
             // Offline the check is skipped and the save goes ahead. Only goods and kit items are
             // checked.
@@ -780,7 +780,7 @@ namespace RalriVio.Views
             {
                 if (item.item_type == enum_item_type.GOODS || item.item_type == enum_item_type.KIT)
                 {
-                    bool result = await SaleManager.CheckStockBalance(item.itemid, current_warehouse.branchid, diff_qty, SaleVoucher, Item_Dict);
+                    bool result = await SaleManager.CheckStockBalance(item.itemid, current_warehouse?.branchid ?? Variables.CurrentUser.branchid, diff_qty, SaleVoucher, Item_Dict);
                     if (result == false)
                         return false;
                 }
