@@ -450,12 +450,14 @@ namespace RalriVio.Tests
         }
 
         [Fact]
-        public void LineOfAnInvoiceWithoutCustomerIsRepricedInTheEditor()
+        public void LineEditorCopesWithNoCustomerAnItemNotOnThePhoneAndALostServer()
         {
             var id = Guid.NewGuid();
-            var seed = With(SaleSeed(), new { sale_voucher = new[] { new { voucherid = id, voucher_ref_id = "SVC1-0001", invtype = "s", invdate = DateTime.Now,
-                branchid = AppSession.BranchId, currid = "MMK", curr_rate = 1m, total = 3000m, sale_vouchers_details = new[] { OrderLine(id, 1, Widget, "Widget", 2, 1500m), OrderLine(id, 2, Guid.NewGuid(), "Gizmo", 1, 500m) } } } });
-            using var host = AppSession.LoginBehindGate(servers, seed);
+            var seed = JsonNode.Parse(With(SaleSeed(), new { sale_voucher = new[] { new { voucherid = id, voucher_ref_id = "SVC1-0001", invtype = "s", invdate = DateTime.Now,
+                branchid = AppSession.BranchId, currid = "MMK", curr_rate = 1m, total = 3000m, sale_vouchers_details = new[] { OrderLine(id, 1, Widget, "Widget", 2, 1500m), OrderLine(id, 2, Guid.NewGuid(), "Gizmo", 1, 500m) } } } },
+                new Dictionary<string, object> { ["report/Get_Item_Expire_By_Item_Warehouse"] = new object[0] }));
+            seed["tables"]["item"][0]["expire"] = true;  // Widget
+            using var host = AppSession.LoginBehindGate(servers, seed.ToJsonString());
             AppSession.Do(host, "tap Menu", "tap PrintQR", "tap fDeliverToGate", "scan https://cdn.example/APP1/v/" + id + ".pdf");
             Assert.True(host.Screen.WaitForText("\"Widget/pcs | 3,000 | 2 |  x 1,500 MMK\"", AppSession.Wait), AppSession.Why(host, servers));
             Assert.Contains("Label \"Customer : \"", host.Screen.Show());
@@ -467,6 +469,10 @@ namespace RalriVio.Tests
             Assert.True(host.Screen.WaitForText("Label \"Edit\"", AppSession.Wait), host.Screen.Show());
             AppSession.Do(host, "tap +");
             Assert.Contains("Entry \"4,500\" [read-only]", host.Screen.Show());
+            // the automatic expiry dates fail with the server gone: the error is shown and a date can still be added by hand
+            servers.Stop();
+            AppSession.Do(host, "tap " + AppResources.AddAutoExpireDate, "tap Error Dialog Ok", "tap " + AppResources.AddExpireDate);
+            Assert.Contains("DatePicker", host.Screen.Show());
         }
 
         /// <summary>A photo as the phone's camera leaves it: a 300x200 JPEG, red on its left half.</summary>

@@ -1181,9 +1181,18 @@ namespace RalriVio.Views
 
                 IsTappedAddBtn = true;
 
-                await AddAutoExpireDates();
-
-                IsTappedAddBtn = false;
+                try
+                {
+                    await AddAutoExpireDates();
+                }
+                catch (Exception ex)
+                {
+                    await AlertDialog.ShowErrorDialog(ex.Message);
+                }
+                finally
+                {
+                    IsTappedAddBtn = false;
+                }
             };
 
             MyButton btnAdd = new MyButton() { Style = (Style)Application.Current.Resources["CustomButton"], Text = AppResources.AddExpireDate };
